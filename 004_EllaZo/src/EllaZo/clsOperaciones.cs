@@ -1,0 +1,1275 @@
+using System;
+
+namespace EllaZo
+{
+	/// <summary>
+	/// Saves layaway headers and lines, records instalment and advance payments in customer
+	/// receivables and the cash ledger, and turns a fully paid layaway into a sales note. One
+	/// instance holds one folio generator, and bCancelar selects the cancellation path in the
+	/// payment methods.
+	/// </summary>
+	internal class clsOperaciones
+	{
+		/// <summary>
+		/// Last document folio reserved by GuardaEncAbono. It is static, so every instance shares
+		/// it and the latest save overwrites it.
+		/// </summary>
+		public static string sFolioDoc;
+
+		public static string sFolioGral;
+
+		/// <summary>
+		/// When set, Pago and PagoFinal build a single payment row themselves instead of opening
+		/// the capture screen. Cash ledger entries are then skipped in GrabaAbono, and
+		/// GrabaAbonoFinal builds its note through GeneraNVCancelar.
+		/// </summary>
+		internal bool bCancelar;
+
+		private PS_Folios.clsFolios objFolios = (PS_Folios.clsFolios)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F9142605-39B7-4F9E-9654-1DA96CD5A7A4")));
+
+		public enum EstatusMovimientoCartera : int
+		{
+			APLICADO = 1,
+			CANCELADO = 2,
+			NOAPLICADO = 3
+		}
+
+		/// <summary>
+		/// Doubles single quotes so a value can sit inside a quoted SQL literal; null is returned
+		/// as null. Folio values and numbers are concatenated elsewhere without passing through
+		/// here.
+		/// </summary>
+		private static string EscapaTexto(string texto)
+		{
+			return texto == null ? texto : texto.Replace("'", "''");
+		}
+
+		/// <summary>
+		/// Inserts a layaway header with a freshly reserved folio. The balance SAL_DOC starts equal
+		/// to TOT_DOC, and TOT_PAG starts at 0 whatever value is passed in. REF_DOC, FOL_GRL and
+		/// TOT_PAG are ignored in favour of the generated folios and the zero. Returns true only
+		/// when a row was inserted; after 30 failed rounds it returns false.
+		/// </summary>
+		public bool GuardaEncAbono(string REF_DOC, string FEC_DOC, string COD_CLI, decimal SUB_DOC, decimal IVA_DOC, decimal TOT_DOC, decimal TOT_PAG, short STS_DOC, short PLA_PAG, string FOL_GRL, string NOTA, string COD_USU, string FEC_VEN, string FEC_UPAG, decimal IMPTO_IMPTOT, decimal IMPTO_INT)
+		{
+			bool result = false;
+			bool flag = false;
+			int num = 0;
+			// The first argument false reads the next folio without consuming it. The true calls
+			// after a successful insert are what advance the counter.
+			sFolioDoc = objFolios.GeneraFolio(false, "APAR", Apartado.sCadenaConexion, 1, false);
+			sFolioGral = objFolios.RegresaFolioGrl(false, "APAR", Apartado.sCadenaConexion);
+			System.Data.Common.DbConnection dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
+			while (true)
+			{
+				// Up to 40 insert attempts per folio pair. Any exception is swallowed so the loop
+				// can try again.
+				for (int num2 = 0; num2 < 40; num2++)
+				{
+					try
+					{
+						int numReg = 0;
+						PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblApartadosEnc (REF_DOC,FOL_GRL,FEC_DOC,COD_CLI,SUB_DOC,IVA_DOC,TOT_DOC,TOT_PAG,SAL_DOC,STS_DOC,PLA_PAG,NOTA,COD_USU,FEC_VEN,FEC_UPAG,IMPTO_IMPTOT,IMPTO_INT,COD_CAJ,FOLIO_NVEN) VALUES ('" + EscapaTexto(sFolioDoc) + "', '" + EscapaTexto(sFolioGral) + "','" + EscapaTexto(FEC_DOC) + "','" + EscapaTexto(COD_CLI) + "'," + SUB_DOC + "," + IVA_DOC + "," + TOT_DOC + ",0," + TOT_DOC + "," + STS_DOC + "," + PLA_PAG + ",'" + EscapaTexto(NOTA) + "','" + EscapaTexto(COD_USU) + "','" + EscapaTexto(FEC_VEN) + "','" + EscapaTexto(FEC_UPAG) + "'," + IMPTO_IMPTOT + "," + IMPTO_INT + "," + global::System.Convert.ToInt16(Apartado.iNumCaja) + ",'');", ref numReg);
+						if (numReg != 0)
+						{
+							// Setting num2 past the limit of 40 ends the inner loop as soon as one
+							// row has been inserted.
+							num2 = 51;
+							result = true;
+						}
+					}
+					catch
+					{
+					}
+				}
+				// This code also runs after a success, so sFolioDoc and sFolioGral are overwritten
+				// with fresh peeked folios before the method returns. Callers reading the statics
+				// afterwards get those peeked values, not the folio that was inserted.
+				num++;
+				sFolioDoc = objFolios.GeneraFolio(false, "APAR", Apartado.sCadenaConexion, 1, false);
+				sFolioGral = objFolios.RegresaFolioGrl(false, "APAR", Apartado.sCadenaConexion);
+				// After 30 rounds of 40 tries, which is 1200 insert attempts, flag marks failure.
+				// result is also set true here only so the loop can break.
+				if (num == 30)
+				{
+					flag = true;
+					result = true;
+				}
+				if (result)
+				{
+					break;
+				}
+			}
+			dbConnection.Close();
+			// Folios are consumed only when an insert succeeded. A failed save leaves both
+			// counters untouched.
+			if (!flag)
+			{
+				objFolios.GeneraFolio(true, "APAR", Apartado.sCadenaConexion, 1, false);
+				objFolios.RegresaFolioGrl(true, "APAR", Apartado.sCadenaConexion);
+				return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Inserts one layaway line. The three COD0/IMP0 values passed in are ignored, and 0 is
+		/// always stored in those columns. Errors from the insert propagate to the caller.
+		/// </summary>
+		public void GuardaRenAbono(string REF_DOC, string COD1_ART, decimal CAN_ART, string COD_UND, decimal PCIO_VEN, decimal IMP1_ART, decimal IMP2_ART, decimal EQV_UND, string FOL_GRL, short COD_MON, decimal IMP1_REG, decimal IMP2_REG, decimal TIP_CAM, short COD1_IMP, short COD2_IMP, decimal IMPTO_IMP, decimal POR_DES, short COD0_IMP, decimal IMP0_ART, decimal IMP0_REG)
+		{
+			System.Data.Common.DbConnection dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
+			PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblApartadosRen (REF_DOC, COD1_ART, CAN_ART, COD_UND, PCIO_VEN, IMP1_ART, IMP2_ART, EQV_UND, FOL_GRL, COD_MON, IMP1_REG, IMP2_REG, TIP_CAM, COD1_IMP, COD2_IMP, IMPTO_IMP, POR_DES, COD0_IMP, IMP0_ART, IMP0_REG) VALUES ('" + EscapaTexto(REF_DOC) + "', '" + EscapaTexto(COD1_ART) + "', " + CAN_ART + ", '" + EscapaTexto(COD_UND) + "', " + PCIO_VEN + ", " + IMP1_ART + ", " + IMP2_ART + ", " + EQV_UND + ", '" + EscapaTexto(FOL_GRL) + "', " + COD_MON + ", " + IMP1_REG + ", " + IMP2_REG + ", " + TIP_CAM + ", " + COD1_IMP + ", " + COD2_IMP + ", " + IMPTO_IMP + ", " + POR_DES + ",0,0,0);");
+			dbConnection.Close();
+		}
+
+		/// <summary>
+		/// Records one instalment: a receivable header and line under concept ACLI, an update of
+		/// the layaway balance, and, unless bCancelar is set, one cash ledger entry per payment
+		/// row. If the header cannot be saved after 3 folio advances, it shows a message and
+		/// returns without touching the balance or the ledger.
+		/// </summary>
+		public void GrabaAbono(global::System.Int32 iTipo, global::System.Decimal AbonoRealizado, global::System.Int32 CodigoImpuesto, global::System.String sFechaDelAbono, global::System.String sNombreCliente, global::System.String FOL_DOCApartado, global::System.String FOL_REFApartado, global::System.Decimal SaldoApartado, global::System.Data.DataTable rstArregloPagos, global::System.Decimal cTCCambio, global::System.Decimal cTotCambio, global::System.Decimal cTotCambioME, global::System.Int32 iMonCambio, global::System.Int16 ManejadorBaseDatos, global::System.String sReferenciaPagoTC)
+		{
+			int numReg = 0;
+			int intentos = 0;
+			int reintentos = 0;
+			long numMov = 0L;
+			short errorAuxiliar = 0;
+			short errorTarjeta = 0;
+			string mensajeTarjeta = "";
+			string numRefFE = "";
+			decimal saldoCambio = 0m;
+			decimal porcentajeImpuesto = 0m;
+			decimal importeImpuesto = 0m;
+			decimal saldoDoc;
+			string valor = "";
+			string folioDoc;
+			string folioGral;
+			PS_FuncionesVB.clsAuxiliarDeCaja clsAuxiliarDeCaja = (PS_FuncionesVB.clsAuxiliarDeCaja)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("4FEB6A39-62BA-4ECE-8270-AA64A6CD942D")));
+			PS_Mensajes.clsMensajes clsMensajes = (PS_Mensajes.clsMensajes)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F9254C53-4EB7-4D76-9C4C-967384A85612")));
+			string fecha = DateTime.Now.ToString("yyyy-MM-dd");
+			string hora = DateTime.Now.ToString("HH:mm:ss");
+			System.Data.Common.DbConnection dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
+			valor = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP=" + CodigoImpuesto + ";");
+			if (valor != null && valor != "")
+			{
+				porcentajeImpuesto = global::System.Convert.ToDecimal(valor);
+			}
+			// Tax is computed on the payment amount itself. For example, a payment of 116 at 16
+			// percent gives 116 × 0.16 = 18.56.
+			if (porcentajeImpuesto > 0m)
+			{
+				importeImpuesto = AbonoRealizado * (porcentajeImpuesto / 100m);
+			}
+			string sucursal = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_SUCU FROM tblSucursales WHERE (ES_PRINCIPAL IN (1,-1));");
+			string concepto = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_CON FROM tblConceptos WHERE (AP_ABONO<>0) AND (TIP_MOV ='ACLI');");
+			string conceptoGral = "ACLI";
+			// Type 1 stores a zero open balance on the receivable header; any other type leaves
+			// the whole payment as open balance.
+			if (iTipo == 1)
+			{
+				saldoDoc = 0m;
+			}
+			else
+			{
+				saldoDoc = AbonoRealizado;
+			}
+			short codStatus = 1;
+			do
+			{
+				folioDoc = objFolios.GeneraFolio(false, concepto, Apartado.sCadenaConexion, 1, false);
+				folioGral = objFolios.RegresaFolioGrl(false, conceptoGral, Apartado.sCadenaConexion);
+				// Skips the insert when either folio already exists. numReg then stays 0 and the
+				// loop moves on to other folios.
+				valor = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT FOL_GRL FROM tblEncCargosAbonos WHERE FOL_GRL='" + folioGral + "' OR FOL_DOC='" + folioDoc + "';");
+				if (valor == null || valor == "")
+				{
+					try
+					{
+						PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblEncCargosAbonos (FOL_DOC, FEC_DOC, FEC_REG, HORA_DOC, SAL_DOC, IMP_DOC, IVA_DOC, POR_IMP, COD_CLI, COD_CON, CON_CEP, CON_GRL, FOL_GRL, PLA_PAG, COD_STS, COD_USU, COD_CAJ, NOTA, COD_SUCU, ENVIADO, CONTAB, FOL_LIQ, CONF_CFDI, FOL_FACT) VALUES ('" + folioDoc + "', " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + MiteVo.Formatos.GenerarHora(global::System.Convert.ToDateTime(hora), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + saldoDoc + ", " + AbonoRealizado + ", " + importeImpuesto + ", " + porcentajeImpuesto + ", '" + EscapaTexto(Apartado.sCodCliente) + "', '" + EscapaTexto(concepto) + "', '" + EscapaTexto(concepto) + "', '" + conceptoGral + "', '" + folioGral + "', 0, " + codStatus + ", '" + EscapaTexto(Apartado.sCodUsuario) + "', " + Apartado.iNumCaja + ", '', '" + EscapaTexto(sucursal) + "', 0, 0, '', '','');", ref numReg);
+						Apartado.sFolioDocNota = folioDoc;
+					}
+					catch
+					{
+					}
+				}
+				// numReg == 0 after a failed or skipped insert makes this branch run, not the
+				// else. Each pass here force-advances both folios, and a fourth failure gives up.
+				if (intentos >= 40 || numReg == 0)
+				{
+					if (reintentos == 3)
+					{
+						global::System.Windows.Forms.MessageBox.Show(clsMensajes.RecursosDeMensajes(146, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish) + Environment.NewLine + clsMensajes.RecursosDeMensajes(817, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish), clsMensajes.RecursosDeMensajes(100, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish), global::System.Windows.Forms.MessageBoxButtons.OK, global::System.Windows.Forms.MessageBoxIcon.Asterisk);
+						dbConnection.Close();
+						return;
+					}
+					folioDoc = objFolios.GeneraFolio(true, concepto, Apartado.sCadenaConexion, 1, false);
+					folioGral = objFolios.RegresaFolioGrl(true, "ACLI", Apartado.sCadenaConexion);
+					reintentos++;
+					intentos = 0;
+				}
+				else
+				{
+					folioDoc = objFolios.GeneraFolio(false, concepto, Apartado.sCadenaConexion, 1, false);
+					folioGral = objFolios.RegresaFolioGrl(false, "ACLI", Apartado.sCadenaConexion);
+				}
+				intentos++;
+			}
+			while (numReg == 0);
+			// Looks up NUM_MOV, apparently filled in by the database, so the receivable line can
+			// point at its header. The folios are consumed only after the header exists.
+			decimal importeAbono = AbonoRealizado;
+			valor = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT NUM_MOV FROM tblEncCargosAbonos WHERE FOL_DOC='" + folioDoc + "' AND CON_GRL='" + conceptoGral + "';");
+			if (valor != null && valor != "")
+			{
+				numMov = global::System.Convert.ToInt64(valor);
+			}
+			objFolios.GeneraFolio(true, concepto, Apartado.sCadenaConexion, 1, false);
+			objFolios.RegresaFolioGrl(true, "ACLI", Apartado.sCadenaConexion);
+			PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblRenCargosAbonos (FOL_DOC, FEC_DOC, SAL_DOC, IMP_DOC, COD_CON, CON_CEP, CON_GRL, FOL_GRL, COD_CLI, FOL_REF, COD_STS, TOT_DOC, NUM_MOV) VALUES ('" + folioDoc + "', " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", 0, " + AbonoRealizado + ", '" + EscapaTexto(concepto) + "', '" + EscapaTexto(concepto) + "', 'ACLI', '" + folioGral + "', '" + EscapaTexto(Apartado.sCodCliente) + "', '" + EscapaTexto(FOL_REFApartado) + "', " + codStatus + ", " + SaldoApartado + ", " + numMov + ");");
+			System.Data.DataTable dataTable = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT SAL_DOC,TOT_PAG,TOT_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FOL_REFApartado) + "';");
+			if (dataTable.Rows.Count > 0)
+			{
+				for (int i = 0; i < dataTable.Rows.Count; i++)
+				{
+					// The new balance is the stored balance minus the payment, floored at 0. For
+					// example, 300 − 500 becomes 0.
+					saldoCambio = global::System.Convert.ToDecimal(dataTable.Rows[i]["SAL_DOC"].ToString()) - importeAbono;
+					decimal totalPagado = global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_PAG"].ToString()) + importeAbono;
+					if (saldoCambio < 0m)
+					{
+						saldoCambio = 0m;
+					}
+					// The cap compares the stored TOT_PAG, not the new sum. A payment that
+					// overshoots TOT_DOC is therefore not capped on the same update.
+					if (global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_PAG"].ToString()) > global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_DOC"].ToString()))
+					{
+						totalPagado = global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_DOC"].ToString());
+					}
+					// Reads by FOL_REFApartado but updates by FOL_DOCApartado. Each row read
+					// issues an UPDATE on the same row set, so duplicate reads repeat the update.
+					PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblApartadosEnc SET SAL_DOC=" + saldoCambio + ",TOT_PAG=" + totalPagado + ",FEC_UPAG=" + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + " WHERE REF_DOC='" + EscapaTexto(FOL_DOCApartado) + "';");
+				}
+			}
+			if (!bCancelar)
+			{
+				int numPago = 0;
+				int totalPagos = 0;
+				ADODB.Connection adoConnection = new ADODB.ConnectionClass();
+				adoConnection.Open(Apartado.sCadenaConexion, null, null, 0);
+				for (int i = 0; i < rstArregloPagos.Rows.Count; i++)
+				{
+					// A cash ledger folio is peeked for each payment row and consumed after that
+					// row is saved.
+					string folioCaja = objFolios.RegresaFolioGrl(false, "OCAJ", Apartado.sCadenaConexion);
+					totalPagos = rstArregloPagos.Rows.Count;
+					bool grabarReferenciaTC = false;
+					int codFormaPago = global::System.Convert.ToInt32(rstArregloPagos.Rows[i]["COD_FRP"].ToString());
+					string referenciaPago = rstArregloPagos.Rows[i]["REF_PAG"].ToString();
+					int moneda = global::System.Convert.ToInt32(rstArregloPagos.Rows[i]["MON_PAG"].ToString());
+					decimal tipoCambio = global::System.Convert.ToDecimal(rstArregloPagos.Rows[i]["TIP_CAM"].ToString());
+					decimal totalPago = global::System.Convert.ToDecimal(rstArregloPagos.Rows[i]["TOT_PAG"].ToString());
+					decimal importeCargo = global::System.Convert.ToDecimal(rstArregloPagos.Rows[i]["IMP_CAR"].ToString());
+					decimal porcentajeCargo = global::System.Convert.ToDecimal(rstArregloPagos.Rows[i]["POR_CAR"].ToString());
+					string usuarioAutoriza = rstArregloPagos.Rows[i]["USU_AUT"].ToString();
+					numRefFE = rstArregloPagos.Rows[i]["NUM_REF_FE"].ToString();
+					bool hayPagosEnLinea = clsAuxiliarDeCaja.HayPagosEnLinea(ref adoConnection, global::System.Convert.ToInt16(Apartado.iNumCaja), sReferenciaPagoTC);
+					int renglon = global::System.Convert.ToInt32(rstArregloPagos.Rows[i]["Renglon"].ToString());
+					numPago++;
+					decimal cambioME = 0m;
+					int monedaCambio = 1;
+					decimal tipoCambioCambio = 1m;
+					decimal importeME;
+					decimal importeMB;
+					System.Data.DataTable formasPago = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT COD_PAG FROM tblFormasPago WHERE COD_FRP=" + codFormaPago + ";");
+					if (moneda == 1)
+					{
+						for (int j = 0; j < formasPago.Rows.Count; j++)
+						{
+							if (global::System.Convert.ToInt32(formasPago.Rows[j]["COD_PAG"].ToString()) == 2 && hayPagosEnLinea)
+							{
+								grabarReferenciaTC = true;
+							}
+							// Change is charged against the last payment row only. For example,
+							// with rows 200 and 100 and change of 20, the second row records 80
+							// and the change of 20.
+							if (numPago == totalPagos)
+							{
+								totalPago -= cTotCambio;
+								saldoCambio = cTotCambio;
+								cambioME = cTotCambioME;
+								monedaCambio = iMonCambio;
+								tipoCambioCambio = cTCCambio;
+							}
+							else
+							{
+								saldoCambio = 0m;
+							}
+						}
+						importeME = 0m;
+						importeMB = totalPago;
+					}
+					else
+					{
+						for (int j = 0; j < formasPago.Rows.Count; j++)
+						{
+							if (numPago == totalPagos)
+							{
+								// For a foreign-currency row, the change, which is in base
+								// currency, is converted at that row's rate. For example, change
+								// of 20 at a rate of 20 takes 1 off the row amount.
+								totalPago -= cTotCambio / tipoCambio;
+								saldoCambio = cTotCambio;
+								cambioME = cTotCambioME;
+								monedaCambio = iMonCambio;
+								tipoCambioCambio = cTCCambio;
+							}
+							else
+							{
+								saldoCambio = 0m;
+							}
+						}
+						importeME = totalPago;
+						// A nonzero DIF_TC means the capture screen already worked out the base
+						// amount. Its exchange difference is subtracted from IMP_MB instead of
+						// recalculating the amount.
+						if (rstArregloPagos.Rows[i]["DIF_TC"].ToString() != "0")
+						{
+							importeMB = global::System.Convert.ToDecimal(rstArregloPagos.Rows[i]["IMP_MB"].ToString()) - global::System.Convert.ToDecimal(rstArregloPagos.Rows[i]["DIF_TC"].ToString());
+						}
+						else
+						{
+							importeMB = totalPago * tipoCambio;
+						}
+					}
+					formasPago.Clear();
+					bool grabado = false;
+					// Retries until the ledger entry is saved, advancing the folio when it is
+					// already in use. If GrabarAuxiliarDeCaja keeps failing, this loop never
+					// exits.
+					do
+					{
+						System.Data.DataTable auxCaja = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT FOL_GRL FROM tblAuxCaja WHERE (FOL_GRL='" + folioCaja + "') AND CON_GRL='OCAJ';");
+						if (auxCaja.Rows.Count > 0)
+						{
+							folioCaja = objFolios.RegresaFolioGrl(true, "OCAJ", Apartado.sCadenaConexion);
+						}
+						else if (clsAuxiliarDeCaja.GrabarAuxiliarDeCaja(ref adoConnection, folioDoc, MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(ManejadorBaseDatos)), Apartado.sCodCliente, folioCaja, referenciaPago, FOL_DOCApartado, global::System.Convert.ToInt16(codFormaPago), global::System.Convert.ToInt16(moneda), tipoCambio, saldoCambio, importeME, importeMB, concepto, concepto, global::System.Convert.ToInt16(Apartado.iNumCaja), Apartado.sCodUsuario, usuarioAutoriza, MiteVo.Formatos.GenerarHora(global::System.Convert.ToDateTime(hora), global::System.Convert.ToByte(ManejadorBaseDatos)), "OCAJ", folioCaja, importeCargo, porcentajeCargo, tipoCambioCambio, global::System.Convert.ToInt16(monedaCambio), cambioME, global::System.Convert.ToInt16(Apartado.iCajaTurno), "", ref numRefFE, false, false, ref errorAuxiliar, ref errorTarjeta, "", "", "", "", "", "", "", "", ""))
+						{
+							grabado = true;
+						}
+						auxCaja.Clear();
+					}
+					while (!grabado);
+					if (grabarReferenciaTC)
+					{
+						clsAuxiliarDeCaja.GrabarReferenciasFoliosTC(ref adoConnection, global::System.Convert.ToInt16(Apartado.iNumCaja), sReferenciaPagoTC, folioDoc, global::System.Convert.ToInt16(renglon), importeMB, importeCargo, ref mensajeTarjeta, ref errorTarjeta);
+					}
+					objFolios.RegresaFolioGrl(true, "OCAJ", Apartado.sCadenaConexion);
+				}
+				// Online card movements are recorded once, after every payment row has been saved.
+				if (clsAuxiliarDeCaja.HayPagosEnLinea(ref adoConnection, global::System.Convert.ToInt16(Apartado.iNumCaja), sReferenciaPagoTC))
+				{
+					clsAuxiliarDeCaja.GrabarMovimientoTarjetaEnLinea(Apartado.sCadenaConexion, ref adoConnection, Apartado.sRutaApp, global::System.Convert.ToInt16(Apartado.iNumCaja), sReferenciaPagoTC, global::System.Convert.ToByte(ManejadorBaseDatos));
+				}
+				adoConnection.Close();
+			}
+			dbConnection.Close();
+		}
+
+		/// <summary>
+		/// The last instalment. It follows the same receivable steps as GrabaAbono, then creates
+		/// the sales note and writes the cash ledger entries against the note's folio under
+		/// IVEN/NVEN. The receivable header always stores a zero open balance. On giving up after 3
+		/// folio advances it returns without closing dbConnection.
+		/// </summary>
+		public void GrabaAbonoFinal(global::System.Int32 iTipo, global::System.Decimal AbonoRealizado, global::System.Int32 CodigoImpuesto, global::System.String fechadelAbono, global::System.String NombreCliete, global::System.String FOL_DOCApartado, global::System.String FOL_REFApartado, global::System.Decimal SaldoApartado, global::System.Data.DataTable rstArregloPagos, global::System.Decimal cTCCambio, global::System.Decimal cTotCambio, global::System.Decimal cTotCambioME, global::System.Int32 iMonCambio, global::System.Int16 ManejadorBaseDatos, global::System.String sReferenciaPagoTC, global::System.Windows.Forms.DataGridView dgvArticulos, global::System.Boolean AlmacenNV, global::System.Decimal TotalParaNV, global::System.Decimal SubTotalNV, global::System.Decimal cIva, global::System.String FolioANV, global::System.Decimal cImpIntNV)
+		{
+			int numReg = 0;
+			int intentos = 0;
+			int reintentos = 0;
+			long numMov = 0L;
+			short errorAuxiliar = 0;
+			short errorTarjeta = 0;
+			string mensajeTarjeta = "";
+			string numRefFE = "";
+			decimal saldoCambio = 0m;
+			decimal porcentajeImpuesto = 0m;
+			decimal importeImpuesto = 0m;
+			string valor = "";
+			string folioDoc;
+			string folioGral;
+			PS_FuncionesVB.clsAuxiliarDeCaja clsAuxiliarDeCaja = (PS_FuncionesVB.clsAuxiliarDeCaja)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("4FEB6A39-62BA-4ECE-8270-AA64A6CD942D")));
+			PS_Mensajes.clsMensajes clsMensajes = (PS_Mensajes.clsMensajes)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F9254C53-4EB7-4D76-9C4C-967384A85612")));
+			string fecha = DateTime.Now.ToString("yyyy-MM-dd");
+			string hora = DateTime.Now.ToString("HH:mm:ss");
+			System.Data.Common.DbConnection dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
+			valor = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP=" + CodigoImpuesto + ";");
+			if (valor != null && valor != "")
+			{
+				porcentajeImpuesto = global::System.Convert.ToDecimal(valor);
+			}
+			if (porcentajeImpuesto > 0m)
+			{
+				importeImpuesto = AbonoRealizado * (porcentajeImpuesto / 100m);
+			}
+			string sucursal = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_SUCU FROM tblSucursales WHERE (ES_PRINCIPAL IN (1,-1));");
+			string concepto = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_CON FROM tblConceptos WHERE (AP_ABONO<>0) AND (TIP_MOV ='ACLI');");
+			string conceptoGral = "ACLI";
+			short codStatus = 1;
+			decimal saldoDoc = 0m;
+			do
+			{
+				folioDoc = objFolios.GeneraFolio(false, concepto, Apartado.sCadenaConexion, 1, false);
+				folioGral = objFolios.RegresaFolioGrl(false, conceptoGral, Apartado.sCadenaConexion);
+				valor = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT FOL_GRL FROM tblEncCargosAbonos WHERE FOL_GRL='" + folioGral + "' OR FOL_DOC='" + folioDoc + "';");
+				if (valor == null || valor == "")
+				{
+					try
+					{
+						PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblEncCargosAbonos (FOL_DOC, FEC_DOC, FEC_REG, HORA_DOC, SAL_DOC, IMP_DOC, IVA_DOC, POR_IMP, COD_CLI, COD_CON, CON_CEP, CON_GRL, FOL_GRL, PLA_PAG, COD_STS, COD_USU, COD_CAJ, NOTA, COD_SUCU, ENVIADO, CONTAB, FOL_LIQ, CONF_CFDI, FOL_FACT) VALUES ('" + folioDoc + "', " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + MiteVo.Formatos.GenerarHora(global::System.Convert.ToDateTime(hora), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + saldoDoc + ", " + AbonoRealizado + ", " + importeImpuesto + ", " + porcentajeImpuesto + ", '" + EscapaTexto(Apartado.sCodCliente) + "', '" + EscapaTexto(concepto) + "', '" + EscapaTexto(concepto) + "', '" + conceptoGral + "', '" + folioGral + "', 0, " + codStatus + ", '" + EscapaTexto(Apartado.sCodUsuario) + "', " + Apartado.iNumCaja + ", '', '" + EscapaTexto(sucursal) + "', 0, 0, '', '', '');", ref numReg);
+						Apartado.sFolioDocNota = folioDoc;
+					}
+					catch
+					{
+					}
+				}
+				if (intentos >= 40 || numReg == 0)
+				{
+					if (reintentos == 3)
+					{
+						global::System.Windows.Forms.MessageBox.Show(clsMensajes.RecursosDeMensajes(146, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish) + Environment.NewLine + clsMensajes.RecursosDeMensajes(817, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish), clsMensajes.RecursosDeMensajes(100, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish), global::System.Windows.Forms.MessageBoxButtons.OK, global::System.Windows.Forms.MessageBoxIcon.Asterisk);
+						return;
+					}
+					folioDoc = objFolios.GeneraFolio(true, concepto, Apartado.sCadenaConexion, 1, false);
+					folioGral = objFolios.RegresaFolioGrl(true, "ACLI", Apartado.sCadenaConexion);
+					reintentos++;
+					intentos = 0;
+				}
+				else
+				{
+					folioDoc = objFolios.GeneraFolio(false, concepto, Apartado.sCadenaConexion, 1, false);
+					folioGral = objFolios.RegresaFolioGrl(false, "ACLI", Apartado.sCadenaConexion);
+				}
+				intentos++;
+			}
+			while (numReg == 0);
+			decimal importeAbono = AbonoRealizado;
+			valor = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT NUM_MOV FROM tblEncCargosAbonos WHERE FOL_DOC='" + folioDoc + "' AND CON_GRL='" + conceptoGral + "';");
+			if (valor != null && valor != "")
+			{
+				numMov = global::System.Convert.ToInt64(valor);
+			}
+			objFolios.GeneraFolio(true, concepto, Apartado.sCadenaConexion, 1, false);
+			objFolios.RegresaFolioGrl(true, "ACLI", Apartado.sCadenaConexion);
+			PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblRenCargosAbonos (FOL_DOC, FEC_DOC, SAL_DOC, IMP_DOC, COD_CON, CON_CEP, CON_GRL, FOL_GRL, COD_CLI, FOL_REF, COD_STS, TOT_DOC, NUM_MOV) VALUES ('" + folioDoc + "', " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", 0, " + AbonoRealizado + ", '" + EscapaTexto(concepto) + "', '" + EscapaTexto(concepto) + "', 'ACLI', '" + folioGral + "', '" + EscapaTexto(Apartado.sCodCliente) + "', '" + EscapaTexto(FOL_REFApartado) + "', " + codStatus + ", " + SaldoApartado + ", " + numMov + ");");
+			System.Data.DataTable dataTable = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT SAL_DOC,TOT_PAG,TOT_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FOL_REFApartado) + "';");
+			if (dataTable.Rows.Count > 0)
+			{
+				for (int i = 0; i < dataTable.Rows.Count; i++)
+				{
+					saldoCambio = global::System.Convert.ToDecimal(dataTable.Rows[i]["SAL_DOC"].ToString()) - importeAbono;
+					decimal totalPagado = global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_PAG"].ToString()) + importeAbono;
+					if (saldoCambio < 0m)
+					{
+						saldoCambio = 0m;
+					}
+					if (global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_PAG"].ToString()) > global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_DOC"].ToString()))
+					{
+						totalPagado = global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_DOC"].ToString());
+					}
+					PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblApartadosEnc SET SAL_DOC=" + saldoCambio + ",TOT_PAG=" + totalPagado + ",FEC_UPAG=" + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + " WHERE REF_DOC='" + EscapaTexto(FOL_DOCApartado) + "';");
+				}
+			}
+			// The note is created before any payments reach the cash ledger, because each ledger
+			// entry references folioNota.
+			int numPago = 0;
+			int totalPagos = 0;
+			string folioNota;
+			if (bCancelar)
+			{
+				folioNota = GeneraNVCancelar(dgvArticulos, AlmacenNV, TotalParaNV, SubTotalNV, FolioANV, cImpIntNV, FOL_DOCApartado);
+			}
+			else
+			{
+				folioNota = GeneraNV(dgvArticulos, AlmacenNV, TotalParaNV, SubTotalNV, cIva, FolioANV, cImpIntNV, FOL_DOCApartado);
+			}
+			concepto = "IVEN";
+			string conceptoCep = "NVEN";
+			ADODB.Connection adoConnection = new ADODB.ConnectionClass();
+			adoConnection.Open(Apartado.sCadenaConexion, null, null, 0);
+			for (int i = 0; i < rstArregloPagos.Rows.Count; i++)
+			{
+				// folioCaja stays empty here, and no check is made for a folio already in use. The
+				// ledger entries key on the note folio instead.
+				string folioCaja = "";
+				totalPagos = rstArregloPagos.Rows.Count;
+				bool grabarReferenciaTC = false;
+				int codFormaPago = global::System.Convert.ToInt32(rstArregloPagos.Rows[i]["COD_FRP"].ToString());
+				string referenciaPago = rstArregloPagos.Rows[i]["REF_PAG"].ToString();
+				int moneda = global::System.Convert.ToInt32(rstArregloPagos.Rows[i]["MON_PAG"].ToString());
+				decimal tipoCambio = global::System.Convert.ToDecimal(rstArregloPagos.Rows[i]["TIP_CAM"].ToString());
+				decimal totalPago = global::System.Convert.ToDecimal(rstArregloPagos.Rows[i]["TOT_PAG"].ToString());
+				decimal importeCargo = global::System.Convert.ToDecimal(rstArregloPagos.Rows[i]["IMP_CAR"].ToString());
+				decimal porcentajeCargo = global::System.Convert.ToDecimal(rstArregloPagos.Rows[i]["POR_CAR"].ToString());
+				string usuarioAutoriza = rstArregloPagos.Rows[i]["USU_AUT"].ToString();
+				numRefFE = rstArregloPagos.Rows[i]["NUM_REF_FE"].ToString();
+				bool hayPagosEnLinea = clsAuxiliarDeCaja.HayPagosEnLinea(ref adoConnection, global::System.Convert.ToInt16(Apartado.iNumCaja), sReferenciaPagoTC);
+				int renglon = global::System.Convert.ToInt32(rstArregloPagos.Rows[i]["Renglon"].ToString());
+				numPago++;
+				decimal cambioME = 0m;
+				int monedaCambio = 1;
+				decimal tipoCambioCambio = 1m;
+				decimal importeME;
+				decimal importeMB;
+				System.Data.DataTable formasPago = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT COD_PAG FROM tblFormasPago WHERE COD_FRP=" + codFormaPago + ";");
+				if (moneda == 1)
+				{
+					for (int j = 0; j < formasPago.Rows.Count; j++)
+					{
+						if (global::System.Convert.ToInt32(formasPago.Rows[j]["COD_PAG"].ToString()) == 2 && hayPagosEnLinea)
+						{
+							grabarReferenciaTC = true;
+						}
+						if (numPago == totalPagos)
+						{
+							totalPago -= cTotCambio;
+							saldoCambio = cTotCambio;
+							cambioME = cTotCambioME;
+							monedaCambio = iMonCambio;
+							tipoCambioCambio = cTCCambio;
+						}
+						else
+						{
+							saldoCambio = 0m;
+						}
+					}
+					importeME = 0m;
+					importeMB = totalPago;
+				}
+				else
+				{
+					for (int j = 0; j < formasPago.Rows.Count; j++)
+					{
+						if (numPago == totalPagos)
+						{
+							totalPago -= cTotCambio / tipoCambio;
+							saldoCambio = cTotCambio;
+							cambioME = cTotCambioME;
+							monedaCambio = iMonCambio;
+							tipoCambioCambio = cTCCambio;
+						}
+						else
+						{
+							saldoCambio = 0m;
+						}
+					}
+					importeME = totalPago;
+					if (rstArregloPagos.Rows[i]["DIF_TC"].ToString() != "0")
+					{
+						importeMB = global::System.Convert.ToDecimal(rstArregloPagos.Rows[i]["IMP_MB"].ToString()) - global::System.Convert.ToDecimal(rstArregloPagos.Rows[i]["DIF_TC"].ToString());
+					}
+					else
+					{
+						importeMB = totalPago * tipoCambio;
+					}
+				}
+				formasPago.Clear();
+				// With bCancelar set, the payments are parsed but never written. Only the online
+				// card movement check below still runs.
+				if (!bCancelar)
+				{
+					bool grabado = false;
+					do
+					{
+						if (clsAuxiliarDeCaja.GrabarAuxiliarDeCaja(ref adoConnection, folioNota, MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(ManejadorBaseDatos)), Apartado.sCodCliente, folioNota, referenciaPago, folioDoc, global::System.Convert.ToInt16(codFormaPago), global::System.Convert.ToInt16(moneda), tipoCambio, saldoCambio, importeME, importeMB, concepto, conceptoCep, global::System.Convert.ToInt16(Apartado.iNumCaja), Apartado.sCodUsuario, usuarioAutoriza, MiteVo.Formatos.GenerarHora(global::System.Convert.ToDateTime(hora), global::System.Convert.ToByte(ManejadorBaseDatos)), "OCAJ", folioCaja, importeCargo, porcentajeCargo, tipoCambioCambio, global::System.Convert.ToInt16(monedaCambio), cambioME, global::System.Convert.ToInt16(Apartado.iCajaTurno), "", ref numRefFE, false, false, ref errorAuxiliar, ref errorTarjeta, "", "", "", "", "", "", "", "", ""))
+						{
+							grabado = true;
+						}
+					}
+					while (!grabado);
+					if (grabarReferenciaTC)
+					{
+						clsAuxiliarDeCaja.GrabarReferenciasFoliosTC(ref adoConnection, global::System.Convert.ToInt16(Apartado.iNumCaja), sReferenciaPagoTC, folioDoc, global::System.Convert.ToInt16(renglon), importeMB, importeCargo, ref mensajeTarjeta, ref errorTarjeta);
+					}
+				}
+			}
+			if (clsAuxiliarDeCaja.HayPagosEnLinea(ref adoConnection, global::System.Convert.ToInt16(Apartado.iNumCaja), sReferenciaPagoTC))
+			{
+				clsAuxiliarDeCaja.GrabarMovimientoTarjetaEnLinea(Apartado.sCadenaConexion, ref adoConnection, Apartado.sRutaApp, global::System.Convert.ToInt16(Apartado.iNumCaja), sReferenciaPagoTC, global::System.Convert.ToByte(ManejadorBaseDatos));
+			}
+			adoConnection.Close();
+			dbConnection.Close();
+		}
+
+		/// <summary>
+		/// Builds the item and ticket arrays from the grid, creates the sales note, marks the
+		/// layaway as status 10 with the note folio, moves its receivables onto the note, and
+		/// prints the ticket. Every cell read must be non-null, or ToString throws. Returns the
+		/// note folio, which may be empty or stale when creation fails.
+		/// </summary>
+		public string GeneraNV(global::System.Windows.Forms.DataGridView dgvArticulos, global::System.Boolean AlmacenNV, global::System.Decimal TotalParaNV, global::System.Decimal SubTotalNV, global::System.Decimal cIva, global::System.String FolioANV, global::System.Decimal cImpIntNV, global::System.String FOL_DOCApartado)
+		{
+			PS_FuncionesVB.clsDocumentos clsDocumentos = (PS_FuncionesVB.clsDocumentos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("CDC207D7-4E16-4EB3-BC22-9B2AF6EE4AC0")));
+			PS_FuncionesVB.clsTicket clsTicket = (PS_FuncionesVB.clsTicket)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DB710402-7579-420A-A95E-2B1F385F16DB")));
+			bool flag = false;
+			string format = DateTime.Now.ToString("yyyy-MM-dd");
+			string text = "";
+			System.Data.Common.DbConnection dbConnection = null;
+			dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
+			// The 44 by N and 11 by N layouts are positional, so each index must match what
+			// GeneraNotaVenta and ImprimeTicket expect.
+			string[,] array = new string[44, dgvArticulos.Rows.Count];
+			string[,] array2 = new string[11, dgvArticulos.Rows.Count];
+			string[] array3 = new string[6];
+			string[,] array4 = new string[20, 0];
+			for (int i = 0; i < dgvArticulos.Rows.Count; i++)
+			{
+				array[0, i] = dgvArticulos.Rows[i].Cells["c2"].Value.ToString();
+				array[1, i] = dgvArticulos.Rows[i].Cells["c4"].Value.ToString();
+				array[2, i] = dgvArticulos.Rows[i].Cells["PCIO_VEN"].Value.ToString();
+				array[3, i] = dgvArticulos.Rows[i].Cells["IMP1_ART"].Value.ToString();
+				array[4, i] = dgvArticulos.Rows[i].Cells["IMP2_ART"].Value.ToString();
+				array[5, i] = Apartado.sCodVendedor;
+				if (AlmacenNV)
+				{
+					// text ends up holding the warehouse of the last row, and that warehouse alone
+					// picks the branch passed as sCentro.
+					text = (array[6, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_ALM FROM tblCatAlmacenes WHERE AP_ALM <> 0"));
+				}
+				else
+				{
+					text = (array[6, i] = Apartado.sAlmacenMercancia);
+				}
+				array[7, i] = "0";
+				array[8, i] = "0";
+				array[9, i] = dgvArticulos.Rows[i].Cells["c6"].Value.ToString();
+				array[10, i] = dgvArticulos.Rows[i].Cells["C1"].Value.ToString();
+				// The result of this query is discarded.
+				PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT POR_DES FROM tblApartadosRen WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "' AND REF_DOC='" + EscapaTexto(FOL_DOCApartado) + "'");
+				array[11, i] = dgvArticulos.Rows[i].Cells["cTotFactura"].Value.ToString();
+				array[12, i] = dgvArticulos.Rows[i].Cells["IMPTO_IMP"].Value.ToString();
+				array[13, i] = dgvArticulos.Rows[i].Cells["Gravable"].Value.ToString();
+				array[14, i] = dgvArticulos.Rows[i].Cells["c3"].Value.ToString();
+				array[15, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT REST_PTOS FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "'");
+				array[16, i] = "";
+				array[17, i] = "";
+				array[18, i] = "0";
+				array[19, i] = "0";
+				array[20, i] = "0";
+				array[21, i] = "1";
+				array[22, i] = dgvArticulos.Rows[i].Cells["PCIO_ORIG"].Value.ToString();
+				array[23, i] = "";
+				array[24, i] = "";
+				array[25, i] = "";
+				array[26, i] = "";
+				array[27, i] = "";
+				array[28, i] = "";
+				array[29, i] = "0";
+				array[30, i] = "";
+				array[31, i] = "0";
+				array[32, i] = "0";
+				array[33, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PRE_UND FROM tblUndCosPreArt WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "' AND COD_UND='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c4"].Value.ToString()) + "';");
+				array[34, i] = "";
+				array[35, i] = "";
+				array[36, i] = "";
+				// These Convert calls throw when the article is missing from the catalogue,
+				// because the query then returns nothing to convert.
+				int num = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMP_LOCAL FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
+				int num2 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_IMP FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
+				int num3 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMP2_ART FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
+				decimal num4 = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMPTE_IMP FROM tblImpuestos WHERE COD_IMP=" + num + ";"));
+				array[37, i] = num.ToString();
+				array[38, i] = num2.ToString();
+				array[39, i] = num3.ToString();
+				array[40, i] = num4.ToString();
+				int num5 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_MON FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
+				byte b = global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT ES_SERVICIO FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
+				byte b2 = global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT ART_CAD FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
+				array[41, i] = num5.ToString();
+				array[42, i] = b.ToString();
+				array[43, i] = b2.ToString();
+				array2[0, i] = dgvArticulos.Rows[i].Cells["c2"].Value.ToString();
+				array2[1, i] = dgvArticulos.Rows[i].Cells["c6"].Value.ToString();
+				array2[2, i] = dgvArticulos.Rows[i].Cells["c4"].Value.ToString();
+				array2[3, i] = dgvArticulos.Rows[i].Cells["PCIO_VEN"].Value.ToString();
+				array2[4, i] = dgvArticulos.Rows[i].Cells["Exento"].Value.ToString();
+				array2[5, i] = dgvArticulos.Rows[i].Cells["c3"].Value.ToString();
+				array2[6, i] = "0";
+				array2[7, i] = "";
+				array2[8, i] = dgvArticulos.Rows[i].Cells["cTotFactura"].Value.ToString();
+				array2[9, i] = "";
+				array2[10, i] = "";
+				array3[0] = "";
+				array3[1] = "";
+				array3[2] = "";
+				array3[3] = "";
+				array3[4] = "";
+				array3[5] = "";
+			}
+			Array forValidacion = array;
+			Array pObjectRegistro = array2;
+			Array pParametrosFormasPago = array3;
+			Array valoresOrdenCompra = array4;
+			Array importesporFormaVtaEmp = new string[2, 0];
+			string sCentro = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_SUCU FROM tblCatAlmacenes WHERE COD_ALM='" + EscapaTexto(text) + "'");
+			short ArticulosBorrados = 0;
+			if (clsDocumentos.GeneraNotaVenta(Apartado.sCadenaConexion, 1, 1, Apartado.bFacEmp, Apartado.sCodCliente, global::System.Convert.ToDateTime(format), TotalParaNV, ref forValidacion, global::System.Convert.ToInt16(Apartado.iNumCaja), SubTotalNV, cIva, cImpIntNV, Apartado.sCodUsuario, "", sCentro, 0m, 0m, true, "", "", ref valoresOrdenCompra, "", ref ArticulosBorrados))
+			{
+				PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblApartadosEnc SET FOLIO_NVEN='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "', STS_DOC=10 WHERE REF_DOC='" + EscapaTexto(FolioANV) + "';");
+				System.Data.DataTable dataTable = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT FOL_DOC FROM tblRenCargosAbonos WHERE FOL_REF='" + EscapaTexto(FolioANV) + "';");
+				foreach (System.Data.DataRow dataRow in dataTable.Rows)
+				{
+					// Zeroes the open balance of every instalment tied to the layaway, since the
+					// debt now lives on the note.
+					PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblEncCargosAbonos SET SAL_DOC = 0 WHERE FOL_DOC='" + EscapaTexto(dataRow["FOL_DOC"].ToString()) + "';");
+				}
+				// Must run before FOL_REF is repointed. CargoNota reads the header saved last in
+				// Apartado.sFolioDocNota.
+				CargoNota(clsDocumentos.FolioNotaVenta, FOL_DOCApartado);
+				PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblRenCargosAbonos SET FOL_REF='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "' WHERE FOL_REF='" + EscapaTexto(FolioANV) + "';");
+				decimal num6 = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IVA_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FolioANV) + "';"));
+				// An UPDATE sent through a value-returning call. The layaway tax total replaces
+				// the tax total on the note.
+				PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "UPDATE tblGralVentas SET IVA_DOC=" + num6 + " WHERE REF_DOC='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "';");
+				Array pArregloTotalCapturaPagos = new string[11, 0];
+				string sImpuestos = "";
+				string sContpaq = "";
+				string sNombreImpuestoExento = "";
+				clsTicket.ImprimeTicket(Apartado.sCadenaConexion, Apartado.bytManejadorBD, Apartado.sRutaApp, clsDocumentos.FolioNotaVenta, ref importesporFormaVtaEmp, Apartado.sCodVendedor, global::System.Convert.ToInt16(Apartado.iNumCaja), 0, 0m, 0m, 0m, 1, ref pObjectRegistro, ref pParametrosFormasPago, ref flag, ref pArregloTotalCapturaPagos, ref sImpuestos, ref sContpaq, ref sNombreImpuestoExento, ref Apartado.sVersionExe);
+			}
+			else
+			{
+				global::System.Windows.Forms.MessageBox.Show("Cuenta saldada, pero no se pudo generar la nota de venta", "Abonos", global::System.Windows.Forms.MessageBoxButtons.OK, global::System.Windows.Forms.MessageBoxIcon.Asterisk);
+			}
+			dbConnection.Close();
+			return clsDocumentos.FolioNotaVenta;
+		}
+
+		/// <summary>
+		/// The same as GeneraNV, but it reads the grid columns prefixed with c and passes 0 as the
+		/// note's tax. Column 10 is fixed at "0".
+		/// </summary>
+		public string GeneraNVCancelar(global::System.Windows.Forms.DataGridView dgvArticulos, global::System.Boolean AlmacenNV, global::System.Decimal TotalParaNV, global::System.Decimal SubTotalNV, global::System.String FolioANV, global::System.Decimal cImpIntNV, global::System.String FOL_DOCApartado)
+		{
+			PS_FuncionesVB.clsDocumentos clsDocumentos = (PS_FuncionesVB.clsDocumentos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("CDC207D7-4E16-4EB3-BC22-9B2AF6EE4AC0")));
+			PS_FuncionesVB.clsTicket clsTicket = (PS_FuncionesVB.clsTicket)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DB710402-7579-420A-A95E-2B1F385F16DB")));
+			bool flag = false;
+			string format = DateTime.Now.ToString("yyyy-MM-dd");
+			string text = "";
+			System.Data.Common.DbConnection dbConnection = null;
+			dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
+			string[,] array = new string[44, dgvArticulos.Rows.Count];
+			string[,] array2 = new string[11, dgvArticulos.Rows.Count];
+			string[] array3 = new string[6];
+			string[,] array4 = new string[20, 0];
+			for (int i = 0; i < dgvArticulos.Rows.Count; i++)
+			{
+				array[0, i] = dgvArticulos.Rows[i].Cells["cc2"].Value.ToString();
+				array[1, i] = dgvArticulos.Rows[i].Cells["cc4"].Value.ToString();
+				array[2, i] = dgvArticulos.Rows[i].Cells["cPCIO_VEN"].Value.ToString();
+				array[3, i] = dgvArticulos.Rows[i].Cells["cIMP1_ART"].Value.ToString();
+				array[4, i] = dgvArticulos.Rows[i].Cells["cIMP2_ART"].Value.ToString();
+				array[5, i] = Apartado.sCodVendedor;
+				if (AlmacenNV)
+				{
+					text = (array[6, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_ALM FROM tblCatAlmacenes WHERE AP_ALM <> 0"));
+				}
+				else
+				{
+					text = (array[6, i] = Apartado.sAlmacenMercancia);
+				}
+				array[7, i] = "0";
+				array[8, i] = "0";
+				array[9, i] = dgvArticulos.Rows[i].Cells["cc6"].Value.ToString();
+				array[10, i] = "0";
+				PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT POR_DES FROM tblApartadosRen WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "' AND REF_DOC='" + EscapaTexto(FOL_DOCApartado) + "'");
+				array[11, i] = dgvArticulos.Rows[i].Cells["ccTotFactura"].Value.ToString();
+				array[12, i] = dgvArticulos.Rows[i].Cells["cIMPTO_IMP"].Value.ToString();
+				array[13, i] = dgvArticulos.Rows[i].Cells["cGravable"].Value.ToString();
+				array[14, i] = dgvArticulos.Rows[i].Cells["cc3"].Value.ToString();
+				array[15, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT REST_PTOS FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "'");
+				array[16, i] = "";
+				array[17, i] = "";
+				array[18, i] = "0";
+				array[19, i] = "0";
+				array[20, i] = "0";
+				array[21, i] = "1";
+				array[22, i] = dgvArticulos.Rows[i].Cells["cPCIO_ORIG"].Value.ToString();
+				array[23, i] = "";
+				array[24, i] = "";
+				array[25, i] = "";
+				array[26, i] = "";
+				array[27, i] = "";
+				array[28, i] = "";
+				array[29, i] = "0";
+				array[30, i] = "";
+				array[31, i] = "0";
+				array[32, i] = "0";
+				array[33, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PRE_UND FROM tblUndCosPreArt WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "' AND COD_UND='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc4"].Value.ToString()) + "';");
+				array[34, i] = "";
+				array[35, i] = "";
+				array[36, i] = "";
+				int num = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMP_LOCAL FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
+				int num2 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_IMP FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
+				int num3 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMP2_ART FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
+				decimal num4 = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMPTE_IMP FROM tblImpuestos WHERE COD_IMP=" + num + ";"));
+				array[37, i] = num.ToString();
+				array[38, i] = num2.ToString();
+				array[39, i] = num3.ToString();
+				array[40, i] = num4.ToString();
+				int num5 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_MON FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
+				byte b = global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT ES_SERVICIO FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
+				byte b2 = global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT ART_CAD FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
+				array[41, i] = num5.ToString();
+				array[42, i] = b.ToString();
+				array[43, i] = b2.ToString();
+				array2[0, i] = dgvArticulos.Rows[i].Cells["cc2"].Value.ToString();
+				array2[1, i] = dgvArticulos.Rows[i].Cells["cc6"].Value.ToString();
+				array2[2, i] = dgvArticulos.Rows[i].Cells["cc4"].Value.ToString();
+				array2[3, i] = dgvArticulos.Rows[i].Cells["cPCIO_VEN"].Value.ToString();
+				array2[4, i] = dgvArticulos.Rows[i].Cells["cExento"].Value.ToString();
+				array2[5, i] = dgvArticulos.Rows[i].Cells["cc3"].Value.ToString();
+				array2[6, i] = "0";
+				array2[7, i] = "";
+				array2[8, i] = dgvArticulos.Rows[i].Cells["ccTotFactura"].Value.ToString();
+				array2[9, i] = "";
+				array2[10, i] = "";
+				array3[0] = "";
+				array3[1] = "";
+				array3[2] = "";
+				array3[3] = "";
+				array3[4] = "";
+				array3[5] = "";
+			}
+			Array forValidacion = array;
+			Array pObjectRegistro = array2;
+			Array pParametrosFormasPago = array3;
+			Array valoresOrdenCompra = array4;
+			Array importesporFormaVtaEmp = new string[2, 0];
+			string sCentro = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_SUCU FROM tblCatAlmacenes WHERE COD_ALM='" + EscapaTexto(text) + "'");
+			short ArticulosBorrados = 0;
+			if (clsDocumentos.GeneraNotaVenta(Apartado.sCadenaConexion, 1, 1, Apartado.bFacEmp, Apartado.sCodCliente, global::System.Convert.ToDateTime(format), TotalParaNV, ref forValidacion, global::System.Convert.ToInt16(Apartado.iNumCaja), SubTotalNV, 0m, cImpIntNV, Apartado.sCodUsuario, "", sCentro, 0m, 0m, true, "", "", ref valoresOrdenCompra, "", ref ArticulosBorrados))
+			{
+				PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblApartadosEnc SET FOLIO_NVEN='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "', STS_DOC=10 WHERE REF_DOC='" + EscapaTexto(FolioANV) + "';");
+				System.Data.DataTable dataTable = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT FOL_DOC FROM tblRenCargosAbonos WHERE FOL_REF='" + EscapaTexto(FolioANV) + "';");
+				foreach (System.Data.DataRow dataRow in dataTable.Rows)
+				{
+					PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblEncCargosAbonos SET SAL_DOC = 0 WHERE FOL_DOC='" + EscapaTexto(dataRow["FOL_DOC"].ToString()) + "';");
+				}
+				CargoNota(clsDocumentos.FolioNotaVenta, FOL_DOCApartado);
+				PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblRenCargosAbonos SET FOL_REF='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "' WHERE FOL_REF='" + EscapaTexto(FolioANV) + "';");
+				decimal num6 = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IVA_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FolioANV) + "';"));
+				PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "UPDATE tblGralVentas SET IVA_DOC=" + num6 + " WHERE REF_DOC='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "';");
+				Array pArregloTotalCapturaPagos = new string[11, 0];
+				string sImpuestos = "";
+				string sContpaq = "";
+				string sNombreImpuestoExento = "";
+				clsTicket.ImprimeTicket(Apartado.sCadenaConexion, Apartado.bytManejadorBD, Apartado.sRutaApp, clsDocumentos.FolioNotaVenta, ref importesporFormaVtaEmp, Apartado.sCodVendedor, global::System.Convert.ToInt16(Apartado.iNumCaja), 0, 0m, 0m, 0m, 1, ref pObjectRegistro, ref pParametrosFormasPago, ref flag, ref pArregloTotalCapturaPagos, ref sImpuestos, ref sContpaq, ref sNombreImpuestoExento, ref Apartado.sVersionExe);
+			}
+			else
+			{
+				global::System.Windows.Forms.MessageBox.Show("Cuenta saldada, pero no se pudo generar la nota de venta", "Abonos", global::System.Windows.Forms.MessageBoxButtons.OK, global::System.Windows.Forms.MessageBoxIcon.Asterisk);
+			}
+			dbConnection.Close();
+			return clsDocumentos.FolioNotaVenta;
+		}
+
+		/// <summary>
+		/// Inserts a NCAR/CCLI charge for the new note. It copies its fields from the last saved
+		/// instalment header and uses the layaway's TOT_DOC as the amount. It needs at least one
+		/// matching row; Rows[0] throws if none is found.
+		/// </summary>
+		private void CargoNota(string Folio, string FOL_DOCApartado)
+		{
+			System.Data.Common.DbConnection dbConnection = null;
+			dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
+			System.Data.DataTable dataTable = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT * FROM tblEncCargosAbonos WHERE FOL_DOC='" + EscapaTexto(Apartado.sFolioDocNota) + "';");
+			string fOL_DOC = Folio;
+			string fOL_GRL = objFolios.RegresaFolioGrl(false, "CCLI", Apartado.sCadenaConexion);
+			string cON_GRL = "NCAR";
+			string cOD_CLI = dataTable.Rows[0]["COD_CLI"].ToString();
+			DateTime dateTime = global::System.Convert.ToDateTime(dataTable.Rows[0]["FEC_DOC"].ToString());
+			string hORA_DOC = dataTable.Rows[0]["HORA_DOC"].ToString();
+			string cOD_USU = dataTable.Rows[0]["COD_USU"].ToString();
+			short cOD_STS = global::System.Convert.ToInt16(dataTable.Rows[0]["COD_STS"].ToString());
+			decimal iVA_DOC = global::System.Convert.ToDecimal(dataTable.Rows[0]["IVA_DOC"].ToString());
+			string cON_CEP = "NVEN";
+			string cON_GRL2 = "CCLI";
+			string nOTA = dataTable.Rows[0]["NOTA"].ToString();
+			decimal iMP_DOC = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TOT_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FOL_DOCApartado) + "';"));
+			DateTime dateTime2 = global::System.Convert.ToDateTime(dataTable.Rows[0]["FEC_REG"].ToString());
+			decimal value = new decimal(0);
+			decimal pOR_IMP = global::System.Convert.ToDecimal(dataTable.Rows[0]["POR_IMP"].ToString());
+			long pLA_PAG = global::System.Convert.ToInt64(dataTable.Rows[0]["PLA_PAG"].ToString());
+			short cOD_CAJ = global::System.Convert.ToInt16(dataTable.Rows[0]["COD_CAJ"].ToString());
+			string cOD_SUCU = dataTable.Rows[0]["COD_SUCU"].ToString();
+			short cONTAB = global::System.Convert.ToInt16(dataTable.Rows[0]["CONTAB"].ToString());
+			string fOL_LIQ = dataTable.Rows[0]["FOL_LIQ"].ToString();
+			short eNVIADO = global::System.Convert.ToInt16(dataTable.Rows[0]["ENVIADO"].ToString());
+			// Dates go in as literal yyyy-MM-dd strings here, unlike the other inserts, which
+			// format them through GenerarFecha.
+			PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, COD_CON, COD_CLI, FEC_DOC, HORA_DOC, COD_USU, COD_STS, IVA_DOC, CON_CEP, CON_GRL, NOTA, IMP_DOC, FEC_REG, SAL_DOC, POR_IMP, PLA_PAG, COD_CAJ, COD_SUCU, CONTAB, FOL_LIQ, ENVIADO, CONF_CFDI,FOL_FACT) VALUES ('" + EscapaTexto(fOL_DOC) + "', '" + EscapaTexto(fOL_GRL) + "', '" + cON_GRL + "', '" + EscapaTexto(cOD_CLI) + "', '" + dateTime.ToString("yyyy-MM-dd") + "', '" + EscapaTexto(hORA_DOC) + "', '" + EscapaTexto(cOD_USU) + "', " + cOD_STS + ", " + iVA_DOC + ", '" + cON_CEP + "', '" + cON_GRL2 + "', '" + EscapaTexto(nOTA) + "', " + iMP_DOC + ", '" + dateTime2.ToString("yyyy-MM-dd") + "', " + value + ", " + pOR_IMP + ", " + pLA_PAG + ", " + cOD_CAJ + ", '" + EscapaTexto(cOD_SUCU) + "', " + cONTAB + ", '" + EscapaTexto(fOL_LIQ) + "', " + eNVIADO + ", '', '');");
+			objFolios.RegresaFolioGrl(true, "CCLI", Apartado.sCadenaConexion);
+		}
+
+		/// <summary>
+		/// Takes one instalment. With bCancelar set, it records a single cash row for the full
+		/// amount; otherwise it uses whatever the capture screen returns. Returns false when the
+		/// screen is dismissed or the save throws. It is also true when GrabaAbono gave up after
+		/// its message.
+		/// </summary>
+		public bool Pago(global::System.Int32 CodigoImpuesto, global::System.String fecha, global::System.String nombrecliente, global::System.String FOL_DOC, global::System.String FOL_REF, global::System.Decimal TotalImporteAbono, global::System.Decimal SaldoDelAbono)
+		{
+			bool result = false;
+			string pTCCuenta = "";
+			string pTCPassword = "";
+			string text = "";
+			string text2 = "";
+			string text3 = "";
+			bool pNoMultiplesPagos = false;
+			short pTiempoDeEspera = 0;
+			System.Data.Common.DbConnection dbConnection = null;
+			dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
+			// Card site settings are read only when the database engine code is not 2 and the card
+			// service is enabled.
+			if (Apartado.bytManejadorBD != 2)
+			{
+				if (global::System.Convert.ToInt16(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales")) != 0)
+				{
+					text = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_IDSITIO FROM tblParametrosGenerales");
+					text2 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_KEY FROM tblParametrosGenerales");
+					text3 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_EMPRESA FROM tblParametrosGenerales");
+				}
+			}
+			string text4 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PSE_USUARIO FROM tblServiciosElec");
+			if (global::System.Convert.ToString(text4) != "")
+			{
+				pTCCuenta = text4;
+				string pPassWord = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PSE_PASSWORD FROM tblServiciosElec");
+				PSRegistros.clsRegistros clsRegistros = new PSRegistros.clsRegistros();
+				pTCPassword = clsRegistros.Desencriptar(pPassWord);
+			}
+			else
+			{
+				pTCCuenta = "";
+				pTCPassword = "";
+			}
+			result = false;
+			System.Data.DataTable pDT = new global::System.Data.DataTable();
+			pDT.Columns.Add("NUM_CAJ");
+			pDT.Columns.Add("COD_FRP");
+			pDT.Columns.Add("REF_PAG");
+			pDT.Columns.Add("MON_PAG");
+			pDT.Columns.Add("TIP_CAM");
+			pDT.Columns.Add("TOT_PAG");
+			pDT.Columns.Add("TOT_PAG_PTOS");
+			pDT.Columns.Add("TOT_APA");
+			pDT.Columns.Add("USU_AUT");
+			pDT.Columns.Add("IMP_CAR");
+			pDT.Columns.Add("POR_CAR");
+			pDT.Columns.Add("RENGLON");
+			pDT.Columns.Add("IMP_MB");
+			pDT.Columns.Add("DIF_TC");
+			pDT.Columns.Add("NUM_REF_FE");
+			pDT.Columns.Add("REFER_TARJETA");
+			pDT.Columns.Add("ANTICIPO");
+			// The 17 values follow the column order of pDT.
+			object[] renglonPago = new object[17];
+			if (bCancelar)
+			{
+				try
+				{
+					// Payment form 1, currency 1, exchange rate 1, row 1, with no exchange
+					// difference and no change.
+					renglonPago = new object[17]
+					{
+						Apartado.iNumCaja,
+						"1",
+						"",
+						"1",
+						"1",
+						TotalImporteAbono,
+						"",
+						TotalImporteAbono,
+						"",
+						"0",
+						"0",
+						"1",
+						TotalImporteAbono,
+						"0",
+						"",
+						"",
+						"0"
+					};
+					pDT.Rows.Add(renglonPago);
+					GrabaAbono(2, TotalImporteAbono, CodigoImpuesto, fecha, nombrecliente, FOL_DOC, FOL_REF, SaldoDelAbono, pDT, 1m, 0m, 0m, 1, global::System.Convert.ToInt16(Apartado.bytManejadorBD), "");
+					result = true;
+				}
+				catch
+				{
+					result = false;
+				}
+			}
+			else
+			{
+				Array arregloTotalCapturaPagos = new string[0, 0];
+				PS_CapturaPagos.clsFrmPVCapturaPago clsFrmPVCapturaPago = (PS_CapturaPagos.clsFrmPVCapturaPago)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("113641B6-21EC-4ED3-ABD5-6933378FA652")));
+				byte pUtilizaTarjeta = (PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales") == "0") ? global::System.Convert.ToByte(0) : global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales"));
+				// The connection closes here, and dbConnection.Close near the end of PagoFinal is
+				// not reached on this path.
+				dbConnection.Close();
+				clsFrmPVCapturaPago.Show(Apartado.sCadenaConexion, Apartado.bEsDependencia, Apartado.sRutaApp, Apartado.sRutaApp + "\\Temp\\PS_PVManual.pdf", PS_CapturaPagos.PSTipoDeTransaccionCaja.ABONO_APARTADO, global::System.Convert.ToInt16(Apartado.iNumCaja), Apartado.bTarjetaEnLineaActiva, pUtilizaTarjeta, text, text2, text3, Apartado.sCodCliente, TotalImporteAbono, Apartado.sCodVendedor, Apartado.sCodVendedor, PS_CapturaPagos.PSEdicionCaja.CajaCobranza, ref arregloTotalCapturaPagos, pTCCuenta, pTCPassword, pTiempoDeEspera, pNoMultiplesPagos, "", "");
+				if (clsFrmPVCapturaPago.Modifica)
+				{
+					ADODB.Recordset rstArregloPago = clsFrmPVCapturaPago.rstArregloPago;
+					rstArregloPago.MoveFirst();
+					// Fields are separated by spaces and rows by CR. A value containing a space
+					// shifts every later field, and a row with fewer than 17 fields throws.
+					string pagos = rstArregloPago.GetString(ADODB.StringFormatEnum.adClipString, rstArregloPago.RecordCount, " ", "", "");
+					string[] renglones = pagos.Split('\r');
+					for (int i = 0; i < rstArregloPago.RecordCount; i++)
+					{
+						string[] campos = renglones[i].Split(' ');
+						for (int j = 0; j < 17; j++)
+						{
+							renglonPago[j] = campos[j];
+						}
+						pDT.Rows.Add(renglonPago);
+					}
+					try
+					{
+						GrabaAbono(2, TotalImporteAbono, CodigoImpuesto, fecha, nombrecliente, FOL_DOC, FOL_REF, SaldoDelAbono, pDT, clsFrmPVCapturaPago.TCCambio, clsFrmPVCapturaPago.TotalCambio, clsFrmPVCapturaPago.TotalCambioME, clsFrmPVCapturaPago.MonedaCambio, global::System.Convert.ToInt16(Apartado.bytManejadorBD), clsFrmPVCapturaPago.ReferenciaPacificTC);
+						result = true;
+					}
+					catch
+					{
+						result = false;
+					}
+				}
+				else
+				{
+					result = false;
+				}
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// The final-instalment counterpart of Pago. It calls GrabaAbonoFinal, so a success also
+		/// creates the note and prints the ticket. Exceptions are not caught here.
+		/// </summary>
+		public bool PagoFinal(global::System.Int32 CodigoImpuesto, global::System.String fecha, global::System.String nombrecliente, global::System.String FOL_DOC, global::System.String FOL_REF, global::System.Decimal TotalImporteAbono, global::System.Decimal SaldoDelAbono, global::System.Windows.Forms.DataGridView dgvArticulos, global::System.Boolean AlmacenNV, global::System.Decimal TotalParaNV, global::System.Decimal SubTotalNV, global::System.Decimal cIva, global::System.String FolioANV, global::System.Decimal cImpIntNV)
+		{
+			bool result = false;
+			string pTCCuenta = "";
+			string pTCPassword = "";
+			string text = "";
+			string text2 = "";
+			string text3 = "";
+			bool pNoMultiplesPagos = false;
+			short pTiempoDeEspera = 0;
+			System.Data.Common.DbConnection dbConnection = null;
+			dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
+			if (Apartado.bytManejadorBD != 2)
+			{
+				if (global::System.Convert.ToInt16(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales")) != 0)
+				{
+					text = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_IDSITIO FROM tblParametrosGenerales");
+					text2 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_KEY FROM tblParametrosGenerales");
+					text3 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_EMPRESA FROM tblParametrosGenerales");
+				}
+			}
+			string text4 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PSE_USUARIO FROM tblServiciosElec");
+			if (global::System.Convert.ToString(text4) != "")
+			{
+				pTCCuenta = text4;
+				string pPassWord = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PSE_PASSWORD FROM tblServiciosElec");
+				PSRegistros.clsRegistros clsRegistros = new PSRegistros.clsRegistros();
+				pTCPassword = clsRegistros.Desencriptar(pPassWord);
+			}
+			else
+			{
+				pTCCuenta = "";
+				pTCPassword = "";
+			}
+			result = false;
+			System.Data.DataTable pDT = new global::System.Data.DataTable();
+			pDT.Columns.Add("NUM_CAJ");
+			pDT.Columns.Add("COD_FRP");
+			pDT.Columns.Add("REF_PAG");
+			pDT.Columns.Add("MON_PAG");
+			pDT.Columns.Add("TIP_CAM");
+			pDT.Columns.Add("TOT_PAG");
+			pDT.Columns.Add("TOT_PAG_PTOS");
+			pDT.Columns.Add("TOT_APA");
+			pDT.Columns.Add("USU_AUT");
+			pDT.Columns.Add("IMP_CAR");
+			pDT.Columns.Add("POR_CAR");
+			pDT.Columns.Add("RENGLON");
+			pDT.Columns.Add("IMP_MB");
+			pDT.Columns.Add("DIF_TC");
+			pDT.Columns.Add("NUM_REF_FE");
+			pDT.Columns.Add("REFER_TARJETA");
+			pDT.Columns.Add("ANTICIPO");
+			object[] renglonPago = new object[17];
+			if (bCancelar)
+			{
+				renglonPago = new object[17]
+				{
+					Apartado.iNumCaja,
+					"1",
+					"",
+					"1",
+					"1",
+					TotalImporteAbono,
+					"",
+					TotalImporteAbono,
+					"",
+					"0",
+					"0",
+					"1",
+					TotalImporteAbono,
+					"0",
+					"",
+					"",
+					"0"
+				};
+				pDT.Rows.Add(renglonPago);
+				GrabaAbonoFinal(2, TotalImporteAbono, CodigoImpuesto, fecha, nombrecliente, FOL_DOC, FOL_REF, SaldoDelAbono, pDT, 1m, 0m, 0m, 1, global::System.Convert.ToInt16(Apartado.bytManejadorBD), "", dgvArticulos, AlmacenNV, TotalParaNV, SubTotalNV, cIva, FolioANV, cImpIntNV);
+				result = true;
+			}
+			else
+			{
+				result = false;
+				Array arregloTotalCapturaPagos = new string[0, 0];
+				PS_CapturaPagos.clsFrmPVCapturaPago clsFrmPVCapturaPago = (PS_CapturaPagos.clsFrmPVCapturaPago)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("113641B6-21EC-4ED3-ABD5-6933378FA652")));
+				byte pUtilizaTarjeta = (PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales") == "0") ? global::System.Convert.ToByte(0) : global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales"));
+				clsFrmPVCapturaPago.Show(Apartado.sCadenaConexion, Apartado.bEsDependencia, Apartado.sRutaApp, Apartado.sRutaApp + "\\Temp\\PS_PVManual.pdf", PS_CapturaPagos.PSTipoDeTransaccionCaja.ABONO_APARTADO, global::System.Convert.ToInt16(Apartado.iNumCaja), Apartado.bTarjetaEnLineaActiva, pUtilizaTarjeta, text, text2, text3, Apartado.sCodCliente, TotalImporteAbono, Apartado.sCodVendedor, Apartado.sCodVendedor, PS_CapturaPagos.PSEdicionCaja.CajaCobranza, ref arregloTotalCapturaPagos, pTCCuenta, pTCPassword, pTiempoDeEspera, pNoMultiplesPagos, "", "");
+				if (clsFrmPVCapturaPago.Modifica)
+				{
+					ADODB.Recordset rstArregloPago = clsFrmPVCapturaPago.rstArregloPago;
+					rstArregloPago.MoveFirst();
+					string pagos = rstArregloPago.GetString(ADODB.StringFormatEnum.adClipString, rstArregloPago.RecordCount, " ", "", "");
+					string[] renglones = pagos.Split('\r');
+					for (int i = 0; i < rstArregloPago.RecordCount; i++)
+					{
+						string[] campos = renglones[i].Split(' ');
+						for (int j = 0; j < 17; j++)
+						{
+							renglonPago[j] = campos[j];
+						}
+						pDT.Rows.Add(renglonPago);
+					}
+					GrabaAbonoFinal(2, TotalImporteAbono, CodigoImpuesto, fecha, nombrecliente, FOL_DOC, FOL_REF, SaldoDelAbono, pDT, clsFrmPVCapturaPago.TCCambio, clsFrmPVCapturaPago.TotalCambio, clsFrmPVCapturaPago.TotalCambioME, clsFrmPVCapturaPago.MonedaCambio, global::System.Convert.ToInt16(Apartado.bytManejadorBD), clsFrmPVCapturaPago.ReferenciaPacificTC, dgvArticulos, AlmacenNV, TotalParaNV, SubTotalNV, cIva, FolioANV, cImpIntNV);
+					result = true;
+				}
+				else
+				{
+					result = false;
+				}
+			}
+			dbConnection.Close();
+			return result;
+		}
+
+		/// <summary>
+		/// Records an advance as a receivable header with concept ANTI and status 3. It returns the
+		/// saved folio, or an empty string when it gives up after 3 rounds of folio advances.
+		/// CodigoImpuesto is used as the tax code, through pNumCaja.
+		/// </summary>
+		public string GrabaAnticipo(global::System.Int32 iTipo, global::System.Decimal AbonoRealizado, global::System.Int32 CodigoImpuesto, global::System.String fechadelAbono, global::System.String NombreCliente)
+		{
+			int numReg = 0;
+			int num = 0;
+			int num2 = 0;
+			string text = "";
+			string text2 = "";
+			string pCampo = "";
+			string pBuscar = "";
+			string text3 = "";
+			string folioAnticipo = "";
+			string folioDoc = "";
+			string folioGral = "";
+			int pNumCaja = 0;
+			decimal pCargoPorc = 0m;
+			decimal num3 = 0m;
+			PS_Mensajes.clsMensajes clsMensajes = (PS_Mensajes.clsMensajes)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F9254C53-4EB7-4D76-9C4C-967384A85612")));
+			decimal valorGenerado = AbonoRealizado;
+			pNumCaja = CodigoImpuesto;
+			decimal porcentajeImpuesto = 0m;
+			string text4 = "";
+			text2 = DateTime.Now.ToString("yyyy-MM-dd");
+			text = DateTime.Now.ToString("HH:mm:ss");
+			System.Data.Common.DbConnection dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
+			text4 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP=" + pNumCaja + ";");
+			if (text4 != null && text4 != "")
+			{
+				porcentajeImpuesto = global::System.Convert.ToDecimal(text4);
+			}
+			num = 0;
+			num2 = 0;
+			pCargoPorc = 0m;
+			if (porcentajeImpuesto > 0m)
+			{
+				pCargoPorc = AbonoRealizado * (porcentajeImpuesto / 100m);
+			}
+			text3 = "ANTI";
+			pBuscar = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_SUCU FROM tblSucursales WHERE (ES_PRINCIPAL IN(1,-1));");
+			if (iTipo == 1)
+			{
+				num3 = 0m;
+			}
+			else
+			{
+				num3 = valorGenerado;
+			}
+			int pCOD_STS = 3;
+			// Unlike the other retry loops, both branches consume the folios with true, so each
+			// attempt uses a new pair.
+			do
+			{
+				folioDoc = objFolios.GeneraFolio(false, text3, Apartado.sCadenaConexion, 1, false);
+				folioGral = objFolios.RegresaFolioGrl(false, "ACLI", Apartado.sCadenaConexion);
+				text3 = "ANTI";
+				pCampo = "ACLI";
+				text4 = "";
+				text4 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT FOL_GRL FROM tblEncCargosAbonos WHERE FOL_GRL='" + folioGral + "' OR FOL_DOC='" + folioDoc + "';");
+				if (text4 == null || text4 == "")
+				{
+					try
+					{
+						PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblEncCargosAbonos (FOL_DOC, FEC_DOC, FEC_REG, HORA_DOC, SAL_DOC, IMP_DOC, IVA_DOC, POR_IMP, COD_CLI, COD_CON, CON_CEP, CON_GRL, FOL_GRL, PLA_PAG, COD_STS, COD_USU, COD_CAJ, NOTA, COD_SUCU, ENVIADO, CONTAB, FOL_LIQ, CONF_CFDI, FOL_FACT) VALUES ('" + folioDoc + "', " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(text2), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(text2), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + MiteVo.Formatos.GenerarHora(global::System.Convert.ToDateTime(text), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + num3 + ", " + AbonoRealizado + ", " + pCargoPorc + ", " + porcentajeImpuesto + ", '" + EscapaTexto(Apartado.sCodCliente) + "', '" + text3 + "', '" + text3 + "', '" + pCampo + "', '" + folioGral + "', 0, " + pCOD_STS + ", '" + EscapaTexto(Apartado.sCodUsuario) + "', " + Apartado.iNumCaja + ", '', '" + EscapaTexto(pBuscar) + "', 0, 0, '','','');", ref numReg);
+						folioAnticipo = folioDoc;
+					}
+					catch
+					{
+					}
+				}
+				if (num2 >= 40 || numReg == 0)
+				{
+					if (num == 3)
+					{
+						global::System.Windows.Forms.MessageBox.Show(clsMensajes.RecursosDeMensajes(146, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish) + Environment.NewLine + clsMensajes.RecursosDeMensajes(817, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish), clsMensajes.RecursosDeMensajes(100, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish), global::System.Windows.Forms.MessageBoxButtons.OK, global::System.Windows.Forms.MessageBoxIcon.Asterisk);
+						// Returns without closing dbConnection.
+						return folioAnticipo;
+					}
+					folioDoc = objFolios.GeneraFolio(true, text3, Apartado.sCadenaConexion, 1, false);
+					folioGral = objFolios.RegresaFolioGrl(true, "ACLI", Apartado.sCadenaConexion);
+					num++;
+					num2 = 0;
+				}
+				else
+				{
+					folioDoc = objFolios.GeneraFolio(true, text3, Apartado.sCadenaConexion, 1, false);
+					folioGral = objFolios.RegresaFolioGrl(true, "ACLI", Apartado.sCadenaConexion);
+				}
+				num2++;
+			}
+			while (numReg == 0);
+			dbConnection.Close();
+			return folioAnticipo;
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using Newtonsoft.Json;
+
+namespace EvveRix.json
+{
+    class clsRespuestaPinPad
+    {
+        public clsRespuestaPinPad(){}
+        public clsRespuestaPinPad(string json){
+            if (json != ""){
+                clsRespuestaPinPad data= JsonConvert.DeserializeObject<clsRespuestaPinPad>(json);
+                this.data = data.data;
+            }
+        }
+        public string data { get; set; }
+        public string idReport { get; set; }
+    }
+}
