@@ -5,7 +5,6 @@ using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LansaNix.Framework.CFDi.Business.Entity.Contract.Services;
 using WcfContrib.Client;
 using System.Runtime.InteropServices;
-using LansaNix.Framework.CFDi.Engine.ServiciosElectronicos;
 using LansaNix.Framework.CFDi.Engine.Client;
 using System.IO;
 using PS_Factura_Common.Crypto;

@@ -500,7 +500,7 @@ namespace DaldaDor
     // Datos de imagen en puntos (BitArray) con sus dimensiones
     public class BitmapData1
     {
-        public BitArray Dots { get; set; }
+        public System.Collections.BitArray Dots { get; set; }
         public int Height { get; set; }
         public int Width { get; set; }
     }

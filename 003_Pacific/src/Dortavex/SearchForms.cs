@@ -6,7 +6,7 @@ namespace Dortavex
     /// <summary>
     /// Lookup dialog for salesperson types. The column aliases become the grid headers.
     /// </summary>
-    public class SearchVendedores : Dortavex.SearchTable
+    public class SearchVendedores  : Pacific.SearchTable
     {
         
         /// <summary>
@@ -27,7 +27,7 @@ namespace Dortavex
     /// <summary>
     /// Lookup dialog for currencies, which also shows the exchange rate (TIP_CAM).
     /// </summary>
-    public class SearchMonedas:Dortavex.SearchTable
+    public class SearchMonedas : Pacific.SearchTable
     {
         public override void Show()
         {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
-using PS_DatosServidor;
-using PS_DatosServidor.Entidades;
 using PS_FuncionesVB;
 using PS_Folios;
 using MiteVo;

@@ -1,6 +1,5 @@
 namespace Pacific
 {
-    using ELVELOR;
     using System;
     using System.Collections;
     using System.Data;

@@ -1,7 +1,6 @@
 namespace Pacific
 {
     using AxVIEWPR32Lib;
-    using PS_Classes;
     using MiteVo;
     using System;
     using System.Data;

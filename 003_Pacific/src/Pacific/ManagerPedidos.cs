@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using PS_FuncionesVB;
 using PS_ValidarArticulo;
 using MiteVo;
-using Delfin.IOApp;
 using System.Data.Common;
-using PSPermisosNET6;
 using Pacific;
 using System.Windows.Forms;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using PS_Permisos;
 
 
 namespace Pacific

@@ -3,34 +3,10 @@ using System.Data;
 using System.Data.OleDb;
 using System.Windows.Forms;
 using PS_Conexiones;
-using PS_FuncionesGenerales;
-using PS_GeneracionConceptos;
 using LansaNixDLL;
-using PS_CargosAbono;
 using Microsoft.VisualBasic;
 using PS_DevuelvePrecio;
-using PS_ValidacionesFacturacion;
-using PS_Vendedores;
-using PS_Clientes;
-using PS_Pagos;
-using PS_DevuelveConcepto;
-using PS_TabuladorArticulos;
-using PS_GeneraDocumentos;
-using PS_ImprimirFormas;
-using PS_Usuarios;
-using PS_Facturacion;
-using PS_UltimoFolio;
-using PS_RegistroCookies;
-using PS_Leccheq;
-using PS_Monedas;
-using PS_Caja;
 using PS_Mensajes;
-using PS_Popus;
-using PS_Permisos;
-using PS_Impuestos;
-using PS_TiposCambio;
-using PS_ReimpresionDocumentosCortos;
-using PS_Generacion;
 
 namespace EllaZo
 {

@@ -1,12 +1,8 @@
-using PSControlesNET6;
 using System;
 using System.Data;
 using System.Windows.Forms;
-using PSNET6;
-using PSRegistros6;
 using PS_Conexiones;
 using MiteVo;
-using PSPermisosNET6;
 
 
 

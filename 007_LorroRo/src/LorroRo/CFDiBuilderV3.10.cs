@@ -2,9 +2,7 @@ using System;
 using System.Data;
 using System.Windows.Forms;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.CFDi.Utilities.Utility;
 using LorroRo.Models;
-using FenveRex;
 
 namespace LorroRo
 {

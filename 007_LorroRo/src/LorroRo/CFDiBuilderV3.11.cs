@@ -5,16 +5,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using LorroRo.Models;
-using LorroRo.Facturacion;
-using com.lansanixtechnologies.sweb.utils;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.CFDi.Business.Entity.Contract.CfdiWebService;
-using LansaNix.Framework.CFDi.Business.Entity.Contract.Enumerations;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using LorroRo.Common;
-using LansaNix.Framework.CFDi.Business.Contract;
-using LansaNix.CFDi.Engine.DotNetZip;
 
 namespace LorroRo
 {

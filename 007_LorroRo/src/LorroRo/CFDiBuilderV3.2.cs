@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using LansaNix.Common.Connection;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LorroRo.Models;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using LansaNix.Framework.CFDi.Business.Entity;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.CFDi.Business.Factory;
 using LorroRo.Models;
 
 namespace LorroRo

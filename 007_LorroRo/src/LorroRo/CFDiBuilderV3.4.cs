@@ -1,21 +1,10 @@
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.CFDi.Common.Contract;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Data.OleDb;
-using LansaNix.Framework.CFDi.Business.Contract;
-using LansaNix.Framework.CFDi.DataAccess.Contract;
-using LansaNix.Framework.CFDi.Business;
-using LansaNix.Framework.CFDi.Business.Engine;
-using LansaNix.Framework.CFDi.Business.Entity;
-using LansaNix.Framework.CFDi.Common.Essential;
-using LansaNix.Framework.CFDi.Common.Essential.Helper;
-using LansaNix.Framework.CFDi.DataAccess.SQLServer;
-using LansaNix.Framework.CFDi.Business.Support;
-using LansaNix.Framework.CFDi.Business.Support.PAC;
 using System.Windows.Forms;
 
 namespace LorroRo

@@ -4,13 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.CFDi.Business.Manager;
-using Remoting.App.UI;
 
-using Tz;
 
-using com.edicom.ediwinws;
-using LansaNix.Framework.CFDi.Data;
 
 namespace LorroRo
 {

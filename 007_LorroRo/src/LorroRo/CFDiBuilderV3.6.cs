@@ -1,5 +1,4 @@
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.CFDi.Business.Entity.Contract.Nomina;
 using LorroRo.Models;
 using System;
 using System.Collections.Generic;

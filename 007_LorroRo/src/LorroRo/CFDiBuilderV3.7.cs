@@ -6,7 +6,6 @@ using System.Data.OleDb;
 using System.Linq;
 using System.Xml;
 using LorroRo.Models;
-using LansaNix.Framework.CFDi.Business.Entity;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using System.Windows.Forms;
 using FenveRex;

@@ -2,16 +2,10 @@ using System;
 using System.ServiceModel;
 using System.Xml.XPath;
 using System.Data;
-using LansaNix.Security;
 using System.Windows.Forms;
 
 namespace LorroRo
 {
-    using LansaNix;
-    using LansaNix.CFDi;
-    using LansaNix.CFDi.Catalogos;
-    using LansaNix.ConfiguracionSistema;
-    using LansaNix.Core;
 
     public partial class CFDiBuilderV3 : CFDiBuilder, ICFDiBuilderV3
     {

@@ -5,11 +5,7 @@ using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LansaNix.Framework.CFDi.Engine;
 using LorroRo.Models;
 using LorroRo.Repositories;
-using PS_Factura_Common;
 using PS_Factura_Common.Crypto;
-using PS_Factura_Common.Repositories;
-using ThoughtWorks.QRCode.Codec;
-using LansaNix.Framework.CFDi.Business.EntityAdapter;
 
 namespace LorroRo
 {
