@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class PacificTests
+    public partial class PacificTests
     {
         [Fact]
         public void DateAndTimeLiteralsFollowTheProviderNumber()

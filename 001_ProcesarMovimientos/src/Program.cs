@@ -60,7 +60,9 @@ namespace ProcesarMovimientos
                     string path = defaultPath + "\\Archivos con error\\" + args.GetValue(0).ToString() + "_" + DateTime.Now.Date.ToString("dd-MM-yyyy") + " " + DateTime.Now.ToString("HHmmss");
                     StreamWriter sw = File.AppendText(path + ".Txt"); sw.WriteLine("El usuario no es válido o no existe, abra el Sistema Venta en Ruta y Liquidaciones y defina un usuario en los parámetros");
                     sw.Close();
-                    System.Diagnostics.Process.Start(path + ".Txt");
+                    // The note is handed to the desktop's opener (xdg-open): Mono's Process.Start
+                    // of a plain file fails ("Access denied") and the file would not be moved.
+                    System.Diagnostics.Process.Start("xdg-open", "\"" + path.Replace('\\', '/') + ".Txt\"");
                     File.Move(defaultPath + "\\" + fileName, path + ".Xml");
                     
                 }

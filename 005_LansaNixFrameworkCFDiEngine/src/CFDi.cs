@@ -185,6 +185,51 @@ namespace LansaNix.Framework.CFDi.Engine
                 return false;
             }
         }
+        /// <summary>
+        /// CFDI 4.0 pre-invoice: the same call as GenerarPrefacturaV3 with a CFDiRequestV4 and Version 4.
+        /// </summary>
+        [ComVisible(true)]
+        public bool GenerarPrefacturaV4(CFDiRequestV4 request, String user, String passwordEncoded, out OperationResult resultado)
+        {
+            var client = new ServiciosElectronicClient();
+
+            var peticion = new OperationRequest
+            {
+                DataOperation = new OperationHeader
+                {
+                    Action = Operacion.Create,
+                    DateOperation = DateTime.Now,
+                    PasswordEncoded = passwordEncoded,
+                    UserName = user,
+                    Version = 4
+                },
+                RequestData = request
+            };
+
+            try
+            {
+                var respuesta = client.Channel.InvokeProcess(peticion);
+                if (respuesta.Result is ErrorResponse)
+                {
+                    resultado = respuesta.Result;
+                    return false;
+                }
+                if (respuesta.Result is CFDiResponse)
+                {
+                    resultado = respuesta.Result;
+                    return true;
+                }
+                throw new Exception("Error se obtuvo respuesta inesperada:" + (respuesta.Result != null ? respuesta.Result.GetType().FullName : "Null Data"));
+            }
+            catch (Exception ex)
+            {
+                var res = new ErrorResponse();
+                res.ErrorID = "CFDi-9999";
+                res.Mensaje = ex.Message;
+                resultado = res;
+                return false;
+            }
+        }
         #endregion
 
         #region GenerarSelloDePrefactura
@@ -342,7 +387,7 @@ namespace LansaNix.Framework.CFDi.Engine
             // This write runs before the try, so a failure to write the file propagates to the
             // caller. Each write replaces the day's file, which ends up holding only the last step
             // reached.
-            File.WriteAllText("C:\\temp\\_SEGUIMIENTO_GENERAPDF" + DateTime.Now.ToString("yyyyMMdd") + ".TXT", "GenerarPDF (0.1)");
+            File.WriteAllText(Path.GetTempPath() + "_SEGUIMIENTO_GENERAPDF" + DateTime.Now.ToString("yyyyMMdd") + ".TXT", "GenerarPDF (0.1)");
             
             var client = new ServiciosElectronicClient();
             var request = new OperationRequest
@@ -365,7 +410,7 @@ namespace LansaNix.Framework.CFDi.Engine
             };
             try
             {
-                File.WriteAllText("C:\\temp\\_SEGUIMIENTO_GENERAPDF" + DateTime.Now.ToString("yyyyMMdd") + ".TXT", "GenerarPDF (0.2)");
+                File.WriteAllText(Path.GetTempPath() + "_SEGUIMIENTO_GENERAPDF" + DateTime.Now.ToString("yyyyMMdd") + ".TXT", "GenerarPDF (0.2)");
 
                 var reslt = client.Channel.InvokeProcess(request);
 
@@ -618,6 +663,60 @@ namespace LansaNix.Framework.CFDi.Engine
         }
         #endregion
 
+        #region Version 4
+
+        /// <summary>
+        /// CFDI 4.0 cancellation: Version 3's request plus the SAT reason (motivo "01".."04"), its description and
+        /// the UUID of the replacing invoice, sent with Version 4.
+        /// </summary>
+        [ComVisible(true)]
+        public OperationResult CancelarFactura(String user, String passwordEncoded, string rfcemisor, String comprobanteId, String folioFactura, string passwordPFx, byte[] pfx, byte[] cert, string motivo, string descripcionMotivo, string uuidSustitucion)
+        {
+            var client = new ServiciosElectronicClient();
+            var request = new OperationRequest
+            {
+                DataOperation = new OperationHeader
+                {
+                    Action = Operacion.CancelaCFDi,
+                    DateOperation = DateTime.Now,
+                    PasswordEncoded = passwordEncoded,
+                    UserName = user,
+                    Version = 4
+                },
+                RequestData = new CFDiCancelacionRequest
+                {
+                    PasswordPFX = passwordPFx,
+                    PFX = pfx,
+                    CERT = cert,
+                    RFC = rfcemisor,
+                    UUIDs = new List<Guid>(new Guid[] { new Guid(comprobanteId) }),
+                    MotivoCancelacion = motivo,
+                    DescripcionMotivo = descripcionMotivo,
+                    UUIDSustitucion = uuidSustitucion
+                }
+            };
+            try
+            {
+                var reslt = client.Channel.InvokeProcess(request);
+
+                if (reslt.Result is ErrorResponse)
+                    return (reslt.Result as ErrorResponse);
+                if (reslt.Result is CFDiCancelacionResponse)
+                    return (reslt.Result as CFDiCancelacionResponse);
+
+                return new ErrorResponse()
+                {
+                    ErrorID = "9999",
+                    Mensaje = "Se obtuvo un tipo de resultado inesperado contacte a soporte"
+                };
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+        #endregion
+
         #region Cancela con nuevo esquema
 
 
@@ -671,6 +770,63 @@ namespace LansaNix.Framework.CFDi.Engine
             {
                 throw ex;
             }
+        }
+
+        /// <summary>
+        /// Asks whether a cancelled invoice may be invoiced again: the answer carries its total and internal folio.
+        /// Same request as ConsultarEstatusComprobante.
+        /// </summary>
+        [ComVisible(true)]
+        public OperationResult ConsultaReactivacionUUID(String user, String passwordEncoded, string rfcemisor, String comprobanteId, byte[] certificado, byte[] archivoKey, String contrasenya)
+        {
+            return ConsultarComprobante(Operacion.ConsultaReactivacionUUID, user, passwordEncoded, rfcemisor, comprobanteId, certificado, archivoKey, contrasenya);
+        }
+
+        /// <summary>
+        /// Fetches the pre-invoice request an invoice was stamped from (Results.Request, the XML of its
+        /// CFDiRequestV4), so a global invoice's tickets can be taken out of it.
+        /// </summary>
+        [ComVisible(true)]
+        public OperationResult ConsultaRequestUUIDReactivarTicketGlobal(String user, String passwordEncoded, string rfcemisor, String comprobanteId, byte[] certificado, byte[] archivoKey, String contrasenya)
+        {
+            return ConsultarComprobante(Operacion.ConsultaRequestUUID, user, passwordEncoded, rfcemisor, comprobanteId, certificado, archivoKey, contrasenya);
+        }
+
+        private OperationResult ConsultarComprobante(Operacion accion, String user, String passwordEncoded, string rfcemisor, String comprobanteId, byte[] certificado, byte[] archivoKey, String contrasenya)
+        {
+            var client = new ServiciosElectronicClient();
+            var request = new OperationRequest
+            {
+                DataOperation = new OperationHeader
+                {
+                    Action = accion,
+                    DateOperation = DateTime.Now,
+                    PasswordEncoded = passwordEncoded,
+                    UserName = user,
+                    Version = 4
+                },
+                RequestData = new CFDiCancelacionNuevoEsquemaRequest
+                {
+                    RFC = rfcemisor,
+                    UUIDs = new List<Guid>(new Guid[] { new Guid(comprobanteId) }),
+                    UUIDRespuestas = new List<string>(new String[] { String.Empty }),
+                    CERT = certificado,
+                    PFX = archivoKey,
+                    PasswordPFX = contrasenya
+                }
+            };
+            var reslt = client.Channel.InvokeProcess(request);
+
+            if (reslt.Result is ErrorResponse)
+                return (reslt.Result as ErrorResponse);
+            if (reslt.Result is ConsultaReactivacionUUIDResponse)
+                return (reslt.Result as ConsultaReactivacionUUIDResponse);
+
+            return new ErrorResponse()
+            {
+                ErrorID = "9999",
+                Mensaje = "Se obtuvo un tipo de resultado inesperado contacte a soporte"
+            };
         }
 
         /// <summary>

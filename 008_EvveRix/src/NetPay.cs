@@ -127,7 +127,7 @@ namespace EvveRix
                             binding.SendTimeout = new TimeSpan(0, 3, 0);
                             binding.ReceiveTimeout = new TimeSpan(0, 3, 0);
 
-                            EndpointAddress endpointAddress = new EndpointAddress("http://movimientos.example/MPTemp/ServicioMP.svc");
+                            EndpointAddress endpointAddress = new EndpointAddress(System.Configuration.ConfigurationManager.AppSettings["UrlServicioMP"] ?? "http://movimientos.example/MPTemp/ServicioMP.svc");
                             BriraRiaClient sBriraRiaClient = new BriraRiaClient(binding, endpointAddress);
 
                             clsGuarda cls = new clsGuarda();
@@ -204,7 +204,7 @@ namespace EvveRix
         /// <returns>String vacio</returns>
         public string Cancelar(string orderId, string ruta)
         {
-            CrearTxtUnico(orderId, "Cancelar");
+            CrearTxtUnico(orderId, "Cancelacion");
             string puerto = BuscarDispositivoYCOM("A910S");
             if (puerto.Length > 0){
                 ruta_ = ruta;
@@ -270,6 +270,8 @@ namespace EvveRix
                     tipo = "4";
                     connectorPAX.setDisablePrintAnimation(true);
                     connectorPAX.sendPrint(orderId, "");
+                    Response response = EsperarRespuesta(45000);
+                    if (response != null) ProcesarRespuesta(response);
                 }
                 catch (Exception ex)
                 {
@@ -400,7 +402,7 @@ namespace EvveRix
             binding.CloseTimeout = TimeSpan.FromMinutes(3);
             binding.SendTimeout = TimeSpan.FromMinutes(3);
             binding.ReceiveTimeout = TimeSpan.FromMinutes(3);                
-            var endpointAddress = new EndpointAddress("http://movimientos.example/MPTemp/ServicioMP.svc");
+            var endpointAddress = new EndpointAddress(System.Configuration.ConfigurationManager.AppSettings["UrlServicioMP"] ?? "http://movimientos.example/MPTemp/ServicioMP.svc");
             var servicioClient = new BriraRiaClient(binding, endpointAddress);                
             var guardaMovimientos = new clsGuarda{
                         TIPO_MOVTC = tipo,
@@ -475,6 +477,8 @@ namespace EvveRix
         public string BuscarDispositivoYCOM(string nombreBuscado)
         {
             string res = string.Empty;
+            string puertoConfigurado = System.Configuration.ConfigurationManager.AppSettings["PuertoNetPay"];
+            if (!string.IsNullOrEmpty(puertoConfigurado)) return puertoConfigurado; // sin WMI (fuera de Windows) el puerto lo da el .config
             List<(string com, int prioridad)> candidatos = new List<(string, int)>();
             using (var searcher = new ManagementObjectSearcher(
                 "SELECT * FROM Win32_PnPEntity WHERE Caption LIKE '%(COM%'"))
@@ -542,7 +546,7 @@ namespace EvveRix
                 {
                     tipoArchivo = "general";
                 }
-                string directorio = @"C:\Temp";
+                string directorio = System.Configuration.ConfigurationManager.AppSettings["CarpetaLogNetPay"] ?? @"C:\Temp";
                 if (!Directory.Exists(directorio))
                 {
                     Directory.CreateDirectory(directorio);

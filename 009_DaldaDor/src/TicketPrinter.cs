@@ -141,7 +141,7 @@ namespace DaldaDor
             string sPrecio = precio.ToString("0.00");
             string sTotal = total.ToString("0.00");
 
-            int n_len = chars - (sCant.Length + sPrecio.Length + sTotal.Length + 6);
+            int n_len = chars - (Math.Max(3, sCant.Length) + Math.Max(7, sPrecio.Length) + Math.Max(7, sTotal.Length) + 3);
             if (nombre.Length > n_len) nombre = nombre.Substring(0, n_len);
 
             string linea = nombre.PadRight(n_len) + " " + sCant.PadLeft(3) + " " + sPrecio.PadLeft(7) + " " + sTotal.PadLeft(7);
@@ -493,11 +493,13 @@ namespace DaldaDor
             return cropped;
         }
 
-        public void PrintToThermal()
+        public bool PrintToThermal()
         {
-            if (buffer.Count == 0) return;
-            RawPrinterHelper.SendBytesToPrinter(printerName, buffer.ToArray());
+            if (buffer.Count == 0) return false;
+            // Si la impresora no recibe el trabajo, el ticket queda en el buffer para reintentar
+            if (!RawPrinterHelper.SendBytesToPrinter(printerName, buffer.ToArray())) return false;
             buffer.Clear();
+            return true;
         }
 
         public void CortaTicket()
@@ -565,12 +567,12 @@ namespace DaldaDor
                 return false;
             }
 
-            WritePrinter(hPrinter, bytes, bytes.Length, out _);
+            bool ok = WritePrinter(hPrinter, bytes, bytes.Length, out _);
 
             EndPagePrinter(hPrinter);
             EndDocPrinter(hPrinter);
             ClosePrinter(hPrinter);
-            return true;
+            return ok;
         }
     }
 

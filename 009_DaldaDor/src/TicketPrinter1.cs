@@ -55,14 +55,16 @@ namespace DaldaDor
                 this.ticketWidth = width <= 0 ? 220 : width;
                 products = new List<ProductItem>();
                 elements = new List<Action>();
+                impresos = 0; cortePendiente = false;
 
                 // También creamos el bitmap por compatibilidad y preview
                 ticketBitmap = new Bitmap(ticketWidth, 5000);
                 g = Graphics.FromImage(ticketBitmap);
                 g.Clear(Color.White);
 
-                 fontNormal = new Font("Courier New", 9, System.Drawing.FontStyle.Bold);
-                fontBold   = new Font("Courier New", 9, System.Drawing.FontStyle.Bold);
+                // 8 pt: a ~6.4 px por carácter la línea completa (GetCharsPerLine) cabe en el ancho
+                 fontNormal = new Font("Courier New", 8, System.Drawing.FontStyle.Bold);
+                fontBold   = new Font("Courier New", 8, System.Drawing.FontStyle.Bold);
 
                 // Only a width of exactly 220 is treated as the portable printer, which narrows
                 // the item name column by two characters in AgregaArticulo.
@@ -363,11 +365,10 @@ namespace DaldaDor
         public void CortaTicket()
         {
             // ejecuta sobre la térmica seleccionada (usa ThermalPrinter basado en printerName)
+            // Un ticket con líneas que aún esperan PrintToThermal se corta después de imprimirse.
+            if (elements.Count > impresos) { cortePendiente = true; return; }
             try
             {
-                // Cutting and opening the drawer go straight to the printer at call time,
-                // independent of the queued elements, so calling them before PrintToThermal acts
-                // before the ticket prints.
                 var tp = new DaldaDor.ThermalPrinter(printerName);
                 tp.CutPaper();
             }
@@ -489,12 +490,20 @@ namespace DaldaDor
             {
                 System.Windows.Forms.MessageBox.Show("Error al imprimir: " + ex.Message);
             }
+            impresos = elements.Count;
+            if (cortePendiente)
+            {
+                cortePendiente = false;
+                CortaTicket();
+            }
         }
 
         // Variables temporales de layout
         string ticket = "";
         string parte1;
         string parte2;
+        bool cortePendiente;
+        int impresos;
     }
 
     // Datos de imagen en puntos (BitArray) con sus dimensiones

@@ -38,6 +38,10 @@ namespace Dortavex
             AppPath = appPath;
             conexionDelfinEmpresas = @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + AppPath + "\\Delfin.mdb";
             this.connectionString = connectionString;
+            // The provider follows the connection string's form: Provider= is OleDb, Driver= or DSN= is Odbc,
+            // anything else SqlClient.
+            string form = connectionString.ToUpper().Replace(" ", "");
+            this.ProviderDB = form.Contains("PROVIDER=") ? "System.Data.OleDb" : (form.Contains("DRIVER=") || form.Contains("DSN=")) ? "System.Data.Odbc" : "System.Data.SqlClient";
         }
 
         public DataBase(string appPath, string connectionString, bool seekCompany, string conexionBDEmpresas)
@@ -175,9 +179,8 @@ namespace Dortavex
         }
 
         /// <summary>
-        /// The connectionString argument is used as the company number in the WHERE clause. Only
-        /// CompanyId and ProviderDB are set, and this.connectionString keeps the value the
-        /// constructor gave it.
+        /// The connectionString argument is used as the company number in the WHERE clause; the
+        /// company's CONEXION then becomes the connection string.
         /// </summary>
         private void ActiveCompany(string connectionString, string conexionDelfin)
         {
@@ -190,6 +193,7 @@ namespace Dortavex
             {
                 Companies.Read();
                 this.CompanyId = Companies.GetInt16(0);
+                this.connectionString = Companies.GetString(4);
                 switch (Companies.GetInt16(3))
                 {
                     case 2: this.ProviderDB = "System.Data.OleDb"; break;

@@ -281,7 +281,7 @@ namespace Dortavex
                 // Duplicate names would make the lookup return the first match.
                 Menues.Nodes.Add(nameMenu, dr["CAPTION_MENU"].ToString());
                 Menues.Nodes[nameMenu].Checked = System.Convert.ToBoolean(dr["ENABLE_MENU"]);
-                sql = "SELECT NAME_MENU, CAPTION_MENU, ENABLE_MENU FROM " + this.tableMenu + " WHERE TIPO_MENU=" + typeMenu + " AND COD_USU='" + EscapeSql(miItem.CodeItem) + "' AND NUM_EMPRESA=" + db.CompanyID + ";";
+                sql = "SELECT NAME_MENU, CAPTION_MENU, ENABLE_MENU FROM " + this.tableMenu + " WHERE TIPO_MENU=" + typeMenu + " AND COD_USUARIO='" + EscapeSql(miItem.CodeItem) + "' AND NUM_EMPRESA=" + db.CompanyID + ";";
                 DbDataReader drDetails = db.ExecuteReader(sql, cnx);
                 while (drDetails.Read())
                 {
@@ -304,6 +304,9 @@ namespace Dortavex
             System.Windows.Forms.ToolStripItem clickedItem = e.ClickedItem;
             switch (clickedItem.Name)
             {
+                case "FunctionSave":
+                    GrabarMenu();
+                    break;
                 case "FunctionDelete":
                     BorrarMenu();
                     break;
@@ -319,7 +322,9 @@ namespace Dortavex
 
         private void Menus_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
         {
-            base.Dispose();
+            // A modal dialog is left to its caller: disposing it inside ShowDialog throws.
+            if (!this.Modal)
+                base.Dispose();
         }
 
         /// <summary>
@@ -378,7 +383,8 @@ namespace Dortavex
         /// <summary>
         /// Replaces the user's stored menu. Every existing row is deleted first. Then each option
         /// in tblPlantillaMenus for the user's profile and this project is compared with the
-        /// top-level node names, and only checked matches are inserted again, in ORDEN_MENU order.
+        /// top-level node names, and each match is inserted again with its check as ENABLE_MENU and
+        /// ORDEN_MENU as COD_MENU, in the columns LeeMenu reads.
         /// </summary>
         private void GrabarMenu()
         {
@@ -412,11 +418,9 @@ namespace Dortavex
                     if (option == caption)
                     {
                         enabled = Menues.Nodes[j].Checked;
-                        if (enabled)
-                        {
-                            db.ExecuteCommand("INSERT INTO " + this.tableMenu + " (COD_USUARIO,ORDEN_MENU,NOMBRE_OPCION) VALUES ('"
-                                 + EscapeSql(miItem.CodeItem) + "'," + drOptions.GetString(1) + ",'" + EscapeSql(option) + "');");
-                        }
+                        db.ExecuteCommand("INSERT INTO " + this.tableMenu + " (COD_USUARIO,NUM_EMPRESA,COD_MENU,TIPO_MENU,NAME_MENU,CAPTION_MENU,ENABLE_MENU) VALUES ('"
+                             + EscapeSql(miItem.CodeItem) + "'," + db.CompanyID + "," + drOptions.GetString(1) + ",0,'" + EscapeSql(option) + "','"
+                             + EscapeSql(Menues.Nodes[j].Text) + "'," + (enabled ? 1 : 0) + ");");
 
                         if (miItem.CodeItem == this.codUser)
                         {

@@ -99,6 +99,7 @@ namespace Pacific
 
             if (reader.HasRows)
             {
+                reader.Read();
                 dTipCam1 = System.Convert.ToDecimal(reader["TIP_CAM"]);
             }
             reader.Close();
@@ -166,6 +167,7 @@ namespace Pacific
                 rstGAlm = dataBase.ExecuteReader("SELECT NUM_MOV FROM tblGralAlmacen WHERE REF_MOV='" + sRefMov + "';", sqlConnection);
 
                 if (rstGAlm.HasRows) {
+                    rstGAlm.Read();
                     mNumMov = System.Convert.ToInt32(rstGAlm["NUM_MOV"]);
                 }
                 rstGAlm.Close();
@@ -188,6 +190,7 @@ namespace Pacific
                             rstGAlm = dataBase.ExecuteReader("SELECT (tblCatArticulos.COD1_ART) AS COD1_ART,EQV_UND,(tblCatArticulos.COD_MON) AS COD_MON,TIP_CAM FROM (tblCatArticulos INNER JOIN tblMonedas ON tblCatArticulos.COD_MON=tblMonedas.COD_MON) INNER JOIN tblUndCosPreArt ON tblCatArticulos.COD1_ART=tblUndCosPreArt.COD1_ART WHERE ((tblCatArticulos.COD1_ART='" + SqlTexto(sCodArt) + "') AND COD_UND='" + SqlTexto(sUnidad) + "');", sqlConnection);
                             if (rstGAlm.HasRows)
                             {
+                                rstGAlm.Read();
                                 sCodArt = rstGAlm["COD1_ART"].ToString();
                                 mCodMon = System.Convert.ToInt16(rstGAlm["COD_MON"]);
                                 mReqUCP = Convert.ToDecimal(rstGAlm["TIP_CAM"]);
@@ -336,6 +339,7 @@ namespace Pacific
 
             if (reader.HasRows)
             {
+                reader.Read();
                 dTipCam1 = System.Convert.ToDecimal(reader["TIP_CAM"]);
             }
             reader.Close();
@@ -402,6 +406,7 @@ namespace Pacific
                 rstGAlm = dataBase.ExecuteReader("SELECT NUM_MOV FROM tblGralAlmacen WHERE REF_MOV='" + sRefMov + "';", sqlConnection);
 
                 if (rstGAlm.HasRows) { 
+                    rstGAlm.Read();
                     mNumMov = System.Convert.ToInt32(rstGAlm["NUM_MOV"]);
                 }
                 rstGAlm.Close();
@@ -426,6 +431,7 @@ namespace Pacific
                         rstGAlm = dataBase.ExecuteReader("SELECT (tblCatArticulos.COD1_ART) AS COD1_ART,EQV_UND,(tblCatArticulos.COD_MON) AS COD_MON,TIP_CAM FROM (tblCatArticulos INNER JOIN tblMonedas ON tblCatArticulos.COD_MON=tblMonedas.COD_MON) INNER JOIN tblUndCosPreArt ON tblCatArticulos.COD1_ART=tblUndCosPreArt.COD1_ART WHERE ((tblCatArticulos.COD1_ART='" + SqlTexto(sCodArt) + "') AND COD_UND='" + SqlTexto(sUnidad) + "');", sqlConnection);
                         if (rstGAlm.HasRows)
                         {
+                            rstGAlm.Read();
                             sCodArt = rstGAlm["COD1_ART"].ToString();
                             mCodMon = System.Convert.ToInt16(rstGAlm["COD_MON"]);
                             mReqUCP = Convert.ToDecimal(rstGAlm["TIP_CAM"]);
@@ -553,6 +559,7 @@ namespace Pacific
 
             if (reader.HasRows)
             {
+                reader.Read();
                 dTipCam1 = System.Convert.ToDecimal(reader["TIP_CAM"]);
             }
             reader.Close();
@@ -640,6 +647,7 @@ namespace Pacific
                 rstGAlm = dataBase.ExecuteReader("SELECT NUM_MOV FROM tblGralAlmacen WHERE REF_MOV='" + sRefMov + "';", sqlConnection);
 
                 if (rstGAlm.HasRows) {
+                    rstGAlm.Read();
                     mNumMov = rstGAlm.GetInt32(0);
                 }
                 rstGAlm.Close();
@@ -662,6 +670,7 @@ namespace Pacific
                             rstGAlm = dataBase.ExecuteReader("SELECT (tblCatArticulos.COD1_ART) AS COD1_ART,EQV_UND,(tblCatArticulos.COD_MON) AS COD_MON,TIP_CAM FROM (tblCatArticulos INNER JOIN tblMonedas ON tblCatArticulos.COD_MON=tblMonedas.COD_MON) INNER JOIN tblUndCosPreArt ON tblCatArticulos.COD1_ART=tblUndCosPreArt.COD1_ART WHERE ((tblCatArticulos.COD1_ART='" + SqlTexto(sCodArt) + "') AND COD_UND='" + SqlTexto(sUnidad) + "');", sqlConnection);
                             if (rstGAlm.HasRows)
                             {
+                                rstGAlm.Read();
                                 sCodArt = rstGAlm["COD1_ART"].ToString();
                                 mCodMon = System.Convert.ToInt16(rstGAlm["COD_MON"]);
                                 mReqUCP = Convert.ToDecimal(rstGAlm["TIP_CAM"]);

@@ -859,7 +859,7 @@ namespace Pacific
         private static string SumaFolio(string Folio, int AddValue)
         {
             int index = 0;
-            string str = "0000000000";
+            string str = new string('0', Folio.Length);
             index = Folio.Length;
             while (index > 1)
             {
@@ -892,7 +892,7 @@ namespace Pacific
         private static string SumaFolio(string Folio, int AddValue, short LongFolio)
         {
             int index = 0;
-            string str = "0000000000";
+            string str = new string('0', Folio.Length);
             index = Folio.Length;
             while (index > 1)
             {

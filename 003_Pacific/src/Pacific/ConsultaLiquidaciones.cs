@@ -39,7 +39,7 @@ namespace Pacific
             // AppPath\TEMP.
             sPrefijoVP = DateTime.Now.Hour.ToString("0#") + DateTime.Now.Minute.ToString("0#") + DateTime.Now.Second.ToString("0#");
             objPreview.Show();
-            objPreview.Preview.Orientation = VIEWPR32Lib.enumOrientation.ORIENT_PORTRAIT;
+            objPreview.Preview.Orientation = VIEWPR32Lib.enumOrientation.ORIENT_LANDSCAPE;
             objPreview.Preview.StartDoc();
 
             DrawEncabezado("Liquidaciones");

@@ -238,6 +238,7 @@ namespace Pacific
         public ConsultaRelacionCargas(string AppPath, short companyId, string conexionBDEmpresas)
             : base(AppPath, companyId, conexionBDEmpresas)
         {
+            titulo = "Relación de Cargas";
             this.AppPath = AppPath;
             this.companyId = companyId;
             conexionDelfinEmpresas = "";

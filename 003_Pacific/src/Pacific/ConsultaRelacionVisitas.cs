@@ -17,6 +17,8 @@ namespace Pacific
     {
         // Variables Locales de la Clase
         internal string folioLiquidacion = "";
+        // Title of the pages after the first; ConsultaRelacionCargas sets its own.
+        internal string titulo = "Relación de Visitas";
 
         //Propiedades Públicas y/o Solo Lectura
         //Inicializar sin necesidad de guardar en BD.
@@ -288,7 +290,7 @@ namespace Pacific
             objPreview.Preview.Action = 0;
             iNumPags++;
             objPreview.Preview.StartDoc();
-            this.DrawEncabezado("Relación de Visitas");
+            this.DrawEncabezado(titulo);
             this.DrawSubHeader();
         }
 

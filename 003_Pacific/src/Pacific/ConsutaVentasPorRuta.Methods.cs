@@ -524,7 +524,7 @@ namespace Pacific
                         iRen += 250;
                         if (iRen > LengthPage)
                         {
-                            this.SaltoDePagina(TypeReport.Detallado);
+                            this.SaltoDePagina(TypeReport.Resumido);
                         }
 
                     }
@@ -577,7 +577,7 @@ namespace Pacific
 
             if (iRen > LengthPage)
             {
-                this.SaltoDePagina(TypeReport.Detallado);
+                this.SaltoDePagina(TypeReport.Resumido);
             }
 
             objPreview.Preview.ForeColor = System.Drawing.Color.Blue;
@@ -728,7 +728,7 @@ namespace Pacific
 
             if (iRen > LengthPage)
             {
-                this.SaltoDePagina(TypeReport.Detallado);
+                this.SaltoDePagina(TypeReport.Global);
             }
 
             objPreview.Preview.ForeColor = System.Drawing.Color.Blue;

@@ -314,15 +314,15 @@ namespace Pacific
         /************ Agregamos un movimiento nuevo *************/
         public void AddNewMovement()
         {
-            // The enum values are converted to strings by the untyped columns, so the file holds
-            // their names rather than numbers.
+            // The type and payment form are stored as the numbers UpdateMovement and the reader
+            // use (cash 0, any other form 1).
             movementsStructure.Tables["Movements"].Rows.Add
                 (
                     this.idMovement,
                     this.idVisit,
-                    this.movementType,
+                    (int)this.movementType,
                     Convert.ToString(this.saleAmount),
-                    this.paymentForm
+                    (paymentForm == PaymentsForms.Cash) ? 0 : 1
                 );
         }
         /************ Agregamos filas al Movimiento de Ventas *************/
@@ -443,8 +443,7 @@ namespace Pacific
             // Cleared first so that only a Sale keeps a payment form after the switch.
             this.movementsStructure.Tables["Movements"].Rows[rowNumber]["PaymentForm"] = DBNull.Value;
             // Stores the type as a number (Sale 1, Order 2, CollectMoney 3, ArticleReturn 4,
-            // ArticleChange 5), while AddNewMovement stores the enum value itself, so one file can
-            // hold both forms.
+            // ArticleChange 5), as AddNewMovement does.
             switch (this.movementType)
             {
                 case MovementsType.ArticleChange:
@@ -491,7 +490,7 @@ namespace Pacific
         public void SaveFile()
         {
             // Writes relative to the current working directory, not to the configured folder.
-            movementsStructure.WriteXml(this.liquidationFolio + ".XML");
+            movementsStructure.WriteXml(this.liquidationFolio + ".Xml");
         }
          /// <summary>
          /// Path must end with a directory separator, because the file name is appended directly.
@@ -504,12 +503,12 @@ namespace Pacific
             }
             // Deletes the old file before writing the new one, so a failure while writing leaves
             // no file at all.
-            if (System.IO.File.Exists(Path + this.liquidationFolio + ".XML"))
+            if (System.IO.File.Exists(Path + this.liquidationFolio + ".Xml"))
             {
-                System.IO.File.Delete(Path + this.liquidationFolio + ".XML");
+                System.IO.File.Delete(Path + this.liquidationFolio + ".Xml");
 
             }
-            movementsStructure.WriteXml(Path + this.liquidationFolio + ".XML");
+            movementsStructure.WriteXml(Path + this.liquidationFolio + ".Xml");
         }
         /// <summary>
         /// Returns the first visit with the matching id, or null when there is none.
@@ -548,7 +547,7 @@ namespace Pacific
         public void LoadXml(String Path)
         {
             // Does nothing when the file is missing, and the in-memory rows are kept.
-            if (System.IO.File.Exists(Path + this.liquidationFolio + ".XML"))
+            if (System.IO.File.Exists(Path + this.liquidationFolio + ".Xml"))
             {
                 // Only the folio table is cleared; ReadXml merges into the others, so rows already
                 // in memory can end up duplicated.
@@ -559,7 +558,7 @@ namespace Pacific
 
                 // The counters are refreshed from the loaded tables so new movements and visits
                 // are numbered after the existing ones.
-                this.movementsStructure.ReadXml(Path + this.liquidationFolio + ".XML");
+                this.movementsStructure.ReadXml(Path + this.liquidationFolio + ".Xml");
                 this.movementsNumber = this.movementsStructure.Tables["Movements"].Rows.Count;
                 this.visitsNumber = this.movementsStructure.Tables["Visits"].Rows.Count;
             }

@@ -54,9 +54,9 @@ namespace Pacific
 
      private void InputBox_KeyDown(object sender, KeyEventArgs e)
       {
-         // Enter closes without setting DialogResult. Escape also clears the text.
+         // Enter closes with DialogResult OK, so the text is returned. Escape also clears the text.
          if (e.KeyCode == Keys.Return)
-         this.Close();
+         this.DialogResult = DialogResult.OK;
 
       if (e.KeyCode == Keys.Escape)
       {

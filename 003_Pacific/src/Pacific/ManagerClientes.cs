@@ -76,12 +76,12 @@ namespace Pacific
                 c.ListadePrecio = Convert.ToInt16(DR["COD_LISTA"]);
                 c.Contacto1 = DR["CONTACTO1"].ToString();
                 c.Puesto1 = DR["PUESTO1"].ToString();
-                c.Contacto1 = DR["CONTACTO2"].ToString();
-                c.Puesto1 = DR["PUESTO2"].ToString();
-                c.Contacto1 = DR["CONTACTO3"].ToString();
-                c.Puesto1 = DR["PUESTO3"].ToString();
-                c.Contacto1 = DR["CONTACTO4"].ToString();
-                c.Puesto1 = DR["PUESTO4"].ToString();
+                c.Contacto2 = DR["CONTACTO2"].ToString();
+                c.Puesto2 = DR["PUESTO2"].ToString();
+                c.Contacto3 = DR["CONTACTO3"].ToString();
+                c.Puesto3 = DR["PUESTO3"].ToString();
+                c.Contacto4 = DR["CONTACTO4"].ToString();
+                c.Puesto4 = DR["PUESTO4"].ToString();
                 c.CURP = DR["CURP_CLI"].ToString();
             }
             DR.Close();

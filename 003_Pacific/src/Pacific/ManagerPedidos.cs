@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using PS_FuncionesVB;
 using PS_ValidarArticulo;
+using clsArticulos = PS_ValidarArticulo.clsArticulos;
 using MiteVo;
 using System.Data.Common;
 using Pacific;
@@ -382,8 +383,8 @@ namespace Pacific
                                 string mercanciaComida = Convert.ToString(FunctionStatic.ReadIni("FAST FOOD", "MERCANCIA", this.appPath));
 
                                 Almacenista almacenista = new Almacenista(this.appPath, this.companyId, this.conexionDelfinEmpresas);
-                                // On preparation, goods move from the ALMACEN_VIRTUAL warehouse to
-                                // the FAST FOOD MERCANCIA one. Cancellation from Para_Entrega
+                                // On preparation, goods move from the FAST FOOD MERCANCIA warehouse
+                                // to the ALMACEN_VIRTUAL one. Cancellation from Para_Entrega
                                 // passes the same two values in the opposite order, which returns
                                 // the goods.
                                 almacenista.TraspasoAlmacen(userRegistra, this.appPath, DateTime.Now, listaArticulos, almacenMerma, mercanciaComida);
@@ -525,10 +526,7 @@ namespace Pacific
                                         objCarteraRest.CargosAbonos(cadenaconexionRest, folioNotaVentaRest, totalRest, descuentoRest, sucursalRest, codigoCaja, clienteRest, userRegistra, pagoTarjetaRest, "", 0, 0, 0, 0);
 
                                         ManagerVendedores managerVendedoresRest = new ManagerVendedores(this.appPath, this.companyId, this.conexionDelfinEmpresas);
-                                        // The charge type is read from the ini file under
-                                        // Application.StartupPath, not from appPath like the other
-                                        // settings.
-                                        string tipoCargoRest = Convert.ToString(FunctionStatic.ReadIni("ENTREGA DOMICILIO", "CARGO_VENTA", Application.StartupPath));
+                                        string tipoCargoRest = Convert.ToString(FunctionStatic.ReadIni("ENTREGA DOMICILIO", "CARGO_VENTA", this.appPath));
                                         // The courier charge stores both the order folio and the
                                         // sale note folio. Cancelling from En_Ruta removes the
                                         // charge by courier and order folio.
@@ -678,7 +676,7 @@ namespace Pacific
                                         objCartera.CargosAbonos(cadenaconexion, folioNotaVenta, descuento, propina, sucursal, codigoCaja, cliente, userRegistra, pagoTarjeta, "",0,0,0,0);
 
                                         ManagerVendedores managerVendedores = new ManagerVendedores(this.appPath, this.companyId, this.conexionDelfinEmpresas);
-                                        string tipoCargo = Convert.ToString(FunctionStatic.ReadIni("ENTREGA DOMICILIO", "CARGO_VENTA", Application.StartupPath));
+                                        string tipoCargo = Convert.ToString(FunctionStatic.ReadIni("ENTREGA DOMICILIO", "CARGO_VENTA", this.appPath));
                                         managerVendedores.GeneraCargoRepartidor(codigoVendedor, descuento, tipoCargo, folioPedido, objGeneraDocumento.FolioNotaVenta);
                                         
 
@@ -716,8 +714,8 @@ namespace Pacific
                                 break;
                             case EstatusPedido.Para_Entrega:
                                 // Cancelling an order that was ready for delivery undoes the
-                                // preparation transfer. The goods go back from MERCANCIA to
-                                // ALMACEN_VIRTUAL at the current average cost. Unlike the
+                                // preparation transfer. The goods go back from ALMACEN_VIRTUAL to
+                                // MERCANCIA at the current average cost. Unlike the
                                 // preparation step, the line code is used as stored, with no
                                 // segment lookup.
                                 db.ExecuteCommand("UPDATE tblEncPedidos SET STS_PED=" + Convert.ToByte(EstatusPedido.Cancelado) + " WHERE FOL_PED='" + EscaparTexto(folioPedido) + "'");

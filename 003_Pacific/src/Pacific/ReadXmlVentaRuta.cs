@@ -263,9 +263,7 @@ namespace Pacific
 					// below reads the folio this call produced from documentos.FolioNotaVenta.
 					documentos.GeneraNotaVenta(conexion,corE,corS,noFact, idCliente, fecha, importeTotal, ref datosVenta, tipoDocu, totalbruto, impuesto, integradoImpuesto, usuarioRegistra, factura, serie, Anticipo, creditosVenta, valida, folioEnlazar, liquidacionVenta, ref datoslote, "", ref respuVTL);					
 																					
-					// The receivables component is created through COM by CLSID. That class has to
-					// be registered on the machine, or this call throws.
-					PS_FuncionesVB.clsCartera cartera = (PS_FuncionesVB.clsCartera)Activator.CreateInstance(System.Type.GetTypeFromCLSID(new Guid("82019A9C-92D1-41D4-89F5-8231706A25AD")));
+					PS_FuncionesVB.clsCartera cartera = new PS_FuncionesVB.clsCartera();
 					string refer = documentos.FolioNotaVenta;//get refer nota de venta
 					byte forPago = 0;   //forma de pago efectivo
 					// creditosVenta is 0 for cash sales, so only credit sales leave an open
@@ -328,11 +326,9 @@ namespace Pacific
 							cont++;
 						}
 					}
-					// The order matrix is 7 columns by cont rows. Rows 0 to 3 are pre-seeded
-					// below, and article rows start at row 4. With fewer than 5 matching rows the
-					// writes go out of range and throw. Example: cont = 6 holds only rows 4 and 5,
-					// and the loop stops when renglon reaches 6.
-					Array pedido = new string[7,cont]; // [columnas,renglones]
+					// The order matrix is 7 columns by cont + 4 rows. Rows 0 to 3 are pre-seeded
+					// below with quantity "0" and no article, and article rows start at row 4.
+					Array pedido = new string[7,cont + 4]; // [columnas,renglones]
 
                     int renglon = 0;
                     string idArticulo = "";
@@ -340,13 +336,10 @@ namespace Pacific
                     xmlIteratorPadre2 = nav.Select("StructTransation/SaleRows");
 
                     ManagerProducts managerProducts = new ManagerProducts(this.AppPath, this.companyId, this.conexionDelfinEmpresas);
-                    // These set column 0 of rows 0 to 3 to the boxed integer 0, which is not a
-                    // string. A string[] array rejects it with InvalidCastException, so this step
-                    // throws before any rows are read.
-                    pedido.SetValue(0, 0, 0);
-                    pedido.SetValue(0, 0, 1);
-                    pedido.SetValue(0, 0, 2);
-                    pedido.SetValue(0, 0, 3);
+                    pedido.SetValue("0", 0, 0);
+                    pedido.SetValue("0", 0, 1);
+                    pedido.SetValue("0", 0, 2);
+                    pedido.SetValue("0", 0, 3);
                     renglon = 4;
                     while(xmlIteratorPadre2.MoveNext())
 					{
@@ -391,7 +384,7 @@ namespace Pacific
                             importeIntegrado += importe2;//imp de impuestos
 
                             renglon++;
-							if(renglon==cont)
+							if(renglon==cont + 4)
 								break;
 						}
 					}					
@@ -571,7 +564,7 @@ namespace Pacific
 					decimal cierre = 0;
 					byte nivel = 0;//monedero
 					decimal importIntegrado = 0;
-					PS_FuncionesVB.clsFunctions calImp = (PS_FuncionesVB.clsFunctions)Activator.CreateInstance(System.Type.GetTypeFromCLSID(new Guid("845BEA56-B40E-4181-8C1D-949253BFB33E")));
+					PS_FuncionesVB.clsFunctions calImp = new PS_FuncionesVB.clsFunctions();
 					// The totals are rebuilt from the matrix. Rows whose quantity is null are
 					// skipped; that cannot happen when the count and fill passes agree.
 					for (short x = 0; x <= devArt.GetLength(1) - 1; x++)//calcular de nuevo
@@ -610,7 +603,7 @@ namespace Pacific
 							}
 						}
 					}
-					PS_FuncionesVB.clsCartera cartera = (PS_FuncionesVB.clsCartera)Activator.CreateInstance(System.Type.GetTypeFromCLSID(new Guid("82019A9C-92D1-41D4-89F5-8231706A25AD")));
+					PS_FuncionesVB.clsCartera cartera = new PS_FuncionesVB.clsCartera();
 					bool activo = false;
 					// This reads from Delfin.ini under AppPath, while the other keys are read by
 					// passing AppPath alone. An empty value, "(error)" or "0" means points are
@@ -737,7 +730,7 @@ namespace Pacific
 					// ABCLIENTE is passed through as the value date string, unparsed.
 					string fechaValor = FunctionStatic.ReadIni("VTA EN RUTA", "ABCLIENTE", AppPath);
 					string referencia="";
-					PS_FuncionesVB.clsCartera cartera = (PS_FuncionesVB.clsCartera) Activator.CreateInstance(System.Type.GetTypeFromCLSID(new Guid("82019A9C-92D1-41D4-89F5-8231706A25AD")));
+					PS_FuncionesVB.clsCartera cartera = new PS_FuncionesVB.clsCartera();
 					// The settlement folio is passed by ref, so the receivables component can
 					// change the value the rest of this call sees.
 					cartera.GrabarAbono(tipoAbono,totalversum,moViAb,fecha,fechaValor,idCliente,usuarioRegistra,referencia,numcaja,conexion,ref facturas, folioEnlazar, ref liquidacion, "", 0, 0, 0, 0);

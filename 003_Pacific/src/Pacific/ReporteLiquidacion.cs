@@ -122,7 +122,7 @@ namespace Pacific
             // The last page is only exported here. SaltoDePagina exports each earlier page when it
             // starts a new one, so pages 1..iNumPags all exist as files before the loop below.
             objPreview.Preview.ExportPage(AppPath + "\\TEMP\\" + sPrefijoVP + "_" + iNumPags + ".emf", (short)1);
-            objPreview.Preview.Action = enumAction.viewproActionPrintDoc;
+            objPreview.Preview.Action = enumAction.PV_ACTION_NONE;
             objPreview.Preview.StartDoc();
             objPreview.Preview.ForeColor = System.Drawing.Color.Blue;
             objPreview.Preview.FontName = enumFontName.viewproFontArial;
@@ -145,7 +145,7 @@ namespace Pacific
                 }
             }
             objPreview.Preview.EndDoc();
-            objPreview.Preview.Action = enumAction.viewproActionPrintDoc;
+            objPreview.Preview.Action = enumAction.PV_ACTION_NONE;
             objPreview.Preview.CurrentPage = (short) 1;
             objPreview.Preview.Preview();
             objPreview.NumberPage.Text = "Página: 1/" + iNumPags;
@@ -226,9 +226,8 @@ namespace Pacific
                 }
                 else 
                 {
-                    // With zero quantity the taxes are added whole to avoid dividing by zero, and
-                    // this value is drawn at x=8500 instead of 10500.
-                    objPreview.Preview.DrawText(8500, iRen, Convert.ToDecimal(Convert.ToDecimal(reader["PCIO_VEN"]) + Convert.ToDecimal(reader["IMP1_REG"]) + Convert.ToDecimal(reader["IMP2_REG"])).ToString("#,##0.00"));
+                    // With zero quantity the taxes are added whole to avoid dividing by zero.
+                    objPreview.Preview.DrawText(10500, iRen, Convert.ToDecimal(Convert.ToDecimal(reader["PCIO_VEN"]) + Convert.ToDecimal(reader["IMP1_REG"]) + Convert.ToDecimal(reader["IMP2_REG"])).ToString("#,##0.00"));
                 }
 
                 objPreview.Preview.ObjectAlign = enumObjectAlign.viewproObjectAlignLeft;
@@ -518,7 +517,7 @@ namespace Pacific
             objPreview.Preview.EndDoc();
 
             objPreview.Preview.ExportPage(AppPath + "\\TEMP\\" + sPrefijoVP + "_" + this.iNumPags + ".emf", (short)1);
-            objPreview.Preview.Action = enumAction.viewproActionPrintDoc;
+            objPreview.Preview.Action = enumAction.PV_ACTION_NONE;
             iNumPags = iNumPags + 1;
             objPreview.Preview.StartDoc();
             DrawEncabezado("Reporte de Liquidación");

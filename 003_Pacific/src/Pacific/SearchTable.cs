@@ -433,7 +433,7 @@ namespace Pacific
                         break;
                     case "CIUDADES":
                     case "ESTADOS":
-                    case "PAISES":
+                    case "PAÍSES":
                         objPreview.Preview.DrawText( 100, iRen, row[0].ToString());
                         objPreview.Preview.DrawText( 1000, iRen, row[1].ToString());
                         objPreview.Preview.DrawText( 6500, iRen, row[2].ToString());
@@ -647,7 +647,7 @@ namespace Pacific
                     break;
                 case "CIUDADES":
                 case "ESTADOS":
-                case "PAISES":
+                case "PAÍSES":
                     objPreview.Preview.DrawText(100, iRen , "Código");
                     objPreview.Preview.DrawText(1000, iRen , "Descripción");
                     objPreview.Preview.DrawText(6500, iRen , "Nomenclatura");

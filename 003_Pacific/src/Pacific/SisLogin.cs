@@ -190,11 +190,13 @@ namespace Pacific
         }
 
         /// <summary>
-        /// Disposes the form as it closes, so the instance cannot be shown again after closing.
+        /// Disposes the form as it closes, so the instance cannot be shown again after closing. A
+        /// modal dialog is left to its caller: disposing it inside ShowDialog throws.
         /// </summary>
         private void SisLogin_FormClosing(object sender, FormClosingEventArgs e)
         {
-            this.Dispose();
+            if (!this.Modal)
+                this.Dispose();
         }
 
         private void Accept_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
@@ -218,13 +220,16 @@ namespace Pacific
             conn = dbManager.CreateDBConnection();
             conn.Open();
             // A non-empty CONX_DP for the company marks the permission check as using an external
-            // connection. If several rows match, the last value wins.
-            DbDataReader rs2 = dbManager.ExecuteReader("SELECT CONX_DP FROM tblEmpresas WHERE NUM_EMP=" + Convert.ToString(companyId) + ";", conn);
+            // connection. If several rows match, the last value wins. tblEmpresas is in Delfin.mdb.
+            DbConnection connDelfin = new DataBase(Application.StartupPath, companyId, conexionDelfinEmpresas).CreateDBConnectionDelfin(Application.StartupPath, conexionDelfinEmpresas);
+            connDelfin.Open();
+            DbDataReader rs2 = dbManager.ExecuteReader("SELECT CONX_DP FROM tblEmpresas WHERE NUM_EMP=" + Convert.ToString(companyId) + ";", connDelfin);
             while (rs2.Read())
             {
                 conex_str = Convert.ToString(rs2["CONX_DP"]);
             }
             rs2.Close();            
+            connDelfin.Close();
             if (conex_str.Length > 0) { ConexionExterna = true; }
 
             Permisos perm = new Permisos();
@@ -237,9 +242,10 @@ namespace Pacific
             {
                 bAllow = perm.AutorizacionPassword(conn.ConnectionString, ConexionExterna, psOpcionAutorizacion, Pass.Text, true);
             }
+            conn.Close();
             
-            // On failure the user name is cleared and focus returns to it. UsuariOk is never set
-            // here, so callers should read UsuarioAutorizado.
+            // On failure the user name is cleared and focus returns to it. On success UsuariOk is
+            // set and the dialog closes with OK.
             if (!bAllow)
             {
                 usuarioAutorizacion = "";
@@ -248,6 +254,8 @@ namespace Pacific
                 return;
             }
             usuarioAutorizacion = perm.CodigoDelUsuario(); // obtiene el código del usuario autorizado
+            usuariOk = true;
+            this.DialogResult = DialogResult.OK;
         }
 
         private void User_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)

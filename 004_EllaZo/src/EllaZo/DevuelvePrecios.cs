@@ -576,7 +576,7 @@ namespace EllaZo
         /// clsPrecios.RecalcularPrecioPorParametros. It also copies the tax settings into the class
         /// fields that the public getters return.
         /// </summary>
-        private static bool CalculaPrecios_Impuestos(string sCadenaDeConexionPS, string sCodArticuloPrincipal, 
+        internal static bool CalculaPrecios_Impuestos(string sCadenaDeConexionPS, string sCodArticuloPrincipal, 
             string sUnidad, decimal cPrecioFijoConImpuesto, decimal cImpuestoEnImporte, 
             decimal cPorcentImpuesto1, decimal cPorcentImpuesto2,
             bool bImpuesto1Gravable, bool bImpuesto1Integrado, bool bImpuesto2Integrado)
@@ -1010,23 +1010,24 @@ namespace EllaZo
 
                                 MiClase = new clsPrecios();
 
+                                // A formula with a value gives the offer price (with taxes when the
+                                // unit has a fixed tax, as PL is then); one that only states a
+                                // condition keeps the list price.
+                                decimal cPrecioFormula = supTk == DelfinDll.C_NUMERO ? Convert.ToDecimal(sFormulaTMP) : cPrecionRegreso1;
+
                                 if (cImpuestoTMP > 0)
                                 {
-                                    // Both price arguments receive cPrecionRegreso1, which is the
-                                    // list price passed in by the caller and is never changed by
-                                    // the formula result. Because of this, every qualifying offer
-                                    // produces the same price, and the first offer found keeps
-                                    // sCodigoOferta unless a later one is strictly lower.
                                     MiClase.RecalcularPorParametros(1, false, bImpuestoGravable, 4, cPorcentajeImpuesto1,
-                                        cPorcentajeImpuesto2, cPrecionRegreso1, cPrecionRegreso1,
+                                        cPorcentajeImpuesto2, cPrecioFormula, cPrecioFormula,
                                         cImpuestoPorImporte);
                                 }
                                 else
                                 {
                                     MiClase.RecalcularPorParametros(0, false, bImpuestoGravable, 4, cPorcentajeImpuesto1,
-                                        cPorcentajeImpuesto2, cPrecionRegreso1, cPrecionRegreso1, cImpuestoPorImporte);
+                                        cPorcentajeImpuesto2, cPrecioFormula, cPrecioFormula, cImpuestoPorImporte);
                                 }
 
+                                decimal cPrecioOferta1 = MiClase.PrecioSinImpuesto;
                                 cPrecionRegreso2 = MiClase.PrecioConImpuesto;
 
                                 MiClase = null;
@@ -1040,18 +1041,18 @@ namespace EllaZo
                                 // so on a tie the earlier row keeps the offer code.
                                 if (bPrimera)
                                 {
-                                    cPrecionCLIP1 = cPrecionRegreso1;
+                                    cPrecionCLIP1 = cPrecioOferta1;
                                     cPrecionCLIP2 = cPrecionRegreso2;
                                     bPrimera = false;
                                     sCodigoOferta = CVE_OFR_TMP;
                                 }
                                 else
                                 {
-                                    if (cPrecionRegreso1 < cPrecionCLIP1)
+                                    if (cPrecioOferta1 < cPrecionCLIP1)
                                     {
                                         // Si la oferta es menor, la que vale es la oferta.
 
-                                        cPrecionCLIP1 = cPrecionRegreso1;
+                                        cPrecionCLIP1 = cPrecioOferta1;
                                         cPrecionCLIP2 = cPrecionRegreso2;
                                         sCodigoOferta = CVE_OFR_TMP;
                                     }

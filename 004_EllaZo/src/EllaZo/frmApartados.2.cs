@@ -57,8 +57,9 @@ namespace EllaZo
             {
                 // Both conditions must hold to show the empty state: no item in the first row and
                 // no loaded layaway folio. When a folio is loaded, the counters keep their values
-                // and deletion stays enabled.
-                if ((this.dgvArticulos.Rows[0].Cells["C1"].Value.ToString() == "") && (frmBusquedaAbono.FolioNota == ""))
+                // and deletion stays enabled. Mono enters the first row's cell before the row's
+                // values are set, so an empty C1 may still be null here.
+                if ((Convert.ToString(this.dgvArticulos.Rows[0].Cells["C1"].Value) == "") && (frmBusquedaAbono.FolioNota == ""))
                 {
                     this.btnBorrar.Enabled = false;
                     this.CantidadRen = 0;

@@ -43,11 +43,11 @@ namespace EllaZo
                 // current time.
                 byte mem1 = Manejador;
 
-                // Instanciar los objetos con el uso de Activator
-                var Art = (PS_FuncionesVB.clsArticulos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("3B194764-90DC-486A-98E2-FB787CF68247")));
-                var fld = (PS_Folios.clsFolios)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F9142605-39B7-4F9E-9654-1DA96CD5A7A4")));
-                var alm = (PS_FuncionesVB.clsAlmacen)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F21D6FE0-743C-48EA-B0C0-73539B6DEE65")));
-                var Costos = (PS_FuncionesVB.clsCostos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("394D0FD3-6268-4CC6-9F71-3658538B90C2")));
+                // Instanciar los objetos
+                var Art = new PS_FuncionesVB.clsArticulos();
+                var fld = new PS_Folios.clsFolios();
+                var alm = new PS_FuncionesVB.clsAlmacen();
+                var Costos = new PS_FuncionesVB.clsCostos();
 
                 // Genera el folio
                 RefMov = ((PS_Folios._clsFolios)fld).GeneraFolio(false, "TALM", Apartado.sCadenaConexion, 1, false);
@@ -321,14 +321,6 @@ namespace EllaZo
                 EsServicio = true;
             }
             return EsServicio;
-        }
-        /// <summary>
-        /// Doubles single quotes so the value can sit inside a quoted SQL literal. For example,
-        /// O'Brien becomes O''Brien. A null value is returned unchanged.
-        /// </summary>
-        private static string TextoSql(string valor)
-        {
-            return valor == null ? valor : valor.Replace("'", "''");
         }
     }
 }

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using PS_Conexiones;
 using PS_FuncionesVB;
 using MiteVo;
-using PS_Movimientos;
+using PS_Almacen;
 using EllaZo;
 
 namespace EllaZo
@@ -297,13 +297,6 @@ namespace EllaZo
                 cPrecio = cCantidad;
                 cCantidadTotal = cCantidadTotal + cPrecio;
             }
-        }
-
-        private static string SqlTexto(string valor)
-        {
-            // Doubles single quotes so a value can sit inside a quoted SQL literal; null becomes
-            // "".
-            return valor == null ? "" : valor.Replace("'", "''");
         }
 
         private void button4_Click(System.Object sender, System.EventArgs e)

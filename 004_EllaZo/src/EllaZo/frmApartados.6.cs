@@ -461,7 +461,7 @@ namespace EllaZo
                 if (DescMaximo > PrecioNuevo)
                 {
                     DescRestrictivo = true;
-                    PS_PoliticasPrecios.clsDescuentos objDescuentos = (PS_PoliticasPrecios.clsDescuentos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("AA1D609D-98F4-413A-9F22-81AFA72A0392")));
+                    PS_PoliticasPrecios.clsDescuentos objDescuentos = new PS_PoliticasPrecios.clsDescuentos();
                     if (objDescuentos.PermitirDescuento(Apartado.sCadenaConexion, ref usuario) == false)
                     {
                         return;
@@ -492,7 +492,7 @@ namespace EllaZo
                 {
                     modoEstricto = true;
                 }
-                PS_PoliticasPrecios.clsPrecios PrecFinArt = (PS_PoliticasPrecios.clsPrecios)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("528ECFE6-B110-4FB5-A296-3FCFAEB7EF75")));
+                PS_PoliticasPrecios.clsPrecios PrecFinArt = new PS_PoliticasPrecios.clsPrecios();
 
                 // Every argument is passed by reference, and the final prices are read afterwards
                 // from PrecFinArt, not from PrecioNuevo.
@@ -511,7 +511,7 @@ namespace EllaZo
                 decimal costo = PrecFinArt.CostoArticulo;
 
                 //Validar que el precio sea mayor o igual al costo
-                PS_Mensajes.clsMensajes Mensajes = (PS_Mensajes.clsMensajes)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F9254C53-4EB7-4D76-9C4C-967384A85612")));
+                PS_Mensajes.clsMensajes Mensajes = new PS_Mensajes.clsMensajes();
                 // Cost is compared against the price without tax, and only in strict mode.
                 if (modoEstricto == true & precioSinImpuesto < costo)
                 {
@@ -528,7 +528,7 @@ namespace EllaZo
                 cnn = null;
 
 
-                PS_PoliticasPrecios.clsArticulo descripcion = (PS_PoliticasPrecios.clsArticulo)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("536CBCDA-5350-46B3-80FB-1F3BFFB4524C")));
+                PS_PoliticasPrecios.clsArticulo descripcion = new PS_PoliticasPrecios.clsArticulo();
                 descripcion.DefinicionArticulo(Apartado.sCadenaConexion, ref codart);
                 Imp1Gravable = descripcion.Impuesto1Gravable;
                 Imp1Integrado = descripcion.Impuesto1Integrado;
@@ -536,7 +536,7 @@ namespace EllaZo
                 descripcion = null;
 
                 //Obtiene Impuesto registrado
-                PS_DevuelvePrecio.clsDevuelvePrecio objdevprecio = (PS_DevuelvePrecio.clsDevuelvePrecio)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("623048D5-1D03-448D-BFAC-6E7B75B9F143")));
+                PS_DevuelvePrecio.clsDevuelvePrecio objdevprecio = new PS_DevuelvePrecio.clsDevuelvePrecio();
                 // Returns per-unit registered taxes. These are multiplied by quantity, so 16.00
                 // per unit with quantity 3 gives 48.0000.
                 objdevprecio.CalculaPrecios_Impuestos(Apartado.sCadenaConexion, codart, precioConImpuesto, totalfactura, Imp1Art, Imp2Art, Imp1Gravable, Imp1Integrado, Imp2Integrado, -1, -1);
@@ -601,11 +601,11 @@ namespace EllaZo
 
         /// <summary>
         /// Doubles backslashes and single quotes so the value can sit inside a quoted SQL literal.
-        /// For example, O'Neil\x becomes O''Neil\\x. Null comes back as null.
+        /// For example, O'Neil\x becomes O''Neil\\x. Null becomes "".
         /// </summary>
         private static string SqlTexto(string valor)
         {
-            return valor == null ? valor : valor.Replace("\\", "\\\\").Replace("'", "''");
+            return valor == null ? "" : valor.Replace("\\", "\\\\").Replace("'", "''");
         }
     }
 }

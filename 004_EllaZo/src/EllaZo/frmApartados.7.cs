@@ -6,41 +6,6 @@ namespace EllaZo
 {
 	public partial class frmApartados: System.Windows.Forms.Form 
 	{
-		private System.Windows.Forms.TextBox txtClaveC;
-		private System.Windows.Forms.TextBox txtCodigo;
-		private System.Windows.Forms.TextBox txtCantidad;
-		private System.Windows.Forms.TextBox txtTotal;
-		private System.Windows.Forms.TextBox txtImp;
-		private System.Windows.Forms.TextBox txtSubT;
-		internal decimal Subtotal;
-		internal decimal Impuesto;
-		internal decimal TOTAL;
-		internal bool VentaSinExistencia = false;
-
-		private System.Windows.Forms.DataGridView dgvArticulos;
-		private System.Windows.Forms.DataGridView dgvAbonoCancelar;
-		private System.Windows.Forms.DataGridViewTextBoxColumn cc2;
-		private System.Windows.Forms.DataGridViewTextBoxColumn cc5;
-		private System.Windows.Forms.DataGridViewTextBoxColumn cc8;
-		private System.Windows.Forms.DataGridViewTextBoxColumn cPCIO_VEN;
-		private System.Windows.Forms.DataGridViewTextBoxColumn c2;
-		private System.Windows.Forms.DataGridViewTextBoxColumn c3;
-		private System.Windows.Forms.DataGridViewTextBoxColumn c4;
-		private System.Windows.Forms.DataGridViewTextBoxColumn c5;
-		private System.Windows.Forms.DataGridViewTextBoxColumn c6;
-		private System.Windows.Forms.DataGridViewTextBoxColumn c7;
-		private System.Windows.Forms.DataGridViewTextBoxColumn c8;
-		private System.Windows.Forms.DataGridViewTextBoxColumn PCIO_VEN;
-		private System.Windows.Forms.DataGridViewTextBoxColumn IMP1_ART;
-		private System.Windows.Forms.DataGridViewTextBoxColumn IMP2_ART;
-		private System.Windows.Forms.DataGridViewTextBoxColumn EQV_UND;
-		private System.Windows.Forms.DataGridViewTextBoxColumn IMP1_REG;
-		private System.Windows.Forms.DataGridViewTextBoxColumn IMP2_REG;
-		private System.Windows.Forms.DataGridViewTextBoxColumn IMPTO_IMP;
-		private System.Windows.Forms.DataGridViewTextBoxColumn Exento;
-		private System.Windows.Forms.DataGridViewTextBoxColumn cTotFactura;
-		private System.Windows.Forms.DataGridViewTextBoxColumn PCIO_ORIG;
-		string ctxtSubT, ctxtImp, ctxtTotal;
 
 		
 		/// <summary>
@@ -570,15 +535,15 @@ namespace EllaZo
 							decimal cImpto = 0;
 							if(imp1Covisa)
 							{
-								cImpto = ValorImp1;
+								cImpto = ValorImp1 * nCantidad;
 							}
 							if(imp2Covisa)
 							{
-								cImpto += ValorImp2;
+								cImpto += ValorImp2 * nCantidad;
 							}
 							// PrecioSinImp is recomputed as the price plus integrated tax for the
 							// full quantity, but it is not written to any cell afterward.
-							PrecioSinImp = (PrecioSinImp + cImpto) * nCantidad;
+							PrecioSinImp = PrecioSinImp * nCantidad + cImpto;
 							PrecioSinImp = Convert.ToDecimal(String.Format("{0:##0.0000}", PrecioSinImp));
 							dgvArticulos.Rows[renglon].Cells["c3"].Value = DevuelvePrecios.PrecioConImpuestos().ToString("#,##0.0000");
 							dgvArticulos.Rows[renglon].Cells["c5"].Value = (nCantidad * DevuelvePrecios.PrecioConImpuestos()).ToString("#,##0.00");

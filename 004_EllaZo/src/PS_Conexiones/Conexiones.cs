@@ -96,11 +96,11 @@ namespace PS_Conexiones
         {
             byte bytManejadorBaseDeDatos = 0;
 
-            // Only Jet OLEDB strings count as Access and only strings starting with DSN= count as
-            // ODBC; everything else, an empty string included, is treated as SQL Server.
+            // Only Jet OLEDB strings count as Access and only strings starting with DSN= or Driver=
+            // count as ODBC; everything else, an empty string included, is treated as SQL Server.
             if (sCadenaDeConexion.StartsWith("Provider=Microsoft.Jet.OLEDB"))
                 bytManejadorBaseDeDatos = 2;
-            else if (sCadenaDeConexion.StartsWith("DSN="))
+            else if (sCadenaDeConexion.StartsWith("DSN=") || sCadenaDeConexion.StartsWith("Driver="))
                 bytManejadorBaseDeDatos = 4;
             else
                 bytManejadorBaseDeDatos = 3;

@@ -109,15 +109,13 @@ namespace LorroRo
                 // Decript key
                 p8.SetParams(passwordDesencriptado, binLlavePrivada);
 
-                // The private key is decoded from the DER PKCS#8 bytes and attached to the
-                // certificate. The cast below expects it to be an RSACryptoServiceProvider.
+                // The private key is decoded from the DER PKCS#8 bytes. The cast below expects it
+                // to be an RSACryptoServiceProvider.
                 var key = p8.DERPkcs8();
 
-                certBuilder.PrivateKey = key;
-
-                if (certBuilder.PrivateKey != null)
+                if (key != null)
                 {
-                    RSACryptoServiceProvider rsaCryptoServiceProvider = (RSACryptoServiceProvider)certBuilder.PrivateKey;
+                    RSACryptoServiceProvider rsaCryptoServiceProvider = (RSACryptoServiceProvider)key;
                     try
                     {
                         UTF8Encoding encoding = new UTF8Encoding();

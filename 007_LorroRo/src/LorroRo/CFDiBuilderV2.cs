@@ -22,6 +22,20 @@ namespace LorroRo
         public CFDiBuilderV2(string connectionStringDsn, string connectionStringAsistencia) : base(connectionStringDsn, connectionStringAsistencia)
         {
             _cfDiValidatorV2 = new CFDiValidatorV2();
+            _connectionStringDsn = connectionStringDsn;
+            _connectionStringAsistencia = connectionStringAsistencia;
+        }
+
+        private readonly string _connectionStringDsn;
+        private readonly string _connectionStringAsistencia;
+
+        /// <summary>
+        /// Payroll receipts exist only as CFDI 3.3 with the payroll complement 1.2, which this 3.2 builder does not
+        /// write: CFDiBuilderV3 builds and stamps them from the same databases.
+        /// </summary>
+        public override bool GenerarNomina(string strPersona, string strPeriodo, string strEmails)
+        {
+            return new CFDiBuilderV3(_connectionStringDsn, _connectionStringAsistencia).GenerarNomina(strPersona, strPeriodo, strEmails);
         }
 
         #region ICFDiBuilder implementation
@@ -574,12 +588,12 @@ namespace LorroRo
                     }
 
                     // Customs rows are matched by article and NUM_MOV. Field<string> and
-                    // Field<int> require those columns to hold exactly those types.
+                    // Field<Int16> require those columns to hold exactly those types.
                     var listaAduanas = rstRenglonesAduana.AsEnumerable()
                         .Where(
                             aduana =>
                                 aduana.Field<string>("COD1_ART") == detalle["COD1_ART"].ToString() &&
-                                aduana.Field<int>("NUM_MOV") == Convert.ToInt32(detalle["NUM_MOV"]));
+                                aduana.Field<Int16>("NUM_MOV") == Convert.ToInt32(detalle["NUM_MOV"]));
                     var aduanas = new List<InformacionAduanal>();
                     if (listaAduanas.Any())
                     {

@@ -67,9 +67,9 @@ namespace LorroRo
                 // Anything other than "PUE" after trimming, including an empty value, becomes PPD.
                 // Rows[0] requires the header to exist.
                 if (dtNotaDeVentaEncabezado.Rows[0]["SAT_MPAGO"].ToString().Trim() == "PUE")
-                    this.AsignarMetodoDePago(oCFDiRequest, c_MetodoPago.PagoEnUnaSolaExhibicion, "PUE");
+                    this.AsignarMetodoDePago(oCFDiRequest, c_MetodoPago.PUE, "PUE");
                 else
-                    this.AsignarMetodoDePago(oCFDiRequest, c_MetodoPago.PagoEnParcialidadesODiferido, "PPD");
+                    this.AsignarMetodoDePago(oCFDiRequest, c_MetodoPago.PPD, "PPD");
                 #endregion
 
                 # region CONDICIONES_DE_PAGO

@@ -711,14 +711,5 @@ namespace LorroRo
             }
             return response;
         }
-
-        /// <summary>
-        /// Doubles every single quote so the value stays inside a '...' literal. Example: O'Neil
-        /// becomes O''Neil. Null is returned as null.
-        /// </summary>
-        private static string EscaparValorSql(string valor)
-        {
-            return valor == null ? null : valor.Replace("'", "''");
-        }
     }
 }

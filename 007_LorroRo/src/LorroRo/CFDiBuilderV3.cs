@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LansaNix.Framework.CFDi.Engine;
 using LorroRo.Models;
-using LorroRo.Repositories;
 using PS_Factura_Common.Crypto;
 
 namespace LorroRo

@@ -1,0 +1,181 @@
+using System.Collections.Generic;
+
+namespace LansaNix.Framework.CFDi.Business.Entity.Contract
+{
+    public enum TipoComprobante
+    {
+        Ingreso, Egreso, Traslado, Nómina, Factura, I, PolizaCargos, PolizaAbonos, FacturaAnticipada,
+        NotaCreditoAnticipada, NotaCreditoAnticipo, NotaDeVentaAReservar, FacturaDeTraslado
+    }
+
+    /// <summary>Kind of taxpayer that issues the invoice (an RFC of 12 characters is a company's, of 13 a person's).</summary>
+    public enum TipoEmisor
+    {
+        PersonaMoral,
+        PersonaFisica
+    }
+
+    public enum TipoDeDocumentos
+    {
+        VersionImpresa
+    }
+
+    public class Emisor
+    {
+        public string RFC { get; set; }
+        public string RazonSocial { get; set; }
+        public string Sucursal { get; set; }
+        public string ClaveSucursal { get; set; }
+        public DomicilioFiscal DomicilioFiscal { get; set; }
+        public DomicilioFiscal LugarExpedicion { get; set; }
+        /// <summary>SAT c_RegimenFiscal keys of the issuer.</summary>
+        public List<string> RegimenesFiscales { get; set; }
+    }
+
+    public class Receptor
+    {
+        public string RFC { get; set; }
+        public string RazonSocial { get; set; }
+        public string Email { get; set; }
+        public DomicilioFiscal Domicilio { get; set; }
+    }
+
+    public class ReceptorV3 : Receptor
+    {
+        public string UsoCFDi { get; set; }
+        public string PaisResidencia { get; set; }
+        public string ClaveTributariaExterior { get; set; }
+    }
+
+    public class ReceptorV4 : ReceptorV3
+    {
+        public string CodigoCliente { get; set; }
+        public string NombreComercial { get; set; }
+        public string DomicilioFiscalReceptor { get; set; }
+        public string RegimenFiscalReceptor { get; set; }
+    }
+
+    public class Concepto
+    {
+        public string Clave { get; set; }
+        public string Descripcion { get; set; }
+        public string Unidad { get; set; }
+        public decimal Cantidad { get; set; }
+        public decimal ValorUnitario { get; set; }
+        public decimal ValorUnitarioConImpuesto { get; set; }
+        public decimal Importe { get; set; }
+        public decimal Descuento { get; set; }
+        public List<InformacionAduanal> InformacionDeAduana { get; set; }
+    }
+
+    public class ConceptoV33 : Concepto
+    {
+        public string ClaveProdServ { get; set; }
+        public string ClaveDeUnidad { get; set; }
+        public List<ImpuestoConcepto> Impuestos { get; set; } = new List<ImpuestoConcepto>();
+        public ComprobanteConceptoCuentaPredial CuentaPredial { get; set; }
+    }
+
+    public class ConceptoV4 : ConceptoV33
+    {
+        public string ObjetoImp { get; set; }
+    }
+
+    /// <summary>Pre-invoice request, schema 1.</summary>
+    public class CFDiRequest
+    {
+        public string Folio { get; set; }
+        public string Serie { get; set; }
+        public bool PreComprobante { get; set; }
+        public TipoComprobante TipoDeComprobante { get; set; }
+        public Emisor Emisor { get; set; }
+        public Receptor Receptor { get; set; }
+        public List<Concepto> Conceptos { get; set; }
+        public decimal SubTotal { get; set; }
+        public decimal TotalFacturar { get; set; }
+        public string Moneda { get; set; }
+        public string MetodoDePago { get; set; }
+        public string LugarDeExpedicion { get; set; }
+    }
+
+    /// <summary>Pre-invoice request, schema 2 (CFDI 3.2).</summary>
+    public class CFDiRequestV2 : CFDiRequest
+    {
+        public string CondicionesDePago { get; set; }
+        public FormaPago FormaDePago { get; set; }
+        public Descuento InformacionDeDescuento { get; set; }
+        public Impuestos Impuestos { get; set; }
+        public Complemento Complemento { get; set; }
+        public string FormaDePagoFactura { get; set; }
+        public string NumeroCuentaPago { get; set; }
+        public string TipoMonedaAbrev { get; set; }
+        public decimal TipoDeCambio { get; set; }
+        public string NotaFactura { get; set; }
+        public List<string> NotaDeVentas { get; set; }
+    }
+
+    /// <summary>Pre-invoice request, schema 3 (CFDI 3.3). TipoDeComprobante is the SAT letter (I, E, T, P, N).</summary>
+    public class CFDiRequestV3
+    {
+        public string Folio { get; set; }
+        public string Serie { get; set; }
+        public bool PreComprobante { get; set; }
+        public string TipoDeComprobante { get; set; }
+        public TipoComprobante TipoDeComprobantePS { get; set; }
+        public string FormaPago { get; set; }
+        public FormaPago FormaDePago { get; set; }
+        public c_MetodoPago MetodoPago { get; set; }
+        public string MetodoDePago { get; set; }
+        public string CondicionesDePago { get; set; }
+        public Descuento InformacionDeDescuento { get; set; }
+        public ComprobanteImpuestos Impuestos { get; set; }
+        public Complemento Complemento { get; set; }
+        public ComprobanteCfdiRelacionados CfdiRelacionados { get; set; }
+        public Emisor Emisor { get; set; }
+        public ReceptorV3 Receptor { get; set; }
+        public List<ConceptoV33> Conceptos { get; set; }
+        public decimal SubTotal { get; set; }
+        public decimal TotalFacturar { get; set; }
+        public string Moneda { get; set; }
+        public string TipoMonedaAbrev { get; set; }
+        public decimal TipoDeCambio { get; set; }
+        public string LugarExpedicion { get; set; }
+        public string LugarDeExpedicion { get; set; }
+        public string Confirmacion { get; set; }
+        public string FormaDePagoFactura { get; set; }
+        public string NotaFactura { get; set; }
+        public List<string> NotaDeVentas { get; set; }
+        public string CodigoErrorMsj { get; set; }
+        public string ErrorMsj { get; set; }
+    }
+
+    /// <summary>Pre-invoice request, schema 4 (CFDI 4.0).</summary>
+    public class CFDiRequestV4
+    {
+        public string Folio { get; set; }
+        public string Serie { get; set; }
+        public bool PreComprobante { get; set; }
+        public string TipoDeComprobante { get; set; }
+        public TipoComprobante TipoDeComprobantePS { get; set; }
+        public string FormaPago { get; set; }
+        public string MetodoDePago { get; set; }
+        public string CondicionesDePago { get; set; }
+        public string NumeroCuentaPago { get; set; }
+        public Emisor Emisor { get; set; }
+        public ReceptorV4 Receptor { get; set; }
+        public List<ConceptoV4> Conceptos { get; set; }
+        public decimal SubTotal { get; set; }
+        public decimal TotalFacturar { get; set; }
+        public string Moneda { get; set; }
+        public string TipoMonedaAbrev { get; set; }
+        public decimal TipoDeCambio { get; set; }
+        public string LugarExpedicion { get; set; }
+        public string LugarDeExpedicion { get; set; }
+        public string Confirmacion { get; set; }
+        public string FormaDePagoFactura { get; set; }
+        public string NotaFactura { get; set; }
+        public List<string> NotaDeVentas { get; set; }
+        public string CodigoErrorMsj { get; set; }
+        public string ErrorMsj { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the remote CFDi broker: starts the broker on the address of its config and serves until stopped.
+using System;
+using System.Configuration;
+using System.Threading;
+
+namespace CfdiBroker
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            var host = new BrokerHost(ConfigurationManager.AppSettings["Direccion"], ConfigurationManager.AppSettings["Buzon"]);
+            host.Open();
+            Console.WriteLine("CfdiBroker escuchando en " + host.Direccion + " (folios: " + host.Folios + ")");
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Data.Common;
+using System.Diagnostics;
+using System.IO;
+using Dortavex;
+using Pacific;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// 003 data access: DataBase reaches the company database (enterprise_test_pacific) through the Delfin.mdb that
+    /// db/setup.sh makes in a folder of its own; FunctionStatic's INI settings and folio counters.
+    /// </summary>
+    public partial class PacificTests
+    {
+        static readonly Lazy<string> DataAccessPath = new Lazy<string>(() =>
+        {
+            string raiz = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(raiz, "db", "setup.sh")))
+                raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
+            string bin = Path.Combine(Path.GetTempPath(), "pacific_data_tests");
+            Process p = Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(raiz, "db", "setup.sh") + "\" \"" + bin + "\" enterprise_test_pacific") { UseShellExecute = false });
+            p.WaitForExit();
+            Assert.Equal(0, p.ExitCode);
+            return bin;
+        });
+
+        static string LeeUno(DataBase db, string sql)
+        {
+            DbConnection cnx = db.CreateDBConnection();
+            cnx.Open();
+            DbDataReader rs = db.ExecuteReader(sql, cnx);
+            string valor = rs.Read() ? rs.GetString(0) : null;
+            rs.Close();
+            cnx.Close();
+            return valor;
+        }
+
+        [Fact]
+        public void CompanyDatabaseOpensThroughDelfinMdb()
+        {
+            DataBase db = new DataBase(DataAccessPath.Value, 1, "");
+            Assert.Equal(4, db.ProviderNumber);
+            Assert.Equal("EMPRESA DE PRUEBA", LeeUno(db, "SELECT NOM_EMP FROM tblEmpresa WHERE COD_EMPRESA=1"));
+        }
+
+        [Fact]
+        public void CompanyLookedUpByNumberOrGivenByConnectionStringOpens()
+        {
+            // ProcesarMovimientos passes the company number with seekCompany; ManagerProducts passes the connection string.
+            DataBase porNumero = new DataBase(DataAccessPath.Value, "1", true, "");
+            Assert.Equal("01", LeeUno(porNumero, "SELECT COD_SUCU FROM tblParametrosGenerales"));
+            DataBase porCadena = new DataBase(DataAccessPath.Value, porNumero.ConnectionString, "");
+            Assert.Equal("01", LeeUno(porCadena, "SELECT COD_SUCU FROM tblParametrosGenerales"));
+        }
+
+        [Fact]
+        public void ConceptFolioIsTakenAndAdvanced()
+        {
+            new DataBase(DataAccessPath.Value, 1, "").ExecuteCommand("INSERT INTO tblConceptos (COD_CON, DES_CON, FOL_CON) VALUES ('NVR', 'NOTA DE VENTA RUTA', '0000000041')");
+            Assert.Equal("01NVR0000000042", FunctionStatic.GeneraFolio(true, "NVR", DataAccessPath.Value, 1, ""));
+            Assert.Equal("01NVR0000000042", FunctionStatic.GeneraFolio(false, "NVR", DataAccessPath.Value, 1, ""));
+        }
+
+        [Fact]
+        public void IniKeyIsReadAndMissingKeyGivesDefault()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            Assert.Equal("ADMIN", FunctionStatic.ReadIni("VTA EN RUTA", "USUARIOVR", bin));
+            Assert.Equal("(error)", FunctionStatic.ReadIni("VTA EN RUTA", "NO_EXISTE", bin));
+        }
+
+        [Fact]
+        public void IniValueWrittenIsReadBack()
+        {
+            string carpeta = Path.Combine(Path.GetTempPath(), "pacific_ini_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(carpeta);
+            // WriteIni creates Delfin.ini, which ReadIni opens as DELFIN.INI.
+            FunctionStatic.WriteIni("VTA EN RUTA", "ALMRUTA", "R01", carpeta);
+            Assert.Equal("R01", FunctionStatic.ReadIni("VTA EN RUTA", "ALMRUTA", carpeta));
+        }
+    }
+}

@@ -1,0 +1,109 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Dortavex;
+using Pacific;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// 003 home-delivery orders: ManagerPedidos.UpdateEstatusPedido on the database enterprise_test_pedidos, made by
+    /// the example's setup.sh (db/setup.sh plus its catalog: customer C0001, dishes HAMB and REFR in A01, courier R01).
+    /// </summary>
+    public partial class PacificTests
+    {
+        static readonly Lazy<string> PedidosPath = new Lazy<string>(() =>
+        {
+            string raiz = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(raiz, "db", "setup.sh")))
+                raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
+            string bin = Path.Combine(Path.GetTempPath(), "pacific_pedidos_tests");
+            Process p = Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(raiz, "003_Pacific", "example", "PedidosEjemplo", "setup.sh") + "\" \"" + bin + "\" enterprise_test_pedidos") { UseShellExecute = false });
+            p.WaitForExit();
+            Assert.Equal(0, p.ExitCode);
+            return bin;
+        });
+
+        static object ValorPedido(string sql)
+        {
+            var filas = new DataBase(PedidosPath.Value, 1, "").FillDataset(sql).Tables[0].Rows;
+            return filas.Count == 0 ? null : filas[0][0];
+        }
+
+        static decimal ExistenciaPedido(string articulo, string almacen)
+        {
+            return new Almacenista(PedidosPath.Value, 1, "").GetExistencia(articulo, "PZA", almacen);
+        }
+
+        /// <summary>An order of two HAMB at 58.00 (50.00 + 16% IVA) for C0001, stored En_Preparacion.</summary>
+        static string TomaPedido(ManagerPedidos pedidos)
+        {
+            PedidoED pedido = new PedidoED();
+            pedido.Folio = FunctionStatic.RegresaFolioGrl(false, "PEDI", PedidosPath.Value, 1, "");
+            pedido.Fecha = DateTime.Today;
+            pedido.Cliente = "C0001";
+            pedido.Sucursal = "01";
+            pedido.Tipo = (byte)TypePedido.EntregaDomicilio;
+            pedido.Detalles.Add(new DetallePedido { Codigo1Articulo = "HAMB", Unidad = "PZA", PrecioUnitario = 58, PreciosinImpuesto = 50, Impuesto1 = 16, CantidadCargada = 2 });
+            pedido.Totales.SubTotal = 100;
+            pedido.Totales.Iva = 16;
+            pedido.Totales.Total = 116;
+            pedidos.AddPedido(pedido);
+            return pedido.Folio;
+        }
+
+        [Fact]
+        public void HomeDeliveryOrderThroughEveryStateWritesNoteReceivableCourierChargeAndStock()
+        {
+            var pedidos = new ManagerPedidos(PedidosPath.Value, 1, "");
+            decimal cocina = ExistenciaPedido("HAMB", "A01");
+            string folio = TomaPedido(pedidos);
+
+            Assert.True(pedidos.UpdateEstatusPedido(folio, EstatusPedido.En_Preparacion, "CAJERO", 2, "R01"));
+            Assert.Equal(cocina - 2, ExistenciaPedido("HAMB", "A01"));
+            Assert.Equal(2m, ExistenciaPedido("HAMB", "ED"));
+            Assert.True(pedidos.UpdateEstatusPedido(folio, EstatusPedido.Para_Entrega, "CAJERO", 2, "R01"));
+            Assert.Equal(0m, ExistenciaPedido("HAMB", "ED"));
+            Assert.True(pedidos.UpdateEstatusPedido(folio, EstatusPedido.En_Ruta, "CAJERO", 2, "R01"));
+            Assert.True(pedidos.UpdateEstatusPedido(folio, EstatusPedido.Liquidado, "CAJERO", 2, "R01"));
+            Assert.Equal((byte)EstatusPedido.Liquidado, pedidos.GetPedido(folio, TypePedido.EntregaDomicilio).Estatus);
+
+            MovimientoRepartidor cargo = new ManagerVendedores(PedidosPath.Value, 1, "").GetMovimientos("R01").Find(m => m.FolioPedido == folio);
+            Assert.Equal(116m, cargo.Saldo);
+            Assert.Equal("CREP", cargo.CodigoConcepto);
+            string nota = cargo.FolioNotaVenta;
+            Assert.Equal(116m, Convert.ToDecimal(ValorPedido("SELECT TOT_DOC FROM tblGralVentas WHERE REF_DOC='" + nota + "'")));
+            Assert.Equal(2m, Convert.ToDecimal(ValorPedido("SELECT SUM(CAN_ART) FROM tblRenVentas WHERE REF_DOC='" + nota + "' AND COD_ALM='ED'")));
+            Assert.Equal(116m, Convert.ToDecimal(ValorPedido("SELECT IMP_DOC FROM tblEncCargosAbonos WHERE FOL_DOC='" + nota + "' AND CON_GRL='CCLI'")));
+            Assert.Contains("NOTA DE VENTA " + nota, File.ReadAllText(Path.Combine(PedidosPath.Value, "TICKET.prn"), System.Text.Encoding.GetEncoding(850)));
+        }
+
+        [Fact]
+        public void UpdateEstatusPedidoActsOnlyOnTheStoredStatusItStartsFrom()
+        {
+            var pedidos = new ManagerPedidos(PedidosPath.Value, 1, "");
+            decimal cocina = ExistenciaPedido("HAMB", "A01");
+            string preparado = TomaPedido(pedidos);
+            // Settling or delivering an order still in preparation matches no inner case: nothing changes.
+            Assert.False(pedidos.UpdateEstatusPedido(preparado, EstatusPedido.Liquidado, "CAJERO", 2, "R01"));
+            Assert.False(pedidos.UpdateEstatusPedido(preparado, EstatusPedido.Entregado, "CAJERO", 2, "R01"));
+            Assert.Equal((byte)EstatusPedido.En_Preparacion, pedidos.GetPedido(preparado, TypePedido.EntregaDomicilio).Estatus);
+
+            // Cancelling an order ready for delivery brings the goods back to the kitchen.
+            Assert.True(pedidos.UpdateEstatusPedido(preparado, EstatusPedido.En_Preparacion, "CAJERO", 2, "R01"));
+            Assert.True(pedidos.UpdateEstatusPedido(preparado, EstatusPedido.Cancelado, "CAJERO", 2, "R01"));
+            Assert.Equal(cocina, ExistenciaPedido("HAMB", "A01"));
+            Assert.Equal((byte)EstatusPedido.Cancelado, pedidos.GetPedido(preparado, TypePedido.EntregaDomicilio).Estatus);
+
+            // Cancelling an order en route removes the courier's charge and leaves its sale note.
+            string enRuta = TomaPedido(pedidos);
+            pedidos.UpdateEstatusPedido(enRuta, EstatusPedido.En_Preparacion, "CAJERO", 2, "R01");
+            pedidos.UpdateEstatusPedido(enRuta, EstatusPedido.Para_Entrega, "CAJERO", 2, "R01");
+            string nota = (string)ValorPedido("SELECT FOL_NV FROM tblMovRepartidor WHERE FOL_PED='" + enRuta + "'");
+            Assert.True(pedidos.UpdateEstatusPedido(enRuta, EstatusPedido.Cancelado, "CAJERO", 2, "R01"));
+            Assert.Null(ValorPedido("SELECT FOL_CON FROM tblMovRepartidor WHERE FOL_PED='" + enRuta + "'"));
+            Assert.NotNull(ValorPedido("SELECT REF_DOC FROM tblGralVentas WHERE REF_DOC='" + nota + "'"));
+        }
+    }
+}
