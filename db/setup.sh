@@ -1,12 +1,13 @@
 #!/usr/bin/env bash
 # Prepares a program's bin folder to run on this machine:
-#   db/setup.sh <binFolder> [dbName]      (dbName defaults to "enterprise"; run as a user that `mysql` lets in as root)
+#   db/setup.sh <binFolder> [dbName] [attendanceDbName]   (dbName defaults to "enterprise"; run as a user that `mysql` lets in as root)
 # 1. (Re)creates the MariaDB database <dbName> from db/empresa.sql, with a user <dbName> (password DB_PASSWORD,
 #    default "enterprise") that may use it from 127.0.0.1.
 # 2. Creates <binFolder>/Delfin.mdb (the SQLite file the JetOleDb stand-in opens) from db/delfin.sql, with company 1
 #    on that database: MOTORDEDATOS=4 (ODBC) and an ODBC connection string on 127.0.0.1.
 # 3. Writes <binFolder>/DELFIN.INI (Pacific's) only if the program ships none.
 # 4. Writes the ODBC system DSN <dbName> (/etc/odbc.ini) on that database.
+# 5. With attendanceDbName: (re)creates that MariaDB database from db/asistencia.sql (payroll, issue 14), for the same user.
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
 bin="${1:?usage: db/setup.sh <binFolder> [dbName]}"
@@ -52,5 +53,18 @@ printf '[%s]\nDriver=MariaDB Unicode\nServer=127.0.0.1\nDatabase=%s\nUser=%s\nPa
 odbcinst -u -s -l -n "$db" >/dev/null 2>&1 || true
 odbcinst -i -s -l -f "$dsn" >/dev/null
 rm -f "$dsn"
+
+# 5. The attendance (payroll) database, the second connection of LorroRo's FacturaElectronica8.
+asis="${3:-}"
+if [ -n "$asis" ]; then
+  [[ "$asis" =~ ^[A-Za-z0-9_]+$ ]] || { echo "attendanceDbName: letters, digits and _ only" >&2; exit 2; }
+  $mysql <<SQL
+DROP DATABASE IF EXISTS \`$asis\`;
+CREATE DATABASE \`$asis\` CHARACTER SET utf8mb4;
+GRANT ALL PRIVILEGES ON \`$asis\`.* TO '$db'@'127.0.0.1', '$db'@'localhost';
+SQL
+  $mysql "$asis" < "$here/asistencia.sql"
+  echo "attendance database $asis (user $db)"
+fi
 
 echo "$bin: Delfin.mdb -> MariaDB database $db (ODBC, 127.0.0.1); ODBC DSN $db"

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
 using EllaZo;
 using Xunit;
 
@@ -10,20 +13,24 @@ namespace Tests
     /// <summary>
     /// The layaway screen's pricing (004 EllaZo) on a database of its own, enterprise_test_ellazo,
     /// made by db/setup.sh. Article A1 sells at 100.00 + 16% VAT (116.00) per piece, with a volume
-    /// price of 90.00 from 10 pieces; A2 is the same article under the offer "PL * 0.8".
+    /// price of 90.00 from 10 pieces (a CAJA of 6 at 550.00); A2 is the same article under the offer "PL * 0.8".
     /// </summary>
     public class EllaZoTests : IClassFixture<EllaZoTests.BaseDeDatos>
     {
         public class BaseDeDatos
         {
             public readonly string Conexion;
+            public static readonly string Carpeta = Path.Combine(Path.GetTempPath(), "ellazo_tests");
 
             public BaseDeDatos()
             {
                 string raiz = AppDomain.CurrentDomain.BaseDirectory;
                 while (!File.Exists(Path.Combine(raiz, "db", "setup.sh")))
                     raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
-                string bin = Path.Combine(Path.GetTempPath(), "ellazo_tests");
+                // A program folder of its own: the layaway program's DELFIN.INI and the registry Delfin.mdb the folios read.
+                Directory.CreateDirectory(Carpeta);
+                File.Copy(Path.Combine(raiz, "004_EllaZo", "src", "Apartados", "DELFIN.INI"), Path.Combine(Carpeta, "DELFIN.INI"), true);
+                string bin = Carpeta;
                 Process p = Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(raiz, "db", "setup.sh") + "\" \"" + bin + "\" enterprise_test_ellazo") { UseShellExecute = false });
                 p.WaitForExit();
                 Assert.Equal(0, p.ExitCode);
@@ -34,12 +41,25 @@ namespace Tests
                 {
                     "INSERT INTO tblImpuestos (COD_IMP, DES_IMP, POR_IMP, INTEGRA_IMP) VALUES (0, 'EXENTO', 0, 0), (1, 'IVA', 16, 0)",
                     "INSERT INTO tblCatArticulos (COD1_ART, DES1_ART, COD_IMP, IMP2_ART, COD_MON) VALUES ('A1', 'SILLA', 1, 0, 1), ('A2', 'MESA', 1, 0, 1)",
-                    "INSERT INTO tblUndCosPreArt (COD1_ART, COD_UND, EQV_UND, PRE_UND, PRE_IVA, COS_PRO) VALUES ('A1', 'PZA', 1, 100, 116, 60), ('A2', 'PZA', 1, 100, 116, 60)",
+                    "INSERT INTO tblUndCosPreArt (COD1_ART, COD_UND, EQV_UND, PRE_UND, PRE_IVA, COS_PRO) VALUES ('A1', 'PZA', 1, 100, 116, 60), ('A1', 'CAJA', 6, 550, 638, 360), ('A2', 'PZA', 1, 100, 116, 60)",
                     "INSERT INTO tblPrecVolum (COD1_ART, COD_UND, CAN_VOL, PRE_ART, PRE_IVA) VALUES ('A1', 'PZA', 10, 90, 104.40)",
                     "INSERT INTO tblCatClientes (COD_CLI, NOM_CLI, COD_LISTA, POR_DES) VALUES ('C1', 'ANA', 1, 0), ('C2', 'LUIS', 1, 10)",
                     "INSERT INTO tblOfertas (CVE_OFR, FOR_OFR, FEC_INI, FEC_FIN) VALUES ('O1', 'PL * 0.8', DATE_SUB('" + hoy + "', INTERVAL 1 DAY), DATE_ADD('" + hoy + "', INTERVAL 1 DAY))",
                     "INSERT INTO tblListaDeOfertas (COD1_ART, CVE_OFR) VALUES ('A2', 'O1')",
                     "INSERT INTO tblOfertasUni (CVE_OFR, COD_UND, CANTIDAD, CANT_LIM) VALUES ('O1', 'PZA', 0, 0)",
+                    // The layaway screen: A1 in stock, A3 with expiry, A2 short; warehouse AP takes the layaways.
+                    "INSERT INTO tblCatArticulos (COD1_ART, DES1_ART, COD_IMP, ART_CAD) VALUES ('A3', 'LAMPARA', 1, 1)",
+                    "INSERT INTO tblUndCosPreArt (COD1_ART, COD_UND, EQV_UND, PRE_UND, PRE_IVA, COS_PRO) VALUES ('A3', 'PZA', 1, 50, 58, 30)",
+                    "INSERT INTO tblExiPorAlmacen (COD1_ART, COD_ALM, EXI_ALM) VALUES ('A1', '01', 100), ('A2', '01', 1), ('A3', '01', 10)",
+                    // Stock is checked only for articles with warehouse-type rows.
+                    "INSERT INTO tblArtTiposAlmacen (COD1_ART, COD_TIP) VALUES ('A2', 1)",
+                    "INSERT INTO tblVendedores (COD_VEN, NOM_VEN) VALUES ('V01', 'PEDRO')",
+                    "INSERT INTO tblCatAlmacenes (COD_ALM, COD_SUCU, AP_ALM) VALUES ('01', '01', 0), ('AP', '01', 1)",
+                    "INSERT INTO tblCajas (COD_CAJ, DES_CAJ, IMP_APTICKET, IMP_GRAFICA) VALUES (1, 'CAJA UNO', 1, 1)",
+                    "INSERT INTO tblFormasPago (COD_FRP, DES_FRP, COD_PAG) VALUES (1, 'EFECTIVO', 1)",
+                    "INSERT INTO tblSucursales (COD_SUCU, ES_PRINCIPAL) VALUES ('01', 1)",
+                    "INSERT INTO tblUsuarios (COD_USU, PASS_USU) VALUES ('SUPER', SHA2('1234', 256))",
+                    "INSERT INTO tblAutorizaciones (COD_USU, COD_AUT) VALUES ('SUPER', 21), ('SUPER', 22)",
                 };
                 using (OdbcConnection cnn = new OdbcConnection(Conexion))
                 {
@@ -90,6 +110,221 @@ namespace Tests
             Assert.Equal(92.80m, DevuelvePrecios.PrecioConImpuestos());
             Assert.Equal(80.00m, DevuelvePrecios.PrecioSinImpuestos());
             Assert.Equal("O1", DevuelvePrecios.OfertaAplicada());
+        }
+    
+        // ---- The layaway screen, driven through its own handlers; its dialogs are answered as they open. ----
+
+        readonly Queue<Action<Form>> respuestas = new Queue<Action<Form>>();
+        readonly HashSet<Form> atendidos = new HashSet<Form>();
+
+        frmApartados Pantalla()
+        {
+            Apartado.sCadenaConexion = db.Conexion;
+            Apartado.bytManejadorBD = 4;
+            Apartado.sRutaApp = PS_Folios.clsFolios.sRutaApp = BaseDeDatos.Carpeta;
+            Apartado.iNumCaja = 1;
+            Apartado.sCodCliente = "C1";
+            Apartado.sCodVendedor = "V01";
+            Apartado.sCodUsuario = "CAJERO";
+            Apartado.sAlmacenMercancia = "01";
+            frmApartados f = new frmApartados();
+            f.Show();
+            Timer t = new Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                if (respuestas.Count == 0)
+                    return;
+                for (int i = Application.OpenForms.Count - 1; i >= 0; i--)
+                {
+                    Form d = Application.OpenForms[i];
+                    if (d != f && d.Visible && d.Modal && atendidos.Add(d))
+                    {
+                        respuestas.Dequeue()(d);
+                        return;
+                    }
+                }
+            };
+            t.Start();
+            f.FormClosed += (s, e) => t.Dispose();
+            return f;
+        }
+
+        static Control Control(Control padre, string nombre) => padre.Controls.Find(nombre, true)[0];
+
+        static void Boton(Form d, DialogResult r)
+        {
+            foreach (Control c in d.Controls)
+                if (c is Button b && b.DialogResult == r) { b.PerformClick(); return; }
+            d.DialogResult = r;
+        }
+
+        void Responde(params Action<Form>[] pasos)
+        {
+            foreach (Action<Form> p in pasos)
+                respuestas.Enqueue(p);
+        }
+
+        static Action<Form> Si => d => Boton(d, DialogResult.Yes);
+        static Action<Form> Ok => d => Boton(d, DialogResult.OK);
+        static Action<Form> Importe(string importe) => d => { Control(d, "txtImporte").Text = importe; ((Button)Control(d, "btnAceptar")).PerformClick(); };
+        static Action<Form> Paga => d => ((Button)Control(d, "btnAceptar")).PerformClick();
+        static Action<Form> Clave => d => { Control(d, "txtPassword").Text = "1234"; Boton(d, DialogResult.OK); };
+
+        static object Llama(object o, string metodo, params object[] args) =>
+            o.GetType().GetMethod(metodo, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
+
+        static T Campo<T>(frmApartados f, string nombre) =>
+            (T)typeof(frmApartados).GetField(nombre, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
+
+        static void Agrega(frmApartados f, string codigo, string cantidad)
+        {
+            Campo<TextBox>(f, "txtCantidad").Text = cantidad;
+            Campo<TextBox>(f, "txtCodigo").Text = codigo;
+            Llama(f, "txtCodigo_KeyDown", f, new KeyEventArgs(Keys.Enter));
+        }
+
+        /// <summary>F10 with a down payment paid in cash; gives the folio saved.</summary>
+        string Graba(frmApartados f, string enganche)
+        {
+            string folio = Campo<TextBox>(f, "txtFolio").Text;
+            Responde(Si, Ok, Importe(enganche), Paga, Ok);
+            Llama(f, "frmApartados_KeyDown", f, new KeyEventArgs(Keys.F10));
+            return folio;
+        }
+
+        void Abre(frmApartados f, string folio)
+        {
+            Campo<TextBox>(f, "txtFolio").Text = folio;
+            Llama(f, "txtFolio_KeyDown", f, new KeyEventArgs(Keys.Enter));
+        }
+
+        object Valor(string sql)
+        {
+            using (OdbcConnection cnn = new OdbcConnection(db.Conexion))
+            using (OdbcCommand cmd = new OdbcCommand(sql, cnn))
+            {
+                cnn.Open();
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        [Fact]
+        public void LayawayWithDownPaymentPaidInTwoInstallmentsBecomesASaleNote()
+        {
+            frmApartados f = Pantalla();
+            decimal antes = Convert.ToDecimal(Valor("SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='01'"));
+            decimal apartados = Convert.ToDecimal(Valor("SELECT IFNULL(SUM(EXI_ALM), 0) FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='AP'"));
+            Agrega(f, "A1", "2");
+            string folio = Graba(f, "100");
+            Assert.Equal(132m, Convert.ToDecimal(Valor("SELECT SAL_DOC FROM tblApartadosEnc WHERE REF_DOC='" + folio + "'")));
+            Assert.Equal(apartados + 2, Convert.ToDecimal(Valor("SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='AP'")));
+            Abre(f, folio);
+            Responde(Importe("32"), Paga, Ok);
+            Llama(f, "btnAbonar_Click", f, EventArgs.Empty);
+            Abre(f, folio);
+            Responde(Importe("100"), Paga, Ok);
+            Llama(f, "btnAbonar_Click", f, EventArgs.Empty);
+            f.Close();
+
+            string nota = Valor("SELECT FOLIO_NVEN FROM tblApartadosEnc WHERE REF_DOC='" + folio + "' AND STS_DOC=10 AND SAL_DOC=0 AND TOT_PAG=232").ToString();
+            Assert.Equal(232m, Convert.ToDecimal(Valor("SELECT TOT_DOC FROM tblGralVentas WHERE REF_DOC='" + nota + "' AND SAL_DOC=0")));
+            Assert.Equal(232m, Convert.ToDecimal(Valor("SELECT SUM(IMP_DOC) FROM tblRenCargosAbonos WHERE FOL_REF='" + nota + "'")));
+            Assert.Equal(232m, Convert.ToDecimal(Valor("SELECT IMP_DOC FROM tblEncCargosAbonos WHERE FOL_DOC='" + nota + "' AND CON_GRL='CCLI'")));
+            Assert.Equal(232m, Convert.ToDecimal(Valor("SELECT SUM(IMP_MBA) FROM tblAuxCaja WHERE FOL_DOC='" + folio + "' OR REF_DOC='" + nota + "'")));
+            Assert.Equal(antes - 2, Convert.ToDecimal(Valor("SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='01'")));
+            Assert.Equal(apartados, Convert.ToDecimal(Valor("SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='AP'")));
+        }
+
+        [Fact]
+        public void PaidLayawayCancelledToAnAdvance()
+        {
+            frmApartados f = Pantalla();
+            Agrega(f, "A1", "1");
+            string folio = Graba(f, "50");
+            Abre(f, folio);
+            Responde(Clave, d => ((Button)Control(d, "btnAnticipo")).PerformClick(), Si, Ok);
+            Llama(f, "btnCancelar_Click", f, EventArgs.Empty);
+            f.Close();
+
+            Assert.Equal(4, Convert.ToInt32(Valor("SELECT STS_DOC FROM tblApartadosEnc WHERE REF_DOC='" + folio + "'")));
+            Assert.Equal(2, Convert.ToInt32(Valor("SELECT e.COD_STS FROM tblEncCargosAbonos e JOIN tblRenCargosAbonos r ON r.FOL_DOC=e.FOL_DOC WHERE r.FOL_REF='" + folio + "'")));
+            Assert.Equal(50m, Convert.ToDecimal(Valor("SELECT IMP_DOC FROM tblEncCargosAbonos WHERE COD_CON='ANTI' AND COD_STS=3 AND COD_CLI='C1' ORDER BY NUM_MOV DESC LIMIT 1")));
+            Assert.Equal(-50m, Convert.ToDecimal(Valor("SELECT SAL_CLI FROM tblCatClientes WHERE COD_CLI='C1'")));
+        }
+
+        [Fact]
+        public void PaidLayawayCancelledToAnotherLayaway()
+        {
+            frmApartados f = Pantalla();
+            Agrega(f, "A1", "1");
+            string destino = Graba(f, "20");
+            Agrega(f, "A1", "1");
+            string origen = Graba(f, "50");
+            Abre(f, origen);
+            Responde(Clave, d => ((Button)Control(d, "btnTraspaso")).PerformClick(), d => Llama(d, "Elige"), Si, Ok, Ok);
+            Llama(f, "btnCancelar_Click", f, EventArgs.Empty);
+            f.Close();
+
+            Assert.Equal(4, Convert.ToInt32(Valor("SELECT STS_DOC FROM tblApartadosEnc WHERE REF_DOC='" + origen + "'")));
+            Assert.Equal(70m, Convert.ToDecimal(Valor("SELECT TOT_PAG FROM tblApartadosEnc WHERE REF_DOC='" + destino + "' AND SAL_DOC=46")));
+            // The cancelled layaway keeps its deposit, cancelled; the other one got a deposit of its own.
+            Assert.Equal(2, Convert.ToInt32(Valor("SELECT e.COD_STS FROM tblEncCargosAbonos e JOIN tblRenCargosAbonos r ON r.FOL_DOC=e.FOL_DOC WHERE r.FOL_REF='" + origen + "'")));
+            Assert.Equal(70m, Convert.ToDecimal(Valor("SELECT SUM(IMP_DOC) FROM tblRenCargosAbonos WHERE FOL_REF='" + destino + "'")));
+        }
+
+        [Fact]
+        public void LayawayTicketHoldsFolioArticlesAndTotals()
+        {
+            frmApartados f = Pantalla();
+            Agrega(f, "A1", "3");
+            string ticket = Path.Combine(Apartado.sRutaApp, "TICKET.prn");
+            File.Delete(ticket);
+            new clsImprime().TicketApartadoR(Apartado.sRutaApp, "AP-77", "PEDRO", "ANA", Campo<DataGridView>(f, "dgvArticulos"), Campo<TextBox>(f, "txtTotal").Text, "$100.00".Substring(1), "ABIERTO");
+            f.Close();
+            string[] lineas = File.ReadAllLines(ticket);
+            Assert.Contains("Folio: AP-77     ABIERTO", lineas);
+            Assert.Contains("3.00      A1 PZA              348.00", lineas);
+            Assert.Contains("TOTAL    :                        348.00", lineas);
+            Assert.Contains("SALDO    :                        248.00", lineas);
+        }
+
+        [Fact]
+        public void RowsAddedUnitChangedAndDeletedKeepTheTotals()
+        {
+            frmApartados f = Pantalla();
+            Agrega(f, "A1", "2");
+            Responde(Ok);
+            Agrega(f, "A3", "1");
+            Agrega(f, "A1", "1");
+            Assert.Equal("348.00", Campo<TextBox>(f, "txtTotal").Text);
+            Assert.Equal("48.00", Campo<TextBox>(f, "txtImp").Text);
+            // The first row's unit (double-click on c4) becomes CAJA: 2 x 638.00 + 116.00.
+            Responde(d => { DataGridView u = (DataGridView)Control(d, "dgvUnidades"); u.CurrentCell = u.Rows[1].Cells[0]; Llama(d, "Elige"); });
+            Llama(f, "dgvArticulos_CellDoubleClick", f, new DataGridViewCellEventArgs(3, 0));
+            Assert.Equal("1,392.00", Campo<TextBox>(f, "txtTotal").Text);
+            Assert.Equal("1,200.00", Campo<TextBox>(f, "txtSubT").Text);
+            Responde(Clave);
+            Llama(f, "btnBorrar_Click", f, EventArgs.Empty);
+            Assert.Equal("1,276.00", Campo<TextBox>(f, "txtTotal").Text);
+            Assert.Equal("1,100.00", Campo<TextBox>(f, "txtSubT").Text);
+            Assert.Equal("176.00", Campo<TextBox>(f, "txtImp").Text);
+            f.Close();
+        }
+
+        [Fact]
+        public void RefusesReservedExpiredAndShortArticles()
+        {
+            frmApartados f = Pantalla();
+            Responde(Ok, Ok, Ok);
+            Agrega(f, "VTADIA", "1");
+            Agrega(f, "A3", "1");
+            Agrega(f, "A2", "5");
+            Assert.Empty(respuestas);
+            // Only the blank row the cleared slip starts with.
+            DataGridView g = Campo<DataGridView>(f, "dgvArticulos");
+            Assert.Single(g.Rows);
+            Assert.Equal("", g.Rows[0].Cells[0].Value);
+            f.Close();
         }
     }
 }

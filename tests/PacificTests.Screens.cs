@@ -2,6 +2,7 @@ using System;
 using System.Data.Odbc;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Dortavex;
@@ -25,14 +26,7 @@ namespace Tests
         {
             if (screensPath != null)
                 return screensPath;
-            string raiz = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(raiz, "db", "setup.sh")))
-                raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
-            string bin = Path.Combine(Path.GetTempPath(), "screens_tests");
-            Process p = Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(raiz, "db", "setup.sh") + "\" \"" + bin + "\" enterprise_test_screens") { UseShellExecute = false });
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
-            Directory.CreateDirectory(Path.Combine(bin, "TEMP"));
+            string bin = Prepara("screens_tests", "enterprise_test_screens");
             string hoy = DateTime.Today.ToString("yyyy-MM-dd");
             Sql("INSERT INTO tblRutas (COD_RUTA, DES_RUTA) VALUES ('R1', 'NORTE'), ('R2', 'SUR'), ('R3', 'SURESTE')",
                 "INSERT INTO tblEstatusLiq (COD_STS, DES_STS) VALUES (0, 'CARGADA')",
@@ -111,20 +105,79 @@ namespace Tests
             Assert.Equal("L2", liquidaciones.PrincipalField);
         }
 
+        /// <summary>Runs xdotool on the display of the tests; true when it succeeds (a search finds a window).</summary>
+        static bool Xdo(string argumentos)
+        {
+            Process p = Process.Start(new ProcessStartInfo("xdotool", argumentos) { UseShellExecute = false, RedirectStandardOutput = true });
+            p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return p.ExitCode == 0;
+        }
+
+        /// <summary>True once a window whose title matches `titulo` is on screen (within 15 s), or, with `hay` false, while none is.</summary>
+        static bool Ventana(string titulo, bool hay = true)
+        {
+            for (int i = 0; i < 30 && Xdo("search --onlyvisible --name " + titulo) != hay; i++)
+                System.Threading.Thread.Sleep(500);
+            return Xdo("search --onlyvisible --name " + titulo) == hay;
+        }
+
+        /// <summary>Types a password into the login dialog on screen, over what its box held, and presses Enter.</summary>
+        static void Contrasena(string clave)
+        {
+            Assert.True(Ventana("^Usuario$"));
+            Xdo("search --onlyvisible --name ^Usuario$ mousemove --window %1 150 60 click 1 key End " + string.Concat(Enumerable.Repeat("BackSpace ", 12)) + "type " + clave);
+            Xdo("key Return");
+            System.Threading.Thread.Sleep(2000);
+        }
+
         /// <summary>
-        /// SisLogin reads Delfin.mdb from Application.StartupPath, which under the test host is the
-        /// SDK's folder, so its check is made here through the Permisos it calls.
+        /// SisLogin reads Delfin.mdb beside the program (Application.StartupPath), so VentaEnRuta.exe runs from the
+        /// folder db/setup.sh made, and the password is typed into its windows (xdotool) as a user would: menu access
+        /// (mode 0) before a catalog opens, authorization (mode 1) before the rights editor opens.
         /// </summary>
         [Fact]
-        public void PasswordOfAnOptionHeldIsAcceptedAndAWrongOneRefused()
+        public void LoginOfTheProgramRefusesAWrongPasswordAndOpensTheOptionWithTheRightOne()
         {
-            Pantallas();
-            Permisos permisos = new Permisos();
-            Assert.False(permisos.AccesoPassword(ConexionPantallas, false, Permisos.PSProyectos.VentaEnRuta, "mnuCamiones", "equivocada", true));
-            Assert.Equal("", permisos.CodigoDelUsuario());
-            Assert.True(permisos.AccesoPassword(ConexionPantallas, false, Permisos.PSProyectos.VentaEnRuta, "mnuCamiones", "admin", true));
-            Assert.Equal("SUPERVISOR", permisos.CodigoDelUsuario());
-            Assert.False(permisos.AutorizacionPassword(ConexionPantallas, false, Permisos.OpcionesDeAutorizacion.ModificarAccesos, "cajero", true));
+            string bin = Pantallas();
+            foreach (string archivo in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+                if (new[] { ".dll", ".exe", ".config", ".so" }.Contains(Path.GetExtension(archivo)))
+                    File.Copy(archivo, Path.Combine(bin, Path.GetFileName(archivo)), true);
+            // Each mode from a fresh start: without a window manager the main window takes no keys once a dialog closed.
+            Func<string, Process> abre = delegate(string menu)
+            {
+                ProcessStartInfo inicio = new ProcessStartInfo("mono", "VentaEnRuta.exe 1 SUPERVISOR") { WorkingDirectory = bin, UseShellExecute = false };
+                inicio.EnvironmentVariables["MONO_IOMAP"] = "all";
+                Process programa = Process.Start(inicio);
+                Assert.True(Ventana("^Sistema.Venta"));
+                Xdo("search --onlyvisible --name ^Sistema.Venta mousemove --window %1 400 300 click 1 key " + menu + " Return");
+                return programa;
+            };
+            Process acceso = abre("alt+c");
+            try
+            {
+                Contrasena("equivocada");
+                Assert.True(Ventana("squedas$", false));
+                Contrasena("admin");
+                Assert.True(Ventana("squedas$"));
+                Assert.True(Ventana("^Usuario$", false));
+            }
+            finally
+            {
+                acceso.Kill();
+            }
+            Process autorizacion = abre("alt+s");
+            try
+            {
+                Contrasena("cajero");
+                Assert.True(Ventana("^Accesos$", false));
+                Contrasena("admin");
+                Assert.True(Ventana("^Accesos$"));
+            }
+            finally
+            {
+                autorizacion.Kill();
+            }
         }
 
         [Fact]

@@ -49,7 +49,7 @@ namespace Controles
             // ArrayMonedas is indexed [field, row]: field 0 is the code, 1 the description, 2 the
             // exchange rate.
             int iIndex = FunctionStatic.SeekElementArray(ArrayMonedas, oItemData.CodeItem, 0);
-            if (iIndex <= ArrayMonedas.GetLength(0))
+            if (iIndex < ArrayMonedas.GetLength(1))
                 dataGrid[TC.Name, dataGrid.CurrentCell.RowIndex].Value = ArrayMonedas.GetValue(2, iIndex);
 
             // Amounts are kept as formatted text and converted back when summed. For example,
@@ -205,8 +205,8 @@ namespace Controles
             if (dataGrid.CurrentCell.ColumnIndex == 2)
             {
                 dataGrid.CommitEdit(DataGridViewDataErrorContexts.Commit);
-                int Iindex = FunctionStatic.SeekElementArray(ArrayMonedas, dataGrid[Moneda.Name, dataGrid.CurrentCell.RowIndex].Value.ToString(), 0);
-                if (Iindex <= ArrayMonedas.GetLength(0))
+                int Iindex = FunctionStatic.SeekElementArray(ArrayMonedas, dataGrid[Moneda.Name, dataGrid.CurrentCell.RowIndex].Value.ToString(), 1);
+                if (Iindex < ArrayMonedas.GetLength(1))
                     dataGrid[TC.Name, dataGrid.CurrentCell.RowIndex].Value = ArrayMonedas.GetValue(2, Iindex);
 
                 dataGrid[ImporteMN.Name, dataGrid.CurrentCell.RowIndex].Value =
@@ -299,7 +299,7 @@ namespace Controles
 
             // New rows default to the currency and the payment method whose code is "1".
             int Index = FunctionStatic.SeekElementArray(ArrayMonedas, "1", 0);
-            if (Index < ArrayMonedas.GetLength(0))
+            if (Index < ArrayMonedas.GetLength(1))
             {
                 dataGrid[Moneda.Name, dataGrid.RowCount - 1].Value = ArrayMonedas.GetValue(1, Index);
                 dataGrid[TC.Name, dataGrid.RowCount - 1].Value = ArrayMonedas.GetValue(2, Index);
@@ -307,7 +307,7 @@ namespace Controles
             }
 
             Index = FunctionStatic.SeekElementArray(ArrayFormasPago, "1", 0);
-            if (Index < ArrayFormasPago.GetLength(0))
+            if (Index < ArrayFormasPago.GetLength(1))
             {
                 dataGrid[FormaPago.Name, dataGrid.RowCount - 1].Value = ArrayFormasPago.GetValue(1, Index);
                 dataGrid[CodigoFP.Name, dataGrid.RowCount - 1].Value = ArrayFormasPago.GetValue(0, Index);

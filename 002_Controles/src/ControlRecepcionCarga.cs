@@ -638,7 +638,7 @@ namespace Controles
 
 				// This also finds the timestamped files moved after import. If processed files
 				// exist, they take precedence over the pending file.
-				string[] mFileArray = System.IO.Directory.GetFiles(PathXml + "\\Archivos procesados\\", this.Folio.Text + "*.Xml");
+				string[] mFileArray = System.IO.Directory.Exists(PathXml + "\\Archivos procesados\\") ? System.IO.Directory.GetFiles(PathXml + "\\Archivos procesados\\", this.Folio.Text + "*.Xml") : new string[0];
 
 				if(System.IO.File.Exists(PathXml + "\\" + this.Folio.Text + ".Xml") || mFileArray.GetLength(0) > 0)
 				{
@@ -679,6 +679,7 @@ namespace Controles
                                 strCant = drDetails[j]["Amount"].ToString();
 								string strIdArticle = drDetails[j]["IdArticle"].ToString();
 							
+								strDesc = strIdArticle;
 								DbDataReader rdArt = db.ExecuteReader("SELECT DES1_ART FROM tblCatArticulos WHERE COD1_ART='" + EscapeSql(strIdArticle) + "';", cnn);
 								if(rdArt.HasRows) {
 									rdArt.Read();

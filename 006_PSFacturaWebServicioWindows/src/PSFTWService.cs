@@ -21,7 +21,8 @@ namespace PS_FacturaWebServicioWindows
     {
         private IContainer components = null;
         private System.Windows.Forms.Timer tmrWindowsService;
-        private string strPath = @"C:\temp\PSFTWService";
+        // The setting CarpetaLogFacturaWeb, where given, names the log folder (FacturaElectronica8 and FacturacionWeb read it too).
+        private string strPath = ConfigurationSettings.AppSettings["CarpetaLogFacturaWeb"] ?? @"C:\temp\PSFTWService";
         private string fileNameLog = string.Empty;
         private FacturaElectronica8 psFac = null;
        
@@ -42,6 +43,9 @@ namespace PS_FacturaWebServicioWindows
 
         private String strDB_ACTIVO = "0";
         private String strDB_TIMER = "60";
+
+        // The tickets' pre-invoices are CFDI 4.0 (FacturaElectronica8 "v4": CFDiBuilderV4).
+        private const String strVersionCFDi = "v4";
 
         public PSFTWService()
         {   
@@ -174,7 +178,7 @@ namespace PS_FacturaWebServicioWindows
                         Stablish_ObjFact();
 
                     // Bitacora pendiente por enviar
-                    boolReturn = psFac.EnviarBitacora_FacturaWeb();
+                    boolReturn = psFac.EnviarBitacora_FacturaWeb(strVersionCFDi);
 
                     // Services
                     psFac.WindowsService_TriggerDownload(); 
@@ -197,15 +201,17 @@ namespace PS_FacturaWebServicioWindows
             if (tableReturn.Rows.Count > 0)
             {
                 strDB_ACTIVO = tableReturn.Rows[0]["FACTWEB_ACTIVO"].ToString();
-                strDB_TIMER = tableReturn.Rows[0]["FACTWEB_TIMER"].ToString();
+                String strTIMER_Leido = tableReturn.Rows[0]["FACTWEB_TIMER"].ToString();
                 strFACTWEB_ACTIVO = strDB_ACTIVO;
 
-                // The list of passed moments is rebuilt only when the interval changes.
-                if (strFACTWEB_TIMER != strDB_TIMER)
+                // The list of passed moments is rebuilt only when the interval in the database changes
+                // (not when the tick replaced it with the 180-minute fallback).
+                if (strDB_TIMER != strTIMER_Leido)
                 {
-                    strFACTWEB_TIMER = strDB_TIMER;
+                    strDB_TIMER = strTIMER_Leido;
                     ClearListOfTriggerMomentsByDay();
                 }
+                strFACTWEB_TIMER = strDB_TIMER;
                 
 
             }
@@ -347,7 +353,7 @@ namespace PS_FacturaWebServicioWindows
                 if(psFac == null)
                     Stablish_ObjFact();
 
-                _serviceStatus = psFac.WindowsService_TriggerUpload();
+                _serviceStatus = psFac.WindowsService_TriggerUpload(strVersionCFDi);
 
                 // The download runs only when the database timer itself is not "0". Before the
                 // first read from the database, the default "60" allows it.

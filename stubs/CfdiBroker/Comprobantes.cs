@@ -34,6 +34,14 @@ namespace CfdiBroker
         /// <summary>Transferred taxes of a 3.3/4.0 request (tax key, factor, rate, amount) and their total.</summary>
         public ComprobanteImpuestosTraslado[] Traslados = new ComprobanteImpuestosTraslado[0];
         public decimal TotalTraslados;
+        /// <summary>CFDI 4.0: the receiver's tax regime and postal code, the global-invoice period and the related CFDIs.</summary>
+        public string RegimenReceptor, DomicilioReceptor, RegimenEmisor;
+        public InformacionGlobal Global;
+        public ComprobanteCfdiRelacionados Relacionados;
+        /// <summary>The payments of a payment receipt ("P").</summary>
+        public List<RecepcionPagos> Pagos = new List<RecepcionPagos>();
+        /// <summary>The other complements of a 3.3/4.0 request (payroll, INE, Carta Porte), written into the stamped XML.</summary>
+        public List<ComplementoCfdiBase> Complementos = new List<ComplementoCfdiBase>();
         public string FolioPrefactura, CadenaOriginal;
         public DateTime Fecha;
         public Guid Timbre;
@@ -73,7 +81,22 @@ namespace CfdiBroker
                 p.Serie = r.Serie; p.Folio = r.Folio; p.TipoDeComprobante = r.TipoDeComprobante; p.FormaPago = r.FormaPago; p.MetodoPago = r.MetodoDePago;
                 p.Moneda = r.TipoMonedaAbrev ?? r.Moneda; p.LugarExpedicion = r.LugarExpedicion; p.SubTotal = r.SubTotal; p.Total = r.TotalFacturar;
                 p.UsoCfdi = r.Receptor != null ? r.Receptor.UsoCFDi : null;
+                p.RegimenReceptor = r.Receptor != null ? r.Receptor.RegimenFiscalReceptor : null;
+                p.RegimenEmisor = r.Emisor != null && r.Emisor.RegimenesFiscales != null ? r.Emisor.RegimenesFiscales.FirstOrDefault() : null;
+                p.DomicilioReceptor = r.Receptor != null ? r.Receptor.DomicilioFiscalReceptor : null;
+                p.Global = r.InformacionGlobal;
+                p.Relacionados = r.CfdiRelacionados;
+                if (r.Impuestos != null && r.Impuestos.Traslados != null)
+                {
+                    p.Traslados = r.Impuestos.Traslados;
+                    p.TotalTraslados = r.Impuestos.TotalImpuestosTrasladados;
+                }
+                if (r.Complemento != null)
+                    p.Pagos = r.Complemento.Complementos.OfType<RecepcionPagos>().ToList();
             }
+            var complemento = request is CFDiRequestV3 ? ((CFDiRequestV3)request).Complemento : request is CFDiRequestV4 ? ((CFDiRequestV4)request).Complemento : null;
+            if (p != null && complemento != null)
+                p.Complementos = complemento.Complementos.Where(c => !(c is RecepcionPagos)).ToList();
             if (p != null)
                 p.Request = request;
             return p;

@@ -19,12 +19,13 @@ using PS_Factura_Common.Crypto;
 
 namespace CfdiBroker
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single, UseSynchronizationContext = false)]
     public class ServicioElectronicos : IServicioElectronicos
     {
         private const string NsCfdi3 = "http://www.sat.gob.mx/cfd/3";
         private const string NsCfdi4 = "http://www.sat.gob.mx/cfd/4";
         private const string NsTfd = "http://www.sat.gob.mx/TimbreFiscalDigital";
+        private const string NsPagos = "http://www.sat.gob.mx/Pagos20";
         /// <summary>Above this total (MXN) the receiver must accept a cancellation (SAT rule).</summary>
         private const decimal TopeSinAceptacion = 1000m;
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
@@ -199,8 +200,17 @@ namespace CfdiBroker
                 "NoCertificado", t.Certificado.SerialNumber, "Certificado", Convert.ToBase64String(t.Certificado.RawData),
                 "SubTotal", Importe(p.SubTotal), "Moneda", p.Moneda, "Total", Importe(p.Total), "TipoDeComprobante", p.TipoDeComprobante,
                 "MetodoPago", p.MetodoPago, "LugarExpedicion", p.LugarExpedicion);
-            Nodo(doc, comprobante, "cfdi:Emisor", ns, "Rfc", p.RfcEmisor, "Nombre", p.NombreEmisor);
-            Nodo(doc, comprobante, "cfdi:Receptor", ns, "Rfc", p.RfcReceptor, "Nombre", p.NombreReceptor, "UsoCFDI", p.UsoCfdi);
+            if (p.Global != null)
+                Nodo(doc, comprobante, "cfdi:InformacionGlobal", ns, "Periodicidad", p.Global.Periodicidad, "Meses", p.Global.Meses, "Año", p.Global.Año);
+            if (p.Relacionados != null && p.Relacionados.CfdiRelacionado != null)
+            {
+                var relacionados = Nodo(doc, comprobante, "cfdi:CfdiRelacionados", ns, "TipoRelacion", p.Relacionados.TipoRelacion);
+                foreach (var r in p.Relacionados.CfdiRelacionado)
+                    Nodo(doc, relacionados, "cfdi:CfdiRelacionado", ns, "UUID", r.UUID);
+            }
+            Nodo(doc, comprobante, "cfdi:Emisor", ns, "Rfc", p.RfcEmisor, "Nombre", p.NombreEmisor, "RegimenFiscal", p.RegimenEmisor);
+            Nodo(doc, comprobante, "cfdi:Receptor", ns, "Rfc", p.RfcReceptor, "Nombre", p.NombreReceptor, "DomicilioFiscalReceptor", p.DomicilioReceptor,
+                "RegimenFiscalReceptor", p.RegimenReceptor, "UsoCFDI", p.UsoCfdi);
             var conceptos = Nodo(doc, comprobante, "cfdi:Conceptos", ns);
             foreach (var c in p.Conceptos)
                 Nodo(doc, conceptos, "cfdi:Concepto", ns, "ClaveProdServ", c.ClaveProdServ, "NoIdentificacion", c.Clave, "Cantidad", Importe(c.Cantidad),
@@ -214,9 +224,32 @@ namespace CfdiBroker
                         "TasaOCuota", traslado.Tasa.ToString("0.000000", Inv), "Importe", Importe(traslado.Importe));
             }
             var complemento = Nodo(doc, comprobante, "cfdi:Complemento", ns);
+            if (p.Pagos.Count > 0)
+            {
+                var pagos = Nodo(doc, complemento, "pago20:Pagos", NsPagos, "Version", "2.0");
+                foreach (var pago in p.Pagos)
+                {
+                    var nodo = Nodo(doc, pagos, "pago20:Pago", NsPagos, "FechaPago", pago.FechaPago.ToString("yyyy-MM-ddTHH:mm:ss", Inv), "FormaDePagoP", pago.FormaPago,
+                        "MonedaP", pago.Moneda, "Monto", Importe(pago.Monto), "NumOperacion", pago.NumeroOperacion);
+                    foreach (var d in pago.DocumentoRelacionado ?? new List<DocumentoRelacionadoPago>())
+                        Nodo(doc, nodo, "pago20:DoctoRelacionado", NsPagos, "IdDocumento", d.IdDocumento.ToString().ToUpperInvariant(), "Serie", d.Serie, "Folio", d.Folio,
+                            "MonedaDR", d.Moneda, "NumParcialidad", d.NumeroParcialidad.ToString(Inv), "ImpSaldoAnt", Importe(d.ImporteSaldoAnterior),
+                            "ImpPagado", Importe(d.ImportePagado), "ImpSaldoInsoluto", Importe(d.ImporteSaldoInsoluto));
+                }
+            }
+            ComplementosXml.Escribir(doc, complemento, p.Complementos);
             Nodo(doc, complemento, "tfd:TimbreFiscalDigital", NsTfd, "Version", "1.1", "UUID", t.Uuid.ToString().ToUpperInvariant(),
-                "FechaTimbrado", t.FechaTimbrado.ToString("yyyy-MM-ddTHH:mm:ss", Inv), "SelloCFD", t.Sello, "NoCertificadoSAT", "00000000000000000000");
+                "FechaTimbrado", t.FechaTimbrado.ToString("yyyy-MM-ddTHH:mm:ss", Inv), "SelloCFD", t.Sello, "NoCertificadoSAT", "00000000000000000000",
+                "SelloSAT", SelloSat(t));
             return doc.OuterXml;
+        }
+
+        /// <summary>This stand-in holds no SAT key: its SAT seal is the SHA-256 of the stamp's original string, Base64.</summary>
+        private static string SelloSat(Timbrado t)
+        {
+            string cadena = "||1.1|" + t.Uuid.ToString().ToUpperInvariant() + "|" + t.FechaTimbrado.ToString("yyyy-MM-ddTHH:mm:ss", Inv) + "|" + t.Sello + "|00000000000000000000||";
+            using (var sha = SHA256.Create())
+                return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(cadena)));
         }
 
         private static XmlElement Nodo(XmlDocument doc, XmlNode padre, string nombre, string ns, params string[] atributos)
@@ -407,7 +440,12 @@ namespace CfdiBroker
         {
             var resultado = new ConsultaReactivacionUUIDResult();
             Timbrado t;
-            if (!_timbrados.TryGetValue(uuid, out t))
+            Prefactura p = null;
+            if (_timbrados.TryGetValue(uuid, out t))
+                p = t.Prefactura;
+            else if (accion == Operacion.ConsultaRequestUUID)
+                _prefacturas.TryGetValue(uuid.ToString(), out p); // a pre-invoice not stamped yet: the web invoices tickets from theirs
+            if (p == null)
             {
                 resultado.CodigoError = 602;
                 resultado.MensajeError = "Comprobante no encontrado.";
@@ -419,15 +457,15 @@ namespace CfdiBroker
             }
             else
             {
-                var serializador = new XmlSerializer(t.Prefactura.Request.GetType());
+                var serializador = new XmlSerializer(p.Request.GetType());
                 using (var escritor = new StringWriter())
                 {
-                    serializador.Serialize(escritor, t.Prefactura.Request);
+                    serializador.Serialize(escritor, p.Request);
                     resultado.Request = escritor.ToString();
                 }
                 resultado.MensajeError = string.Empty;
-                resultado.TotalFacturar = Importe(t.Prefactura.Total);
-                resultado.FolioInterno = t.FolioFactura;
+                resultado.TotalFacturar = Importe(p.Total);
+                resultado.FolioInterno = t != null ? t.FolioFactura : p.Folio;
             }
             return new ConsultaReactivacionUUIDResponse { Results = resultado };
         }

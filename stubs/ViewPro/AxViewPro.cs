@@ -166,6 +166,7 @@ namespace AxVIEWPR32Lib
             g.ScaleTransform(scale, scale);
             Size paper = PaperTwips();
             g.FillRectangle(Brushes.White, 0, 0, paper.Width, paper.Height);
+            g.IntersectClip(new Rectangle(Point.Empty, paper));
             g.TranslateTransform(Margin, Margin);
             foreach (string op in pages[page - 1])
             {
@@ -211,11 +212,18 @@ namespace AxVIEWPR32Lib
             {
                 short page = 1;
                 PrintDocument doc = new PrintDocument();
-                doc.DefaultPageSettings.Landscape = Orientation == enumOrientation.ORIENT_LANDSCAPE;
                 doc.PrintPage += delegate(object s, PrintPageEventArgs e)
                 {
-                    // Page units are hundredths of an inch; a twip is 1/1440 inch.
-                    RenderPage(e.Graphics, page, 100f / 1440f, PointF.Empty);
+                    // Each page goes to the paper as a 150 dpi picture (page units are hundredths of an
+                    // inch), turned a quarter when landscape: Mono prints on portrait paper only, and
+                    // scales text drawn on the page itself wrongly.
+                    const float perInch = 100f;
+                    using (Bitmap bmp = PageBitmap(page, 150f / 1440f))
+                    {
+                        if (Orientation == enumOrientation.ORIENT_LANDSCAPE)
+                            bmp.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                        e.Graphics.DrawImage(bmp, 0, 0, bmp.Width * perInch / 150f, bmp.Height * perInch / 150f);
+                    }
                     e.HasMorePages = ++page <= pages.Count;
                 };
                 doc.Print();
@@ -223,16 +231,19 @@ namespace AxVIEWPR32Lib
             }
             Directory.CreateDirectory(PrintFolder);
             string stamp = DateTime.Now.ToString("yyyyMMdd_HHmmss", Inv);
-            Size paper = PaperTwips();
             for (short p = 1; p <= pages.Count; p++)
-            {
-                using (Bitmap bmp = new Bitmap((int)(paper.Width * Scale100), (int)(paper.Height * Scale100)))
-                {
-                    using (Graphics g = Graphics.FromImage(bmp))
-                        RenderPage(g, p, Scale100, PointF.Empty);
+                using (Bitmap bmp = PageBitmap(p, Scale100))
                     bmp.Save(Path.Combine(PrintFolder, "ViewPro_" + stamp + "_" + p + ".png"), System.Drawing.Imaging.ImageFormat.Png);
-                }
-            }
+        }
+
+        /// <summary>Page `page` drawn on a bitmap of the paper's size at `scale` pixels per twip.</summary>
+        Bitmap PageBitmap(short page, float scale)
+        {
+            Size paper = PaperTwips();
+            Bitmap bmp = new Bitmap((int)(paper.Width * scale), (int)(paper.Height * scale));
+            using (Graphics g = Graphics.FromImage(bmp))
+                RenderPage(g, page, scale, PointF.Empty);
+            return bmp;
         }
 
         // Pixels per twip at 100%, on a 96 dpi screen.

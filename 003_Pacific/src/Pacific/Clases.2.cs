@@ -925,7 +925,7 @@ namespace Pacific
         public static int SeekElementArray(string[,] array, string Element, short Column)
         {
             int num3 = 0;
-            for (num3 = 0; num3 <= (array.GetLength(0) - 1); num3++)
+            for (num3 = 0; num3 <= (array.GetLength(1) - 1); num3++)
             {
                 if (array[Column, num3] == Element)
                 {

@@ -331,16 +331,16 @@ namespace Pacific
 
                 // The returned value is computed from the document's detail lines. The CAN_DEV>0
                 // condition also keeps the division by CAN_DEV below from ever seeing zero.
-                DbDataReader readerDevo = DB.ExecuteReader("SELECT CAN_DEV, IMP1_REG, IMP2_REG, PCIO_VEN FROM tblRenVentas WHERE tblRenVentas.REF_DOC='" + SqlTexto(reader.GetString(0)) + "'  AND tblRenVentas.CAN_DEV>0", connection);
+                DbDataReader readerDevo = DB.ExecuteReader("SELECT CAN_DEV, CAN_ART, IMP1_REG, IMP2_REG, PCIO_VEN FROM tblRenVentas WHERE tblRenVentas.REF_DOC='" + SqlTexto(reader.GetString(0)) + "'  AND tblRenVentas.CAN_DEV>0", connection);
                 if (readerDevo.HasRows == true)
                 {
                     while (readerDevo.Read())
                     {
-                        // Per line, each tax amount is divided by the returned quantity and
+                        // Per line, each tax amount of the line is divided by the quantity sold and
                         // rounded to 4 places, then added to the unit price and multiplied by the
-                        // quantity back. For example, IMP1_REG 30, IMP2_REG 10, PCIO_VEN 100 and
-                        // CAN_DEV 4 give (7.5 + 2.5 + 100) × 4 = 440.
-                        devolucion += (Math.Round(Convert.ToDecimal(readerDevo["IMP1_REG"]) / Convert.ToDecimal(readerDevo["CAN_DEV"]), 4) + Math.Round(Convert.ToDecimal(readerDevo["IMP2_REG"]) / Convert.ToDecimal(readerDevo["CAN_DEV"]), 4) + Convert.ToDecimal(readerDevo["PCIO_VEN"])) * Convert.ToDecimal(readerDevo["CAN_DEV"]);
+                        // quantity returned. For example, IMP1_REG 30, IMP2_REG 10, PCIO_VEN 100,
+                        // CAN_ART 4 and CAN_DEV 2 give (7.5 + 2.5 + 100) × 2 = 220.
+                        devolucion += (Math.Round(Convert.ToDecimal(readerDevo["IMP1_REG"]) / Convert.ToDecimal(readerDevo["CAN_ART"]), 4) + Math.Round(Convert.ToDecimal(readerDevo["IMP2_REG"]) / Convert.ToDecimal(readerDevo["CAN_ART"]), 4) + Convert.ToDecimal(readerDevo["PCIO_VEN"])) * Convert.ToDecimal(readerDevo["CAN_DEV"]);
                     }
                     objPreview.Preview.DrawText(9650, iRen, FunctionStatic.Formatea(devolucion.ToString("#,##0.00"), 10, 2));
                 }
@@ -544,15 +544,15 @@ namespace Pacific
 
                 decimal devolucion = 0;
 
-                DbDataReader readerDevo = DB.ExecuteReader("SELECT CAN_DEV, IMP1_REG, IMP2_REG, PCIO_VEN FROM tblRenVentas WHERE tblRenVentas.REF_DOC='" + SqlTexto(reader.GetString(0)) + "'  AND tblRenVentas.CAN_DEV>0", connection);
+                DbDataReader readerDevo = DB.ExecuteReader("SELECT CAN_DEV, CAN_ART, IMP1_REG, IMP2_REG, PCIO_VEN FROM tblRenVentas WHERE tblRenVentas.REF_DOC='" + SqlTexto(reader.GetString(0)) + "'  AND tblRenVentas.CAN_DEV>0", connection);
                 if (readerDevo.HasRows)
                 {
                     while (readerDevo.Read())
                     {
                         // Same return valuation as the detailed layout, per line:
-                        // (IMP1_REG/CAN_DEV rounded to 4 + IMP2_REG/CAN_DEV rounded to 4 +
+                        // (IMP1_REG/CAN_ART rounded to 4 + IMP2_REG/CAN_ART rounded to 4 +
                         // PCIO_VEN) × CAN_DEV.
-                        devolucion += (Math.Round(Convert.ToDecimal(readerDevo["IMP1_REG"]) / Convert.ToDecimal(readerDevo["CAN_DEV"]), 4) + Math.Round(Convert.ToDecimal(readerDevo["IMP2_REG"]) / Convert.ToDecimal(readerDevo["CAN_DEV"]), 4) + Convert.ToDecimal(readerDevo["PCIO_VEN"])) * Convert.ToDecimal(readerDevo["CAN_DEV"]);
+                        devolucion += (Math.Round(Convert.ToDecimal(readerDevo["IMP1_REG"]) / Convert.ToDecimal(readerDevo["CAN_ART"]), 4) + Math.Round(Convert.ToDecimal(readerDevo["IMP2_REG"]) / Convert.ToDecimal(readerDevo["CAN_ART"]), 4) + Convert.ToDecimal(readerDevo["PCIO_VEN"])) * Convert.ToDecimal(readerDevo["CAN_DEV"]);
                     }
                 }
                 else
@@ -699,14 +699,14 @@ namespace Pacific
 
                 decimal devolucion = 0;
 
-                DbDataReader readerDevo = DB.ExecuteReader("SELECT CAN_DEV, IMP1_REG, IMP2_REG, PCIO_VEN FROM tblRenVentas WHERE tblRenVentas.REF_DOC='" + SqlTexto(reader.GetString(0)) + "'  AND tblRenVentas.CAN_DEV>0", connection);
+                DbDataReader readerDevo = DB.ExecuteReader("SELECT CAN_DEV, CAN_ART, IMP1_REG, IMP2_REG, PCIO_VEN FROM tblRenVentas WHERE tblRenVentas.REF_DOC='" + SqlTexto(reader.GetString(0)) + "'  AND tblRenVentas.CAN_DEV>0", connection);
                 if (readerDevo.HasRows)
                 {
                     while (readerDevo.Read())
                     {
                         // Same per-line return valuation as the other layouts. It is summed across
                         // all documents.
-                        devolucion += (Math.Round(Convert.ToDecimal(readerDevo["IMP1_REG"]) / Convert.ToDecimal(readerDevo["CAN_DEV"]), 4) + Math.Round(Convert.ToDecimal(readerDevo["IMP2_REG"]) / Convert.ToDecimal(readerDevo["CAN_DEV"]), 4) + Convert.ToDecimal(readerDevo["PCIO_VEN"])) * Convert.ToDecimal(readerDevo["CAN_DEV"]);
+                        devolucion += (Math.Round(Convert.ToDecimal(readerDevo["IMP1_REG"]) / Convert.ToDecimal(readerDevo["CAN_ART"]), 4) + Math.Round(Convert.ToDecimal(readerDevo["IMP2_REG"]) / Convert.ToDecimal(readerDevo["CAN_ART"]), 4) + Convert.ToDecimal(readerDevo["PCIO_VEN"])) * Convert.ToDecimal(readerDevo["CAN_DEV"]);
                     }
 
                 }

@@ -236,11 +236,11 @@ namespace Pacific
             
             if (iTipoDePermiso == 0)
             {
-                bAllow = perm.AccesoPassword(conn.ConnectionString, ConexionExterna, psProyectoActual, sOpcionDeMenu, Pass.Text, true);
+                bAllow = perm.AccesoPassword(dbManager.ConnectionString, ConexionExterna, psProyectoActual, sOpcionDeMenu, Pass.Text, true);
             }
             else
             {
-                bAllow = perm.AutorizacionPassword(conn.ConnectionString, ConexionExterna, psOpcionAutorizacion, Pass.Text, true);
+                bAllow = perm.AutorizacionPassword(dbManager.ConnectionString, ConexionExterna, psOpcionAutorizacion, Pass.Text, true);
             }
             conn.Close();
             

@@ -81,6 +81,11 @@ namespace VentaEnRuta
             Opcion(documentos, "mnuDocSalidas", "Salidas de almacén", () => Elige(new SearchDocumentoSalidas(appPath, companyId, "")));
             Opcion(documentos, "mnuDocSalidasConcepto", "Salidas de un concepto", () => Con(Elige(new SearchConceptos(appPath, companyId, "")), con => { SearchDocumentoSalidas s = new SearchDocumentoSalidas(appPath, companyId, ""); s.Show(con); return s.PrincipalField; }));
 
+            ToolStripMenuItem operaciones = Grupo("O&peraciones");
+            Opcion(operaciones, "mnuCargaCamion", "Carga de camiones", () => { new PantallaCarga(appPath, companyId, usuario).ShowDialog(this); return ""; });
+            Opcion(operaciones, "mnuRecepcionRuta", "Recepción de ruta", () => { new PantallaRecepcion(appPath, companyId, usuario).ShowDialog(this); return ""; });
+            Opcion(operaciones, "mnuPagoLiquidacion", "Pago y cierre de liquidación", () => { new PantallaLiquidacion(appPath, companyId, usuario).ShowDialog(this); return ""; });
+
             ToolStripMenuItem reportes = Grupo("&Reportes");
             Opcion(reportes, "mnuRepLiquidaciones", "Liquidaciones", () => Reporte(Filtros(new ConsultaLiquidaciones(appPath, companyId, ""))));
             Opcion(reportes, "mnuRepVisitas", "Relación de visitas", () => { ConsultaRelacionVisitas c = new ConsultaRelacionVisitas(appPath, companyId, ""); c.FolioLiquidacion = Elige(new SearchDocumentoLiquidaciones(appPath, companyId, "")); return Reporte(Filtros(c)); });
@@ -190,11 +195,13 @@ namespace VentaEnRuta
         /// <summary>Handler of Menus.checkMenu, also used at start for the user's saved rights.</summary>
         internal void AplicaOpcion(object sender, string nameMenu, bool enabledMenu, bool ocultar, string userMenu)
         {
-            foreach (ToolStripItem item in Menu.Items.Find(nameMenu, true))
-            {
-                item.Enabled = enabledMenu;
-                item.Available = enabledMenu || !ocultar;
-            }
+            // Mono's Find looks at one level only: each group's options are searched in turn.
+            foreach (ToolStripMenuItem grupo in Menu.Items)
+                foreach (ToolStripItem item in grupo.DropDownItems.Find(nameMenu, false))
+                {
+                    item.Enabled = enabledMenu;
+                    item.Available = enabledMenu || !ocultar;
+                }
         }
 
         void AplicaAccesos()

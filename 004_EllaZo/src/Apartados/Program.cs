@@ -28,6 +28,7 @@ namespace EllaZo
             Apartado.bytManejadorBD = db.ProviderNumber;
             Apartado.iNumeroEmpresaActiva = empresa;
             Apartado.sRutaApp = ruta;
+            PS_Folios.clsFolios.sRutaApp = ruta;
             Apartado.iNumCaja = Convert.ToInt32(Leer("CAJA", "1"));
             Apartado.iCajaTurno = Convert.ToInt32(Leer("TURNO", "1"));
             Apartado.sCodVendedor = args.Length > 1 ? args[1] : Leer("VENDEDOR", "");

@@ -25,7 +25,7 @@ namespace EllaZo
 		/// </summary>
 		internal bool bCancelar;
 
-		private PS_Folios.clsFolios objFolios = (PS_Folios.clsFolios)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F9142605-39B7-4F9E-9654-1DA96CD5A7A4")));
+		private PS_Folios.clsFolios objFolios = new PS_Folios.clsFolios();
 
 		public enum EstatusMovimientoCartera : int
 		{
@@ -146,8 +146,8 @@ namespace EllaZo
 			string valor = "";
 			string folioDoc;
 			string folioGral;
-			PS_FuncionesVB.clsAuxiliarDeCaja clsAuxiliarDeCaja = (PS_FuncionesVB.clsAuxiliarDeCaja)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("4FEB6A39-62BA-4ECE-8270-AA64A6CD942D")));
-			PS_Mensajes.clsMensajes clsMensajes = (PS_Mensajes.clsMensajes)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F9254C53-4EB7-4D76-9C4C-967384A85612")));
+			PS_FuncionesVB.clsAuxiliarDeCaja clsAuxiliarDeCaja = new PS_FuncionesVB.clsAuxiliarDeCaja();
+			PS_Mensajes.clsMensajes clsMensajes = new PS_Mensajes.clsMensajes();
 			string fecha = DateTime.Now.ToString("yyyy-MM-dd");
 			string hora = DateTime.Now.ToString("HH:mm:ss");
 			System.Data.Common.DbConnection dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
@@ -400,8 +400,8 @@ namespace EllaZo
 			string valor = "";
 			string folioDoc;
 			string folioGral;
-			PS_FuncionesVB.clsAuxiliarDeCaja clsAuxiliarDeCaja = (PS_FuncionesVB.clsAuxiliarDeCaja)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("4FEB6A39-62BA-4ECE-8270-AA64A6CD942D")));
-			PS_Mensajes.clsMensajes clsMensajes = (PS_Mensajes.clsMensajes)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F9254C53-4EB7-4D76-9C4C-967384A85612")));
+			PS_FuncionesVB.clsAuxiliarDeCaja clsAuxiliarDeCaja = new PS_FuncionesVB.clsAuxiliarDeCaja();
+			PS_Mensajes.clsMensajes clsMensajes = new PS_Mensajes.clsMensajes();
 			string fecha = DateTime.Now.ToString("yyyy-MM-dd");
 			string hora = DateTime.Now.ToString("HH:mm:ss");
 			System.Data.Common.DbConnection dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
@@ -611,8 +611,8 @@ namespace EllaZo
 		/// </summary>
 		public string GeneraNV(global::System.Windows.Forms.DataGridView dgvArticulos, global::System.Boolean AlmacenNV, global::System.Decimal TotalParaNV, global::System.Decimal SubTotalNV, global::System.Decimal cIva, global::System.String FolioANV, global::System.Decimal cImpIntNV, global::System.String FOL_DOCApartado)
 		{
-			PS_FuncionesVB.clsDocumentos clsDocumentos = (PS_FuncionesVB.clsDocumentos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("CDC207D7-4E16-4EB3-BC22-9B2AF6EE4AC0")));
-			PS_FuncionesVB.clsTicket clsTicket = (PS_FuncionesVB.clsTicket)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DB710402-7579-420A-A95E-2B1F385F16DB")));
+			PS_FuncionesVB.clsDocumentos clsDocumentos = new PS_FuncionesVB.clsDocumentos();
+			PS_FuncionesVB.clsTicket clsTicket = new PS_FuncionesVB.clsTicket();
 			bool flag = false;
 			string format = DateTime.Now.ToString("yyyy-MM-dd");
 			string text = "";
@@ -753,8 +753,8 @@ namespace EllaZo
 		/// </summary>
 		public string GeneraNVCancelar(global::System.Windows.Forms.DataGridView dgvArticulos, global::System.Boolean AlmacenNV, global::System.Decimal TotalParaNV, global::System.Decimal SubTotalNV, global::System.String FolioANV, global::System.Decimal cImpIntNV, global::System.String FOL_DOCApartado)
 		{
-			PS_FuncionesVB.clsDocumentos clsDocumentos = (PS_FuncionesVB.clsDocumentos)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("CDC207D7-4E16-4EB3-BC22-9B2AF6EE4AC0")));
-			PS_FuncionesVB.clsTicket clsTicket = (PS_FuncionesVB.clsTicket)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DB710402-7579-420A-A95E-2B1F385F16DB")));
+			PS_FuncionesVB.clsDocumentos clsDocumentos = new PS_FuncionesVB.clsDocumentos();
+			PS_FuncionesVB.clsTicket clsTicket = new PS_FuncionesVB.clsTicket();
 			bool flag = false;
 			string format = DateTime.Now.ToString("yyyy-MM-dd");
 			string text = "";
@@ -1015,7 +1015,7 @@ namespace EllaZo
 			else
 			{
 				Array arregloTotalCapturaPagos = new string[0, 0];
-				PS_CapturaPagos.clsFrmPVCapturaPago clsFrmPVCapturaPago = (PS_CapturaPagos.clsFrmPVCapturaPago)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("113641B6-21EC-4ED3-ABD5-6933378FA652")));
+				PS_CapturaPagos.clsFrmPVCapturaPago clsFrmPVCapturaPago = new PS_CapturaPagos.clsFrmPVCapturaPago();
 				byte pUtilizaTarjeta = (PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales") == "0") ? global::System.Convert.ToByte(0) : global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales"));
 				// The connection closes here, and dbConnection.Close near the end of PagoFinal is
 				// not reached on this path.
@@ -1144,7 +1144,7 @@ namespace EllaZo
 			{
 				result = false;
 				Array arregloTotalCapturaPagos = new string[0, 0];
-				PS_CapturaPagos.clsFrmPVCapturaPago clsFrmPVCapturaPago = (PS_CapturaPagos.clsFrmPVCapturaPago)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("113641B6-21EC-4ED3-ABD5-6933378FA652")));
+				PS_CapturaPagos.clsFrmPVCapturaPago clsFrmPVCapturaPago = new PS_CapturaPagos.clsFrmPVCapturaPago();
 				byte pUtilizaTarjeta = (PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales") == "0") ? global::System.Convert.ToByte(0) : global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales"));
 				clsFrmPVCapturaPago.Show(Apartado.sCadenaConexion, Apartado.bEsDependencia, Apartado.sRutaApp, Apartado.sRutaApp + "\\Temp\\PS_PVManual.pdf", PS_CapturaPagos.PSTipoDeTransaccionCaja.ABONO_APARTADO, global::System.Convert.ToInt16(Apartado.iNumCaja), Apartado.bTarjetaEnLineaActiva, pUtilizaTarjeta, text, text2, text3, Apartado.sCodCliente, TotalImporteAbono, Apartado.sCodVendedor, Apartado.sCodVendedor, PS_CapturaPagos.PSEdicionCaja.CajaCobranza, ref arregloTotalCapturaPagos, pTCCuenta, pTCPassword, pTiempoDeEspera, pNoMultiplesPagos, "", "");
 				if (clsFrmPVCapturaPago.Modifica)
@@ -1195,7 +1195,7 @@ namespace EllaZo
 			int pNumCaja = 0;
 			decimal pCargoPorc = 0m;
 			decimal num3 = 0m;
-			PS_Mensajes.clsMensajes clsMensajes = (PS_Mensajes.clsMensajes)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F9254C53-4EB7-4D76-9C4C-967384A85612")));
+			PS_Mensajes.clsMensajes clsMensajes = new PS_Mensajes.clsMensajes();
 			decimal valorGenerado = AbonoRealizado;
 			pNumCaja = CodigoImpuesto;
 			decimal porcentajeImpuesto = 0m;

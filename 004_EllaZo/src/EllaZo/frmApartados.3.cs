@@ -157,12 +157,10 @@ namespace EllaZo
             this.ctxtSubT =  mDatos.Rows[0]["SUB_DOC"].ToString().Substring(0, mDatos.Rows[0]["SUB_DOC"].ToString().Length-2);
             this.ctxtImp = mDatos.Rows[0]["IVA_DOC"].ToString().Substring(0, mDatos.Rows[0]["IVA_DOC"].ToString().Length-2);
             this.ctxtTotal = mDatos.Rows[0]["TOT_DOC"].ToString().Substring(0, mDatos.Rows[0]["TOT_DOC"].ToString().Length-2);
-            // The fields set just above are read back here through txtSubT, txtImp and txtTotal
-            // and reformatted with thousands separators. This works only if the ctxt properties
-            // write into those text boxes.
-            this.ctxtSubT = Convert.ToDecimal(txtSubT.Text.ToString()).ToString("#,##0.00");
-            this.ctxtImp = Convert.ToDecimal(txtImp.Text.ToString()).ToString("#,##0.00");
-            this.ctxtTotal = Convert.ToDecimal(txtTotal.Text.ToString()).ToString("#,##0.00");
+            // The target's stored totals just read are reformatted with thousands separators.
+            this.ctxtSubT = Convert.ToDecimal(ctxtSubT).ToString("#,##0.00");
+            this.ctxtImp = Convert.ToDecimal(ctxtImp).ToString("#,##0.00");
+            this.ctxtTotal = Convert.ToDecimal(ctxtTotal).ToString("#,##0.00");
         }
 
    

@@ -91,11 +91,11 @@ namespace EllaZo
                                         }
 
                                         //Act ENC ABAGROB
-                                        string Sentencia = "UPDATE tblenccargosabonos as a INNER JOIN tblrencargosabonos as b ON a.FOL_DOC = b.FOL_DOC SET COD_STS = 2 WHERE b.FOL_REF = '" + SqlTexto(this.txtFolio.Text) + "'; ";
+                                        string Sentencia = "UPDATE tblenccargosabonos as a INNER JOIN tblrencargosabonos as b ON a.FOL_DOC = b.FOL_DOC SET a.COD_STS = 2 WHERE b.FOL_REF = '" + SqlTexto(this.txtFolio.Text) + "'; ";
                                         PS_Conexiones.Conexiones.EjecutaSentencia(con, Sentencia);
 
                                         //Act ENC Abono Notas
-                                        Sentencia = "UPDATE tblenccargosabonos SET NOTA = 'Traspaso de abono de: " + SqlTexto(this.txtFolio.Text) + "' WHERE FOL_REF = '" + SqlTexto(frmBuscaAbono.Folio) + "';";
+                                        Sentencia = "UPDATE tblenccargosabonos as a INNER JOIN tblrencargosabonos as b ON a.FOL_DOC = b.FOL_DOC SET a.NOTA = 'Traspaso de abono de: " + SqlTexto(this.txtFolio.Text) + "' WHERE b.FOL_REF = '" + SqlTexto(frmBuscaAbono.Folio) + "';";
                                         PS_Conexiones.Conexiones.EjecutaSentencia(con, Sentencia);
                                         
                                         //Act DET Abono

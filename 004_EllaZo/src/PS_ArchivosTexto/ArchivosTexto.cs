@@ -9,7 +9,7 @@ using System.Windows.Forms;
 
 namespace PS_ArchivosTexto
 {
-    static class ArchivosTexto
+    public static class ArchivosTexto
     {
         //Declaraciones API
         [System.Runtime.InteropServices.DllImport("kernel32")]

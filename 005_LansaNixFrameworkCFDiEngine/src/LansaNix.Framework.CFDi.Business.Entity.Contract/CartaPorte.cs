@@ -10,6 +10,7 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
         public string TranspInternac { get; set; }
         public string TotalDistRec { get; set; }
         public List<UbicacionTraslado> Ubicaciones { get; set; }
+        public Mercancias Mercancias { get; set; }
     }
 
     public class UbicacionTraslado
@@ -46,6 +47,8 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
         public string PesoNetoTotal { get; set; }
         public string NumTotalMercancia { get; set; }
         public string CargoPorTasacion { get; set; }
+        public List<Mercancia> Mercancia { get; set; }
+        public Autotrasporte Autotrasporte { get; set; }
     }
 
     public class Mercancia

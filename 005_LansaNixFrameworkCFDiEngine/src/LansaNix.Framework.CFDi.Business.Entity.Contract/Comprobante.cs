@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace LansaNix.Framework.CFDi.Business.Entity.Contract
@@ -158,9 +159,20 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
         public string TipoDeComprobante { get; set; }
         public TipoComprobante TipoDeComprobantePS { get; set; }
         public string FormaPago { get; set; }
+        public FormaPago FormaDePago { get; set; }
+        public c_MetodoPago MetodoPago { get; set; }
         public string MetodoDePago { get; set; }
         public string CondicionesDePago { get; set; }
         public string NumeroCuentaPago { get; set; }
+        public Descuento InformacionDeDescuento { get; set; }
+        public ComprobanteImpuestos Impuestos { get; set; }
+        public Complemento Complemento { get; set; }
+        public ComprobanteCfdiRelacionados CfdiRelacionados { get; set; }
+        /// <summary>Of a global invoice of sale notes to the general public (TipoDeComprobante I, receiver XAXX010101000).</summary>
+        public InformacionGlobal InformacionGlobal { get; set; }
+        public DomiciliosDeEntrega DomiciliosDeEntrega { get; set; }
+        /// <summary>Date of the invoice document as issued by the point of sale.</summary>
+        public DateTime FechaFolioFiscalOriginal { get; set; }
         public Emisor Emisor { get; set; }
         public ReceptorV4 Receptor { get; set; }
         public List<ConceptoV4> Conceptos { get; set; }
@@ -177,5 +189,30 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
         public List<string> NotaDeVentas { get; set; }
         public string CodigoErrorMsj { get; set; }
         public string ErrorMsj { get; set; }
+    }
+
+    /// <summary>CFDI 4.0 InformacionGlobal: SAT keys of the periodicity (c_Periodicidad), month(s) (c_Meses) and year, with their descriptions.</summary>
+    public class InformacionGlobal
+    {
+        public string Periodicidad { get; set; }
+        public string DescPeriodicidad { get; set; }
+        public string Meses { get; set; }
+        public string DescMeses { get; set; }
+        public string Año { get; set; }
+    }
+
+    /// <summary>Where the goods of an invoice are delivered (tblDomicilios), printed on it.</summary>
+    public class DomiciliosDeEntrega
+    {
+        public string Calle { get; set; }
+        public string NumeroExterior { get; set; }
+        public string NumeroInterior { get; set; }
+        public string Colonia { get; set; }
+        public string CodigoPostal { get; set; }
+        public string Ciudad { get; set; }
+        public string Estado { get; set; }
+        public string Pais { get; set; }
+        public string Indicaciones { get; set; }
+        public string Ruta { get; set; }
     }
 }

@@ -7,7 +7,8 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
         Credito,
         Pago,
         PorEfectivo,
-        ComplementoRecibosPago
+        ComplementoRecibosPago,
+        Efectivo
     }
 
     /// <summary>SAT c_MetodoPago: PUE (in one payment) and PPD (in instalments or deferred); ToString gives the SAT key.</summary>
@@ -20,7 +21,9 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
     public enum TipoImpuestos
     {
         Traslado,
-        Retenido
+        Retenido,
+        /// <summary>The CFDI 4.0 builders' name of Retenido.</summary>
+        Retencion = Retenido
     }
 
     /// <summary>Transferred taxes, by the names of tblTipoImpuesto.DES_TIPO.</summary>
@@ -42,13 +45,19 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
     {
         ISR = 1,
         IVA = 2,
-        IEPS = 3
+        IEPS = 3,
+        /// <summary>The SAT keys as the CFDI 4.0 schema names them: Item001 is ISR, Item002 IVA, Item003 IEPS.</summary>
+        Item001 = 1,
+        Item002 = 2,
+        Item003 = 3
     }
 
     public enum ComprobanteImpuestosRetencionImpuesto
     {
         ISR = 1,
-        IVA = 2
+        IVA = 2,
+        Item001 = 1,
+        Item002 = 2
     }
 
     public enum NominaReceptorSindicalizado

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace LansaNix.Framework.CFDi.Business.Entity.Contract
 {
@@ -29,20 +30,21 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
     public partial class NominaEmisor
     {
         /// <summary>Federal-entity resources (SNCF), only for public employers.</summary>
-        public string EntidadSNCF { get; set; }
+        [DataMember] public string EntidadSNCF { get; set; }
     }
 
+    /// <summary>The flags are data members like the generated ones, so that the broker receives them.</summary>
     public partial class NominaReceptor
     {
-        public bool FechaInicioRelLaboralSpecified { get; set; }
-        public bool SindicalizadoSpecified { get; set; }
-        public bool TipoJornadaSpecified { get; set; }
-        public bool RiesgoPuestoSpecified { get; set; }
-        public bool BancoSpecified { get; set; }
-        public bool SalarioBaseCotAporSpecified { get; set; }
-        public bool SalarioDiarioIntegradoSpecified { get; set; }
+        [DataMember] public bool FechaInicioRelLaboralSpecified { get; set; }
+        [DataMember] public bool SindicalizadoSpecified { get; set; }
+        [DataMember] public bool TipoJornadaSpecified { get; set; }
+        [DataMember] public bool RiesgoPuestoSpecified { get; set; }
+        [DataMember] public bool BancoSpecified { get; set; }
+        [DataMember] public bool SalarioBaseCotAporSpecified { get; set; }
+        [DataMember] public bool SalarioDiarioIntegradoSpecified { get; set; }
         /// <summary>Where the worker is subcontracted; none is sent by this suite.</summary>
-        public NominaReceptorSubContratacion[] SubContratacion { get; set; }
+        [DataMember] public NominaReceptorSubContratacion[] SubContratacion { get; set; }
     }
 
     public class NominaReceptorSubContratacion

@@ -22,7 +22,7 @@ namespace LorroRo
     /// Common signing, stamping, preview, QR and cancellation steps for the concrete builders,
     /// which implement Generar and GenerarNomina.
     /// </summary>
-    public abstract class CFDiBuilder : ICFDiBuilder
+    public abstract partial class CFDiBuilder : ICFDiBuilder
     {
         string _strReportFileName = string.Empty;
         readonly IRepository _repository;

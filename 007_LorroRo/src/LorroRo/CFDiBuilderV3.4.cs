@@ -630,7 +630,7 @@ namespace LorroRo
                     }
                     generaOtroPago.CompensacionSaldosAFavor = null;
                     generaOtroPago.SubsidioAlEmpleo = null;
-                    if (dataSetRow["ClaveAgrupadora"].ToString().Equals("002"))
+                    if (generaOtroPago.TipoOtroPago.Equals("002"))
                     {
                         NominaOtroPagoSubsidioAlEmpleo generaOtroPagoSubsidioAlEmpleo = new NominaOtroPagoSubsidioAlEmpleo();
                         // The caused subsidy equals the full taxed plus exempt amount of that row.

@@ -7,17 +7,14 @@ namespace LorroRo
         /// <summary>
         /// Transfer CFDI ("T") of the goods of an invoice document: its receiver and concepts as GeneraFactura_PACIFIC
         /// reads them, with no amounts due (subtotal and total zero, no taxes, no payment form or method) and use
-        /// "P01". The Carta Porte complement needs the route, vehicle and goods data, which this builder does not read
-        /// yet: such a request is refused with a message.
+        /// "P01". With cartaPorte, the Carta Porte complement of the goods from the issuer to the receiver
+        /// (ComplementoCartaPorte).
         /// </summary>
         private CFDiRequestV3 GeneraTraslados_PACIFIC(string strFacturaFolio, string strTipoDocto, string strEmails, string metodoPago, string cuentaPago, bool cartaPorte)
         {
-            if (cartaPorte)
-            {
-                strErrorMessage = "El traslado '" + strFacturaFolio + "' no pudo ser generado: falta la información del complemento Carta Porte.";
-                return null;
-            }
             CFDiRequestV3 cfdi = GeneraFactura_PACIFIC(strFacturaFolio, "01", strEmails, false, false, metodoPago, cuentaPago, false);
+            if (cfdi == null)
+                return null;
             DefinirTipoPrecomprobante(cfdi, "9");
             cfdi.FormaPago = null;
             cfdi.MetodoDePago = null;
@@ -33,6 +30,11 @@ namespace LorroRo
             {
                 concepto.Impuestos.Clear();
                 concepto.Descuento = 0;
+            }
+            if (cartaPorte)
+            {
+                cfdi.Complemento = new Complemento();
+                cfdi.Complemento.Complementos.Add(ComplementoCartaPorte(cfdi.Emisor, cfdi.Receptor, cfdi.Conceptos, cfdi.TipoMonedaAbrev ?? cfdi.Moneda));
             }
             return cfdi;
         }

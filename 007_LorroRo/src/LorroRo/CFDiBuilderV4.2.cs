@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Data;
 using System.Linq;
-using LansaNix.Framework.CFDi.Common.Entity.Contract.CFDi;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using LansaNix.Framework.CFDi.Business.Entity.Interface;
-using Src.Presentation.Shared.Interfaces;
 using LorroRo.Models;
-using LansaNix.Framework.CFDi.Business.Entity.Contract.Http;
-using LansaNix.Framework.CFDi.Common.Entity.Contract.Common;
-using LorroRo.Http;
 
 namespace LorroRo
 {
@@ -187,9 +181,10 @@ namespace LorroRo
             {
                 strSQL = string.Empty;
                 #region FormaPago
-                if (!String.IsNullOrEmpty(formaPagoSAT))
+                // formaPagoSAT is the caller's payment method (PUE/PPD, MetodoDePago below): PPD is paid later ("99").
+                if (formaPagoSAT == "PPD")
                 {
-                    oCFDi.FormaPago = formaPagoSAT;
+                    oCFDi.FormaPago = "99";
                 }
                 else
                 {
@@ -1116,7 +1111,7 @@ namespace LorroRo
 
             if (strTipoDocto == "2")
             {
-                DataTable dtRES = Repository.FillRecordSet("SELECT IMP_DOC, IVA_DOC, POR_IMP FROM tblEncCargosAbonos WHERE FOL_GRL = '" + strFacturaFolio.Trim() + "'");
+                DataTable dtRES = Repository.FillRecordSet("SELECT IMP_DOC, IVA_DOC, POR_IMP, (SELECT EN_IMPORTE FROM tblImpuestos WHERE tblImpuestos.POR_IMP = tblEncCargosAbonos.POR_IMP ORDER BY COD_IMP LIMIT 1) AS EN_IMPORTE FROM tblEncCargosAbonos WHERE FOL_GRL = '" + strFacturaFolio.Trim() + "'");
                 if (dtRES.Rows.Count > 0)
                 {
                     ImpuestosTrasladosUnique.Clear();

@@ -1,7 +1,6 @@
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using System;
 using System.Windows.Forms;
-using PS_Factura_Common8;
 
 namespace LorroRo
 {
@@ -574,7 +573,7 @@ namespace LorroRo
 
                     otroPago.SubsidioAlEmpleo = null;
 
-                    if (drFila["ClaveAgrupadora"].ToString().Equals("002"))
+                    if (otroPago.TipoOtroPago.Equals("002"))
                     {
                         NominaOtroPagoSubsidioAlEmpleo subsidio = new NominaOtroPagoSubsidioAlEmpleo();
                         // The caused subsidy is the full amount of the payment, taxed plus exempt.

@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using LansaNix.Framework.CFDi.API.PACServices8;
-using LansaNix.Framework.CFDi.API.PACServices8.ResponseClasses;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.Common.Exceptions;
-using LorroRo.Controller;
 using System.Data.Odbc;
 using LorroRo.Models;
-using LorroRo.Cancelar;
 using System.Data.OleDb;
-using CFDI33_Descarga;
 
 namespace LorroRo
 {

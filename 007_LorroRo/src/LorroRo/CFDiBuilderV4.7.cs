@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using PS_Factura_Common;
 using LorroRo.Models;
-using PS_Factura_Common.Entities.ViewModels;
-using PS_Factura_Common.Entities;
 
 namespace LorroRo
 {

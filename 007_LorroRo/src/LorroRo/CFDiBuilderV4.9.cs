@@ -4,7 +4,6 @@ using LansaNix.Framework.CFDi.Engine;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LorroRo.Models;
 
-using LansaNix.Framework.CFDi.Business.Entity.Contract.CFDi.V3;
 
 using CFDiEngineRefv3 = LansaNix.Framework.CFDi.Engine.CFDi;
 

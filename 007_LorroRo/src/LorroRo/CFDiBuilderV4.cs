@@ -9,7 +9,6 @@ using LansaNix.Framework.CFDi.Engine;
 using LorroRo.Models;
 using PS_Factura_Common;
 using PS_Factura_Common.Crypto;
-using LorroRo.CFDiV3.SietePuntoCinco;
 
 namespace LorroRo
 {
@@ -60,14 +59,14 @@ namespace LorroRo
 
         public bool Generar(string strFacturaFolio, byte strTipoDocto, string strEmails, bool bRevisaFacturasPendientes, byte bOrigenDatos, string metodoPago, string cuentaPago, bool imprimirNotasVenta)
         {
-            // Forwards with bDescuentoDesglosado false and the two trailing flags false.
-            return Generar(strFacturaFolio, strTipoDocto, strEmails, bRevisaFacturasPendientes, false, bOrigenDatos, metodoPago, cuentaPago, imprimirNotasVenta, false, false);
+            // Forwards with bDescuentoDesglosado false, the two trailing flags false and no global or advance data.
+            return Generar(strFacturaFolio, strTipoDocto, strEmails, bRevisaFacturasPendientes, false, bOrigenDatos, metodoPago, cuentaPago, imprimirNotasVenta, false, false, "", "", "", "", "", "");
         }
 
         public override bool Generar(string strFacturaFolio, byte strTipoDocto, string strEmails, bool bRevisaFacturasPendientes, bool bDescuentoDesglosado, byte bOrigenDatos, string metodoPago, string cuentaPago, bool imprimirNotasVenta)
         {
-            // Forwards with the two trailing flags false.
-            return Generar(strFacturaFolio, strTipoDocto, strEmails, bRevisaFacturasPendientes, bDescuentoDesglosado, bOrigenDatos, metodoPago, cuentaPago, imprimirNotasVenta, false, false);
+            // Forwards with the two trailing flags false and no global or advance data.
+            return Generar(strFacturaFolio, strTipoDocto, strEmails, bRevisaFacturasPendientes, bDescuentoDesglosado, bOrigenDatos, metodoPago, cuentaPago, imprimirNotasVenta, false, false, "", "", "", "", "", "");
         }
 
 

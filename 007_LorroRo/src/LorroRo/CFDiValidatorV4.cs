@@ -181,14 +181,14 @@ namespace LorroRo
                     }
 
                     //  Validación de campos Clave y Concepto en las percepciones
-                    foreach (NominaPercepcionesPercepcion_v33 nppp33 in neo2.Percepciones.Percepcion)
+                    foreach (NominaPercepcionesPercepcion_v33 nppp33 in neo2.Percepciones.Percepcion ?? new NominaPercepcionesPercepcion_v33[0])
                     {
                         if (!ValidaMensaje(nppp33.Clave, "Clave De Percepción")) result = false;
                         if (!ValidaMensaje(nppp33.Concepto, "Descripción De Percepción")) result = false;
                     }
 
                     //  Validación de campos Clave y Concepto en las deducciones
-                    foreach (NominaDeduccionesDeduccion_v33 nplsdio in neo2.Deducciones.Deduccion)
+                    foreach (NominaDeduccionesDeduccion_v33 nplsdio in neo2.Deducciones.Deduccion ?? new NominaDeduccionesDeduccion_v33[0])
                     {
                         if (!ValidaMensaje(nplsdio.Clave, "Clave De Deducción")) result = false;
                         if (!ValidaMensaje(nplsdio.Concepto, "Descripción De Deducción")) result = false;

@@ -11,7 +11,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.CFDi.Common.Crypto;
 using LansaNix.Framework.CFDi.Engine;
 using PS_ArchivosTexto;
 using PS_Factura_Common.Crypto;
@@ -527,6 +526,20 @@ namespace LorroRo
                         resultado = cfdv3.GenerarNomina(persona, periodo, emails);
                         strErrorMessage = cfdv3.strErrorMessage;
                         strRespuestaXML = cfdv3.strRespuestaXML;
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, "Facturador FE (DLL)");
+                        MessageBox.Show(ex.StackTrace);
+                    }
+                    break;
+                case "v4":
+                    CFDiBuilderV4 cfdv4 = new CFDiBuilderV4(_connectionString, _connectionStringAsistencia);
+                    try
+                    {
+                        resultado = cfdv4.GenerarNomina(persona, periodo, emails);
+                        strErrorMessage = cfdv4.strErrorMessage;
+                        strRespuestaXML = cfdv4.strRespuestaXML;
                     }
                     catch (Exception ex)
                     {
@@ -1291,7 +1304,7 @@ namespace LorroRo
         /// <summary>
         /// Folder for the daily upload logs; it is created on first use.
         /// </summary>
-        string strPath = @"C:\temp\PSFTWService";
+        string strPath = System.Configuration.ConfigurationManager.AppSettings["CarpetaLogFacturaWeb"] ?? @"C:\temp\PSFTWService";
         string fileNameLog = string.Empty;
 
 

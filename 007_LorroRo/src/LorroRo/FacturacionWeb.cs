@@ -10,7 +10,6 @@ using System.IO;
 
 using PS_Facturacion_Electronica;
 
-using PS_Libreria_PDV;
 
 namespace LorroRo
 {
@@ -33,7 +32,7 @@ namespace LorroRo
         public enum TicketsEstatus { Todos = 0, PorFacturar = 1, EnFacturaGlobalSAT = 2, Facturado = 3 }
 
         #region "* Archivo de texto auxiliar para registrar errores *"
-        private string strPath = @"C:\temp\PSFTWService";
+        private string strPath = ConfigurationSettings.AppSettings["CarpetaLogFacturaWeb"] ?? @"C:\temp\PSFTWService";
         private string fileNameLog = string.Empty;
         #endregion
         #endregion
@@ -418,7 +417,7 @@ namespace LorroRo
             string _regimenes = documento.SelectSingleNode("//cfdi:Comprobante/cfdi:Emisor", nsmgr).Attributes["RegimenFiscal"].Value;
             strSQL = "SELECT COD_REGIMEN FROM tblRegimenEmpresa WHERE CFDI_REGIMEN = '" + EscaparSQL(_regimenes) + "' AND ACTIVO <> 0 UNION SELECT COD_REGIMEN FROM tblRegimenEmpresa WHERE ACTIVO <> 0;";
             _regimenes = repository.ExecuteScalar<string>(strSQL);
-            string _condicionesPago = documento.SelectSingleNode("//cfdi:Comprobante", nsmgr).Attributes["CondicionesDePago"].Value;
+            string _condicionesPago = documento.SelectSingleNode("//cfdi:Comprobante", nsmgr).Attributes["CondicionesDePago"]?.Value ?? ""; // optional in a CFDI
             string _metodoPago = _SAT_metodoPago;
 
             string _lugarDeExpedicion = "0";
@@ -897,7 +896,7 @@ namespace LorroRo
                     string _regimenes = documento.SelectSingleNode("//cfdi:Comprobante/cfdi:Emisor", nsmgr).Attributes["RegimenFiscal"].Value;
                     string strSQL = "SELECT COD_REGIMEN FROM tblRegimenEmpresa WHERE CFDI_REGIMEN = '" + EscaparSQL(_regimenes) + "' AND ACTIVO <> 0 UNION SELECT COD_REGIMEN FROM tblRegimenEmpresa WHERE ACTIVO <> 0;";
                     _regimenes = repository.ExecuteScalar<string>(strSQL);
-                    string _condicionesPago = documento.SelectSingleNode("//cfdi:Comprobante", nsmgr).Attributes["CondicionesDePago"].Value;
+                    string _condicionesPago = documento.SelectSingleNode("//cfdi:Comprobante", nsmgr).Attributes["CondicionesDePago"]?.Value ?? ""; // optional in a CFDI
                     string _metodoPago = documento.SelectSingleNode("//cfdi:Comprobante", nsmgr).Attributes["MetodoPago"].Value;
                     string _lugarDeExpedicion = "0";
                     string _numCtaPago = string.Empty;

@@ -207,8 +207,7 @@ namespace LorroRo
                 case TipoComprobante.Egreso: return 4;
                 case TipoComprobante.NotaDeVentaAReservar:
                 case TipoComprobante.Nómina: return 5;
-                case TipoComprobante.PolizaAbonos:
-                case TipoComprobante.I: return 6;
+                case TipoComprobante.PolizaAbonos: return 6;
                 case TipoComprobante.NotaCreditoAnticipo: return 7;
                 case TipoComprobante.FacturaDeTraslado:
                 case TipoComprobante.Traslado: return 9;
@@ -240,7 +239,8 @@ namespace LorroRo
         public void GuardaEnTblFacturaElectronicaDesdeBroker(string xmlFactura, string cadenaOriginal, TipoComprobante tipoComprobante, string folio)
         {
             var d = LeerTimbrado(xmlFactura);
-            int tipo = TipoDocto(tipoComprobante);
+            // A payment receipt ("P") is kept as type 6 whatever PACIFIC type its builder gave it.
+            int tipo = Dato(d, "TipoDeComprobante") == "P" ? 6 : TipoDocto(tipoComprobante);
             DateTime fechaTimbrado;
             if (!DateTime.TryParse(Dato(d, "tfd:FechaTimbrado"), CultureInfo.InvariantCulture, DateTimeStyles.None, out fechaTimbrado))
                 fechaTimbrado = DateTime.Now;
