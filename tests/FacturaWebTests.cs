@@ -47,6 +47,7 @@ namespace Tests
             {
                 broker.Open();
                 web.Open();
+                System.Net.ServicePointManager.FindServicePoint(new Uri(broker.Direccion)).MaxIdleTime = 100;
                 broker.AgregarFolios(1);
                 Directory.CreateDirectory(System.Configuration.ConfigurationManager.AppSettings["CarpetaLogFacturaWeb"]);
 
