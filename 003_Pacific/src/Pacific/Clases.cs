@@ -334,6 +334,7 @@ namespace Pacific
             FunctionSearch.ImageTransparentColor = System.Drawing.Color.Magenta;
             FunctionSearch.Name = "FunctionSearch";
             FunctionSearch.Size = new Size(100, 57);
+            FunctionSearch.TextBox.MinimumSize = new Size(100, 0); // Mono lays tool strip items out at their text's width
             FunctionSearch.Text = "";
             FunctionSearch.ToolTipText = "Buscar";
             FunctionSearch.TextImageRelation = TextImageRelation.ImageAboveText;

@@ -110,6 +110,7 @@ namespace Pacific
 			this.FunctionSearch.ImageTransparentColor = System.Drawing.Color.Magenta;
 			this.FunctionSearch.Name			= "FunctionSearch";
 			this.FunctionSearch.Size			= new System.Drawing.Size(100, 57);
+			this.FunctionSearch.TextBox.MinimumSize = new System.Drawing.Size(100, 0); // Mono lays tool strip items out at their text's width
 			this.FunctionSearch.Text			= "";
 			this.FunctionSearch.ToolTipText		= "Buscar";
 			this.FunctionSearch.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageAboveText;

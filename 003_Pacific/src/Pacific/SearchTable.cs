@@ -78,6 +78,7 @@ namespace Pacific
             FunctionSearch.ImageTransparentColor = System.Drawing.Color.Magenta;
             FunctionSearch.Name = "FunctionSearch";
             FunctionSearch.Size = new System.Drawing.Size(100, 57);
+            FunctionSearch.TextBox.MinimumSize = new System.Drawing.Size(100, 0); // Mono lays tool strip items out at their text's width
             FunctionSearch.Text = "";
             FunctionSearch.ToolTipText = "Buscar";
             FunctionSearch.TextImageRelation = TextImageRelation.ImageAboveText;
