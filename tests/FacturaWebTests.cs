@@ -47,7 +47,6 @@ namespace Tests
             {
                 broker.Open();
                 web.Open();
-                System.Net.ServicePointManager.FindServicePoint(new Uri(broker.Direccion)).ConnectionLeaseTimeout = 0; // a connection per call: Mono may leave a kept-alive one unread
                 broker.AgregarFolios(1);
                 Directory.CreateDirectory(System.Configuration.ConfigurationManager.AppSettings["CarpetaLogFacturaWeb"]);
 

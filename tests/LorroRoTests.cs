@@ -150,8 +150,6 @@ namespace Tests
             var clientes = (System.ServiceModel.Configuration.ClientSection)System.Configuration.ConfigurationManager.GetSection("system.serviceModel/client");
             var broker = new BrokerHost(clientes.Endpoints[0].Address.ToString(), "buzon");
             broker.Open();
-            // Each test hosts a broker of its own on the same address: idle connections to the last one are dropped.
-            System.Net.ServicePointManager.FindServicePoint(new Uri(broker.Direccion)).ConnectionLeaseTimeout = 0; // a connection per call: Mono may leave a kept-alive one unread
             return broker;
         }
 

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.ServiceModel;
+using System.Threading;
 
 namespace WcfContrib.Client
 {
@@ -56,6 +57,10 @@ namespace WcfContrib.Client
             {
                 var call = (IMethodCallMessage)msg;
                 var channel = (ICommunicationObject)_factory.CreateChannel();
+                // Mono's HTTP channel may post a step of the call to the caller's SynchronizationContext; a WinForms
+                // caller is blocked in this call and never runs it, so the call goes through without one.
+                var contexto = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(null);
                 try
                 {
                     channel.Open();
@@ -68,6 +73,10 @@ namespace WcfContrib.Client
                     channel.Abort();
                     var inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
                     return new ReturnMessage(inner, call);
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(contexto);
                 }
             }
         }
