@@ -67,6 +67,7 @@ namespace CfdiBroker
                 p.Serie = r.Serie; p.Folio = r.Folio; p.TipoDeComprobante = r.TipoDeComprobante; p.FormaPago = r.FormaPago; p.MetodoPago = r.MetodoDePago;
                 p.Moneda = r.TipoMonedaAbrev ?? r.Moneda; p.LugarExpedicion = r.LugarExpedicion; p.SubTotal = r.SubTotal; p.Total = r.TotalFacturar;
                 p.UsoCfdi = r.Receptor != null ? r.Receptor.UsoCFDi : null;
+                p.Relacionados = r.CfdiRelacionados;
                 if (r.Impuestos != null && r.Impuestos.Traslados != null)
                 {
                     p.Traslados = r.Impuestos.Traslados;
@@ -91,12 +92,13 @@ namespace CfdiBroker
                     p.Traslados = r.Impuestos.Traslados;
                     p.TotalTraslados = r.Impuestos.TotalImpuestosTrasladados;
                 }
-                if (r.Complemento != null)
-                    p.Pagos = r.Complemento.Complementos.OfType<RecepcionPagos>().ToList();
             }
             var complemento = request is CFDiRequestV3 ? ((CFDiRequestV3)request).Complemento : request is CFDiRequestV4 ? ((CFDiRequestV4)request).Complemento : null;
             if (p != null && complemento != null)
+            {
+                p.Pagos = complemento.Complementos.OfType<RecepcionPagos>().ToList();
                 p.Complementos = complemento.Complementos.Where(c => !(c is RecepcionPagos)).ToList();
+            }
             if (p != null)
                 p.Request = request;
             return p;

@@ -226,13 +226,16 @@ namespace CfdiBroker
             var complemento = Nodo(doc, comprobante, "cfdi:Complemento", ns);
             if (p.Pagos.Count > 0)
             {
-                var pagos = Nodo(doc, complemento, "pago20:Pagos", NsPagos, "Version", "2.0");
+                // A 3.3 receipt carries Pagos 1.0, a 4.0 one Pagos 2.0.
+                bool v4 = p.Version == "4.0";
+                string nsPagos = v4 ? NsPagos : "http://www.sat.gob.mx/Pagos", pre = v4 ? "pago20:" : "pago10:";
+                var pagos = Nodo(doc, complemento, pre + "Pagos", nsPagos, "Version", v4 ? "2.0" : "1.0");
                 foreach (var pago in p.Pagos)
                 {
-                    var nodo = Nodo(doc, pagos, "pago20:Pago", NsPagos, "FechaPago", pago.FechaPago.ToString("yyyy-MM-ddTHH:mm:ss", Inv), "FormaDePagoP", pago.FormaPago,
+                    var nodo = Nodo(doc, pagos, pre + "Pago", nsPagos, "FechaPago", pago.FechaPago.ToString("yyyy-MM-ddTHH:mm:ss", Inv), "FormaDePagoP", pago.FormaPago,
                         "MonedaP", pago.Moneda, "Monto", Importe(pago.Monto), "NumOperacion", pago.NumeroOperacion);
                     foreach (var d in pago.DocumentoRelacionado ?? new List<DocumentoRelacionadoPago>())
-                        Nodo(doc, nodo, "pago20:DoctoRelacionado", NsPagos, "IdDocumento", d.IdDocumento.ToString().ToUpperInvariant(), "Serie", d.Serie, "Folio", d.Folio,
+                        Nodo(doc, nodo, pre + "DoctoRelacionado", nsPagos, "IdDocumento", d.IdDocumento.ToString().ToUpperInvariant(), "Serie", d.Serie, "Folio", d.Folio,
                             "MonedaDR", d.Moneda, "NumParcialidad", d.NumeroParcialidad.ToString(Inv), "ImpSaldoAnt", Importe(d.ImporteSaldoAnterior),
                             "ImpPagado", Importe(d.ImportePagado), "ImpSaldoInsoluto", Importe(d.ImporteSaldoInsoluto));
                 }

@@ -1,0 +1,208 @@
+using System.Xml;
+using LorroRo;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Issue 12 through FacturaElectronica8 as the point of sale calls it, in CFDI 3.3 ("v3") and 3.2 ("v2"): invoices
+    /// without sale-note list, returns, credits, the advance chain, the payment complement and the reactivation of a
+    /// ticket out of a global invoice, each stamped by the broker stand-in.
+    /// </summary>
+    public partial class LorroRoTests
+    {
+        /// <summary>Sale note <paramref name="nota"/>, a copy of NV-1 (116.00 in cash), invoiced as <paramref name="folio"/> by the point of sale.</summary>
+        private void NotaFacturada(string nota, string folio)
+        {
+            db.Ejecutar("INSERT INTO tblGralVentas (REF_DOC, FOL_GRL, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, STS_DOC) SELECT ?, ?, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, 2 FROM tblGralVentas WHERE REF_DOC = 'NV-1'", nota, nota);
+            db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES (?, 1, 116)", nota);
+            db.Ejecutar("INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, FOL_GRL, USO_CFDI, SAT_MPAGO) " +
+                        "SELECT ?, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, REF_DOC, 'G01', 'PUE' FROM tblGralVentas WHERE REF_DOC = ?", folio, nota);
+            db.Ejecutar("INSERT INTO tblFacturasRen (FOLIO_FAC, NUM_MOV, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, PCIO_UNI, IMP1_ART, IMP1_REG, COD1_IMP, IMP_SINDESC, FOLIO_NV, CVEART_CFDI, UND_CFDI) " +
+                        "VALUES (?, 1, 'REF600', 'PZA', 2, 50, 50, 16, 16, 1, 100, ?, '50202306', 'H87')", folio, nota);
+            db.Ejecutar("INSERT INTO tblNotasPorFactura VALUES (?, ?, 116)", nota, folio);
+        }
+
+        private XmlDocument Cfdi(string folio, int tipo)
+        {
+            var xml = new XmlDocument();
+            xml.LoadXml(db.Leer("SELECT XML_CFDI FROM tblFacturaElectronica WHERE FOLIO_INTERNO = ? AND TIPO_COMPROBANTE = ?", folio, tipo));
+            return xml;
+        }
+
+        private static string[] Relacion(XmlDocument xml)
+        {
+            var ns = Espacios(xml);
+            return new[] { ((XmlElement)xml.SelectSingleNode("//cfdi:CfdiRelacionados", ns)).GetAttribute("TipoRelacion"),
+                           ((XmlElement)xml.SelectSingleNode("//cfdi:CfdiRelacionado", ns)).GetAttribute("UUID") };
+        }
+
+        [Fact]
+        public void AnInvoiceWithoutNoteListThenItsReturnAndACreditRelateToIt()
+        {
+            NotaFacturada("NV-20", "F-20");
+            string[] datos =
+            {
+                // DEV-1 returns one of F-20's two pieces (50.00 + 8.00 IVA); BON-1 credits 23.20 on NV-20.
+                "INSERT INTO tblEncDevolucion (FOL_DEV, FOLIO_FACT, COD_CLI, SUB_DEV, IVA_DEV, TOT_DEV, FEC_REG, HORA_REG, TIP_DEV) VALUES ('DEV-1', 'F-20', 'C1', 50, 8, 58, CURDATE(), CURTIME(), 1)",
+                "INSERT INTO tblRenDevolucion (FOL_DEV, NUM_MOV, COD1_ART, COD_UND, CAN_DEV, PCIO_NETO, COD1_IMP, IMP1_ART, IMP1_REG) VALUES ('DEV-1', 1, 'REF600', 'PZA', 1, 50, 1, 16, 8)",
+                "INSERT INTO tblConceptos (COD_CON, DES_CON) VALUES ('BON', 'BONIFICACION')",
+                "INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, COD_CON, CON_GRL, FEC_DOC, HORA_DOC, COD_CLI, IMP_DOC, IVA_DOC, POR_IMP) VALUES ('BON-1', 'BON-1', 'BON', 'ACLI', CURDATE(), CURTIME(), 'C1', 23.20, 3.20, 16)",
+                "INSERT INTO tblRenCargosAbonos (NUM_MOV, FOL_DOC, FOL_REF, IMP_DOC, TOT_DOC, COD_CON, CON_GRL) VALUES (1, 'BON-1', 'NV-20', 23.20, 116, 'BON', 'ACLI')",
+            };
+            foreach (string sql in datos)
+                db.Ejecutar(sql);
+            using (var broker = AbrirBroker())
+            using (CerrarMensajes())
+            {
+                broker.AgregarFolios(3);
+                var pdv = PuntoDeVenta(db);
+                Assert.True(pdv.GeneraFactura("v3", "F-20", 0, "", false, false, 0, true), pdv.strErrorMessage);
+                var factura = Cfdi("F-20", 1);
+                Assert.Equal(new[] { "I", "116.00" }, new[] { factura.DocumentElement.GetAttribute("TipoDeComprobante"), factura.DocumentElement.GetAttribute("Total") });
+                string uuid = db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'F-20'");
+
+                Assert.True(pdv.GeneraFactura("v3", "DEV-1", 4, "", false, false, 0, false), pdv.strErrorMessage);
+                var devolucion = Cfdi("DEV-1", 4);
+                Assert.Equal(new[] { "E", "50.00", "58.00", "01" }, new[] { devolucion.DocumentElement.GetAttribute("TipoDeComprobante"),
+                    devolucion.DocumentElement.GetAttribute("SubTotal"), devolucion.DocumentElement.GetAttribute("Total"), devolucion.DocumentElement.GetAttribute("FormaPago") });
+                Assert.Equal(new[] { "03", uuid }, Relacion(devolucion));
+
+                Assert.True(pdv.GeneraFactura("v3", "BON-1", 2, "", false, false, 0, false), pdv.strErrorMessage);
+                var bonificacion = Cfdi("BON-1", 2);
+                Assert.Equal(new[] { "E", "20.00", "23.20" }, new[] { bonificacion.DocumentElement.GetAttribute("TipoDeComprobante"),
+                    bonificacion.DocumentElement.GetAttribute("SubTotal"), bonificacion.DocumentElement.GetAttribute("Total") });
+                Assert.Equal(new[] { "01", uuid }, Relacion(bonificacion));
+            }
+        }
+
+        [Fact]
+        public void ASaleNoteInvoicedThroughV2IsStampedAs32()
+        {
+            NotaFacturada("NV-21", "F-21");
+            using (var broker = AbrirBroker())
+            using (CerrarMensajes())
+            {
+                broker.AgregarFolios(1);
+                var pdv = PuntoDeVenta(db);
+                Assert.True(pdv.GeneraFactura("v2", "F-21", 1, "", false, false, 0, false));
+                var xml = Cfdi("F-21", 1);
+                Assert.Equal(new[] { "3.2", "100.00", "116.00" }, new[] { xml.DocumentElement.GetAttribute("Version"),
+                    xml.DocumentElement.GetAttribute("SubTotal"), xml.DocumentElement.GetAttribute("Total") });
+                Assert.Equal("CCE010101AB1", ((XmlElement)xml.SelectSingleNode("//cfdi:Receptor", Espacios(xml))).GetAttribute("Rfc"));
+            }
+        }
+
+        [Fact]
+        public void AnAdvanceIsAppliedToTheInvoiceOfTheNoteItPaidIn33()
+        {
+            // Advance ANT-3 (116.00 in cash) paid sale note NV-30, which the point of sale invoices as F-30.
+            NotaFacturada("NV-30", "F-30");
+            string[] datos =
+            {
+                "INSERT INTO tblConceptos (COD_CON, DES_CON, CFDI_PAGO) VALUES ('AN3', 'ANTICIPO', 2)",
+                "INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, CON_GRL, CON_CEP, FEC_DOC, HORA_DOC, COD_CLI, IMP_DOC, IVA_DOC, POR_IMP) VALUES ('ANT-3', 'ANT-3', 'ACLI', 'AN3', CURDATE(), CURTIME(), 'C1', 116, 16, 16)",
+                "INSERT INTO tblRenCargosAbonos (NUM_MOV, FOL_DOC, FOL_REF, IMP_DOC, TOT_DOC, CON_GRL, CON_CEP, COD_STS) VALUES (1, 'ANT-3', 'NV-30', 116, 116, 'ACLI', 'AN3', 1)",
+                "INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES ('ANT-3', 1, 116)",
+            };
+            foreach (string sql in datos)
+                db.Ejecutar(sql);
+            using (var broker = AbrirBroker())
+            using (CerrarMensajes())
+            {
+                broker.AgregarFolios(2);
+                var pdv = PuntoDeVenta(db);
+                Assert.True(pdv.GeneraFactura("v3", "ANT-3", 7, "", false, false, 0, false), pdv.strErrorMessage);
+                string anticipo = db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'ANT-3'");
+                Assert.NotEqual("", anticipo);
+
+                // The invoice relates the advance (07); its application, a credit note (E) of 116.00 related to the
+                // advance, finds no folio left and waits in tblFEPendientes until the point of sale asks for it again.
+                Assert.False(pdv.GeneraFactura("v3", "F-30", 1, "", false, false, 0, false));
+                Assert.Contains("T01", db.Leer("SELECT MENSAJE FROM tblFEPendientes WHERE FOLIO = 'F-30'"));
+                broker.AgregarFolios(1);
+                Assert.True(pdv.GeneraAnticipos("v3", "F-30", 7, "", ""));
+                Assert.Equal("", db.Leer("SELECT MENSAJE FROM tblFEPendientes WHERE FOLIO = 'F-30'"));
+                foreach (int tipo in new[] { 1, 7 })
+                {
+                    var xml = Cfdi("F-30", tipo);
+                    Assert.Equal(new[] { tipo == 1 ? "I" : "E", "116.00" }, new[] { xml.DocumentElement.GetAttribute("TipoDeComprobante"), xml.DocumentElement.GetAttribute("Total") });
+                    Assert.Equal(new[] { "07", anticipo }, Relacion(xml));
+                }
+            }
+        }
+
+        [Fact]
+        public void APaymentComplementIn33CarriesTheBalancesOfTwoInvoices()
+        {
+            NotaFacturada("NV-40", "F-40");
+            NotaFacturada("NV-41", "F-41");
+            db.Ejecutar("UPDATE tblFacturasEnc SET SAT_MPAGO = 'PPD' WHERE FOLIO_FAC IN ('F-40', 'F-41')");
+            using (var broker = AbrirBroker())
+            using (CerrarMensajes())
+            {
+                broker.AgregarFolios(3);
+                var pdv = PuntoDeVenta(db);
+                foreach (string folio in new[] { "F-40", "F-41" })
+                    Assert.True(pdv.GeneraFactura("v3", folio, 1, "", false, false, 0, false), pdv.strErrorMessage);
+                // Payment PAG-3 in cash: 50.00 of F-40 (NV-40) and all 116.00 of F-41 (NV-41).
+                db.Ejecutar("INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, CON_GRL, FEC_DOC, HORA_DOC, COD_CLI, IMP_DOC) VALUES ('PAG-3', 'PAG-3', 'ACLI', CURDATE(), CURTIME(), 'C1', 166)");
+                db.Ejecutar("INSERT INTO tblRenCargosAbonos (NUM_MOV, FOL_DOC, FOL_REF, IMP_DOC, TOT_DOC, CON_GRL, COD_STS) VALUES (1, 'PAG-3', 'NV-40', 50, 116, 'ACLI', 1), (2, 'PAG-3', 'NV-41', 116, 116, 'ACLI', 1)");
+                db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES ('PAG-3', 1, 166)");
+
+                Assert.True(pdv.GeneraPagos("v3", "PAG-3", 6, "", false, false, 0, null, null, false, ""), pdv.strErrorMessage);
+                var xml = Cfdi("PAG-3", 6);
+                Assert.Equal(new[] { "3.3", "P", "0.00" }, new[] { xml.DocumentElement.GetAttribute("Version"), xml.DocumentElement.GetAttribute("TipoDeComprobante"), xml.DocumentElement.GetAttribute("Total") });
+                var ns = Espacios(xml);
+                ns.AddNamespace("pago10", "http://www.sat.gob.mx/Pagos");
+                Assert.Equal("166.00", ((XmlElement)xml.SelectSingleNode("//pago10:Pago", ns)).GetAttribute("Monto"));
+                var f40 = (XmlElement)xml.SelectSingleNode("//pago10:DoctoRelacionado[@Folio='F-40']", ns);
+                var f41 = (XmlElement)xml.SelectSingleNode("//pago10:DoctoRelacionado[@Folio='F-41']", ns);
+                Assert.Equal(new[] { "116.00", "50.00", "66.00" }, new[] { f40.GetAttribute("ImpSaldoAnt"), f40.GetAttribute("ImpPagado"), f40.GetAttribute("ImpSaldoInsoluto") });
+                Assert.Equal(new[] { "116.00", "116.00", "0.00" }, new[] { f41.GetAttribute("ImpSaldoAnt"), f41.GetAttribute("ImpPagado"), f41.GetAttribute("ImpSaldoInsoluto") });
+                Assert.Equal(db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'F-40'"), f40.GetAttribute("IdDocumento"));
+            }
+        }
+
+        [Fact]
+        public void AGlobalInvoiceIn33AndTheReactivationOfOneTicket()
+        {
+            // Tickets NV-50 and NV-51 (copies of NV-1) of the general public, invoiced together as G-3 by the point of sale.
+            string[] datos =
+            {
+                "INSERT INTO tblCatClientes (COD_CLI, NOM_CLI, RFC_CLI, COP_CLI, COD_CID, COD_EST, COD_PAIS) VALUES ('PG3', 'PUBLICO EN GENERAL', 'XAXX010101000', '20000', 'AGS', 'AGS', 'MEX')",
+                "INSERT INTO tblCatArticulos (COD1_ART, DES1_ART, UND_CFDI, CVE_CFDI) VALUES ('PS_CFDI33_GLOBAL_SAT', 'VENTA', 'ACT', '01010101')",
+                "INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, SAT_MPAGO) VALUES ('G-3', CURDATE(), CURTIME(), 'PG3', 200, 32, 232, 'PUE')",
+            };
+            foreach (string sql in datos)
+                db.Ejecutar(sql);
+            foreach (string nota in new[] { "NV-50", "NV-51" })
+            {
+                db.Ejecutar("INSERT INTO tblGralVentas (REF_DOC, FOL_GRL, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, STS_DOC) SELECT ?, ?, FEC_DOC, HORA_DOC, 'PG3', SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, 2 FROM tblGralVentas WHERE REF_DOC = 'NV-1'", nota, nota);
+                db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES (?, 1, 116)", nota);
+                db.Ejecutar("INSERT INTO tblFacturasRen (FOLIO_FAC, NUM_MOV, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, PCIO_UNI, IMP1_ART, IMP1_REG, COD1_IMP, IMP_SINDESC, FOLIO_NV, CVEART_CFDI, UND_CFDI) " +
+                            "VALUES ('G-3', ?, 'PS_CFDI33_GLOBAL_SAT', 'PZA', 1, 100, 100, 16, 16, 1, 100, ?, '01010101', 'ACT')", nota.Substring(3), nota);
+                db.Ejecutar("INSERT INTO tblNotasPorFactura VALUES (?, 'G-3', 116)", nota);
+            }
+            using (var broker = AbrirBroker())
+            using (CerrarMensajes())
+            {
+                broker.AgregarFolios(2);
+                var pdv = PuntoDeVenta(db);
+                Assert.True(pdv.GeneraFactura("v3", "G-3", 1, "", false, false, 0, false), pdv.strErrorMessage);
+                var xml = Cfdi("G-3", 1);
+                var ns = Espacios(xml);
+                Assert.Equal("232.00", xml.DocumentElement.GetAttribute("Total"));
+                Assert.Equal("XAXX010101000", ((XmlElement)xml.SelectSingleNode("//cfdi:Receptor", ns)).GetAttribute("Rfc"));
+                Assert.Equal(2, xml.SelectNodes("//cfdi:Concepto", ns).Count);
+                string uuid = db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'G-3'");
+
+                // NV-51 is taken out of G-3: a credit note (E) for its 116.00, related (01) to the global invoice.
+                Assert.True(pdv.ReactivarTicketEnGlobal("v3", "NV-51", "G-3", 1, ""), pdv.strErrorMessage);
+                xml.LoadXml(pdv.strRespuestaXML);
+                Assert.Equal(new[] { "3.3", "E", "116.00" }, new[] { xml.DocumentElement.GetAttribute("Version"), xml.DocumentElement.GetAttribute("TipoDeComprobante"), xml.DocumentElement.GetAttribute("Total") });
+                Assert.Equal(new[] { "01", uuid }, Relacion(xml));
+            }
+        }
+    }
+}
