@@ -233,5 +233,35 @@ INSERT INTO tblMonedas (COD_MON, DES_MON, TIP_CAM) VALUES (2, 'DOLARES', 17.5), 
             // the seller's ledger: charged the load, credited the surplus and the payment
             Assert.Equal("CLIQ|SRUT|500.0000\nALIQ|ABVE|150.0000\nALIQ|ABVE|350.0000", Sql("SELECT CON_GRL, COD_CON, IMPORTE FROM tblMovVendedor WHERE FOL_LIQ='" + folio + "' AND COD_VEN='V01' ORDER BY CON_GRL DESC, IMPORTE"));
         }
+
+        [Fact]
+        public void ReturnNeedsCustomerAndSaleNote()
+        {
+            string app = Preparar();
+            const string folio = "LIQ0000008";
+            Sql("INSERT INTO tblLiquidaciones (FOL_LIQ, FEC_LIQ, RUTA, COD_VEN, COD_VEH, ALM_ENT, IMPORTE, SALDO, EN_RUTA) VALUES ('" + folio + "', '2024-03-05', 'R01', 'V01', 'C02', 'PRIN', 500, 500, 1)");
+            Sql("INSERT INTO tblCargas (FOL_LIQ, COD1_ART, COD_UND, COD_CTE, CAN_REC, CAN_VTA) VALUES ('" + folio + "', 'ART001', 'PZA', '', 10, 10)");
+            PantallaRecepcion recepcion = new PantallaRecepcion(app, 1, "ADMIN");
+            List<string> avisos = Con(recepcion, delegate
+            {
+                Controles.ControlRecepcionCarga c = recepcion.Control;
+                c.Folio.Text = folio;
+                Llama(c, "Folio_KeyPress", c.Folio, new KeyPressEventArgs('\r'));
+                c.dataGrid[c.Cant.Name, 0].Value = "3";
+                // the grid commits the concept picked: a return without customer and sale note is cleared
+                c.dataGrid[c.Concepto.Name, 0].Value = "DEVOLUCION";
+                Assert.Equal("", c.dataGrid[c.Concepto.Name, 0].Value);
+                // and the row, with no concept, cannot be received
+                Assert.False(c.ConfirmarRecepcion());
+                c.dataGrid[c.Cliente.Name, 0].Value = "C0001";
+                c.dataGrid[c.NotaVenta.Name, 0].Value = "NV0001";
+                c.dataGrid[c.Concepto.Name, 0].Value = "DEVOLUCION";
+                Assert.Equal("DEVOLUCION", c.dataGrid[c.Concepto.Name, 0].Value);
+            });
+            Assert.Equal(4, avisos.Count);
+            Assert.Contains("Debe asignar Cliente y Nota de Venta", avisos[0]);
+            Assert.Contains("debe seleccionar un Concepto", avisos[3]);
+            Assert.Equal("1", Sql("SELECT EN_RUTA FROM tblLiquidaciones WHERE FOL_LIQ='" + folio + "'"));
+        }
     }
 }

@@ -499,16 +499,24 @@ namespace Controles
 		}
 
 		protected internal override void dataGrid_CurrentCellDirtyStateChanged(object sender, EventArgs e) {
-			// Column index 11 is committed at once so the chosen value can be checked before
-			// leaving the cell. DEVOLUCION needs both Cliente and NotaVenta, or the concept is
-			// cleared.
-			if(this.dataGrid.CurrentCell.ColumnIndex == 11 && this.dataGrid.IsCurrentCellDirty) {
+			// Column index 11 is committed at once so the chosen value is checked
+			// (dataGrid_CellValueChanged) before leaving the cell.
+			if(this.dataGrid.CurrentCell.ColumnIndex == 11 && this.dataGrid.IsCurrentCellDirty)
 				this.dataGrid.CommitEdit(DataGridViewDataErrorContexts.Commit);
-				if(this.dataGrid[Cliente.Name, this.dataGrid.CurrentCell.RowIndex].Value == null || this.dataGrid[Cliente.Name, this.dataGrid.CurrentCell.RowIndex].Value.ToString() == "" || this.dataGrid[NotaVenta.Name, this.dataGrid.CurrentCell.RowIndex].Value == null || this.dataGrid[NotaVenta.Name, this.dataGrid.CurrentCell.RowIndex].Value.ToString() == "")
-					if(this.dataGrid[Concepto.Name, this.dataGrid.CurrentCell.RowIndex].Value.ToString() == "DEVOLUCION")
+		}
+
+		/// <summary>
+		/// DEVOLUCION needs both Cliente and NotaVenta, or the concept is cleared. Mono's grid never
+		/// raises CurrentCellDirtyStateChanged: there the check runs when the concept is committed on
+		/// leaving the cell.
+		/// </summary>
+		private void dataGrid_CellValueChanged(object sender, DataGridViewCellEventArgs e) {
+			if(e.ColumnIndex == 11) {
+				if(this.dataGrid[Cliente.Name, e.RowIndex].Value == null || this.dataGrid[Cliente.Name, e.RowIndex].Value.ToString() == "" || this.dataGrid[NotaVenta.Name, e.RowIndex].Value == null || this.dataGrid[NotaVenta.Name, e.RowIndex].Value.ToString() == "")
+					if(this.dataGrid[Concepto.Name, e.RowIndex].Value.ToString() == "DEVOLUCION")
 					{
 						MessageBox.Show("Debe asignar Cliente y Nota de Venta","Información",MessageBoxButtons.OK,MessageBoxIcon.Information);
-						this.dataGrid[Concepto.Name, this.dataGrid.CurrentCell.RowIndex].Value = "";
+						this.dataGrid[Concepto.Name, e.RowIndex].Value = "";
 					}
 			}
 		}
@@ -845,6 +853,7 @@ namespace Controles
 			this.SalidaRuta.Size = new System.Drawing.Size(151, 29);
 			this.SalidaRuta.Text = "Confirmar Recepción";
 			this.SalidaRuta.Visible = false;
+			this.dataGrid.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGrid_CellValueChanged);
 			// 
 			// ControlRecepcionCarga
 			// 
