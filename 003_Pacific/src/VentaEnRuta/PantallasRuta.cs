@@ -103,7 +103,9 @@ namespace VentaEnRuta
             Pagos.Enabled = false;
             Controls.Add(Pagos);
             Cerrar.Text = "Cerrar liquidación";
-            Cerrar.SetBounds(240, 390, 160, 29);
+            // Pagos has grown with its font (AutoScaleMode.Font; under Mono it does): the button and the window follow it.
+            Cerrar.SetBounds(240, Pagos.Bottom + 8, 160, 29);
+            ClientSize = new Size(Math.Max(ClientSize.Width, Pagos.Right), Math.Max(ClientSize.Height, Cerrar.Bottom + 11));
             Cerrar.Enabled = false;
             Cerrar.Click += delegate { CierraLiquidacion(); };
             Controls.Add(Cerrar);
