@@ -235,12 +235,15 @@ INSERT INTO tblMonedas (COD_MON, DES_MON, TIP_CAM) VALUES (2, 'DOLARES', 17.5), 
         }
 
         [Fact]
-        public void ReturnNeedsCustomerAndSaleNote()
+        public void ReturnNeedsCustomerAndSaleNoteAndATruckWithoutRouteFileIsReceived()
         {
             string app = Preparar();
             const string folio = "LIQ0000008";
             Sql("INSERT INTO tblLiquidaciones (FOL_LIQ, FEC_LIQ, RUTA, COD_VEN, COD_VEH, ALM_ENT, IMPORTE, SALDO, EN_RUTA) VALUES ('" + folio + "', '2024-03-05', 'R01', 'V01', 'C02', 'PRIN', 500, 500, 1)");
             Sql("INSERT INTO tblCargas (FOL_LIQ, COD1_ART, COD_UND, COD_CTE, CAN_REC, CAN_VTA) VALUES ('" + folio + "', 'ART001', 'PZA', '', 10, 10)");
+            // no route file was ever processed here
+            if (Directory.Exists(Path.Combine(app, "XML", "Archivos procesados")))
+                Directory.Delete(Path.Combine(app, "XML", "Archivos procesados"), true);
             PantallaRecepcion recepcion = new PantallaRecepcion(app, 1, "ADMIN");
             List<string> avisos = Con(recepcion, delegate
             {
@@ -248,6 +251,7 @@ INSERT INTO tblMonedas (COD_MON, DES_MON, TIP_CAM) VALUES (2, 'DOLARES', 17.5), 
                 c.Folio.Text = folio;
                 Llama(c, "Folio_KeyPress", c.Folio, new KeyPressEventArgs('\r'));
                 c.dataGrid[c.Cant.Name, 0].Value = "3";
+                c.dataGrid_CellLeave(c.dataGrid, new DataGridViewCellEventArgs(1, 0));
                 // the grid commits the concept picked: a return without customer and sale note is cleared
                 c.dataGrid[c.Concepto.Name, 0].Value = "DEVOLUCION";
                 Assert.Equal("", c.dataGrid[c.Concepto.Name, 0].Value);
@@ -257,11 +261,17 @@ INSERT INTO tblMonedas (COD_MON, DES_MON, TIP_CAM) VALUES (2, 'DOLARES', 17.5), 
                 c.dataGrid[c.NotaVenta.Name, 0].Value = "NV0001";
                 c.dataGrid[c.Concepto.Name, 0].Value = "DEVOLUCION";
                 Assert.Equal("DEVOLUCION", c.dataGrid[c.Concepto.Name, 0].Value);
+                Assert.True(c.ConfirmarRecepcion());
             });
-            Assert.Equal(4, avisos.Count);
-            Assert.Contains("Debe asignar Cliente y Nota de Venta", avisos[0]);
-            Assert.Contains("debe seleccionar un Concepto", avisos[3]);
-            Assert.Equal("1", Sql("SELECT EN_RUTA FROM tblLiquidaciones WHERE FOL_LIQ='" + folio + "'"));
+            string[] esperados = { "Debe asignar Cliente y Nota de Venta", "No se han descargado", "Deseas recibir", "debe seleccionar un Concepto", "No se han descargado", "Deseas recibir" };
+            Assert.Equal(esperados.Length, avisos.Count);
+            for (int i = 0; i < esperados.Length; i++)
+                Assert.Contains(esperados[i], avisos[i]);
+            // received with no movements: the returned 150 leaves the balance and is credited to the seller
+            Assert.Equal("3|350.0000", Sql("SELECT EN_RUTA, SALDO FROM tblLiquidaciones WHERE FOL_LIQ='" + folio + "'"));
+            Assert.Equal("150.0000", Sql("SELECT IMPORTE FROM tblMovVendedor WHERE FOL_LIQ='" + folio + "' AND CON_GRL='ALIQ'"));
+            string ticket = File.ReadAllText(Path.Combine(app, "TICKET.prn"), Encoding.GetEncoding(850));
+            Assert.Contains("     CARGA RECIBIDA\r\n     Folio: " + folio, ticket);
         }
     }
 }
