@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// 007 FacturaElectronica8's services around a stamped CFDI 3.3 invoice, as a point of sale calls them:
+    /// cancellation, SAT status, pending cancellation requests, reprint, e-mail, licence, folios and the CSD check.
+    /// </summary>
+    public partial class LorroRoTests
+    {
+        /// <summary>
+        /// What the point of sale writes for invoice folio of a sale note of its own (NV + folio) of customer:
+        /// piezas x 50.00 + 16% IVA, paid in cash.
+        /// </summary>
+        private void FacturaDeNota(string folio, string cliente, int piezas)
+        {
+            string nota = "NV" + folio;
+            db.Ejecutar("INSERT INTO tblGralVentas (REF_DOC, FOL_GRL, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, STS_DOC) VALUES (?, ?, CURDATE(), CURTIME(), ?, ?, ?, ?, ?, 2)",
+                nota, nota, cliente, piezas * 50m, piezas * 8m, piezas * 58m, piezas * 58m);
+            db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES (?, 1, ?)", nota, piezas * 58m);
+            db.Ejecutar("INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, FOL_GRL, USO_CFDI) SELECT ?, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, REF_DOC, 'G01' FROM tblGralVentas WHERE REF_DOC = ?", folio, nota);
+            db.Ejecutar("INSERT INTO tblFacturasRen (FOLIO_FAC, NUM_MOV, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, PCIO_UNI, IMP1_ART, IMP1_REG, COD1_IMP, IMP_SINDESC, FOLIO_NV, CVEART_CFDI, UND_CFDI) " +
+                        "VALUES (?, 1, 'REF600', 'PZA', ?, 50, 50, 16, 16, 1, ?, ?, '50202306', 'H87')", folio, piezas, piezas * 50m, nota);
+            db.Ejecutar("INSERT INTO tblNotasPorFactura VALUES (?, ?, ?)", nota, folio, piezas * 58m);
+        }
+
+        /// <summary>Invoices the folio (CFDI 3.3, "v3") through FacturaElectronica8 and gives its stamp's UUID.</summary>
+        private string Timbrar(LorroRo.FacturaElectronica8 pdv, string folio)
+        {
+            Assert.True(pdv.GeneraFactura("v3", folio, 1, "", false, false, 0, null, null, false, false, false, "", "", "", "", "", ""), pdv.strErrorMessage);
+            return db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = ? AND TIPO_COMPROBANTE = 1", folio);
+        }
+
+        [Fact]
+        public void CancellingThroughTheBrokerWithTheStoredCredentialsOrWithTheCsdKey()
+        {
+            using (var broker = AbrirBroker())
+            using (CerrarMensajes())
+            {
+                broker.AgregarFolios(2);
+                var pdv = PuntoDeVenta(db);
+                string mensaje;
+                // FE_CANCELASAT 0 cancels with the broker credentials alone; any other value sends the CSD key too.
+                foreach (var caso in new[] { new { Folio = "FS-1", CancelaSat = 0 }, new { Folio = "FS-2", CancelaSat = 1 } })
+                {
+                    FacturaDeNota(caso.Folio, "C1", 2);
+                    string uuid = Timbrar(pdv, caso.Folio);
+                    db.Ejecutar("UPDATE tblParametrosGenerales SET FE_CANCELASAT = ?", caso.CancelaSat);
+                    Assert.Equal(1, pdv.ConsultarEstatusComprobante("v3", uuid, true, out mensaje));
+                    Assert.True(pdv.CancelaFactura("v3", caso.Folio, "1"));
+                    Assert.Equal(2, pdv.ConsultarEstatusComprobante("v3", uuid, true, out mensaje));
+                    Assert.False(pdv.CancelaFactura("v3", caso.Folio, "1")); // 202: already cancelled
+                }
+                db.Ejecutar("UPDATE tblParametrosGenerales SET FE_CANCELASAT = 1");
+            }
+        }
+
+        [Fact]
+        public void AboveOneThousandTheReceiverAcceptsOrRejectsTheCancellation()
+        {
+            using (var broker = AbrirBroker())
+            using (CerrarMensajes())
+            {
+                broker.AgregarFolios(2);
+                // The company invoices itself, so the requests its customer must answer are its own pending requests.
+                db.Ejecutar("INSERT INTO tblCatClientes (COD_CLI, NOM_CLI, RFC_CLI, CALL_NUM, NUM_EXT, COL_CLI, COP_CLI, COD_CID, COD_EST, COD_PAIS, RIF_CFDI, REGIMEN) " +
+                            "SELECT 'CS', 'ESCUELA KEMPER URGATE', ?, CALL_NUM, NUM_EXT, COL_CLI, COP_CLI, COD_CID, COD_EST, COD_PAIS, RIF_CFDI, REGIMEN FROM tblCatClientes WHERE COD_CLI = 'C1'", Rfc);
+                var pdv = PuntoDeVenta(db);
+                string mensaje;
+                string[] uuids = new[] { "FS-3", "FS-4" }.Select(folio =>
+                {
+                    FacturaDeNota(folio, "CS", 20); // 1,160.00
+                    string uuid = Timbrar(pdv, folio);
+                    Assert.Equal(3, pdv.CancelaFactura(folio, "1", out mensaje));
+                    Assert.Equal("5", db.Leer("SELECT ESTATUS_FE FROM tblFacturaElectronica WHERE FOLIO_INTERNO = ?", folio));
+                    return uuid.ToUpperInvariant();
+                }).ToArray();
+
+                Assert.Equal(uuids.OrderBy(u => u), pdv.ConsultarPeticionesPendientes("v3").ToUpperInvariant().Split(',').OrderBy(u => u));
+                Assert.Equal("0", pdv.ResponderSolicitudCancelacion("v3", uuids[0] + ":A," + uuids[1] + ":R"));
+                Assert.Equal(4, pdv.ConsultarEstatusComprobante("v3", uuids[0], true, out mensaje));
+                Assert.Equal(8, pdv.ConsultarEstatusComprobante("v3", uuids[1], true, out mensaje));
+                Assert.Equal("", pdv.ConsultarPeticionesPendientes("v3"));
+                Assert.StartsWith("1001:", pdv.ResponderSolicitudCancelacion("v3", uuids[0] + ":A"));
+            }
+        }
+
+        [Fact]
+        public void AReprintShowsTheBrokersPrintableVersionAndTheInvoiceIsMailed()
+        {
+            using (var broker = AbrirBroker())
+            using (CerrarMensajes())
+            {
+                broker.AgregarFolios(1);
+                var pdv = PuntoDeVenta(db);
+                FacturaDeNota("FS-5", "C1", 2);
+                string uuid = Timbrar(pdv, "FS-5").ToUpperInvariant();
+
+                DateTime antes = DateTime.Now;
+                pdv.ReimpresionFE("FS-5");
+                Assert.Single(Directory.GetFiles(Path.GetTempPath(), "*.pdf").Where(f => File.GetLastWriteTime(f) >= antes && File.ReadAllText(f).Contains("FACTURA FS-5") && File.ReadAllText(f).Contains(uuid)));
+
+                Assert.False(pdv.ReEnviarFacturaEmail("FS-5", uuid, ""));
+                Assert.True(pdv.ReEnviarFacturaEmail("FS-5", uuid, "compras@example.com"));
+                Assert.Contains(Directory.GetFiles("buzon", "*.eml").Where(f => File.GetLastWriteTime(f) >= antes).Select(File.ReadAllText),
+                    eml => eml.Contains("To: compras@example.com") && eml.Contains("Factura FS-5 (" + uuid + ")"));
+            }
+        }
+
+        [Fact]
+        public void TheLicenceIsRefusedTheFolioBalanceReadsAndTheStoredCsdIsChecked()
+        {
+            using (var broker = AbrirBroker())
+            using (CerrarMensajes())
+            {
+                broker.AgregarFolios(3);
+                var pdv = PuntoDeVenta(db);
+                Assert.False(pdv.ActivarLicencia("SERIE-12B", "usuario", "clave"));
+                Assert.Equal(3, pdv.ConsultarFolios());
+
+                string cer = db.Leer("SELECT FE_CERTIFICADO FROM tblParametrosGenerales"), key = db.Leer("SELECT FE_LLAVE FROM tblParametrosGenerales");
+                Assert.True(pdv.ValidaDatosSAT(db.Leer("SELECT FE_LLAVEPWD FROM tblParametrosGenerales"), cer, key));
+                Assert.False(pdv.ValidaDatosSAT(Convert.ToBase64String(new PS_Factura_Common.Crypto.Utils().Encrypt(Encoding.UTF8.GetBytes("otra"))), cer, key));
+            }
+        }
+    }
+}
