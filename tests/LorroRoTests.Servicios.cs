@@ -36,6 +36,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AVersion2InvoiceIsStampedOnlyWhenTheBrokerHasFolios()
+        {
+            using (var broker = AbrirBroker())
+            using (CerrarMensajes())
+            {
+                var pdv = PuntoDeVenta(db);
+                FacturaDeNota("FS-6", "C1", 2);
+                Assert.False(pdv.GeneraFactura("v2", "FS-6", 1, "", false, false, 0, false));
+                Assert.Contains("T01", db.Leer("SELECT MENSAJE FROM tblFEPendientes WHERE FOLIO = 'FS-6' AND TIPO_DOC = '01'"));
+
+                broker.AgregarFolios(1);
+                Assert.True(pdv.GeneraFactura("v2", "FS-6", 1, "", false, false, 0, false));
+                Assert.NotEqual("", db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'FS-6' AND TIPO_COMPROBANTE = 1"));
+                Assert.Equal("0", db.Leer("SELECT COUNT(*) FROM tblFEPendientes WHERE FOLIO = 'FS-6'"));
+            }
+        }
+
+        [Fact]
         public void CancellingThroughTheBrokerWithTheStoredCredentialsOrWithTheCsdKey()
         {
             using (var broker = AbrirBroker())

@@ -41,9 +41,8 @@ namespace LorroRo
         #region ICFDiBuilder implementation
 
         /// <summary>
-        /// Returns the engine's result, so it stays true even when the preview is declined and the
-        /// pre-invoice is cancelled. Every failure path either queues the folio in tblFEPendientes
-        /// or shows a message.
+        /// Returns true only when the invoice was stamped: a declined preview or a refused stamp gives
+        /// false. Every failure path either queues the folio in tblFEPendientes or shows a message.
         /// </summary>
         public override bool Generar(string strFacturaFolio, byte strTipoDocto, string strEmails, bool bRevisaFacturasPendientes, bool bDescuentoDesglosado, byte bOrigenDatos, string metodoPago, string cuentaPago, bool imprimirNotasVenta)
         {
@@ -121,6 +120,7 @@ namespace LorroRo
                     nombreDocumentoPrefactura,
                     empresaRfc
                 );
+                banderaGeneracion = deboAplicarCancelacion.ProcesoExitoso;
                 // An accepted preview generates the QR image. Otherwise an empty error message
                 // cancels the pre-invoice, and a non-empty one queues the folio as pending with
                 // that message.
