@@ -145,5 +145,30 @@ namespace Tests
                 Assert.False(pdv.ValidaDatosSAT(Convert.ToBase64String(new PS_Factura_Common.Crypto.Utils().Encrypt(Encoding.UTF8.GetBytes("otra"))), cer, key));
             }
         }
+
+        [Fact]
+        public void TheExampleStampsASaleNoteThenReprintsAndCancelsIt()
+        {
+            using (var broker = AbrirBroker())
+            using (CerrarMensajes())
+            {
+                broker.AgregarFolios(1);
+                var salida = new StringWriter();
+                TextWriter consola = Console.Out;
+                Console.SetOut(salida);
+                try
+                {
+                    Assert.Equal(0, FacturaEjemplo.Program.Main(new[] { "enterprise_test_lorroro", "NV-1", "cancelar" }));
+                }
+                finally
+                {
+                    Console.SetOut(consola);
+                }
+                string uuid = db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'FNV-1'");
+                Assert.Contains("Factura FNV-1 (v3): timbrada", salida.ToString());
+                Assert.Contains("Versión impresa de " + uuid, salida.ToString());
+                Assert.Contains("Estatus SAT: 2", salida.ToString());
+            }
+        }
     }
 }
