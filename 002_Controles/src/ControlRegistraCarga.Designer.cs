@@ -263,7 +263,6 @@ namespace Controles
             // 
             // ControlRegistraCarga
             // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.groupBox1);
             this.Name = "ControlRegistraCarga";
