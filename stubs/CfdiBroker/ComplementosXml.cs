@@ -156,7 +156,8 @@ namespace CfdiBroker
             return importe.ToString("0.00", Inv);
         }
 
-        private static XmlElement Nodo(XmlDocument doc, XmlNode padre, string nombre, string ns, params string[] atributos)
+        /// <summary>A child element of padre with the attributes (name, value pairs) whose value is not empty.</summary>
+        internal static XmlElement Nodo(XmlDocument doc, XmlNode padre, string nombre, string ns, params string[] atributos)
         {
             var e = doc.CreateElement(nombre, ns);
             for (int i = 0; i < atributos.Length; i += 2)

@@ -16,6 +16,7 @@ using System.Xml.Serialization;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LansaNix.Framework.CFDi.Business.Entity.Contract.Services;
 using PS_Factura_Common.Crypto;
+using static CfdiBroker.ComplementosXml;
 
 namespace CfdiBroker
 {
@@ -253,16 +254,6 @@ namespace CfdiBroker
             string cadena = "||1.1|" + t.Uuid.ToString().ToUpperInvariant() + "|" + t.FechaTimbrado.ToString("yyyy-MM-ddTHH:mm:ss", Inv) + "|" + t.Sello + "|00000000000000000000||";
             using (var sha = SHA256.Create())
                 return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(cadena)));
-        }
-
-        private static XmlElement Nodo(XmlDocument doc, XmlNode padre, string nombre, string ns, params string[] atributos)
-        {
-            var e = doc.CreateElement(nombre, ns);
-            for (int i = 0; i < atributos.Length; i += 2)
-                if (!string.IsNullOrEmpty(atributos[i + 1]))
-                    e.SetAttribute(atributos[i], atributos[i + 1]);
-            padre.AppendChild(e);
-            return e;
         }
 
         #endregion
