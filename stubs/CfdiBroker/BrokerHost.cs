@@ -14,15 +14,12 @@ namespace CfdiBroker
 
         public BrokerHost(string direccion, string buzon)
         {
-            Direccion = direccion;
-            _servicio = new ServicioElectronicos(Path.GetFullPath(string.IsNullOrEmpty(buzon) ? "buzon" : buzon));
+            _servicio = new ServicioElectronicos(Path.GetFullPath(buzon));
             var binding = new BasicHttpBinding { MaxReceivedMessageSize = 16 * 1024 * 1024 };
             binding.ReaderQuotas.MaxStringContentLength = binding.ReaderQuotas.MaxArrayLength = 16 * 1024 * 1024;
             _host = new ServiceHost(_servicio);
             _host.AddServiceEndpoint(typeof(IServicioElectronicos), binding, direccion);
         }
-
-        public string Direccion { get; private set; }
 
         public int Folios { get { return _servicio.Folios; } }
 

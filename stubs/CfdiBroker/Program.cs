@@ -9,9 +9,10 @@ namespace CfdiBroker
     {
         public static void Main()
         {
-            var host = new BrokerHost(ConfigurationManager.AppSettings["Direccion"], ConfigurationManager.AppSettings["Buzon"]);
+            string direccion = ConfigurationManager.AppSettings["Direccion"];
+            var host = new BrokerHost(direccion, ConfigurationManager.AppSettings["Buzon"]);
             host.Open();
-            Console.WriteLine("CfdiBroker escuchando en " + host.Direccion + " (folios: " + host.Folios + ")");
+            Console.WriteLine("CfdiBroker escuchando en " + direccion + " (folios: " + host.Folios + ")");
             Thread.Sleep(Timeout.Infinite);
         }
     }

@@ -14,15 +14,12 @@ namespace FacturaWeb
 
         public FacturaWebHost(string direccion, string usuario, string password)
         {
-            Direccion = direccion;
             _servicio = new ServicioFacturaWeb(usuario, password);
             var binding = new BasicHttpBinding { MaxReceivedMessageSize = 16 * 1024 * 1024 };
             binding.ReaderQuotas.MaxStringContentLength = binding.ReaderQuotas.MaxArrayLength = 16 * 1024 * 1024;
             _host = new ServiceHost(_servicio);
             _host.AddServiceEndpoint(typeof(IPSServicioCFDi), binding, direccion);
         }
-
-        public string Direccion { get; private set; }
 
         public void Open()
         {

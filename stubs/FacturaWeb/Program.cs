@@ -13,9 +13,10 @@ namespace FacturaWeb
     {
         public static void Main()
         {
-            var host = new FacturaWebHost(ConfigurationManager.AppSettings["Direccion"], ConfigurationManager.AppSettings["Usuario"], ConfigurationManager.AppSettings["Password"]);
+            string direccion = ConfigurationManager.AppSettings["Direccion"];
+            var host = new FacturaWebHost(direccion, ConfigurationManager.AppSettings["Usuario"], ConfigurationManager.AppSettings["Password"]);
             host.Open();
-            Console.WriteLine("FacturaWeb escuchando en " + host.Direccion);
+            Console.WriteLine("FacturaWeb escuchando en " + direccion);
             string linea;
             while ((linea = Console.ReadLine()) != null)
             {
