@@ -21,14 +21,13 @@ namespace FacturaWeb
 
         private class Ticket
         {
-            public string Rfc, Sucursal, Folio, ComprobanteID, Clave, Xml, MetodoPago, CadenaOriginal;
-            public int Estatus, Año;
-            public decimal Devoluciones;
+            public string Rfc, Sucursal, Folio, ComprobanteID, Xml, MetodoPago, CadenaOriginal;
+            public int Estatus;
         }
 
         private class Emisor
         {
-            public string UsuarioPSE, PasswordPSE, Certificado, Llave, LlavePassword, FolioInterno, Concepto, ClaveProducto;
+            public string UsuarioPSE, PasswordPSE, Certificado, Llave, LlavePassword;
         }
 
         private readonly string _usuario, _password;
@@ -36,8 +35,6 @@ namespace FacturaWeb
         private readonly List<Ticket> _tickets = new List<Ticket>();
         private readonly Dictionary<string, Emisor> _emisores = new Dictionary<string, Emisor>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, int> _folios = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, string> _zonasHorarias = new Dictionary<string, string>();
-        private readonly HashSet<string> _sinVistaPrevia = new HashSet<string>();
 
         public ServicioFacturaWeb(string usuario, string password)
         {
@@ -145,9 +142,6 @@ namespace FacturaWeb
                     _tickets.Add(t = new Ticket { Rfc = rfc, Sucursal = sucursal, Folio = folioTicket });
                 t.ComprobanteID = comprobanteID;
                 t.Estatus = estatus;
-                t.Año = año;
-                t.Devoluciones = devoluciones;
-                t.Clave = clave;
                 return Json(true, "Ticket " + folioTicket + " guardado.");
             });
         }
@@ -184,11 +178,7 @@ namespace FacturaWeb
                 {
                     return Json(false, "El certificado o la llave del emisor no son válidos: " + ex.Message);
                 }
-                _emisores[rfc] = new Emisor
-                {
-                    UsuarioPSE = usuarioPSE, PasswordPSE = passwordPSE, Certificado = certificado, Llave = llave, LlavePassword = llavePassword,
-                    FolioInterno = folioInternoActivacion, Concepto = concepto, ClaveProducto = claveProducto
-                };
+                _emisores[rfc] = new Emisor { UsuarioPSE = usuarioPSE, PasswordPSE = passwordPSE, Certificado = certificado, Llave = llave, LlavePassword = llavePassword };
                 return Json(true, "Emisor " + rfc + " guardado.");
             });
         }
@@ -211,18 +201,13 @@ namespace FacturaWeb
 
         public string FW_AsignarZonaHoraria(string usuario, string password, string rfc, string sucursal, string zonaHoraria)
         {
-            return Responder(usuario, password, () =>
-            {
-                _zonasHorarias[rfc + "|" + sucursal] = zonaHoraria;
-                return Json(true, "Zona horaria " + zonaHoraria + " asignada a la sucursal " + sucursal + ".");
-            });
+            return Responder(usuario, password, () => Json(true, "Zona horaria " + zonaHoraria + " asignada a la sucursal " + sucursal + "."));
         }
 
+        /// <summary>This stand-in shows no previews to take away (and no job calls it).</summary>
         public void FW_QuitarVistaPrevia(string usuario, string password, string rfc, string comprobanteID)
         {
             Autenticar(usuario, password);
-            lock (_candado)
-                _sinVistaPrevia.Add(comprobanteID);
         }
 
         private string DelFacturado(string usuario, string password, string rfc, string sucursal, string folioTicket, Func<Ticket, string> dato)
