@@ -15,8 +15,6 @@ namespace ADODB
 
     public enum DataTypeEnum
     {
-        adInteger = 3,
-        adCurrency = 6,
         adVarChar = 200
     }
 
@@ -46,7 +44,7 @@ namespace ADODB
         {
             string proveedor = ConnectionString.TrimStart().StartsWith("Provider=", StringComparison.OrdinalIgnoreCase) ? "System.Data.OleDb" : "System.Data.Odbc";
             conexion = DbProviderFactories.GetFactory(proveedor).CreateConnection();
-            conexion.ConnectionString = ConnectionString + (UserID != null ? ";UID=" + UserID : "") + (Password != null ? ";PWD=" + Password : "");
+            conexion.ConnectionString = ConnectionString;
             conexion.Open();
         }
 
@@ -59,7 +57,6 @@ namespace ADODB
 
     public class Parameter
     {
-        public string Name;
         public object Value;
     }
 
@@ -82,7 +79,7 @@ namespace ADODB
 
         public Parameter CreateParameter(string Name, DataTypeEnum Type, ParameterDirectionEnum Direction, int Size, object Value)
         {
-            return new Parameter { Name = Name, Value = Value };
+            return new Parameter { Value = Value };
         }
 
         /// <summary>Runs the command: a query gives its rows as a Recordset; RecordsAffected gets the rows changed.</summary>
@@ -127,29 +124,18 @@ namespace ADODB
             get { return tabla.Rows.Count; }
         }
 
-        public bool EOF
-        {
-            get { return posicion >= tabla.Rows.Count; }
-        }
-
-        public object this[string campo]
-        {
-            get { return tabla.Rows[posicion][campo]; }
-        }
-
         public void MoveFirst()
         {
             posicion = 0;
         }
 
         /// <summary>
-        /// NumRows rows from the current one as text: fields joined by ColumnDelimeter (a tab when
-        /// empty), each row ended by RowDelimeter (a carriage return when empty), NULL as NullExpr.
+        /// NumRows rows from the current one as text: fields joined by ColumnDelimeter, each row
+        /// ended by RowDelimeter (a carriage return when empty), NULL as NullExpr.
         /// The position moves past the rows read.
         /// </summary>
         public string GetString(StringFormatEnum StringFormat, int NumRows, string ColumnDelimeter, string RowDelimeter, string NullExpr)
         {
-            string columna = string.IsNullOrEmpty(ColumnDelimeter) ? "\t" : ColumnDelimeter;
             string renglon = string.IsNullOrEmpty(RowDelimeter) ? "\r" : RowDelimeter;
             StringBuilder texto = new StringBuilder();
             for (int leidos = 0; leidos < NumRows && posicion < tabla.Rows.Count; leidos++, posicion++)
@@ -157,7 +143,7 @@ namespace ADODB
                 for (int i = 0; i < tabla.Columns.Count; i++)
                 {
                     object valor = tabla.Rows[posicion][i];
-                    texto.Append(i > 0 ? columna : "").Append(valor == DBNull.Value ? NullExpr : Convert.ToString(valor, System.Globalization.CultureInfo.InvariantCulture));
+                    texto.Append(i > 0 ? ColumnDelimeter : "").Append(valor == DBNull.Value ? NullExpr : Convert.ToString(valor, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 texto.Append(renglon);
             }
