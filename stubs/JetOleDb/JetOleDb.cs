@@ -40,9 +40,7 @@ namespace JetOleDb
         }
 
         public override DbConnection CreateConnection() { return new JetOleDbConnection(); }
-        public override DbCommand CreateCommand() { return new JetOleDbCommand(); }
         public override DbDataAdapter CreateDataAdapter() { return new JetOleDbDataAdapter(); }
-        public override DbParameter CreateParameter() { return new SqliteParameter(); }
     }
 
     public sealed class JetOleDbDataAdapter : DbDataAdapter
