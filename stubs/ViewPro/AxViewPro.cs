@@ -39,7 +39,7 @@ namespace AxVIEWPR32Lib
         short zoom = 100;
 
         /// <summary>Folder of the PNG files written by a print where no printer is installed.</summary>
-        public static string PrintFolder = Path.Combine(Application.StartupPath, "TEMP");
+        static readonly string PrintFolder = Path.Combine(Application.StartupPath, "TEMP");
 
         public AxViewPro()
         {
@@ -64,11 +64,11 @@ namespace AxVIEWPR32Lib
             set { currentPage = (short)Math.Max(1, Math.Min((int)value, pages.Count)); Invalidate(); }
         }
 
-        /// <summary>Percent of the real size, 30 to 200.</summary>
+        /// <summary>Percent of the real size (the report window offers 30 to 200).</summary>
         public short Zoom
         {
             get { return zoom; }
-            set { zoom = (short)Math.Max(10, Math.Min((int)value, 400)); Preview(); }
+            set { zoom = value; Preview(); }
         }
 
         /// <summary>1 shows the current page, 2 prints every page; other values do nothing.</summary>
@@ -159,7 +159,7 @@ namespace AxVIEWPR32Lib
         }
 
         /// <summary>Draws page `page` on g, whose units become twips scaled by `scale` pixels per twip.</summary>
-        public void RenderPage(Graphics g, short page, float scale, PointF origin)
+        void RenderPage(Graphics g, short page, float scale, PointF origin)
         {
             GraphicsState state = g.Save();
             g.TranslateTransform(origin.X, origin.Y);

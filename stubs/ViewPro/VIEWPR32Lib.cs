@@ -7,8 +7,7 @@ namespace VIEWPR32Lib
     {
         PV_ACTION_NONE = 0,
         VPR_PRN_CANCEL = 0,
-        PR_SHOW = 1,
-        viewproActionPrintDoc = 2
+        PR_SHOW = 1
     }
 
     public enum enumFontName
