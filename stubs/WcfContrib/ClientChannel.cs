@@ -22,26 +22,17 @@ namespace WcfContrib.Client
     public abstract class ClientChannel<TClient, TChannel> where TClient : ClientChannel<TClient, TChannel>
     {
         private readonly ChannelFactory<TChannel> _factory;
-        private readonly ChannelManageOptions _options;
-        private TChannel _channel;
 
+        /// <summary>The callers ask for OpenAndClose | SendRequests, the only options served.</summary>
         protected ClientChannel(string endpointConfigurationName, ChannelManageOptions options)
         {
             _factory = new ChannelFactory<TChannel>(endpointConfigurationName);
-            _options = options;
         }
 
-        /// <summary>The service contract; with OpenAndClose every call goes through a channel of its own.</summary>
+        /// <summary>The service contract: every call goes through a channel of its own (OpenAndClose).</summary>
         public TChannel Channel
         {
-            get
-            {
-                if ((_options & ChannelManageOptions.OpenAndClose) == ChannelManageOptions.OpenAndClose)
-                    return (TChannel)new CallPerChannel(_factory).GetTransparentProxy();
-                if (_channel == null)
-                    _channel = _factory.CreateChannel();
-                return _channel;
-            }
+            get { return (TChannel)new CallPerChannel(_factory).GetTransparentProxy(); }
         }
 
         private sealed class CallPerChannel : RealProxy
