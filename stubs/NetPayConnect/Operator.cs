@@ -28,7 +28,6 @@ namespace NetPayConnect
         private double propina;
         private string folio = "";
         private int meses;
-        private bool sinAnimacion;
         private Response pendiente;
         private Response respuesta;
 
@@ -47,7 +46,7 @@ namespace NetPayConnect
         public void SetTip(double tip) { propina = tip; }
         public void SetFolio(string folioNumber) { folio = folioNumber ?? ""; }
         public void SetMSI(int months) { meses = months; }
-        public void setDisablePrintAnimation(bool disable) { sinAnimacion = disable; }
+        public void setDisablePrintAnimation(bool disable) { } // no screen here to animate the printing on
 
         public void sendData()
         {
