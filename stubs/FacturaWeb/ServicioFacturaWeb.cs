@@ -64,25 +64,24 @@ namespace FacturaWeb
             return Tickets(rfc, sucursal).FirstOrDefault(t => t.Folio == folio);
         }
 
+        private T Atender<T>(string usuario, string password, Func<T> accion)
+        {
+            Autenticar(usuario, password);
+            lock (_candado)
+                return accion();
+        }
+
+        /// <summary>Atender, with a refused sign-in answered as JSON.</summary>
         private string Responder(string usuario, string password, Func<string> accion)
         {
             try
             {
-                Autenticar(usuario, password);
-                lock (_candado)
-                    return accion();
+                return Atender(usuario, password, accion);
             }
             catch (FaultException ex)
             {
                 return Json(false, ex.Message);
             }
-        }
-
-        private string[] Listar(string usuario, string password, Func<IEnumerable<string>> accion)
-        {
-            Autenticar(usuario, password);
-            lock (_candado)
-                return accion().ToArray();
         }
 
         /// <summary>Deletes the branch's tickets of the list that the customers have not invoiced.</summary>
@@ -148,17 +147,17 @@ namespace FacturaWeb
 
         public string[] FW_ObtenerTicketsConEstatus(string usuario, string password, string rfc, string sucursal)
         {
-            return Listar(usuario, password, () => Tickets(rfc, sucursal).Select(t => t.Folio + "@" + t.Estatus));
+            return Atender(usuario, password, () => Tickets(rfc, sucursal).Select(t => t.Folio + "@" + t.Estatus).ToArray());
         }
 
         public string[] FW_ObtenerTicketsConEstatusArreglo(string usuario, string password, string rfc, string sucursal, string[] foliosTickets)
         {
-            return Listar(usuario, password, () => Tickets(rfc, sucursal).Where(t => foliosTickets.Contains(t.Folio)).Select(t => t.Folio + "@" + t.Estatus));
+            return Atender(usuario, password, () => Tickets(rfc, sucursal).Where(t => foliosTickets.Contains(t.Folio)).Select(t => t.Folio + "@" + t.Estatus).ToArray());
         }
 
         public string[] FW_ObtenerTicketsPorEstatus(string usuario, string password, string rfc, string sucursal, int estatus)
         {
-            return Listar(usuario, password, () => Tickets(rfc, sucursal).Where(t => estatus == 0 || t.Estatus == estatus).Select(t => t.Folio));
+            return Atender(usuario, password, () => Tickets(rfc, sucursal).Where(t => estatus == 0 || t.Estatus == estatus).Select(t => t.Folio).ToArray());
         }
 
         public string FW_GuardarEmisor(string usuario, string password, string rfc, string usuarioPSE, string passwordPSE, string certificado, string llave, string llavePassword, string folioInternoActivacion)
@@ -185,9 +184,7 @@ namespace FacturaWeb
 
         public string FW_ObtenerSiguienteFolio(string usuario, string password, string rfc)
         {
-            Autenticar(usuario, password);
-            lock (_candado)
-                return SiguienteFolio(rfc, false);
+            return Atender(usuario, password, () => SiguienteFolio(rfc, false));
         }
 
         private string SiguienteFolio(string rfc, bool usar)
@@ -212,12 +209,11 @@ namespace FacturaWeb
 
         private string DelFacturado(string usuario, string password, string rfc, string sucursal, string folioTicket, Func<Ticket, string> dato)
         {
-            Autenticar(usuario, password);
-            lock (_candado)
+            return Atender(usuario, password, () =>
             {
                 Ticket t = Buscar(rfc, sucursal, folioTicket);
                 return t != null && t.Estatus == Facturado ? dato(t) : string.Empty;
-            }
+            });
         }
 
         public string FW_ObtenerXML(string usuario, string password, string rfc, string sucursal, string folioTicket)
@@ -237,21 +233,18 @@ namespace FacturaWeb
 
         public string FW_ValidarFacturacionFolios(string usuario, string password, string rfc, string sucursal, string[] foliosTickets)
         {
-            Autenticar(usuario, password);
-            lock (_candado)
-                return Tickets(rfc, sucursal).Count(t => foliosTickets.Contains(t.Folio) && t.Estatus == Facturado).ToString();
+            return Atender(usuario, password, () => Tickets(rfc, sucursal).Count(t => foliosTickets.Contains(t.Folio) && t.Estatus == Facturado).ToString());
         }
 
         /// <summary>The stamped CFDI of the invoice with that folio (the web's folio, not the ticket's).</summary>
         public string FW_AgregaFacturaElectronica(string usuario, string password, string folio, string rfcEmisor, string fechaEmision, string sucursal)
         {
-            Autenticar(usuario, password);
-            lock (_candado)
+            return Atender(usuario, password, () =>
             {
                 Ticket t = Tickets(rfcEmisor, sucursal).FirstOrDefault(x => x.Estatus == Facturado && x.Xml.Contains("Folio=\"" + folio + "\""));
                 return "<XMLCFDI><Respuesta>" + (t != null ? "true" : "false") + "</Respuesta><Mensaje>" + (t != null ? "" : "No existe la factura " + folio + ".")
                     + "</Mensaje><CFDI>" + (t != null ? t.Xml : "") + "</CFDI></XMLCFDI>";
-            }
+            });
         }
 
         /// <summary>
