@@ -21,14 +21,13 @@ namespace FacturaWeb
 
         private class Ticket
         {
-            public string Rfc, Sucursal, Folio, ComprobanteID, Clave, Xml, MetodoPago, CadenaOriginal;
-            public int Estatus, Año;
-            public decimal Devoluciones;
+            public string Rfc, Sucursal, Folio, ComprobanteID, Xml, MetodoPago, CadenaOriginal;
+            public int Estatus;
         }
 
         private class Emisor
         {
-            public string UsuarioPSE, PasswordPSE, Certificado, Llave, LlavePassword, FolioInterno, Concepto, ClaveProducto;
+            public string UsuarioPSE, PasswordPSE, Certificado, Llave, LlavePassword;
         }
 
         private readonly string _usuario, _password;
@@ -36,8 +35,6 @@ namespace FacturaWeb
         private readonly List<Ticket> _tickets = new List<Ticket>();
         private readonly Dictionary<string, Emisor> _emisores = new Dictionary<string, Emisor>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, int> _folios = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, string> _zonasHorarias = new Dictionary<string, string>();
-        private readonly HashSet<string> _sinVistaPrevia = new HashSet<string>();
 
         public ServicioFacturaWeb(string usuario, string password)
         {
@@ -67,25 +64,24 @@ namespace FacturaWeb
             return Tickets(rfc, sucursal).FirstOrDefault(t => t.Folio == folio);
         }
 
+        private T Atender<T>(string usuario, string password, Func<T> accion)
+        {
+            Autenticar(usuario, password);
+            lock (_candado)
+                return accion();
+        }
+
+        /// <summary>Atender, with a refused sign-in answered as JSON.</summary>
         private string Responder(string usuario, string password, Func<string> accion)
         {
             try
             {
-                Autenticar(usuario, password);
-                lock (_candado)
-                    return accion();
+                return Atender(usuario, password, accion);
             }
             catch (FaultException ex)
             {
                 return Json(false, ex.Message);
             }
-        }
-
-        private string[] Listar(string usuario, string password, Func<IEnumerable<string>> accion)
-        {
-            Autenticar(usuario, password);
-            lock (_candado)
-                return accion().ToArray();
         }
 
         /// <summary>Deletes the branch's tickets of the list that the customers have not invoiced.</summary>
@@ -145,26 +141,23 @@ namespace FacturaWeb
                     _tickets.Add(t = new Ticket { Rfc = rfc, Sucursal = sucursal, Folio = folioTicket });
                 t.ComprobanteID = comprobanteID;
                 t.Estatus = estatus;
-                t.Año = año;
-                t.Devoluciones = devoluciones;
-                t.Clave = clave;
                 return Json(true, "Ticket " + folioTicket + " guardado.");
             });
         }
 
         public string[] FW_ObtenerTicketsConEstatus(string usuario, string password, string rfc, string sucursal)
         {
-            return Listar(usuario, password, () => Tickets(rfc, sucursal).Select(t => t.Folio + "@" + t.Estatus));
+            return Atender(usuario, password, () => Tickets(rfc, sucursal).Select(t => t.Folio + "@" + t.Estatus).ToArray());
         }
 
         public string[] FW_ObtenerTicketsConEstatusArreglo(string usuario, string password, string rfc, string sucursal, string[] foliosTickets)
         {
-            return Listar(usuario, password, () => Tickets(rfc, sucursal).Where(t => foliosTickets.Contains(t.Folio)).Select(t => t.Folio + "@" + t.Estatus));
+            return Atender(usuario, password, () => Tickets(rfc, sucursal).Where(t => foliosTickets.Contains(t.Folio)).Select(t => t.Folio + "@" + t.Estatus).ToArray());
         }
 
         public string[] FW_ObtenerTicketsPorEstatus(string usuario, string password, string rfc, string sucursal, int estatus)
         {
-            return Listar(usuario, password, () => Tickets(rfc, sucursal).Where(t => estatus == 0 || t.Estatus == estatus).Select(t => t.Folio));
+            return Atender(usuario, password, () => Tickets(rfc, sucursal).Where(t => estatus == 0 || t.Estatus == estatus).Select(t => t.Folio).ToArray());
         }
 
         public string FW_GuardarEmisor(string usuario, string password, string rfc, string usuarioPSE, string passwordPSE, string certificado, string llave, string llavePassword, string folioInternoActivacion)
@@ -184,20 +177,14 @@ namespace FacturaWeb
                 {
                     return Json(false, "El certificado o la llave del emisor no son válidos: " + ex.Message);
                 }
-                _emisores[rfc] = new Emisor
-                {
-                    UsuarioPSE = usuarioPSE, PasswordPSE = passwordPSE, Certificado = certificado, Llave = llave, LlavePassword = llavePassword,
-                    FolioInterno = folioInternoActivacion, Concepto = concepto, ClaveProducto = claveProducto
-                };
+                _emisores[rfc] = new Emisor { UsuarioPSE = usuarioPSE, PasswordPSE = passwordPSE, Certificado = certificado, Llave = llave, LlavePassword = llavePassword };
                 return Json(true, "Emisor " + rfc + " guardado.");
             });
         }
 
         public string FW_ObtenerSiguienteFolio(string usuario, string password, string rfc)
         {
-            Autenticar(usuario, password);
-            lock (_candado)
-                return SiguienteFolio(rfc, false);
+            return Atender(usuario, password, () => SiguienteFolio(rfc, false));
         }
 
         private string SiguienteFolio(string rfc, bool usar)
@@ -211,28 +198,22 @@ namespace FacturaWeb
 
         public string FW_AsignarZonaHoraria(string usuario, string password, string rfc, string sucursal, string zonaHoraria)
         {
-            return Responder(usuario, password, () =>
-            {
-                _zonasHorarias[rfc + "|" + sucursal] = zonaHoraria;
-                return Json(true, "Zona horaria " + zonaHoraria + " asignada a la sucursal " + sucursal + ".");
-            });
+            return Responder(usuario, password, () => Json(true, "Zona horaria " + zonaHoraria + " asignada a la sucursal " + sucursal + "."));
         }
 
+        /// <summary>This stand-in shows no previews to take away (and no job calls it).</summary>
         public void FW_QuitarVistaPrevia(string usuario, string password, string rfc, string comprobanteID)
         {
             Autenticar(usuario, password);
-            lock (_candado)
-                _sinVistaPrevia.Add(comprobanteID);
         }
 
         private string DelFacturado(string usuario, string password, string rfc, string sucursal, string folioTicket, Func<Ticket, string> dato)
         {
-            Autenticar(usuario, password);
-            lock (_candado)
+            return Atender(usuario, password, () =>
             {
                 Ticket t = Buscar(rfc, sucursal, folioTicket);
                 return t != null && t.Estatus == Facturado ? dato(t) : string.Empty;
-            }
+            });
         }
 
         public string FW_ObtenerXML(string usuario, string password, string rfc, string sucursal, string folioTicket)
@@ -252,21 +233,18 @@ namespace FacturaWeb
 
         public string FW_ValidarFacturacionFolios(string usuario, string password, string rfc, string sucursal, string[] foliosTickets)
         {
-            Autenticar(usuario, password);
-            lock (_candado)
-                return Tickets(rfc, sucursal).Count(t => foliosTickets.Contains(t.Folio) && t.Estatus == Facturado).ToString();
+            return Atender(usuario, password, () => Tickets(rfc, sucursal).Count(t => foliosTickets.Contains(t.Folio) && t.Estatus == Facturado).ToString());
         }
 
         /// <summary>The stamped CFDI of the invoice with that folio (the web's folio, not the ticket's).</summary>
         public string FW_AgregaFacturaElectronica(string usuario, string password, string folio, string rfcEmisor, string fechaEmision, string sucursal)
         {
-            Autenticar(usuario, password);
-            lock (_candado)
+            return Atender(usuario, password, () =>
             {
                 Ticket t = Tickets(rfcEmisor, sucursal).FirstOrDefault(x => x.Estatus == Facturado && x.Xml.Contains("Folio=\"" + folio + "\""));
                 return "<XMLCFDI><Respuesta>" + (t != null ? "true" : "false") + "</Respuesta><Mensaje>" + (t != null ? "" : "No existe la factura " + folio + ".")
                     + "</Mensaje><CFDI>" + (t != null ? t.Xml : "") + "</CFDI></XMLCFDI>";
-            }
+            });
         }
 
         /// <summary>
