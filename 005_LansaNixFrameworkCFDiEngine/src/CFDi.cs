@@ -146,50 +146,19 @@ namespace LansaNix.Framework.CFDi.Engine
         [ComVisible(true)]
         public bool GenerarPrefacturaV3(CFDiRequestV3 request, String user, String passwordEncoded, out OperationResult resultado)
         {
-            var client = new ServiciosElectronicClient();
-
-            var peticion = new OperationRequest
-            {
-                DataOperation = new OperationHeader
-                {
-                    Action = Operacion.Create,
-                    DateOperation = DateTime.Now,
-                    PasswordEncoded = passwordEncoded,
-                    UserName = user,
-                    Version = 3
-                },
-                RequestData = request
-            };
-
-            try
-            {
-                var respuesta = client.Channel.InvokeProcess(peticion);
-                if (respuesta.Result is ErrorResponse)
-                {
-                    resultado = respuesta.Result;
-                    return false;
-                }
-                if (respuesta.Result is CFDiResponse)
-                {
-                    resultado = respuesta.Result;
-                    return true;
-                }
-                throw new Exception("Error se obtuvo respuesta inesperada:" + (respuesta.Result != null ? respuesta.Result.GetType().FullName : "Null Data"));
-            }
-            catch (Exception ex)
-            {
-                var res = new ErrorResponse();
-                res.ErrorID = "CFDi-9999";
-                res.Mensaje = ex.Message;
-                resultado = res;
-                return false;
-            }
+            return SolicitarPrefactura(request, 3, user, passwordEncoded, out resultado);
         }
+
         /// <summary>
         /// CFDI 4.0 pre-invoice: the same call as GenerarPrefacturaV3 with a CFDiRequestV4 and Version 4.
         /// </summary>
         [ComVisible(true)]
         public bool GenerarPrefacturaV4(CFDiRequestV4 request, String user, String passwordEncoded, out OperationResult resultado)
+        {
+            return SolicitarPrefactura(request, 4, user, passwordEncoded, out resultado);
+        }
+
+        private bool SolicitarPrefactura(object request, int version, String user, String passwordEncoded, out OperationResult resultado)
         {
             var client = new ServiciosElectronicClient();
 
@@ -201,7 +170,7 @@ namespace LansaNix.Framework.CFDi.Engine
                     DateOperation = DateTime.Now,
                     PasswordEncoded = passwordEncoded,
                     UserName = user,
-                    Version = 4
+                    Version = version
                 },
                 RequestData = request
             };
@@ -621,6 +590,11 @@ namespace LansaNix.Framework.CFDi.Engine
         [ComVisible(true)]
         public OperationResult CancelarFactura(String user, String passwordEncoded, string rfcemisor, String comprobanteId, String folioFactura, string passwordPFx, byte[] pfx, byte[] cert)
         {
+            return SolicitarCancelacion(3, user, passwordEncoded, rfcemisor, comprobanteId, passwordPFx, pfx, cert, null, null, null);
+        }
+
+        private OperationResult SolicitarCancelacion(int version, String user, String passwordEncoded, string rfcemisor, String comprobanteId, string passwordPFx, byte[] pfx, byte[] cert, string motivo, string descripcionMotivo, string uuidSustitucion)
+        {
             var client = new ServiciosElectronicClient();
             var request = new OperationRequest
             {
@@ -630,7 +604,7 @@ namespace LansaNix.Framework.CFDi.Engine
                     DateOperation = DateTime.Now,
                     PasswordEncoded = passwordEncoded,
                     UserName = user,
-                    Version = 3
+                    Version = version
                 },
                 RequestData = new CFDiCancelacionRequest
                 {
@@ -638,6 +612,9 @@ namespace LansaNix.Framework.CFDi.Engine
                     PFX = pfx,
                     CERT=cert,
                     RFC = rfcemisor,
+                    MotivoCancelacion = motivo,
+                    DescripcionMotivo = descripcionMotivo,
+                    UUIDSustitucion = uuidSustitucion,
                     UUIDs = new List<Guid>(new Guid[] { new Guid(comprobanteId) })
                 }
             };
@@ -672,48 +649,7 @@ namespace LansaNix.Framework.CFDi.Engine
         [ComVisible(true)]
         public OperationResult CancelarFactura(String user, String passwordEncoded, string rfcemisor, String comprobanteId, String folioFactura, string passwordPFx, byte[] pfx, byte[] cert, string motivo, string descripcionMotivo, string uuidSustitucion)
         {
-            var client = new ServiciosElectronicClient();
-            var request = new OperationRequest
-            {
-                DataOperation = new OperationHeader
-                {
-                    Action = Operacion.CancelaCFDi,
-                    DateOperation = DateTime.Now,
-                    PasswordEncoded = passwordEncoded,
-                    UserName = user,
-                    Version = 4
-                },
-                RequestData = new CFDiCancelacionRequest
-                {
-                    PasswordPFX = passwordPFx,
-                    PFX = pfx,
-                    CERT = cert,
-                    RFC = rfcemisor,
-                    UUIDs = new List<Guid>(new Guid[] { new Guid(comprobanteId) }),
-                    MotivoCancelacion = motivo,
-                    DescripcionMotivo = descripcionMotivo,
-                    UUIDSustitucion = uuidSustitucion
-                }
-            };
-            try
-            {
-                var reslt = client.Channel.InvokeProcess(request);
-
-                if (reslt.Result is ErrorResponse)
-                    return (reslt.Result as ErrorResponse);
-                if (reslt.Result is CFDiCancelacionResponse)
-                    return (reslt.Result as CFDiCancelacionResponse);
-
-                return new ErrorResponse()
-                {
-                    ErrorID = "9999",
-                    Mensaje = "Se obtuvo un tipo de resultado inesperado contacte a soporte"
-                };
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
+            return SolicitarCancelacion(4, user, passwordEncoded, rfcemisor, comprobanteId, passwordPFx, pfx, cert, motivo, descripcionMotivo, uuidSustitucion);
         }
         #endregion
 
@@ -727,16 +663,41 @@ namespace LansaNix.Framework.CFDi.Engine
         [ComVisible(true)]
         public OperationResult ConsultarEstatusComprobante(String user, String passwordEncoded, string rfcemisor, String comprobanteId, byte[] certificado, byte[] archivoKey, String contrasenya)
         {
+            return ConsultarComprobante<CFDiCancelacionResponse>(Operacion.ObtenerEstatus, 3, user, passwordEncoded, rfcemisor, comprobanteId, certificado, archivoKey, contrasenya);
+        }
+
+        /// <summary>
+        /// Asks whether a cancelled invoice may be invoiced again: the answer carries its total and internal folio.
+        /// Same request as ConsultarEstatusComprobante.
+        /// </summary>
+        [ComVisible(true)]
+        public OperationResult ConsultaReactivacionUUID(String user, String passwordEncoded, string rfcemisor, String comprobanteId, byte[] certificado, byte[] archivoKey, String contrasenya)
+        {
+            return ConsultarComprobante<ConsultaReactivacionUUIDResponse>(Operacion.ConsultaReactivacionUUID, 4, user, passwordEncoded, rfcemisor, comprobanteId, certificado, archivoKey, contrasenya);
+        }
+
+        /// <summary>
+        /// Fetches the pre-invoice request an invoice was stamped from (Results.Request, the XML of its
+        /// CFDiRequestV4), so a global invoice's tickets can be taken out of it.
+        /// </summary>
+        [ComVisible(true)]
+        public OperationResult ConsultaRequestUUIDReactivarTicketGlobal(String user, String passwordEncoded, string rfcemisor, String comprobanteId, byte[] certificado, byte[] archivoKey, String contrasenya)
+        {
+            return ConsultarComprobante<ConsultaReactivacionUUIDResponse>(Operacion.ConsultaRequestUUID, 4, user, passwordEncoded, rfcemisor, comprobanteId, certificado, archivoKey, contrasenya);
+        }
+
+        private OperationResult ConsultarComprobante<T>(Operacion accion, int version, String user, String passwordEncoded, string rfcemisor, String comprobanteId, byte[] certificado, byte[] archivoKey, String contrasenya) where T : OperationResult
+        {
             var client = new ServiciosElectronicClient();
             var request = new OperationRequest
             {
                 DataOperation = new OperationHeader
                 {
-                    Action = Operacion.ObtenerEstatus,
+                    Action = accion,
                     DateOperation = DateTime.Now,
                     PasswordEncoded = passwordEncoded,
                     UserName = user,
-                    Version = 3
+                    Version = version
                 },
                 RequestData = new CFDiCancelacionNuevoEsquemaRequest
                 {
@@ -757,8 +718,8 @@ namespace LansaNix.Framework.CFDi.Engine
                     return (reslt.Result as ErrorResponse);
                 // A status result arrives as a CFDiCancelacionResponse, so callers read it from
                 // that type.
-                if (reslt.Result is CFDiCancelacionResponse)
-                    return (reslt.Result as CFDiCancelacionResponse);
+                if (reslt.Result is T)
+                    return (reslt.Result as T);
 
                 return new ErrorResponse()
                 {
@@ -770,63 +731,6 @@ namespace LansaNix.Framework.CFDi.Engine
             {
                 throw ex;
             }
-        }
-
-        /// <summary>
-        /// Asks whether a cancelled invoice may be invoiced again: the answer carries its total and internal folio.
-        /// Same request as ConsultarEstatusComprobante.
-        /// </summary>
-        [ComVisible(true)]
-        public OperationResult ConsultaReactivacionUUID(String user, String passwordEncoded, string rfcemisor, String comprobanteId, byte[] certificado, byte[] archivoKey, String contrasenya)
-        {
-            return ConsultarComprobante(Operacion.ConsultaReactivacionUUID, user, passwordEncoded, rfcemisor, comprobanteId, certificado, archivoKey, contrasenya);
-        }
-
-        /// <summary>
-        /// Fetches the pre-invoice request an invoice was stamped from (Results.Request, the XML of its
-        /// CFDiRequestV4), so a global invoice's tickets can be taken out of it.
-        /// </summary>
-        [ComVisible(true)]
-        public OperationResult ConsultaRequestUUIDReactivarTicketGlobal(String user, String passwordEncoded, string rfcemisor, String comprobanteId, byte[] certificado, byte[] archivoKey, String contrasenya)
-        {
-            return ConsultarComprobante(Operacion.ConsultaRequestUUID, user, passwordEncoded, rfcemisor, comprobanteId, certificado, archivoKey, contrasenya);
-        }
-
-        private OperationResult ConsultarComprobante(Operacion accion, String user, String passwordEncoded, string rfcemisor, String comprobanteId, byte[] certificado, byte[] archivoKey, String contrasenya)
-        {
-            var client = new ServiciosElectronicClient();
-            var request = new OperationRequest
-            {
-                DataOperation = new OperationHeader
-                {
-                    Action = accion,
-                    DateOperation = DateTime.Now,
-                    PasswordEncoded = passwordEncoded,
-                    UserName = user,
-                    Version = 4
-                },
-                RequestData = new CFDiCancelacionNuevoEsquemaRequest
-                {
-                    RFC = rfcemisor,
-                    UUIDs = new List<Guid>(new Guid[] { new Guid(comprobanteId) }),
-                    UUIDRespuestas = new List<string>(new String[] { String.Empty }),
-                    CERT = certificado,
-                    PFX = archivoKey,
-                    PasswordPFX = contrasenya
-                }
-            };
-            var reslt = client.Channel.InvokeProcess(request);
-
-            if (reslt.Result is ErrorResponse)
-                return (reslt.Result as ErrorResponse);
-            if (reslt.Result is ConsultaReactivacionUUIDResponse)
-                return (reslt.Result as ConsultaReactivacionUUIDResponse);
-
-            return new ErrorResponse()
-            {
-                ErrorID = "9999",
-                Mensaje = "Se obtuvo un tipo de resultado inesperado contacte a soporte"
-            };
         }
 
         /// <summary>
