@@ -115,8 +115,11 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
         public List<string> NotaDeVentas { get; set; }
     }
 
-    /// <summary>Pre-invoice request, schema 3 (CFDI 3.3). TipoDeComprobante is the SAT letter (I, E, T, P, N).</summary>
-    public class CFDiRequestV3
+    /// <summary>
+    /// What the pre-invoice requests of schemas 3 and 4 share; each schema has its own receiver and line types.
+    /// TipoDeComprobante is the SAT letter (I, E, T, P, N).
+    /// </summary>
+    public class CFDiRequestComprobante<TReceptor, TConcepto>
     {
         public string Folio { get; set; }
         public string Serie { get; set; }
@@ -133,8 +136,8 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
         public Complemento Complemento { get; set; }
         public ComprobanteCfdiRelacionados CfdiRelacionados { get; set; }
         public Emisor Emisor { get; set; }
-        public ReceptorV3 Receptor { get; set; }
-        public List<ConceptoV33> Conceptos { get; set; }
+        public TReceptor Receptor { get; set; }
+        public List<TConcepto> Conceptos { get; set; }
         public decimal SubTotal { get; set; }
         public decimal TotalFacturar { get; set; }
         public string Moneda { get; set; }
@@ -150,45 +153,20 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
         public string ErrorMsj { get; set; }
     }
 
-    /// <summary>Pre-invoice request, schema 4 (CFDI 4.0).</summary>
-    public class CFDiRequestV4
+    /// <summary>Pre-invoice request, schema 3 (CFDI 3.3).</summary>
+    public class CFDiRequestV3 : CFDiRequestComprobante<ReceptorV3, ConceptoV33>
     {
-        public string Folio { get; set; }
-        public string Serie { get; set; }
-        public bool PreComprobante { get; set; }
-        public string TipoDeComprobante { get; set; }
-        public TipoComprobante TipoDeComprobantePS { get; set; }
-        public string FormaPago { get; set; }
-        public FormaPago FormaDePago { get; set; }
-        public c_MetodoPago MetodoPago { get; set; }
-        public string MetodoDePago { get; set; }
-        public string CondicionesDePago { get; set; }
+    }
+
+    /// <summary>Pre-invoice request, schema 4 (CFDI 4.0).</summary>
+    public class CFDiRequestV4 : CFDiRequestComprobante<ReceptorV4, ConceptoV4>
+    {
         public string NumeroCuentaPago { get; set; }
-        public Descuento InformacionDeDescuento { get; set; }
-        public ComprobanteImpuestos Impuestos { get; set; }
-        public Complemento Complemento { get; set; }
-        public ComprobanteCfdiRelacionados CfdiRelacionados { get; set; }
         /// <summary>Of a global invoice of sale notes to the general public (TipoDeComprobante I, receiver XAXX010101000).</summary>
         public InformacionGlobal InformacionGlobal { get; set; }
         public DomiciliosDeEntrega DomiciliosDeEntrega { get; set; }
         /// <summary>Date of the invoice document as issued by the point of sale.</summary>
         public DateTime FechaFolioFiscalOriginal { get; set; }
-        public Emisor Emisor { get; set; }
-        public ReceptorV4 Receptor { get; set; }
-        public List<ConceptoV4> Conceptos { get; set; }
-        public decimal SubTotal { get; set; }
-        public decimal TotalFacturar { get; set; }
-        public string Moneda { get; set; }
-        public string TipoMonedaAbrev { get; set; }
-        public decimal TipoDeCambio { get; set; }
-        public string LugarExpedicion { get; set; }
-        public string LugarDeExpedicion { get; set; }
-        public string Confirmacion { get; set; }
-        public string FormaDePagoFactura { get; set; }
-        public string NotaFactura { get; set; }
-        public List<string> NotaDeVentas { get; set; }
-        public string CodigoErrorMsj { get; set; }
-        public string ErrorMsj { get; set; }
     }
 
     /// <summary>CFDI 4.0 InformacionGlobal: SAT keys of the periodicity (c_Periodicidad), month(s) (c_Meses) and year, with their descriptions.</summary>

@@ -81,7 +81,6 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
     public class ImpuestosLocalesRetencionesLocales
     {
         public string ImpLocRetenido { get; set; }
-        public decimal TasadeRetencion { get; set; }
         public decimal Importe { get; set; }
     }
 }
