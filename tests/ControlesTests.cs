@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Odbc;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -19,8 +18,7 @@ namespace Tests
     public class ControlesTests
     {
         const string Db = "enterprise_test_controles";
-        static readonly string Conexion = "Driver={MariaDB Unicode};Server=127.0.0.1;Database=" + Db + ";Uid=" + Db + ";Pwd=" +
-            (Environment.GetEnvironmentVariable("DB_PASSWORD") ?? "enterprise") + ";";
+        static readonly string Conexion = Comun.Conexion(Db);
         static string bin;
 
         const string Datos = @"INSERT INTO tblUsuarios (COD_USU, NOM_USU, TIP_USU) VALUES ('ADMIN', 'ADMINISTRADOR', 'A');
@@ -55,9 +53,6 @@ INSERT INTO tblMonedas (COD_MON, DES_MON, TIP_CAM) VALUES (2, 'DOLARES', 17.5), 
         {
             if (bin != null)
                 return bin;
-            string raiz = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(raiz, "db", "setup.sh")))
-                raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
             string carpeta = Path.Combine(Path.GetTempPath(), "controles_tests");
             if (Directory.Exists(carpeta))
                 Directory.Delete(carpeta, true);
@@ -65,16 +60,8 @@ INSERT INTO tblMonedas (COD_MON, DES_MON, TIP_CAM) VALUES (2, 'DOLARES', 17.5), 
             File.WriteAllText(Path.Combine(carpeta, "DELFIN.INI"), "[VTA EN RUTA]\nPATHXML=" + Path.Combine(carpeta, "XML") +
                 "\nALMRUTA=RUTA\nSOBRANTE=SOBR\nENTCAMBIO=ECAM\nABVEND=ABVE\nUSUARIOVR=ADMIN\nFOLIOCAJA=0\nCODARTIC=1\nABCLIENTE=ABCL\n[FAST FOOD]\nMERCANCIA=PRIN\n" +
                 "[VARIOS]\nEDICION=0\n[PUNTOS]\nACTIVO=0\n[TICKET]\nPUERTO=TICKET.prn\nAUTOCUTTER=0\nFORMATOCANT=0.00\nFORMATOPREC=0.00\n");
-            Process p = Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(raiz, "db", "setup.sh") + "\" \"" + carpeta + "\" " + Db) { UseShellExecute = false });
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
-            using (OdbcConnection cnn = new OdbcConnection(Conexion))
-            {
-                cnn.Open();
-                foreach (string sql in Datos.Split(new[] { ";\n" }, StringSplitOptions.RemoveEmptyEntries))
-                    using (OdbcCommand cmd = new OdbcCommand(sql, cnn))
-                        cmd.ExecuteNonQuery();
-            }
+            Comun.Instalar(carpeta, Db);
+            Comun.Ejecutar(Conexion, Datos.Split(new[] { ";\n" }, StringSplitOptions.RemoveEmptyEntries));
             bin = carpeta;
             return bin;
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Odbc;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -24,18 +23,11 @@ namespace Tests
 
             public BaseDeDatos()
             {
-                string raiz = AppDomain.CurrentDomain.BaseDirectory;
-                while (!File.Exists(Path.Combine(raiz, "db", "setup.sh")))
-                    raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
                 // A program folder of its own: the layaway program's DELFIN.INI and the registry Delfin.mdb the folios read.
                 Directory.CreateDirectory(Carpeta);
-                File.Copy(Path.Combine(raiz, "004_EllaZo", "src", "Apartados", "DELFIN.INI"), Path.Combine(Carpeta, "DELFIN.INI"), true);
-                string bin = Carpeta;
-                Process p = Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(raiz, "db", "setup.sh") + "\" \"" + bin + "\" enterprise_test_ellazo") { UseShellExecute = false });
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-                Conexion = "Driver={MariaDB Unicode};Server=127.0.0.1;Database=enterprise_test_ellazo;Uid=enterprise_test_ellazo;Pwd=" +
-                    (Environment.GetEnvironmentVariable("DB_PASSWORD") ?? "enterprise") + ";";
+                File.Copy(Path.Combine(Comun.Raiz(), "004_EllaZo", "src", "Apartados", "DELFIN.INI"), Path.Combine(Carpeta, "DELFIN.INI"), true);
+                Comun.Instalar(Carpeta, "enterprise_test_ellazo");
+                Conexion = Comun.Conexion("enterprise_test_ellazo");
                 string hoy = DateTime.Today.ToString("yyyy-MM-dd");
                 string[] datos =
                 {
@@ -61,13 +53,7 @@ namespace Tests
                     "INSERT INTO tblUsuarios (COD_USU, PASS_USU) VALUES ('SUPER', SHA2('1234', 256))",
                     "INSERT INTO tblAutorizaciones (COD_USU, COD_AUT) VALUES ('SUPER', 21), ('SUPER', 22)",
                 };
-                using (OdbcConnection cnn = new OdbcConnection(Conexion))
-                {
-                    cnn.Open();
-                    foreach (string sql in datos)
-                        using (OdbcCommand cmd = new OdbcCommand(sql, cnn))
-                            cmd.ExecuteNonQuery();
-                }
+                Comun.Ejecutar(Conexion, datos);
             }
         }
 

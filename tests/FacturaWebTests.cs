@@ -1,14 +1,12 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.ServiceModel.Configuration;
 using System.Threading;
-using CfdiBroker;
 using FacturaWeb;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LorroRo;
 using PS_FacturaWebServicioWindows;
 using Xunit;
+using static Tests.Comun;
 
 namespace Tests
 {
@@ -33,19 +31,12 @@ namespace Tests
             db.Ejecutar("INSERT INTO tblBitacoraFactWeb VALUES ('EMISOR', 5, '', NOW(), 'SIST', 1, 'S1', 0)");
         }
 
-        private static string Direccion(string endpoint)
-        {
-            var clientes = (ClientSection)System.Configuration.ConfigurationManager.GetSection("system.serviceModel/client");
-            return clientes.Endpoints.Cast<ChannelEndpointElement>().First(e => e.Name == endpoint).Address.ToString();
-        }
-
         [Fact]
         public void ATickUploadsThePaidTicketsAndTheDownloadWritesTheInvoiceACustomerMadeOnTheWeb()
         {
-            using (var broker = new BrokerHost(Direccion("PSServiceUrl"), "buzon"))
+            using (var broker = AbrirBroker())
             using (var web = new FacturaWebHost(Direccion("PSServicioCFDi.IPSServicioCFDi"), "pdv", "pdv123"))
             {
-                broker.Open();
                 web.Open();
                 broker.AgregarFolios(1);
                 Directory.CreateDirectory(System.Configuration.ConfigurationManager.AppSettings["CarpetaLogFacturaWeb"]);

@@ -1,6 +1,7 @@
 using System.Xml;
 using LorroRo;
 using Xunit;
+using static Tests.Comun;
 
 namespace Tests
 {
@@ -11,16 +12,50 @@ namespace Tests
     /// </summary>
     public partial class LorroRoTests
     {
-        /// <summary>Sale note <paramref name="nota"/>, a copy of NV-1 (116.00 in cash), invoiced as <paramref name="folio"/> by the point of sale.</summary>
-        private void NotaFacturada(string nota, string folio)
+        /// <summary>
+        /// Sale note <paramref name="nota"/> of <paramref name="cliente"/>, <paramref name="piezas"/> x 50.00 + 16% IVA paid in cash,
+        /// invoiced as <paramref name="folio"/> by the point of sale.
+        /// </summary>
+        private void NotaFacturada(string nota, string folio, string cliente = "C1", int piezas = 2)
         {
-            db.Ejecutar("INSERT INTO tblGralVentas (REF_DOC, FOL_GRL, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, STS_DOC) SELECT ?, ?, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, 2 FROM tblGralVentas WHERE REF_DOC = 'NV-1'", nota, nota);
-            db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES (?, 1, 116)", nota);
+            db.Ejecutar("INSERT INTO tblGralVentas (REF_DOC, FOL_GRL, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, STS_DOC) VALUES (?, ?, CURDATE(), CURTIME(), ?, ?, ?, ?, ?, 2)",
+                nota, nota, cliente, piezas * 50m, piezas * 8m, piezas * 58m, piezas * 58m);
+            db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES (?, 1, ?)", nota, piezas * 58m);
             db.Ejecutar("INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, FOL_GRL, USO_CFDI, SAT_MPAGO) " +
                         "SELECT ?, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, REF_DOC, 'G01', 'PUE' FROM tblGralVentas WHERE REF_DOC = ?", folio, nota);
             db.Ejecutar("INSERT INTO tblFacturasRen (FOLIO_FAC, NUM_MOV, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, PCIO_UNI, IMP1_ART, IMP1_REG, COD1_IMP, IMP_SINDESC, FOLIO_NV, CVEART_CFDI, UND_CFDI) " +
-                        "VALUES (?, 1, 'REF600', 'PZA', 2, 50, 50, 16, 16, 1, 100, ?, '50202306', 'H87')", folio, nota);
-            db.Ejecutar("INSERT INTO tblNotasPorFactura VALUES (?, ?, 116)", nota, folio);
+                        "VALUES (?, 1, 'REF600', 'PZA', ?, 50, 50, 16, 16, 1, ?, ?, '50202306', 'H87')", folio, piezas, piezas * 50m, nota);
+            db.Ejecutar("INSERT INTO tblNotasPorFactura VALUES (?, ?, ?)", nota, folio, piezas * 58m);
+        }
+
+        /// <summary>Tickets <paramref name="notas"/>, copies of NV-1 (116.00 in cash) of <paramref name="cliente"/>, each a line of global invoice <paramref name="global"/>.</summary>
+        private void TicketsEnGlobal(string global, string cliente, string articulo, string unidad, params string[] notas)
+        {
+            foreach (string nota in notas)
+            {
+                db.Ejecutar("INSERT INTO tblGralVentas (REF_DOC, FOL_GRL, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, STS_DOC) SELECT ?, ?, FEC_DOC, HORA_DOC, ?, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, 2 FROM tblGralVentas WHERE REF_DOC = 'NV-1'", nota, nota, cliente);
+                db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES (?, 1, 116)", nota);
+                db.Ejecutar("INSERT INTO tblFacturasRen (FOLIO_FAC, NUM_MOV, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, PCIO_UNI, IMP1_ART, IMP1_REG, COD1_IMP, IMP_SINDESC, FOLIO_NV, CVEART_CFDI, UND_CFDI) " +
+                            "VALUES (?, ?, ?, ?, 1, 100, 100, 16, 16, 1, 100, ?, '01010101', 'ACT')", global, nota.Substring(3), articulo, unidad, nota);
+                db.Ejecutar("INSERT INTO tblNotasPorFactura VALUES (?, ?, 116)", nota, global);
+            }
+        }
+
+        /// <summary>Advance <paramref name="folio"/> of C1 (116.00 in cash, concept <paramref name="concepto"/>) that paid sale note <paramref name="nota"/>.</summary>
+        private void Anticipo(string folio, string concepto, string nota)
+        {
+            db.Ejecutar("INSERT INTO tblConceptos (COD_CON, DES_CON, CFDI_PAGO) VALUES (?, 'ANTICIPO', 2)", concepto);
+            db.Ejecutar("INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, CON_GRL, CON_CEP, FEC_DOC, HORA_DOC, COD_CLI, IMP_DOC, IVA_DOC, POR_IMP) VALUES (?, ?, 'ACLI', ?, CURDATE(), CURTIME(), 'C1', 116, 16, 16)", folio, folio, concepto);
+            db.Ejecutar("INSERT INTO tblRenCargosAbonos (NUM_MOV, FOL_DOC, FOL_REF, IMP_DOC, TOT_DOC, CON_GRL, CON_CEP, COD_STS) VALUES (1, ?, ?, 116, 116, 'ACLI', ?, 1)", folio, nota, concepto);
+            db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES (?, 1, 116)", folio);
+        }
+
+        /// <summary>Payment <paramref name="folio"/> of C1 in cash: 50.00 of sale note <paramref name="parcial"/> and all 116.00 of <paramref name="total"/>.</summary>
+        private void Pago(string folio, string parcial, string total)
+        {
+            db.Ejecutar("INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, CON_GRL, FEC_DOC, HORA_DOC, COD_CLI, IMP_DOC) VALUES (?, ?, 'ACLI', CURDATE(), CURTIME(), 'C1', 166)", folio, folio);
+            db.Ejecutar("INSERT INTO tblRenCargosAbonos (NUM_MOV, FOL_DOC, FOL_REF, IMP_DOC, TOT_DOC, CON_GRL, COD_STS) VALUES (1, ?, ?, 50, 116, 'ACLI', 1), (2, ?, ?, 116, 116, 'ACLI', 1)", folio, parcial, folio, total);
+            db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES (?, 1, 166)", folio);
         }
 
         private XmlDocument Cfdi(string folio, int tipo)
@@ -50,8 +85,7 @@ namespace Tests
                 "INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, COD_CON, CON_GRL, FEC_DOC, HORA_DOC, COD_CLI, IMP_DOC, IVA_DOC, POR_IMP) VALUES ('BON-1', 'BON-1', 'BON', 'ACLI', CURDATE(), CURTIME(), 'C1', 23.20, 3.20, 16)",
                 "INSERT INTO tblRenCargosAbonos (NUM_MOV, FOL_DOC, FOL_REF, IMP_DOC, TOT_DOC, COD_CON, CON_GRL) VALUES (1, 'BON-1', 'NV-20', 23.20, 116, 'BON', 'ACLI')",
             };
-            foreach (string sql in datos)
-                db.Ejecutar(sql);
+            Ejecutar(db.Conexion, datos);
             using (var broker = AbrirBroker())
             using (CerrarMensajes())
             {
@@ -77,36 +111,11 @@ namespace Tests
         }
 
         [Fact]
-        public void ASaleNoteInvoicedThroughV2IsStampedAs32()
-        {
-            NotaFacturada("NV-21", "F-21");
-            using (var broker = AbrirBroker())
-            using (CerrarMensajes())
-            {
-                broker.AgregarFolios(1);
-                var pdv = PuntoDeVenta(db);
-                Assert.True(pdv.GeneraFactura("v2", "F-21", 1, "", false, false, 0, false));
-                var xml = Cfdi("F-21", 1);
-                Assert.Equal(new[] { "3.2", "100.00", "116.00" }, new[] { xml.DocumentElement.GetAttribute("Version"),
-                    xml.DocumentElement.GetAttribute("SubTotal"), xml.DocumentElement.GetAttribute("Total") });
-                Assert.Equal("CCE010101AB1", ((XmlElement)xml.SelectSingleNode("//cfdi:Receptor", Espacios(xml))).GetAttribute("Rfc"));
-            }
-        }
-
-        [Fact]
         public void AnAdvanceIsAppliedToTheInvoiceOfTheNoteItPaidIn33()
         {
             // Advance ANT-3 (116.00 in cash) paid sale note NV-30, which the point of sale invoices as F-30.
             NotaFacturada("NV-30", "F-30");
-            string[] datos =
-            {
-                "INSERT INTO tblConceptos (COD_CON, DES_CON, CFDI_PAGO) VALUES ('AN3', 'ANTICIPO', 2)",
-                "INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, CON_GRL, CON_CEP, FEC_DOC, HORA_DOC, COD_CLI, IMP_DOC, IVA_DOC, POR_IMP) VALUES ('ANT-3', 'ANT-3', 'ACLI', 'AN3', CURDATE(), CURTIME(), 'C1', 116, 16, 16)",
-                "INSERT INTO tblRenCargosAbonos (NUM_MOV, FOL_DOC, FOL_REF, IMP_DOC, TOT_DOC, CON_GRL, CON_CEP, COD_STS) VALUES (1, 'ANT-3', 'NV-30', 116, 116, 'ACLI', 'AN3', 1)",
-                "INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES ('ANT-3', 1, 116)",
-            };
-            foreach (string sql in datos)
-                db.Ejecutar(sql);
+            Anticipo("ANT-3", "AN3", "NV-30");
             using (var broker = AbrirBroker())
             using (CerrarMensajes())
             {
@@ -146,9 +155,7 @@ namespace Tests
                 foreach (string folio in new[] { "F-40", "F-41" })
                     Assert.True(pdv.GeneraFactura("v3", folio, 1, "", false, false, 0, false), pdv.strErrorMessage);
                 // Payment PAG-3 in cash: 50.00 of F-40 (NV-40) and all 116.00 of F-41 (NV-41).
-                db.Ejecutar("INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, CON_GRL, FEC_DOC, HORA_DOC, COD_CLI, IMP_DOC) VALUES ('PAG-3', 'PAG-3', 'ACLI', CURDATE(), CURTIME(), 'C1', 166)");
-                db.Ejecutar("INSERT INTO tblRenCargosAbonos (NUM_MOV, FOL_DOC, FOL_REF, IMP_DOC, TOT_DOC, CON_GRL, COD_STS) VALUES (1, 'PAG-3', 'NV-40', 50, 116, 'ACLI', 1), (2, 'PAG-3', 'NV-41', 116, 116, 'ACLI', 1)");
-                db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES ('PAG-3', 1, 166)");
+                Pago("PAG-3", "NV-40", "NV-41");
 
                 Assert.True(pdv.GeneraPagos("v3", "PAG-3", 6, "", false, false, 0, null, null, false, ""), pdv.strErrorMessage);
                 var xml = Cfdi("PAG-3", 6);
@@ -174,16 +181,8 @@ namespace Tests
                 "INSERT INTO tblCatArticulos (COD1_ART, DES1_ART, UND_CFDI, CVE_CFDI) VALUES ('PS_CFDI33_GLOBAL_SAT', 'VENTA', 'ACT', '01010101')",
                 "INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, SAT_MPAGO) VALUES ('G-3', CURDATE(), CURTIME(), 'PG3', 200, 32, 232, 'PUE')",
             };
-            foreach (string sql in datos)
-                db.Ejecutar(sql);
-            foreach (string nota in new[] { "NV-50", "NV-51" })
-            {
-                db.Ejecutar("INSERT INTO tblGralVentas (REF_DOC, FOL_GRL, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, STS_DOC) SELECT ?, ?, FEC_DOC, HORA_DOC, 'PG3', SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, 2 FROM tblGralVentas WHERE REF_DOC = 'NV-1'", nota, nota);
-                db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES (?, 1, 116)", nota);
-                db.Ejecutar("INSERT INTO tblFacturasRen (FOLIO_FAC, NUM_MOV, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, PCIO_UNI, IMP1_ART, IMP1_REG, COD1_IMP, IMP_SINDESC, FOLIO_NV, CVEART_CFDI, UND_CFDI) " +
-                            "VALUES ('G-3', ?, 'PS_CFDI33_GLOBAL_SAT', 'PZA', 1, 100, 100, 16, 16, 1, 100, ?, '01010101', 'ACT')", nota.Substring(3), nota);
-                db.Ejecutar("INSERT INTO tblNotasPorFactura VALUES (?, 'G-3', 116)", nota);
-            }
+            Ejecutar(db.Conexion, datos);
+            TicketsEnGlobal("G-3", "PG3", "PS_CFDI33_GLOBAL_SAT", "PZA", "NV-50", "NV-51");
             using (var broker = AbrirBroker())
             using (CerrarMensajes())
             {

@@ -1,6 +1,7 @@
 using System.Xml;
 using LorroRo;
 using Xunit;
+using static Tests.Comun;
 
 namespace Tests
 {
@@ -27,17 +28,6 @@ namespace Tests
             return ns;
         }
 
-        /// <summary>Invoice folio of sale note NV-1 with its articles' SAT keys, as the point of sale writes it.</summary>
-        private void FacturaDeNv1(string folio)
-        {
-            db.Ejecutar("INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, FOL_GRL, USO_CFDI) " +
-                        "SELECT ?, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, REF_DOC, 'G01' FROM tblGralVentas WHERE REF_DOC = 'NV-1'", folio);
-            db.Ejecutar("INSERT INTO tblFacturasRen (FOLIO_FAC, NUM_MOV, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, PCIO_UNI, IMP1_ART, IMP1_REG, COD1_IMP, IMP_SINDESC, FOLIO_NV, CVEART_CFDI, UND_CFDI) " +
-                        "SELECT ?, NUM_REN, R.COD1_ART, COD_UND, CAN_ART, PCIO_VEN, PCIO_VEN, IMP1_ART, IMP1_REG, 1, IMP_SINDESC, REF_DOC, A.CVE_CFDI, A.UND_CFDI " +
-                        "FROM tblRenVentas AS R JOIN tblCatArticulos AS A ON A.COD1_ART = R.COD1_ART WHERE REF_DOC = 'NV-1'", folio);
-            db.Ejecutar("INSERT INTO tblNotasPorFactura VALUES ('NV-1', ?, 116)", folio);
-        }
-
         [Fact]
         public void APayrollReceiptCarriesTheAttendanceRowsAndUpdatesItsHeader()
         {
@@ -57,13 +47,7 @@ namespace Tests
                 "INSERT INTO tblIncidencias (Id, Persona, Periodo, Tipo, Importe, Importe_Exento) SELECT Id, Persona, 2, Tipo, Importe, Importe_Exento FROM tblIncidencias WHERE Periodo = 1",
                 "INSERT INTO tblRecibosEnc (ID_PERSONA, ID_PERIODO, FOLIO_RECIBO) VALUES ('E1', 1, 'R-1'), ('E1', 2, 'R-2')",
             };
-            using (var asistencia = new System.Data.Odbc.OdbcConnection(Asistencia))
-            {
-                asistencia.Open();
-                foreach (string sql in datos)
-                    using (var cmd = new System.Data.Odbc.OdbcCommand(sql, asistencia))
-                        cmd.ExecuteNonQuery();
-            }
+            Ejecutar(Asistencia, datos);
             using (var broker = AbrirBroker())
             using (CerrarMensajes())
             {
@@ -104,7 +88,6 @@ namespace Tests
         [Fact]
         public void AnIneInvoiceCarriesItsComplement()
         {
-            FacturaDeNv1("F-8");
             using (var broker = AbrirBroker())
             using (CerrarMensajes())
             {
@@ -125,7 +108,6 @@ namespace Tests
         [Fact]
         public void ATransferWithCartaPorteCarriesItsLocationsAndGoods()
         {
-            FacturaDeNv1("T-1");
             using (var broker = AbrirBroker())
             using (CerrarMensajes())
             {

@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml;
 using Xunit;
+using static Tests.Comun;
 
 namespace Tests
 {
@@ -12,22 +14,6 @@ namespace Tests
     /// </summary>
     public partial class LorroRoTests
     {
-        /// <summary>
-        /// What the point of sale writes for invoice folio of a sale note of its own (NV + folio) of customer:
-        /// piezas x 50.00 + 16% IVA, paid in cash.
-        /// </summary>
-        private void FacturaDeNota(string folio, string cliente, int piezas)
-        {
-            string nota = "NV" + folio;
-            db.Ejecutar("INSERT INTO tblGralVentas (REF_DOC, FOL_GRL, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, STS_DOC) VALUES (?, ?, CURDATE(), CURTIME(), ?, ?, ?, ?, ?, 2)",
-                nota, nota, cliente, piezas * 50m, piezas * 8m, piezas * 58m, piezas * 58m);
-            db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES (?, 1, ?)", nota, piezas * 58m);
-            db.Ejecutar("INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, FOL_GRL, USO_CFDI) SELECT ?, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, REF_DOC, 'G01' FROM tblGralVentas WHERE REF_DOC = ?", folio, nota);
-            db.Ejecutar("INSERT INTO tblFacturasRen (FOLIO_FAC, NUM_MOV, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, PCIO_UNI, IMP1_ART, IMP1_REG, COD1_IMP, IMP_SINDESC, FOLIO_NV, CVEART_CFDI, UND_CFDI) " +
-                        "VALUES (?, 1, 'REF600', 'PZA', ?, 50, 50, 16, 16, 1, ?, ?, '50202306', 'H87')", folio, piezas, piezas * 50m, nota);
-            db.Ejecutar("INSERT INTO tblNotasPorFactura VALUES (?, ?, ?)", nota, folio, piezas * 58m);
-        }
-
         /// <summary>Invoices the folio (CFDI 3.3, "v3") through FacturaElectronica8 and gives its stamp's UUID.</summary>
         private string Timbrar(LorroRo.FacturaElectronica8 pdv, string folio)
         {
@@ -42,13 +28,17 @@ namespace Tests
             using (CerrarMensajes())
             {
                 var pdv = PuntoDeVenta(db);
-                FacturaDeNota("FS-6", "C1", 2);
+                NotaFacturada("NVFS-6", "FS-6");
                 Assert.False(pdv.GeneraFactura("v2", "FS-6", 1, "", false, false, 0, false));
                 Assert.Contains("T01", db.Leer("SELECT MENSAJE FROM tblFEPendientes WHERE FOLIO = 'FS-6' AND TIPO_DOC = '01'"));
 
                 broker.AgregarFolios(1);
                 Assert.True(pdv.GeneraFactura("v2", "FS-6", 1, "", false, false, 0, false));
                 Assert.NotEqual("", db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'FS-6' AND TIPO_COMPROBANTE = 1"));
+                var xml = Cfdi("FS-6", 1);
+                Assert.Equal(new[] { "3.2", "100.00", "116.00" }, new[] { xml.DocumentElement.GetAttribute("Version"),
+                    xml.DocumentElement.GetAttribute("SubTotal"), xml.DocumentElement.GetAttribute("Total") });
+                Assert.Equal("CCE010101AB1", ((XmlElement)xml.SelectSingleNode("//cfdi:Receptor", Espacios(xml))).GetAttribute("Rfc"));
                 Assert.Equal("0", db.Leer("SELECT COUNT(*) FROM tblFEPendientes WHERE FOLIO = 'FS-6'"));
             }
         }
@@ -65,7 +55,7 @@ namespace Tests
                 // FE_CANCELASAT 0 cancels with the broker credentials alone; any other value sends the CSD key too.
                 foreach (var caso in new[] { new { Folio = "FS-1", CancelaSat = 0 }, new { Folio = "FS-2", CancelaSat = 1 } })
                 {
-                    FacturaDeNota(caso.Folio, "C1", 2);
+                    NotaFacturada("NV" + caso.Folio, caso.Folio);
                     string uuid = Timbrar(pdv, caso.Folio);
                     db.Ejecutar("UPDATE tblParametrosGenerales SET FE_CANCELASAT = ?", caso.CancelaSat);
                     Assert.Equal(1, pdv.ConsultarEstatusComprobante("v3", uuid, true, out mensaje));
@@ -91,7 +81,7 @@ namespace Tests
                 string mensaje;
                 string[] uuids = new[] { "FS-3", "FS-4" }.Select(folio =>
                 {
-                    FacturaDeNota(folio, "CS", 20); // 1,160.00
+                    NotaFacturada("NV" + folio, folio, "CS", 20); // 1,160.00
                     string uuid = Timbrar(pdv, folio);
                     Assert.Equal(3, pdv.CancelaFactura(folio, "1", out mensaje));
                     Assert.Equal("5", db.Leer("SELECT ESTATUS_FE FROM tblFacturaElectronica WHERE FOLIO_INTERNO = ?", folio));
@@ -115,7 +105,7 @@ namespace Tests
             {
                 broker.AgregarFolios(1);
                 var pdv = PuntoDeVenta(db);
-                FacturaDeNota("FS-5", "C1", 2);
+                NotaFacturada("NVFS-5", "FS-5");
                 string uuid = Timbrar(pdv, "FS-5").ToUpperInvariant();
 
                 DateTime antes = DateTime.Now;

@@ -1,23 +1,13 @@
 using System;
 using System.Data.Odbc;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 using System.Xml;
-using CfdiBroker;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LorroRo;
-using Org.BouncyCastle.Asn1.Pkcs;
-using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
 using Xunit;
+using static Tests.Comun;
 
 namespace Tests
 {
@@ -44,32 +34,9 @@ namespace Tests
 
             public BaseDeDatos()
             {
-                string raiz = AppDomain.CurrentDomain.BaseDirectory;
-                while (!File.Exists(Path.Combine(raiz, "db", "setup.sh")))
-                    raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
-                Process p = Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(raiz, "db", "setup.sh") + "\" \"" + Path.Combine(Path.GetTempPath(), "lorroro_tests") + "\" enterprise_test_lorroro enterprise_test_lorroro_asis") { UseShellExecute = false });
-                p.WaitForExit();
-                Assert.Equal(0, p.ExitCode);
-                Conexion = "Driver={MariaDB Unicode};Server=127.0.0.1;Database=enterprise_test_lorroro;Uid=enterprise_test_lorroro;Pwd=" +
-                    (Environment.GetEnvironmentVariable("DB_PASSWORD") ?? "enterprise") + ";";
-
-                // The company's CSD, made here: a self-signed certificate of the RFC, its encrypted PKCS#8 key and the
-                // key's password as the suite keeps it.
-                var generador = new RsaKeyPairGenerator();
-                generador.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
-                AsymmetricCipherKeyPair llaves = generador.GenerateKeyPair();
-                var certificado = new X509V3CertificateGenerator();
-                certificado.SetSerialNumber(BigInteger.ValueOf(1207));
-                certificado.SetIssuerDN(new X509Name("CN=" + Rfc));
-                certificado.SetSubjectDN(new X509Name("CN=" + Rfc));
-                certificado.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-                certificado.SetNotAfter(DateTime.UtcNow.AddYears(2));
-                certificado.SetPublicKey(llaves.Public);
-                byte[] cer = certificado.Generate(new Asn1SignatureFactory("SHA256WITHRSA", llaves.Private)).GetEncoded();
-                byte[] key = PrivateKeyFactory.EncryptKey(PkcsObjectIdentifiers.PbeWithShaAnd3KeyTripleDesCbc, "clave123".ToCharArray(), new byte[8], 1024, llaves.Private);
-                string clave = Convert.ToBase64String(new PS_Factura_Common.Crypto.Utils().Encrypt(Encoding.UTF8.GetBytes("clave123")));
-
-                Ejecutar("UPDATE tblParametrosGenerales SET FE_CERTIFICADO = ?, FE_LLAVE = ?, FE_LLAVEPWD = ?", Convert.ToBase64String(cer), Convert.ToBase64String(key), clave);
+                Comun.Instalar(Path.Combine(Path.GetTempPath(), "lorroro_tests"), "enterprise_test_lorroro enterprise_test_lorroro_asis");
+                Conexion = Comun.Conexion("enterprise_test_lorroro");
+                Ejecutar("UPDATE tblParametrosGenerales SET FE_CERTIFICADO = ?, FE_LLAVE = ?, FE_LLAVEPWD = ?", Csd.Value[0], Csd.Value[1], Csd.Value[2]);
                 Ejecutar("UPDATE tblEmpresa SET NOM_EMP = 'ESCUELA KEMPER URGATE', DIR1_EMP = 'AV. REFORMA', EXT_EMP = '100', COL_EMP = 'CENTRO', CP_EMP = '20000', " +
                          "RFC1_EMP = ?, COD_CD = 'AGS', COD_EDO = 'AGS', COD_PAIS = 'MEX', EXPEDICION = 1 WHERE COD_EMPRESA = 1", Rfc);
                 string[] datos =
@@ -93,8 +60,7 @@ namespace Tests
                     "INSERT INTO tblRenVentas (REF_DOC, NUM_REN, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, IMP1_ART, IMP1_REG, IMP_SINDESC) VALUES ('NV-1', 1, 'REF600', 'PZA', 2, 50, 16, 16, 100)",
                     "INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES ('NV-1', 1, 116)",
                 };
-                foreach (string sql in datos)
-                    Ejecutar(sql);
+                Comun.Ejecutar(Conexion, datos);
                 // Sale notes NV-6 and NV-7, copies of NV-1 sold on credit, for the invoices a payment pays.
                 foreach (string nota in new[] { "NV-6", "NV-7" })
                 {
@@ -102,7 +68,7 @@ namespace Tests
                     Ejecutar("INSERT INTO tblRenVentas (REF_DOC, NUM_REN, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, IMP1_ART, IMP1_REG, IMP_SINDESC) SELECT ?, NUM_REN, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, IMP1_ART, IMP1_REG, IMP_SINDESC FROM tblRenVentas WHERE REF_DOC = 'NV-1'", nota);
                 }
                 Ejecutar("UPDATE tblMonedas SET ABREVIA = 'MXN' WHERE COD_MON = 1");
-                foreach (string folio in new[] { "F-1", "F-2", "F-4", "F-5", "F-6", "F-7" })
+                foreach (string folio in new[] { "F-1", "F-2", "F-4", "F-5", "F-6", "F-7", "F-8", "T-1" })
                 {
                     string nv = folio == "F-6" || folio == "F-7" ? "NV-" + folio.Substring(2) : "NV-1";
                     // What the point of sale writes when it invoices the sale note.
@@ -128,13 +94,7 @@ namespace Tests
 
             public void Ejecutar(string sql, params object[] valores)
             {
-                using (var cnn = new OdbcConnection(Conexion))
-                using (var cmd = new OdbcCommand(sql, cnn))
-                {
-                    cnn.Open();
-                    foreach (var v in valores) cmd.Parameters.AddWithValue("p", v);
-                    cmd.ExecuteNonQuery();
-                }
+                Leer(sql, valores);
             }
         }
 
@@ -143,14 +103,6 @@ namespace Tests
         public LorroRoTests(BaseDeDatos db)
         {
             this.db = db;
-        }
-
-        private static BrokerHost AbrirBroker()
-        {
-            var clientes = (System.ServiceModel.Configuration.ClientSection)System.Configuration.ConfigurationManager.GetSection("system.serviceModel/client");
-            var broker = new BrokerHost(clientes.Endpoints[0].Address.ToString(), "buzon");
-            broker.Open();
-            return broker;
         }
 
         /// <summary>Closes every message box the builders show while the returned timer runs (on this thread).</summary>
@@ -351,9 +303,7 @@ namespace Tests
                 foreach (string folio in new[] { "F-6", "F-7" })
                     Assert.True(pdv.GeneraFactura("v4", folio, 1, "", false, false, 0, "PPD", null, false, false, false, "", "", "", "", "", ""), pdv.strErrorMessage);
                 // Payment PAG-1 in cash: 50.00 of F-6 (NV-6) and all 116.00 of F-7 (NV-7).
-                db.Ejecutar("INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, CON_GRL, FEC_DOC, HORA_DOC, COD_CLI, IMP_DOC) VALUES ('PAG-1', 'PAG-1', 'ACLI', CURDATE(), CURTIME(), 'C1', 166)");
-                db.Ejecutar("INSERT INTO tblRenCargosAbonos (NUM_MOV, FOL_DOC, FOL_REF, IMP_DOC, TOT_DOC, CON_GRL, COD_STS) VALUES (1, 'PAG-1', 'NV-6', 50, 116, 'ACLI', 1), (2, 'PAG-1', 'NV-7', 116, 116, 'ACLI', 1)");
-                db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES ('PAG-1', 1, 166)");
+                Pago("PAG-1", "NV-6", "NV-7");
 
                 Assert.True(pdv.GeneraPagos("v4", "PAG-1", 6, "", false, false, 0, null, null, false, "CP01"));
                 var xml = new XmlDocument();
@@ -385,16 +335,8 @@ namespace Tests
                     "INSERT INTO tblCatUnidades (COD_UND, DES_UND, CVE_CFDI) VALUES ('ACT', 'ACTIVIDAD', 'ACT')",
                     "INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, SAT_MPAGO) VALUES ('G-1', CURDATE(), CURTIME(), 'PG', 200, 32, 232, 'PUE')",
                 };
-                foreach (string sql in datos)
-                    db.Ejecutar(sql);
-                foreach (string nota in new[] { "NV-8", "NV-9" })
-                {
-                    db.Ejecutar("INSERT INTO tblGralVentas (REF_DOC, FOL_GRL, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, STS_DOC) SELECT ?, ?, FEC_DOC, HORA_DOC, 'PG', SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, 2 FROM tblGralVentas WHERE REF_DOC = 'NV-1'", nota, nota);
-                    db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES (?, 1, 116)", nota);
-                    db.Ejecutar("INSERT INTO tblFacturasRen (FOLIO_FAC, NUM_MOV, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, PCIO_UNI, IMP1_ART, IMP1_REG, COD1_IMP, IMP_SINDESC, FOLIO_NV, CVEART_CFDI, UND_CFDI) " +
-                                "VALUES ('G-1', ?, 'PS_CFDI_PUBLICOG_SAT', 'ACT', 1, 100, 100, 16, 16, 1, 100, ?, '01010101', 'ACT')", nota.Substring(3), nota);
-                    db.Ejecutar("INSERT INTO tblNotasPorFactura VALUES (?, 'G-1', 116)", nota);
-                }
+                Ejecutar(db.Conexion, datos);
+                TicketsEnGlobal("G-1", "PG", "PS_CFDI_PUBLICOG_SAT", "ACT", "NV-8", "NV-9");
                 var pdv = PuntoDeVenta(db);
                 Assert.True(pdv.GeneraFactura("v4", "G-1", 0, "", false, false, 0, null, null, false, false, false, "01", "Diario", "12", "Diciembre", "2026", ""), pdv.strErrorMessage);
                 var xml = new XmlDocument();
@@ -426,21 +368,9 @@ namespace Tests
             using (CerrarMensajes())
             {
                 broker.AgregarFolios(3);
-                // Advance ANT-1 (116.00 in cash) paid sale note NV-10, a copy of NV-1 that the point of sale invoices as F-10.
-                string[] datos =
-                {
-                    "INSERT INTO tblConceptos (COD_CON, DES_CON, CFDI_PAGO) VALUES ('ANT', 'ANTICIPO', 2)",
-                    "INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, CON_GRL, CON_CEP, FEC_DOC, HORA_DOC, COD_CLI, IMP_DOC, IVA_DOC, POR_IMP) VALUES ('ANT-1', 'ANT-1', 'ACLI', 'ANT', CURDATE(), CURTIME(), 'C1', 116, 16, 16)",
-                    "INSERT INTO tblRenCargosAbonos (NUM_MOV, FOL_DOC, FOL_REF, IMP_DOC, TOT_DOC, CON_GRL, CON_CEP, COD_STS) VALUES (1, 'ANT-1', 'NV-10', 116, 116, 'ACLI', 'ANT', 1)",
-                    "INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES ('ANT-1', 1, 116)",
-                    "INSERT INTO tblGralVentas (REF_DOC, FOL_GRL, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, STS_DOC) SELECT 'NV-10', 'NV-10', FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, 2 FROM tblGralVentas WHERE REF_DOC = 'NV-1'",
-                    "INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, FOL_GRL, USO_CFDI) SELECT 'F-10', FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, REF_DOC, 'G01' FROM tblGralVentas WHERE REF_DOC = 'NV-10'",
-                    "INSERT INTO tblFacturasRen (FOLIO_FAC, NUM_MOV, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, PCIO_UNI, IMP1_ART, IMP1_REG, COD1_IMP, IMP_SINDESC, FOLIO_NV, CVEART_CFDI, UND_CFDI) " +
-                        "VALUES ('F-10', 1, 'REF600', 'PZA', 2, 50, 50, 16, 16, 1, 100, 'NV-10', '50202306', 'H87')",
-                    "INSERT INTO tblNotasPorFactura VALUES ('NV-10', 'F-10', 116)",
-                };
-                foreach (string sql in datos)
-                    db.Ejecutar(sql);
+                // Advance ANT-1 (116.00 in cash) paid sale note NV-10 (116.00), which the point of sale invoices as F-10.
+                Anticipo("ANT-1", "ANT", "NV-10");
+                NotaFacturada("NV-10", "F-10");
                 var pdv = PuntoDeVenta(db);
                 Assert.True(pdv.GeneraFactura("v4", "ANT-1", 7, "", false, false, 0, null, null, false, false, false, "", "", "", "", "", ""), pdv.strErrorMessage);
                 string anticipo = db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'ANT-1'");

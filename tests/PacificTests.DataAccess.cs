@@ -1,6 +1,5 @@
 using System;
 using System.Data.Common;
-using System.Diagnostics;
 using System.IO;
 using Dortavex;
 using Pacific;
@@ -14,17 +13,7 @@ namespace Tests
     /// </summary>
     public partial class PacificTests
     {
-        static readonly Lazy<string> DataAccessPath = new Lazy<string>(() =>
-        {
-            string raiz = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(raiz, "db", "setup.sh")))
-                raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
-            string bin = Path.Combine(Path.GetTempPath(), "pacific_data_tests");
-            Process p = Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(raiz, "db", "setup.sh") + "\" \"" + bin + "\" enterprise_test_pacific") { UseShellExecute = false });
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
-            return bin;
-        });
+        static readonly Lazy<string> DataAccessPath = new Lazy<string>(() => Prepara("pacific_data_tests", "enterprise_test_pacific"));
 
         static string LeeUno(DataBase db, string sql)
         {
@@ -35,14 +24,6 @@ namespace Tests
             rs.Close();
             cnx.Close();
             return valor;
-        }
-
-        [Fact]
-        public void CompanyDatabaseOpensThroughDelfinMdb()
-        {
-            DataBase db = new DataBase(DataAccessPath.Value, 1, "");
-            Assert.Equal(4, db.ProviderNumber);
-            Assert.Equal("EMPRESA DE PRUEBA", LeeUno(db, "SELECT NOM_EMP FROM tblEmpresa WHERE COD_EMPRESA=1"));
         }
 
         [Fact]

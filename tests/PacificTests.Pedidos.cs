@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Dortavex;
 using Pacific;
@@ -15,13 +14,8 @@ namespace Tests
     {
         static readonly Lazy<string> PedidosPath = new Lazy<string>(() =>
         {
-            string raiz = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(raiz, "db", "setup.sh")))
-                raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
             string bin = Path.Combine(Path.GetTempPath(), "pacific_pedidos_tests");
-            Process p = Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(raiz, "003_Pacific", "example", "PedidosEjemplo", "setup.sh") + "\" \"" + bin + "\" enterprise_test_pedidos") { UseShellExecute = false });
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
+            Comun.Instalar(bin, "enterprise_test_pedidos", "003_Pacific/example/PedidosEjemplo/setup.sh");
             return bin;
         });
 

@@ -1,6 +1,4 @@
 using System;
-using System.Data.Odbc;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -48,27 +46,15 @@ namespace Tests
                 "INSERT INTO tblMovVendedor (FOL_LIQ, COD_CON, CON_GRL, IMPORTE, COD_VEN) VALUES ('LQ0', 'SRUT', 'CLIQ', 500, 'V2'), ('LQ0', 'ABVEN', 'ALIQ', 200, 'V2'), " +
                 "('LQ1', 'SRUT', 'CLIQ', 1000, 'V2'), ('LQ1', 'ABVEN', 'ALIQ', 800, 'V2')",
                 "INSERT INTO tblPais (COD_PAIS, DES_PAIS, NOM_PAIS) VALUES ('MEX', 'MEXICO', 'MX')" };
-            using (OdbcConnection cnn = new OdbcConnection("Driver={MariaDB Unicode};Server=127.0.0.1;Database=enterprise_test_reports;Uid=enterprise_test_reports;Pwd=" +
-                (Environment.GetEnvironmentVariable("DB_PASSWORD") ?? "enterprise") + ";"))
-            {
-                cnn.Open();
-                foreach (string sql in datos)
-                    using (OdbcCommand cmd = new OdbcCommand(sql, cnn))
-                        cmd.ExecuteNonQuery();
-            }
+            Comun.Ejecutar(Comun.Conexion("enterprise_test_reports"), datos);
             return bin;
         });
 
         /// <summary>A folder under TEMP made by db/setup.sh on a fresh database, with the TEMP folder the reports write to.</summary>
         static string Prepara(string carpeta, string baseDatos)
         {
-            string raiz = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(raiz, "db", "setup.sh")))
-                raiz = Path.GetDirectoryName(raiz.TrimEnd('/'));
             string bin = Path.Combine(Path.GetTempPath(), carpeta);
-            Process p = Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(raiz, "db", "setup.sh") + "\" \"" + bin + "\" " + baseDatos) { UseShellExecute = false });
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
+            Comun.Instalar(bin, baseDatos);
             Directory.CreateDirectory(Path.Combine(bin, "TEMP"));
             return bin;
         }
@@ -86,14 +72,6 @@ namespace Tests
         static string Todo(string[][] paginas)
         {
             return string.Join("|", paginas.SelectMany(p => p));
-        }
-
-        static ConsultaVentasPorRuta VentasDeRuta(TypeReport tipo)
-        {
-            ConsultaVentasPorRuta ventas = new ConsultaVentasPorRuta(ReportesPath.Value, 1, "");
-            ventas.AddRuta("R2");
-            ventas.Type = tipo;
-            return ventas;
         }
 
         [Fact]
@@ -158,11 +136,14 @@ namespace Tests
         [Fact]
         public void SalesByRouteGivesTheSameSalesAndReturnsInItsThreeLayouts()
         {
-            string detallado = Todo(Paginas(VentasDeRuta(TypeReport.Detallado).Preview));
-            Assert.Contains("NV1", detallado);
             foreach (TypeReport tipo in new[] { TypeReport.Detallado, TypeReport.Resumido, TypeReport.Global })
             {
-                string todo = Todo(Paginas(VentasDeRuta(tipo).Preview));
+                ConsultaVentasPorRuta ventas = new ConsultaVentasPorRuta(ReportesPath.Value, 1, "");
+                ventas.AddRuta("R2");
+                ventas.Type = tipo;
+                string todo = Todo(Paginas(ventas.Preview));
+                if (tipo == TypeReport.Detallado)
+                    Assert.Contains("NV1", todo);
                 Assert.Matches(@"TOTAL GLOBAL\| *174\.00\| *23\.20", todo);
             }
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Data.Odbc;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -28,7 +27,7 @@ namespace Tests
                 return screensPath;
             string bin = Prepara("screens_tests", "enterprise_test_screens");
             string hoy = DateTime.Today.ToString("yyyy-MM-dd");
-            Sql("INSERT INTO tblRutas (COD_RUTA, DES_RUTA) VALUES ('R1', 'NORTE'), ('R2', 'SUR'), ('R3', 'SURESTE')",
+            Comun.Ejecutar(Comun.Conexion("enterprise_test_screens"), "INSERT INTO tblRutas (COD_RUTA, DES_RUTA) VALUES ('R1', 'NORTE'), ('R2', 'SUR'), ('R3', 'SURESTE')",
                 "INSERT INTO tblEstatusLiq (COD_STS, DES_STS) VALUES (0, 'CARGADA')",
                 "INSERT INTO tblLiquidaciones (FOL_LIQ, FEC_LIQ, RUTA, COD_VEN, COD_VEH, IMPORTE, EN_RUTA) VALUES " +
                 "('L1', DATE_SUB('" + hoy + "', INTERVAL 10 DAY), 'R1', 'V1', 'C1', 100, 0), " +
@@ -36,20 +35,6 @@ namespace Tests
                 "('L3', '" + hoy + "', 'R1', 'V1', 'C1', 300, 0)");
             screensPath = bin;
             return bin;
-        }
-
-        static readonly string ConexionPantallas = "Driver={MariaDB Unicode};Server=127.0.0.1;Database=enterprise_test_screens;Uid=enterprise_test_screens;Pwd=" +
-            (Environment.GetEnvironmentVariable("DB_PASSWORD") ?? "enterprise") + ";";
-
-        static void Sql(params string[] sentencias)
-        {
-            using (OdbcConnection cnn = new OdbcConnection(ConexionPantallas))
-            {
-                cnn.Open();
-                foreach (string sql in sentencias)
-                    using (OdbcCommand cmd = new OdbcCommand(sql, cnn))
-                        cmd.ExecuteNonQuery();
-            }
         }
 
         /// <summary>Calls a handler of the dialog, as the key or click it answers would.</summary>

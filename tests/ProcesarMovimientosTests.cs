@@ -90,15 +90,13 @@ INSERT INTO tblLiquidaciones (FOL_LIQ, FEC_LIQ, RUTA, COD_VEN, EN_RUTA) VALUES (
             lock (Lock)
             {
                 if (prepared) return;
-                string root = AppDomain.CurrentDomain.BaseDirectory;
-                while (!File.Exists(Path.Combine(root, "db", "setup.sh"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
                 if (Directory.Exists(Bin)) Directory.Delete(Bin, true);
                 Directory.CreateDirectory(Xml);
                 foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
                     if (f.EndsWith(".dll") || f.EndsWith(".so") || f.EndsWith(".dll.config") || Path.GetFileName(f).StartsWith("ProcesarMovimientos.exe"))
                         File.Copy(f, Path.Combine(Bin, Path.GetFileName(f)));
                 WriteIni("ADMIN");
-                Run("bash", Path.Combine(root, "db", "setup.sh"), Bin, Db);
+                Comun.Instalar(Bin, Db);
                 File.WriteAllText(Path.Combine(Bin, "datos.sql"), Datos);
                 Run("bash", "-c", "\"mysql " + Db + " < datos.sql\"");
                 prepared = true;
