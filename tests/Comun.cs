@@ -4,6 +4,7 @@ using System.Data.Odbc;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.ServiceModel.Configuration;
 using System.Text;
 using CfdiBroker;
@@ -55,6 +56,21 @@ namespace Tests
                     using (OdbcCommand cmd = new OdbcCommand(sql, cnn))
                         cmd.ExecuteNonQuery();
             }
+        }
+
+        /// <summary>Calls a method of the object, a form's handler as the key or click it answers would.</summary>
+        public static void Llama(object objeto, string manejador, params object[] argumentos)
+        {
+            for (Type t = objeto.GetType(); t != null; t = t.BaseType)
+            {
+                MethodInfo m = t.GetMethod(manejador, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (m != null)
+                {
+                    m.Invoke(objeto, argumentos);
+                    return;
+                }
+            }
+            throw new MissingMethodException(manejador);
         }
 
         public static string Direccion(string endpoint)

@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 using VentaEnRuta;
 using Xunit;
+using static Tests.Comun;
 
 namespace Tests
 {
@@ -120,20 +121,6 @@ INSERT INTO tblMonedas (COD_MON, DES_MON, TIP_CAM) VALUES (2, 'DOLARES', 17.5), 
             if (error != null)
                 throw new Exception("En la pantalla", error);
             return avisos;
-        }
-
-        static void Llama(object objeto, string manejador, params object[] argumentos)
-        {
-            for (Type t = objeto.GetType(); t != null; t = t.BaseType)
-            {
-                MethodInfo m = t.GetMethod(manejador, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (m != null)
-                {
-                    m.Invoke(objeto, argumentos);
-                    return;
-                }
-            }
-            throw new MissingMethodException(manejador);
         }
 
         static void Elige(ComboBox lista, string codigo)

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using EllaZo;
 using Xunit;
+using static Tests.Comun;
 
 namespace Tests
 {
@@ -155,9 +156,6 @@ namespace Tests
         static Action<Form> Importe(string importe) => d => { Control(d, "txtImporte").Text = importe; ((Button)Control(d, "btnAceptar")).PerformClick(); };
         static Action<Form> Paga => d => ((Button)Control(d, "btnAceptar")).PerformClick();
         static Action<Form> Clave => d => { Control(d, "txtPassword").Text = "1234"; Boton(d, DialogResult.OK); };
-
-        static object Llama(object o, string metodo, params object[] args) =>
-            o.GetType().GetMethod(metodo, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
 
         static T Campo<T>(frmApartados f, string nombre) =>
             (T)typeof(frmApartados).GetField(nombre, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Dortavex;
 using Pacific;
 using Xunit;
+using static Tests.Comun;
 
 namespace Tests
 {
@@ -96,14 +97,14 @@ namespace Tests
             liquidaciones.AddRuta("R1");
             liquidaciones.Preview();
             ReportView vista = liquidaciones.objPreview;
-            Evento(vista, "PFIN_Click", vista, EventArgs.Empty);
+            Llama(vista, "PFIN_Click", vista, EventArgs.Empty);
             Assert.Equal(2, vista.Preview.CurrentPage);
             Assert.Equal("Página: 2/2", vista.NumberPage.Text);
-            Evento(vista, "PANT_Click", vista, EventArgs.Empty);
+            Llama(vista, "PANT_Click", vista, EventArgs.Empty);
             Assert.Equal("Página: 1/2", vista.NumberPage.Text);
-            Evento(vista, "PSIG_Click", vista, EventArgs.Empty);
+            Llama(vista, "PSIG_Click", vista, EventArgs.Empty);
             Assert.Equal(2, vista.Preview.CurrentPage);
-            Evento(vista, "PINI_Click", vista, EventArgs.Empty);
+            Llama(vista, "PINI_Click", vista, EventArgs.Empty);
             Assert.Equal(1, vista.Preview.CurrentPage);
             ((ToolStripComboBox)typeof(ReportView).GetField("cmbZoom", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(vista)).SelectedIndex = 8;
             Assert.Equal(200, vista.Preview.Zoom);
@@ -176,7 +177,7 @@ namespace Tests
             SearchPaises paises = new SearchPaises(ReportesPath.Value, 1, "");
             AlMostrar(paises.form, delegate
             {
-                Evento(paises, "form_KeyDown", paises.form, new KeyEventArgs(Keys.Alt | Keys.P));
+                Llama(paises, "form_KeyDown", paises.form, new KeyEventArgs(Keys.Alt | Keys.P));
                 paises.form.Close();
             });
             string todo = Todo(Paginas(paises.Show));

@@ -2,12 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Dortavex;
 using Pacific;
 using PS_PermisosNET;
 using Xunit;
+using static Tests.Comun;
 
 namespace Tests
 {
@@ -37,15 +37,6 @@ namespace Tests
             return bin;
         }
 
-        /// <summary>Calls a handler of the dialog, as the key or click it answers would.</summary>
-        static void Evento(object dialogo, string manejador, object sender, EventArgs e)
-        {
-            MethodInfo m = dialogo.GetType().GetMethod(manejador, BindingFlags.Instance | BindingFlags.NonPublic);
-            for (Type t = dialogo.GetType(); m == null; t = t.BaseType)
-                m = t.BaseType.GetMethod(manejador, BindingFlags.Instance | BindingFlags.NonPublic);
-            m.Invoke(dialogo, new object[] { sender, e });
-        }
-
         /// <summary>Runs `usuario` once the form is on screen.</summary>
         static void AlMostrar(Form form, Action usuario)
         {
@@ -61,10 +52,10 @@ namespace Tests
             {
                 rutas.FunctionSearch.Text = "SUR";
                 rutas.dataGrid.CurrentCell = rutas.dataGrid[1, 0];
-                Evento(rutas, "form_KeyDown", rutas.form, new KeyEventArgs(Keys.Alt | Keys.F));
+                Llama(rutas, "form_KeyDown", rutas.form, new KeyEventArgs(Keys.Alt | Keys.F));
                 filas = rutas.dataGrid.Rows.Count;
                 rutas.dataGrid.CurrentCell = rutas.dataGrid[1, 1];
-                Evento(rutas, "dataGrid_KeyPress", rutas.dataGrid, new KeyPressEventArgs('\r'));
+                Llama(rutas, "dataGrid_KeyPress", rutas.dataGrid, new KeyPressEventArgs('\r'));
             });
             rutas.Show();
             Assert.Equal(2, filas);
@@ -83,7 +74,7 @@ namespace Tests
                 foreach (DataGridViewRow fila in liquidaciones.dataGrid.Rows)
                     folios += fila.Cells[1].Value + " ";
                 liquidaciones.dataGrid.CurrentCell = liquidaciones.dataGrid[0, 0];
-                Evento(liquidaciones, "dataGrid_DoubleClick", liquidaciones.dataGrid, EventArgs.Empty);
+                Llama(liquidaciones, "dataGrid_DoubleClick", liquidaciones.dataGrid, EventArgs.Empty);
             });
             liquidaciones.Show();
             Assert.Equal("L2 ", folios);
@@ -179,7 +170,7 @@ namespace Tests
             {
                 usuarios.SelectedIndex = 0;
                 arbol.Nodes["mnuRutas"].Checked = false;
-                Evento(editor, "Menus_KeyDown", editor, new KeyEventArgs(Keys.F10));
+                Llama(editor, "Menus_KeyDown", editor, new KeyEventArgs(Keys.F10));
                 usuarios.SelectedIndex = 1;
                 usuarios.SelectedIndex = 0;
                 leido = arbol.Nodes["mnuRutas"].Checked || !arbol.Nodes["mnuCamiones"].Checked;
