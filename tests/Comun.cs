@@ -73,6 +73,17 @@ namespace Tests
             throw new MissingMethodException(manejador);
         }
 
+        public static string Leer(string conexion, string sql, params object[] valores)
+        {
+            using (var cnn = new OdbcConnection(conexion))
+            using (var cmd = new OdbcCommand(sql, cnn))
+            {
+                cnn.Open();
+                foreach (var v in valores) cmd.Parameters.AddWithValue("p", v);
+                return Convert.ToString(cmd.ExecuteScalar());
+            }
+        }
+
         public static string Direccion(string endpoint)
         {
             var clientes = (ClientSection)ConfigurationManager.GetSection("system.serviceModel/client");

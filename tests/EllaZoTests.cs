@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Odbc;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -182,14 +181,9 @@ namespace Tests
             Llama(f, "txtFolio_KeyDown", f, new KeyEventArgs(Keys.Enter));
         }
 
-        object Valor(string sql)
+        string Valor(string sql)
         {
-            using (OdbcConnection cnn = new OdbcConnection(db.Conexion))
-            using (OdbcCommand cmd = new OdbcCommand(sql, cnn))
-            {
-                cnn.Open();
-                return cmd.ExecuteScalar();
-            }
+            return Leer(db.Conexion, sql);
         }
 
         [Fact]

@@ -60,14 +60,8 @@ namespace Tests
                     Assert.True(pdv.GeneraNomina(version, "E1", periodo, ""), version + ": " + pdv.strErrorMessage);
 
                     var xml = new XmlDocument();
-                    using (var asistencia = new System.Data.Odbc.OdbcConnection(Asistencia))
-                    using (var cmd = new System.Data.Odbc.OdbcCommand("SELECT XML_CFDI FROM tblRecibosEnc WHERE ID_PERSONA = 'E1' AND ID_PERIODO = " + periodo, asistencia))
-                    {
-                        asistencia.Open();
-                        xml.LoadXml((string)cmd.ExecuteScalar());
-                        cmd.CommandText = "SELECT TIMBRE_UUID FROM tblRecibosEnc WHERE ID_PERSONA = 'E1' AND ID_PERIODO = " + periodo;
-                        Assert.Equal(xml.SelectSingleNode("//tfd:TimbreFiscalDigital/@UUID", Espacios(xml)).Value, cmd.ExecuteScalar());
-                    }
+                    xml.LoadXml(Leer(Asistencia, "SELECT XML_CFDI FROM tblRecibosEnc WHERE ID_PERSONA = 'E1' AND ID_PERIODO = " + periodo));
+                    Assert.Equal(xml.SelectSingleNode("//tfd:TimbreFiscalDigital/@UUID", Espacios(xml)).Value, Leer(Asistencia, "SELECT TIMBRE_UUID FROM tblRecibosEnc WHERE ID_PERSONA = 'E1' AND ID_PERIODO = " + periodo));
                     var ns = Espacios(xml);
                     Assert.Equal(version == "v3" ? "3.3" : "4.0", xml.DocumentElement.GetAttribute("Version"));
                     Assert.Equal("N", xml.DocumentElement.GetAttribute("TipoDeComprobante"));

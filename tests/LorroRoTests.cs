@@ -1,5 +1,4 @@
 using System;
-using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -83,13 +82,7 @@ namespace Tests
 
             public string Leer(string sql, params object[] valores)
             {
-                using (var cnn = new OdbcConnection(Conexion))
-                using (var cmd = new OdbcCommand(sql, cnn))
-                {
-                    cnn.Open();
-                    foreach (var v in valores) cmd.Parameters.AddWithValue("p", v);
-                    return Convert.ToString(cmd.ExecuteScalar());
-                }
+                return Comun.Leer(Conexion, sql, valores);
             }
 
             public void Ejecutar(string sql, params object[] valores)
