@@ -1,5 +1,4 @@
 using System.Xml;
-using LorroRo;
 using Xunit;
 using static Tests.Comun;
 
