@@ -1,14 +1,13 @@
 using System;
-using System.Data.Odbc;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Dortavex;
 using Pacific;
 using PS_PermisosNET;
 using Xunit;
+using static Tests.Comun;
 
 namespace Tests
 {
@@ -28,7 +27,7 @@ namespace Tests
                 return screensPath;
             string bin = Prepara("screens_tests", "enterprise_test_screens");
             string hoy = DateTime.Today.ToString("yyyy-MM-dd");
-            Sql("INSERT INTO tblRutas (COD_RUTA, DES_RUTA) VALUES ('R1', 'NORTE'), ('R2', 'SUR'), ('R3', 'SURESTE')",
+            Comun.Ejecutar(Comun.Conexion("enterprise_test_screens"), "INSERT INTO tblRutas (COD_RUTA, DES_RUTA) VALUES ('R1', 'NORTE'), ('R2', 'SUR'), ('R3', 'SURESTE')",
                 "INSERT INTO tblEstatusLiq (COD_STS, DES_STS) VALUES (0, 'CARGADA')",
                 "INSERT INTO tblLiquidaciones (FOL_LIQ, FEC_LIQ, RUTA, COD_VEN, COD_VEH, IMPORTE, EN_RUTA) VALUES " +
                 "('L1', DATE_SUB('" + hoy + "', INTERVAL 10 DAY), 'R1', 'V1', 'C1', 100, 0), " +
@@ -36,29 +35,6 @@ namespace Tests
                 "('L3', '" + hoy + "', 'R1', 'V1', 'C1', 300, 0)");
             screensPath = bin;
             return bin;
-        }
-
-        static readonly string ConexionPantallas = "Driver={MariaDB Unicode};Server=127.0.0.1;Database=enterprise_test_screens;Uid=enterprise_test_screens;Pwd=" +
-            (Environment.GetEnvironmentVariable("DB_PASSWORD") ?? "enterprise") + ";";
-
-        static void Sql(params string[] sentencias)
-        {
-            using (OdbcConnection cnn = new OdbcConnection(ConexionPantallas))
-            {
-                cnn.Open();
-                foreach (string sql in sentencias)
-                    using (OdbcCommand cmd = new OdbcCommand(sql, cnn))
-                        cmd.ExecuteNonQuery();
-            }
-        }
-
-        /// <summary>Calls a handler of the dialog, as the key or click it answers would.</summary>
-        static void Evento(object dialogo, string manejador, object sender, EventArgs e)
-        {
-            MethodInfo m = dialogo.GetType().GetMethod(manejador, BindingFlags.Instance | BindingFlags.NonPublic);
-            for (Type t = dialogo.GetType(); m == null; t = t.BaseType)
-                m = t.BaseType.GetMethod(manejador, BindingFlags.Instance | BindingFlags.NonPublic);
-            m.Invoke(dialogo, new object[] { sender, e });
         }
 
         /// <summary>Runs `usuario` once the form is on screen.</summary>
@@ -76,10 +52,10 @@ namespace Tests
             {
                 rutas.FunctionSearch.Text = "SUR";
                 rutas.dataGrid.CurrentCell = rutas.dataGrid[1, 0];
-                Evento(rutas, "form_KeyDown", rutas.form, new KeyEventArgs(Keys.Alt | Keys.F));
+                Llama(rutas, "form_KeyDown", rutas.form, new KeyEventArgs(Keys.Alt | Keys.F));
                 filas = rutas.dataGrid.Rows.Count;
                 rutas.dataGrid.CurrentCell = rutas.dataGrid[1, 1];
-                Evento(rutas, "dataGrid_KeyPress", rutas.dataGrid, new KeyPressEventArgs('\r'));
+                Llama(rutas, "dataGrid_KeyPress", rutas.dataGrid, new KeyPressEventArgs('\r'));
             });
             rutas.Show();
             Assert.Equal(2, filas);
@@ -98,7 +74,7 @@ namespace Tests
                 foreach (DataGridViewRow fila in liquidaciones.dataGrid.Rows)
                     folios += fila.Cells[1].Value + " ";
                 liquidaciones.dataGrid.CurrentCell = liquidaciones.dataGrid[0, 0];
-                Evento(liquidaciones, "dataGrid_DoubleClick", liquidaciones.dataGrid, EventArgs.Empty);
+                Llama(liquidaciones, "dataGrid_DoubleClick", liquidaciones.dataGrid, EventArgs.Empty);
             });
             liquidaciones.Show();
             Assert.Equal("L2 ", folios);
@@ -194,7 +170,7 @@ namespace Tests
             {
                 usuarios.SelectedIndex = 0;
                 arbol.Nodes["mnuRutas"].Checked = false;
-                Evento(editor, "Menus_KeyDown", editor, new KeyEventArgs(Keys.F10));
+                Llama(editor, "Menus_KeyDown", editor, new KeyEventArgs(Keys.F10));
                 usuarios.SelectedIndex = 1;
                 usuarios.SelectedIndex = 0;
                 leido = arbol.Nodes["mnuRutas"].Checked || !arbol.Nodes["mnuCamiones"].Checked;
