@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.Common;
 using System.Windows.Forms;
 using Pacific;
+using PS_FuncionesVB;
 
 namespace Controles
 {
@@ -47,18 +48,7 @@ namespace Controles
                 dataGrid.CommitEdit(DataGridViewDataErrorContexts.Commit);
         }
 
-        /// <summary>
-        /// Removes the selected article rows (never the blank last row) and sums the total again.
-        /// </summary>
-        public virtual void DeleteRows()
-        {
-            foreach (DataGridViewRow row in dataGrid.SelectedRows)
-            {
-                if (row.Index < dataGrid.Rows.Count - 1)
-                    dataGrid.Rows.Remove(row);
-            }
-            Total.Text = CalculaImporte().ToString(MSK01);
-        }
+        public abstract void DeleteRows();
 
         protected internal decimal CalculaImporte()
         {
@@ -87,7 +77,7 @@ namespace Controles
             DbConnection cnn = dataBase.CreateDBConnection();
             cnn.Open();
             byte EN_RUTA = 0;
-            DataTable liquidacion = Consulta(cnn, "SELECT FEC_LIQ, RUTA, COD_VEN, COD_VEH, ALM_ENT, EN_RUTA, DES_STS FROM tblLiquidaciones LEFT JOIN tblEstatusLiq ON tblLiquidaciones.EN_RUTA=tblEstatusLiq.COD_STS WHERE FOL_LIQ=?", Folio.Text);
+            DataTable liquidacion = Conexion.Tabla(cnn, "SELECT FEC_LIQ, RUTA, COD_VEN, COD_VEH, ALM_ENT, EN_RUTA, DES_STS FROM tblLiquidaciones LEFT JOIN tblEstatusLiq ON tblLiquidaciones.EN_RUTA=tblEstatusLiq.COD_STS WHERE FOL_LIQ=?", Folio.Text);
             if (liquidacion.Rows.Count > 0)
             {
                 DataRow liq = liquidacion.Rows[0];
@@ -110,9 +100,9 @@ namespace Controles
             dataGrid.Rows.Clear();
             DataTable articulos;
             if (EN_RUTA == 0)
-                articulos = Consulta(cnn, "SELECT '' AS COD_CTE, tblUndCosPreArt.COD1_ART, DES1_ART, tblUndCosPreArt.COD_UND, PRE_UND, COS_PRO, CAN_REC FROM (tblCatArticulos INNER JOIN tblUndCosPreArt ON tblCatArticulos.COD1_ART=tblUndCosPreArt.COD1_ART) LEFT JOIN tblCargas ON tblCargas.FOL_LIQ=? AND tblCargas.COD1_ART=tblUndCosPreArt.COD1_ART AND tblCargas.COD_UND=tblUndCosPreArt.COD_UND WHERE ES_SERVICIO=0 ORDER BY tblUndCosPreArt.COD1_ART, EQV_UND", Folio.Text);
+                articulos = Conexion.Tabla(cnn, "SELECT '' AS COD_CTE, tblUndCosPreArt.COD1_ART, DES1_ART, tblUndCosPreArt.COD_UND, PRE_UND, COS_PRO, CAN_REC FROM (tblCatArticulos INNER JOIN tblUndCosPreArt ON tblCatArticulos.COD1_ART=tblUndCosPreArt.COD1_ART) LEFT JOIN tblCargas ON tblCargas.FOL_LIQ=? AND tblCargas.COD1_ART=tblUndCosPreArt.COD1_ART AND tblCargas.COD_UND=tblUndCosPreArt.COD_UND WHERE ES_SERVICIO=0 ORDER BY tblUndCosPreArt.COD1_ART, EQV_UND", Folio.Text);
             else
-                articulos = Consulta(cnn, "SELECT COD_CTE, tblCargas.COD1_ART, DES1_ART, tblCargas.COD_UND, PRE_UND, COS_PRO, CAN_REC FROM (tblCargas LEFT JOIN tblCatArticulos ON tblCargas.COD1_ART=tblCatArticulos.COD1_ART) LEFT JOIN tblUndCosPreArt ON tblCargas.COD1_ART=tblUndCosPreArt.COD1_ART AND tblCargas.COD_UND=tblUndCosPreArt.COD_UND WHERE FOL_LIQ=? ORDER BY tblCargas.COD1_ART", Folio.Text);
+                articulos = Conexion.Tabla(cnn, "SELECT COD_CTE, tblCargas.COD1_ART, DES1_ART, tblCargas.COD_UND, PRE_UND, COS_PRO, CAN_REC FROM (tblCargas LEFT JOIN tblCatArticulos ON tblCargas.COD1_ART=tblCatArticulos.COD1_ART) LEFT JOIN tblUndCosPreArt ON tblCargas.COD1_ART=tblUndCosPreArt.COD1_ART AND tblCargas.COD_UND=tblUndCosPreArt.COD_UND WHERE FOL_LIQ=? ORDER BY tblCargas.COD1_ART", Folio.Text);
             cnn.Close();
 
             foreach (DataRow articulo in articulos.Rows)
@@ -156,7 +146,7 @@ namespace Controles
             ListVendedores.Items.Clear();
             if (ListRutas.SelectedIndex < 0)
                 return;
-            foreach (DataRow row in Consulta(cnn, "SELECT COD_VEN, NOM_VEN FROM tblVendedores WHERE COD_RUTA=? ORDER BY COD_VEN", ((ItemData)ListRutas.SelectedItem).CodeItem).Rows)
+            foreach (DataRow row in Conexion.Tabla(cnn, "SELECT COD_VEN, NOM_VEN FROM tblVendedores WHERE COD_RUTA=? ORDER BY COD_VEN", ((ItemData)ListRutas.SelectedItem).CodeItem).Rows)
                 ListVendedores.Items.Add(new ItemData(row["NOM_VEN"].ToString(), row["COD_VEN"].ToString()));
             if (ListVendedores.Items.Count > 0)
                 ListVendedores.SelectedIndex = 0;
@@ -188,38 +178,9 @@ namespace Controles
             }
             if (sqlNombre != null && codigo.Length > 0)
             {
-                DataTable nombre = Consulta(cnn, sqlNombre, codigo);
+                DataTable nombre = Conexion.Tabla(cnn, sqlNombre, codigo);
                 lista.SelectedIndex = lista.Items.Add(new ItemData(nombre.Rows.Count > 0 ? nombre.Rows[0][0].ToString() : codigo, codigo));
             }
-        }
-
-        private static DataTable Consulta(DbConnection cnn, string sql, params object[] valores)
-        {
-            DbCommand cmd = cnn.CreateCommand();
-            cmd.CommandText = sql;
-            foreach (object valor in valores)
-            {
-                DbParameter p = cmd.CreateParameter();
-                p.Value = valor;
-                cmd.Parameters.Add(p);
-            }
-            DataTable tabla = new DataTable();
-            using (DbDataReader reader = cmd.ExecuteReader())
-                tabla.Load(reader);
-            return tabla;
-        }
-
-        private static void Ejecuta(DbConnection cnn, string sql, params object[] valores)
-        {
-            DbCommand cmd = cnn.CreateCommand();
-            cmd.CommandText = sql;
-            foreach (object valor in valores)
-            {
-                DbParameter p = cmd.CreateParameter();
-                p.Value = valor;
-                cmd.Parameters.Add(p);
-            }
-            cmd.ExecuteNonQuery();
         }
 
         /// <summary>
@@ -239,7 +200,7 @@ namespace Controles
             DataBase dataBase = new DataBase(AppPath, companyId, conexionDelfinEmpresas);
             DbConnection cnn = dataBase.CreateDBConnection();
             cnn.Open();
-            DataTable liquidacion = Consulta(cnn, "SELECT EN_RUTA FROM tblLiquidaciones WHERE FOL_LIQ=?", Folio.Text);
+            DataTable liquidacion = Conexion.Tabla(cnn, "SELECT EN_RUTA FROM tblLiquidaciones WHERE FOL_LIQ=?", Folio.Text);
             bool nueva = liquidacion.Rows.Count == 0;
             if (!nueva && Convert.ToInt16(liquidacion.Rows[0][0]) != 0)
             {
@@ -248,17 +209,17 @@ namespace Controles
                 return false;
             }
             if (nueva)
-                Ejecuta(cnn, "INSERT INTO tblLiquidaciones (FOL_LIQ, FEC_LIQ, RUTA, COD_VEN, COD_VEH, ALM_ENT, IMPORTE, SALDO, EN_RUTA) VALUES (?, ?, ?, ?, ?, ?, ?, ?, 0)",
+                Conexion.Ejecuta(cnn, "INSERT INTO tblLiquidaciones (FOL_LIQ, FEC_LIQ, RUTA, COD_VEN, COD_VEH, ALM_ENT, IMPORTE, SALDO, EN_RUTA) VALUES (?, ?, ?, ?, ?, ?, ?, ?, 0)",
                     Folio.Text, Fecha.Value.Date, ((ItemData)ListRutas.SelectedItem).CodeItem, vendedor, ((ItemData)ListVehiculos.SelectedItem).CodeItem, ((ItemData)ListAlmacenes.SelectedItem).CodeItem, total, total);
             else
-                Ejecuta(cnn, "UPDATE tblLiquidaciones SET RUTA=?, COD_VEN=?, COD_VEH=?, ALM_ENT=?, IMPORTE=?, SALDO=? WHERE FOL_LIQ=?",
+                Conexion.Ejecuta(cnn, "UPDATE tblLiquidaciones SET RUTA=?, COD_VEN=?, COD_VEH=?, ALM_ENT=?, IMPORTE=?, SALDO=? WHERE FOL_LIQ=?",
                     ((ItemData)ListRutas.SelectedItem).CodeItem, vendedor, ((ItemData)ListVehiculos.SelectedItem).CodeItem, ((ItemData)ListAlmacenes.SelectedItem).CodeItem, total, total, Folio.Text);
-            Ejecuta(cnn, "DELETE FROM tblCargas WHERE FOL_LIQ=?", Folio.Text);
+            Conexion.Ejecuta(cnn, "DELETE FROM tblCargas WHERE FOL_LIQ=?", Folio.Text);
             foreach (DataGridViewRow row in dataGrid.Rows)
             {
                 decimal cantidad = Convert.ToDecimal(row.Cells[Cant.Name].Value);
                 if (cantidad > 0 && Convert.ToString(row.Cells[Codigo.Name].Value).Length > 0)
-                    Ejecuta(cnn, "INSERT INTO tblCargas (FOL_LIQ, COD1_ART, COD_UND, COD_CTE, CAN_REC, CAN_VTA) VALUES (?, ?, ?, ?, ?, ?)",
+                    Conexion.Ejecuta(cnn, "INSERT INTO tblCargas (FOL_LIQ, COD1_ART, COD_UND, COD_CTE, CAN_REC, CAN_VTA) VALUES (?, ?, ?, ?, ?, ?)",
                         Folio.Text, row.Cells[Codigo.Name].Value.ToString(), row.Cells[Und.Name].Value.ToString(), Convert.ToString(row.Cells[Cliente.Name].Value), cantidad, cantidad);
             }
             cnn.Close();
@@ -288,7 +249,7 @@ namespace Controles
             almacenista.TraspasoAlmacen(CodUser, AppPath, Fecha.Value, funciones.FillArray(dataGrid), almacenRuta, ((ItemData)ListAlmacenes.SelectedItem).CodeItem);
             DbConnection cnn = dataBase.CreateDBConnection();
             cnn.Open();
-            Ejecuta(cnn, "UPDATE tblLiquidaciones SET EN_RUTA=1 WHERE FOL_LIQ=? AND EN_RUTA=0", Folio.Text);
+            Conexion.Ejecuta(cnn, "UPDATE tblLiquidaciones SET EN_RUTA=1 WHERE FOL_LIQ=? AND EN_RUTA=0", Folio.Text);
             cnn.Close();
             salidaRuta = true;
             StatusLiquidacion.Text = "EN RUTA";

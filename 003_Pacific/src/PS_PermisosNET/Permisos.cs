@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 using System.Data.Common;
 using System.Security.Cryptography;
 using System.Text;
@@ -83,38 +82,12 @@ namespace PS_PermisosNET
 
         bool Busca(string connectionString, string sql, params object[] values)
         {
-            codigoDelUsuario = "";
-            DbProviderFactory factory = DbProviderFactories.GetFactory(Proveedor(connectionString));
-            using (DbConnection cnn = factory.CreateConnection())
+            using (DbConnection cnn = new DataBase("", connectionString, "").CreateDBConnection())
             {
-                cnn.ConnectionString = connectionString;
                 cnn.Open();
-                using (DbCommand cmd = cnn.CreateCommand())
-                {
-                    cmd.CommandText = sql;
-                    foreach (object value in values)
-                    {
-                        DbParameter p = cmd.CreateParameter();
-                        p.Value = value;
-                        cmd.Parameters.Add(p);
-                    }
-                    object found = cmd.ExecuteScalar();
-                    if (found != null && found != DBNull.Value)
-                        codigoDelUsuario = Convert.ToString(found);
-                }
+                codigoDelUsuario = Convert.ToString(PS_FuncionesVB.Conexion.Valor(cnn, sql, values));
             }
             return codigoDelUsuario.Length > 0;
-        }
-
-        /// <summary>Provider of a connection string as DataBase builds them: OLE DB, ODBC or SQL Server.</summary>
-        static string Proveedor(string connectionString)
-        {
-            string cs = connectionString.ToUpperInvariant();
-            if (cs.Contains("PROVIDER="))
-                return "System.Data.OleDb";
-            if (cs.Contains("DRIVER=") || cs.Contains("DSN="))
-                return "System.Data.Odbc";
-            return "System.Data.SqlClient";
         }
     }
 }

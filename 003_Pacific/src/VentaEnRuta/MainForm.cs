@@ -206,18 +206,10 @@ namespace VentaEnRuta
 
         void AplicaAccesos()
         {
-            DataBase db = new DataBase(appPath, companyId, "");
-            DbConnection cnn = db.CreateDBConnection();
+            DbConnection cnn = new DataBase(appPath, companyId, "").CreateDBConnection();
             cnn.Open();
-            DbCommand cmd = cnn.CreateCommand();
-            cmd.CommandText = "SELECT NAME_MENU, ENABLE_MENU FROM " + Permisos.TablaDeMenus(Proyecto) + " WHERE COD_USUARIO=?";
-            DbParameter p = cmd.CreateParameter();
-            p.Value = usuario;
-            cmd.Parameters.Add(p);
-            DbDataReader dr = cmd.ExecuteReader();
-            while (dr.Read())
-                AplicaOpcion(this, dr.GetString(0), Convert.ToBoolean(dr[1]), false, usuario);
-            dr.Close();
+            foreach (System.Data.DataRow dr in PS_FuncionesVB.Conexion.Tabla(cnn, "SELECT NAME_MENU, ENABLE_MENU FROM " + Permisos.TablaDeMenus(Proyecto) + " WHERE COD_USUARIO=?", usuario).Rows)
+                AplicaOpcion(this, dr[0].ToString(), Convert.ToBoolean(dr[1]), false, usuario);
             cnn.Close();
         }
 

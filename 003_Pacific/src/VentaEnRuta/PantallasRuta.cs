@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Data.Common;
 using System.Drawing;
 using System.Windows.Forms;
@@ -24,15 +25,15 @@ namespace VentaEnRuta
             Control.Dock = DockStyle.Fill;
             Controls.Add(Control);
             Controls.Add(botones);
-            Boton(Guardar, "Guardar carga", 380, delegate { Control.GuardaCarga(); });
-            Boton(Salida, "Confirmar salida", 520, delegate { Control.ConfirmarSalida(); });
-            Boton(new Button(), "Nueva carga", 660, delegate { Control.FillControl(appPath, usuario, companyId, ""); });
+            Boton(Guardar, "Guardar carga", delegate { Control.GuardaCarga(); });
+            Boton(Salida, "Confirmar salida", delegate { Control.ConfirmarSalida(); });
+            Boton(new Button(), "Nueva carga", delegate { Control.FillControl(appPath, usuario, companyId, ""); });
             Control.FillControl(appPath, usuario, companyId, "");
         }
 
         readonly FlowLayoutPanel botones = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 40 };
 
-        void Boton(Button boton, string texto, int x, EventHandler clic)
+        void Boton(Button boton, string texto, EventHandler clic)
         {
             boton.Text = texto;
             boton.Size = new Size(150, 29);
@@ -117,18 +118,14 @@ namespace VentaEnRuta
         /// </summary>
         public bool Busca()
         {
-            DataBase db = new DataBase(appPath, companyId, "");
-            DbConnection cnn = db.CreateDBConnection();
+            DbConnection cnn = new DataBase(appPath, companyId, "").CreateDBConnection();
             cnn.Open();
-            DbCommand cmd = cnn.CreateCommand();
-            cmd.CommandText = "SELECT EN_RUTA, SALDO, COD_VEN, FEC_CIERRE FROM tblLiquidaciones WHERE FOL_LIQ=?";
-            DbParameter p = cmd.CreateParameter();
-            p.Value = Folio.Text;
-            cmd.Parameters.Add(p);
-            DbDataReader dr = cmd.ExecuteReader();
+            DataTable liquidacion = PS_FuncionesVB.Conexion.Tabla(cnn, "SELECT EN_RUTA, SALDO, COD_VEN, FEC_CIERRE FROM tblLiquidaciones WHERE FOL_LIQ=?", Folio.Text);
+            cnn.Close();
             string aviso = "No existe la liquidación";
-            if (dr.Read())
+            if (liquidacion.Rows.Count > 0)
             {
+                DataRow dr = liquidacion.Rows[0];
                 if (Convert.ToInt16(dr["EN_RUTA"]) < 2)
                     aviso = "La liquidación no ha sido recibida";
                 else if (dr["FEC_CIERRE"] != DBNull.Value)
@@ -140,8 +137,6 @@ namespace VentaEnRuta
                     Pagos.SetPorLiquidar = "Por liquidar: " + Convert.ToDecimal(dr["SALDO"]).ToString("#,##0.00");
                 }
             }
-            dr.Close();
-            cnn.Close();
             if (aviso.Length > 0)
             {
                 MessageBox.Show(aviso, "Información", MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -43,16 +43,7 @@ namespace EllaZo
         {
             string actual = unidad;
             unidad = "";
-            DataTable tabla = new DataTable();
-            using (DbCommand cmd = conexion.CreateCommand())
-            {
-                cmd.CommandText = "SELECT COD_UND AS Unidad, EQV_UND AS Equivalencia, PRE_IVA AS Precio FROM tblUndCosPreArt WHERE COD1_ART=? ORDER BY EQV_UND";
-                DbParameter p = cmd.CreateParameter();
-                p.Value = codArt;
-                cmd.Parameters.Add(p);
-                using (DbDataReader lector = cmd.ExecuteReader())
-                    tabla.Load(lector);
-            }
+            DataTable tabla = PS_FuncionesVB.Conexion.Tabla(conexion, "SELECT COD_UND AS Unidad, EQV_UND AS Equivalencia, PRE_IVA AS Precio FROM tblUndCosPreArt WHERE COD1_ART=? ORDER BY EQV_UND", codArt);
             PS_ControlesNET.ControlesNetGeneral.LlenaGrid(dgvUnidades, tabla);
             foreach (DataGridViewRow fila in dgvUnidades.Rows)
                 if (fila.Cells[0].Value.ToString() == actual)

@@ -28,11 +28,8 @@ namespace PS_Almacen
         public static bool GrabarGeneralAlmacen(DbConnection cnn, string sCadenaConexion, bool bEntrada, string sRefMov, string sFecMov, string sHora, string sCodAlm, string sAlmRef, string sCodCon, string sConGrl, int iCodMon, decimal cTipCam, long lNumRen, decimal cSumCan, decimal cCosTot, EstatusMovimientoAlmacen estatus, string sFolGrl, string sConCep, string sFecReg, string sRefAdi, string sRefTra, string sCodUsu, string sSucRef, ref string sSql, ref string sNumMov)
         {
             sSql = "INSERT INTO tblGralAlmacen (REF_MOV, FEC_MOV, HORA_MOV, COD_ALM, ALM_REF, COD_CON, CON_GRL, COD_MON, TIP_CAM, NUM_REN, SUM_CAN, COS_TOT, COD_STS, FOL_GRL, CON_CEP, FEC_REG, REF_ADI, REF_TRA, COD_USU, SUC_REF) VALUES (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
-            int filas = Ejecuta(cnn, sSql, sRefMov, sFecMov, sHora, sCodAlm, sAlmRef, sCodCon, sConGrl, (short)iCodMon, cTipCam, (int)lNumRen, cSumCan, cCosTot, (short)estatus, sFolGrl, sConCep, sFecReg, sRefAdi, sRefTra, sCodUsu, sSucRef);
-            using (DbCommand comando = Comando(cnn, "SELECT NUM_MOV FROM tblGralAlmacen WHERE REF_MOV=?", sRefMov))
-            {
-                sNumMov = System.Convert.ToString(comando.ExecuteScalar());
-            }
+            int filas = PS_FuncionesVB.Conexion.Ejecuta(cnn, sSql, sRefMov, sFecMov, sHora, sCodAlm, sAlmRef, sCodCon, sConGrl, (short)iCodMon, cTipCam, (int)lNumRen, cSumCan, cCosTot, (short)estatus, sFolGrl, sConCep, sFecReg, sRefAdi, sRefTra, sCodUsu, sSucRef);
+            sNumMov = System.Convert.ToString(PS_FuncionesVB.Conexion.Valor(cnn, "SELECT NUM_MOV FROM tblGralAlmacen WHERE REF_MOV=?", sRefMov));
             // The callers peek the folios of the concept and of the general concept: the movement written takes them.
             PS_Folios.clsFolios folios = new PS_Folios.clsFolios();
             folios.GeneraFolio(true, sCodCon, sCadenaConexion, 1, false);
@@ -46,33 +43,7 @@ namespace PS_Almacen
         /// </summary>
         public static void ActualizarExistencia(DbConnection cnn, decimal cCantidad, string sCodArt, string sCodAlm, bool bEntrada)
         {
-            decimal cambio = bEntrada ? cCantidad : -cCantidad;
-            if (Ejecuta(cnn, "UPDATE tblExiPorAlmacen SET EXI_ALM=EXI_ALM+? WHERE COD1_ART=? AND COD_ALM=?", cambio, sCodArt, sCodAlm) == 0)
-            {
-                Ejecuta(cnn, "INSERT INTO tblExiPorAlmacen (COD1_ART, COD_ALM, EXI_ALM) VALUES (?,?,?)", sCodArt, sCodAlm, cambio);
-            }
-            Ejecuta(cnn, "UPDATE tblCatArticulos SET EXI_ACT=EXI_ACT+? WHERE COD1_ART=?", cambio, sCodArt);
-        }
-
-        static DbCommand Comando(DbConnection cnn, string sql, params object[] valores)
-        {
-            DbCommand comando = cnn.CreateCommand();
-            comando.CommandText = sql;
-            foreach (object valor in valores)
-            {
-                DbParameter parametro = comando.CreateParameter();
-                parametro.Value = valor ?? System.DBNull.Value;
-                comando.Parameters.Add(parametro);
-            }
-            return comando;
-        }
-
-        static int Ejecuta(DbConnection cnn, string sql, params object[] valores)
-        {
-            using (DbCommand comando = Comando(cnn, sql, valores))
-            {
-                return comando.ExecuteNonQuery();
-            }
+            PS_FuncionesVB.Conexion.MueveExistencia(cnn, sCodArt, sCodAlm, bEntrada ? cCantidad : -cCantidad);
         }
     }
 }
