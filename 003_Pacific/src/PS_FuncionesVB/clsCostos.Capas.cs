@@ -32,18 +32,23 @@ namespace PS_FuncionesVB
                         conceptoGeneral, codigoAlmacen, codigoUnidad, equivalencia == 0 ? 1m : equivalencia, lote ?? "", Fecha(fechaCaducidadSql), pedimento ?? "", Fecha(fechaPedimentoSql));
                     return;
                 }
-                decimal pendiente = cantidadBase;
-                DataTable capas = Conexion.Tabla(conexion, "SELECT REF_MOV, EXI_ART FROM tblCostos WHERE COD1_ART=? AND COD_ALM=? AND EXI_ART>0 ORDER BY FEC_MOV, REF_MOV", codigoArticulo, codigoAlmacen);
-                foreach (DataRow capa in capas.Rows)
+                TomaDeCapas(conexion, codigoArticulo, codigoAlmacen, cantidadBase);
+            }
+        }
+
+        /// <summary>Takes pendiente base units from the warehouse's layers with stock left, oldest first.</summary>
+        private static void TomaDeCapas(DbConnection conexion, string codigoArticulo, string codigoAlmacen, decimal pendiente)
+        {
+            DataTable capas = Conexion.Tabla(conexion, "SELECT REF_MOV, EXI_ART FROM tblCostos WHERE COD1_ART=? AND COD_ALM=? AND EXI_ART>0 ORDER BY FEC_MOV, REF_MOV", codigoArticulo, codigoAlmacen);
+            foreach (DataRow capa in capas.Rows)
+            {
+                if (pendiente <= 0)
                 {
-                    if (pendiente <= 0)
-                    {
-                        break;
-                    }
-                    decimal toma = Math.Min(pendiente, Conexion.Decimal(capa["EXI_ART"]));
-                    Conexion.Ejecuta(conexion, "UPDATE tblCostos SET SAL_ART=SAL_ART+?, EXI_ART=EXI_ART-? WHERE REF_MOV=? AND COD1_ART=? AND COD_ALM=?", toma, toma, capa["REF_MOV"].ToString(), codigoArticulo, codigoAlmacen);
-                    pendiente -= toma;
+                    break;
                 }
+                decimal toma = Math.Min(pendiente, Conexion.Decimal(capa["EXI_ART"]));
+                Conexion.Ejecuta(conexion, "UPDATE tblCostos SET SAL_ART=SAL_ART+?, EXI_ART=EXI_ART-? WHERE REF_MOV=? AND COD1_ART=? AND COD_ALM=?", toma, toma, capa["REF_MOV"].ToString(), codigoArticulo, codigoAlmacen);
+                pendiente -= toma;
             }
         }
 

@@ -40,22 +40,8 @@ namespace PS_FuncionesVB
             using (DbConnection conexion = Conexion.Abrir(cadenaConexion))
             {
                 decimal existencia = Conexion.Decimal(Conexion.Valor(conexion, "SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART=? AND COD_ALM=?", codigoArticulo, codigoAlmacen));
-                DataTable capas = Conexion.Tabla(conexion, "SELECT REF_MOV, EXI_ART FROM tblCostos WHERE COD1_ART=? AND COD_ALM=? AND EXI_ART>0 ORDER BY FEC_MOV, REF_MOV", codigoArticulo, codigoAlmacen);
-                decimal pendiente = -existencia;
-                foreach (DataRow capa in capas.Rows)
-                {
-                    pendiente += Conexion.Decimal(capa["EXI_ART"]);
-                }
-                foreach (DataRow capa in capas.Rows)
-                {
-                    if (pendiente <= 0)
-                    {
-                        break;
-                    }
-                    decimal toma = Math.Min(pendiente, Conexion.Decimal(capa["EXI_ART"]));
-                    Conexion.Ejecuta(conexion, "UPDATE tblCostos SET SAL_ART=SAL_ART+?, EXI_ART=EXI_ART-? WHERE REF_MOV=? AND COD1_ART=? AND COD_ALM=?", toma, toma, capa["REF_MOV"].ToString(), codigoArticulo, codigoAlmacen);
-                    pendiente -= toma;
-                }
+                decimal capas = Conexion.Decimal(Conexion.Valor(conexion, "SELECT SUM(EXI_ART) FROM tblCostos WHERE COD1_ART=? AND COD_ALM=? AND EXI_ART>0", codigoArticulo, codigoAlmacen));
+                TomaDeCapas(conexion, codigoArticulo, codigoAlmacen, capas - existencia);
                 sinEntradas = existencia < 0;
             }
         }
