@@ -69,14 +69,9 @@ namespace Pacific
 
             Encoding cp850 = Encoding.GetEncoding(850);
             StringBuilder texto = new StringBuilder();
-            foreach (string linea in datosEmpresa)
-                texto.Append(linea).Append("\r\n");
-            foreach (string linea in encabezado)
-                texto.Append(linea).Append("\r\n");
-            foreach (string linea in detalles)
-                texto.Append(linea).Append("\r\n");
-            foreach (string linea in pie)
-                texto.Append(linea).Append("\r\n");
+            foreach (List<string> parte in new[] { datosEmpresa, encabezado, detalles, pie })
+                foreach (string linea in parte)
+                    texto.Append(linea).Append("\r\n");
             texto.Append("\r\n\r\n\r\n");
 
             List<byte> ticket = new List<byte>(Codigos(printer.CodeInitilization));

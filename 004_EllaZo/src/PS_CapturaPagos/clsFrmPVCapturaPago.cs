@@ -76,9 +76,6 @@ namespace PS_CapturaPagos
                 }
                 rstArregloPago = new ADODB.Recordset(pagos);
                 TotalCambio = frm.Cambio;
-                TotalCambioME = 0;
-                MonedaCambio = 1;
-                TCCambio = 1;
                 Modifica = pagos.Rows.Count > 0;
             }
         }
