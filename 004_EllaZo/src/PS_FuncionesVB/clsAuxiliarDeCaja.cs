@@ -17,8 +17,8 @@ namespace PS_FuncionesVB
             {
                 return false;
             }
-            ADODB.Recordset rst = Ejecuta(cnn, "SELECT REF_TC FROM tblTarjetaEnLinea WHERE NUM_CAJ=? AND REF_TC=?", iCaja, sReferenciaTC);
-            return rst.RecordCount > 0;
+            object filas;
+            return Comando(cnn, "SELECT REF_TC FROM tblTarjetaEnLinea WHERE NUM_CAJ=? AND REF_TC=?", iCaja, sReferenciaTC).Execute(out filas).RecordCount > 0;
         }
 
         /// <summary>
@@ -53,12 +53,6 @@ namespace PS_FuncionesVB
         {
             object filas;
             Comando(cnn, "UPDATE tblTarjetaEnLinea SET APLICADO=1 WHERE NUM_CAJ=? AND REF_TC=?", iCaja, sReferenciaTC).Execute(out filas);
-        }
-
-        private static ADODB.Recordset Ejecuta(ADODB.Connection cnn, string sql, params object[] valores)
-        {
-            object filas;
-            return Comando(cnn, sql, valores).Execute(out filas);
         }
 
         private static ADODB.Command Comando(ADODB.Connection cnn, string sql, params object[] valores)
