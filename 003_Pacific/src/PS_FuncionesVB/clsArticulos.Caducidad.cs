@@ -4,6 +4,7 @@ using System.Data.Common;
 
 namespace PS_FuncionesVB
 {
+    /// <summary>Article routines of the documents library.</summary>
     public partial class clsArticulos
     {
         /// <summary>
