@@ -1,10 +1,16 @@
 namespace PS_Folios
 {
+    /// <summary>The folio routine callers reach through the COM interface of clsFolios.</summary>
+    public interface _clsFolios
+    {
+        string GeneraFolio(bool bIncrementa, string sConcepto, string sCadenaConexion, int iEmpresa, bool bMostrarMensajes);
+    }
+
     /// <summary>
     /// Folios of a concept as the layaway screen asks for them: Pacific.FunctionStatic's folios
     /// (branch + concept + counter), read through the registry Delfin.mdb of the program folder.
     /// </summary>
-    public partial class clsFolios
+    public partial class clsFolios : _clsFolios
     {
         /// <summary>Program folder whose Delfin.mdb gives the company database; the host sets its app folder (Apartado.sRutaApp), else the program's.</summary>
         public static string sRutaApp = System.Windows.Forms.Application.StartupPath;
