@@ -459,14 +459,14 @@ namespace LorroRo
 					if (esVentaDelDia)
                     {
                         string cadenaAInvertirDescripcion = concepto.Descripcion;
-                        string cadenaAInvertirInvertido = Utils.ReverseString(cadenaAInvertirDescripcion);
+                        string cadenaAInvertirInvertido = FacturacionWeb.ReverseString(cadenaAInvertirDescripcion);
                         while (cadenaAInvertirInvertido.IndexOf('%') > -1)
                         {
                             int extraccionPorcentaje = cadenaAInvertirInvertido.IndexOf('%');
                             int extraccionPrecedenteEspacio = cadenaAInvertirInvertido.IndexOf(' ', extraccionPorcentaje);
                             cadenaAInvertirInvertido = cadenaAInvertirInvertido.Substring(extraccionPrecedenteEspacio);
                         }
-                        cadenaAInvertirDescripcion = Utils.ReverseString(cadenaAInvertirInvertido);
+                        cadenaAInvertirDescripcion = FacturacionWeb.ReverseString(cadenaAInvertirInvertido);
 
                         concepto.Descripcion = cadenaAInvertirDescripcion;
                         // After trimming, a day sale appends the header NOTA on a new line. It

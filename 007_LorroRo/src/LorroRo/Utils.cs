@@ -13,13 +13,6 @@ namespace LorroRo
             return new string((folio ?? string.Empty).Where(char.IsDigit).ToArray());
         }
 
-        public static string ReverseString(string cadena)
-        {
-            var caracteres = cadena.ToCharArray();
-            Array.Reverse(caracteres);
-            return new string(caracteres);
-        }
-
         /// <summary>Base64 of the UTF-8 bytes of the text, as the broker takes passwords.</summary>
         public static string Base64Encode(string texto)
         {
