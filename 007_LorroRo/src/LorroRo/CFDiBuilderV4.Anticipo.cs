@@ -17,6 +17,16 @@ namespace LorroRo
                                                  "WHERE CA.FOL_DOC = '" + SqlTexto(folio) + "' AND CO.CFDI_PAGO = 2;") > 0;
         }
 
+        /// <summary>The place of issue of company 1 (its postal code and place, "No Identificado" without them) and the issuer.</summary>
+        private void DefinirExpedicionYEmisor(CFDiRequestV4 cfdi)
+        {
+            DataTable dtLugarExpedicion = Repository.FillRecordSet("SELECT CP_EMP, DES_EXPED FROM tblEmpresa JOIN tblExpedicion ON tblEmpresa.EXPEDICION = tblExpedicion.COD_EXPED WHERE COD_EMPRESA = 1");
+            bool hayLugar = dtLugarExpedicion.Rows.Count > 0 && !dtLugarExpedicion.Rows[0][0].Equals(string.Empty);
+            cfdi.LugarExpedicion = hayLugar ? dtLugarExpedicion.Rows[0]["CP_EMP"].ToString() : "No Identificado";
+            cfdi.LugarDeExpedicion = hayLugar ? dtLugarExpedicion.Rows[0]["DES_EXPED"].ToString() : "No Identificado";
+            cfdi.Emisor = CacheFacturacion.ObtenerEmisor(Repository.ConnectionString, Repository.Provider.CreateConnection() is OleDbConnection ? "System.Data.OleDb" : "System.Data.Odbc", "1");
+        }
+
         /// <summary>The CFDI 4.0 receiver from a customer row (tblCatClientes with its city, state and country): its RFC without separators, tax regime and postal code.</summary>
         private static ReceptorV4 ReceptorDelCliente(DataRow cliente, string strEmails, string usoCFDI)
         {
@@ -91,13 +101,8 @@ namespace LorroRo
             #region Moneda y Expedicion
             cfdi.Moneda = "PESOS MEXICANOS";
             cfdi.TipoMonedaAbrev = "MXN";
-            DataTable dtLugarExpedicion = Repository.FillRecordSet("SELECT CP_EMP, DES_EXPED FROM tblEmpresa JOIN tblExpedicion ON tblEmpresa.EXPEDICION = tblExpedicion.COD_EXPED WHERE COD_EMPRESA = 1");
-            bool hayLugar = dtLugarExpedicion.Rows.Count > 0 && !dtLugarExpedicion.Rows[0][0].Equals(string.Empty);
-            cfdi.LugarExpedicion = hayLugar ? dtLugarExpedicion.Rows[0]["CP_EMP"].ToString() : "No Identificado";
-            cfdi.LugarDeExpedicion = hayLugar ? dtLugarExpedicion.Rows[0]["DES_EXPED"].ToString() : "No Identificado";
+            DefinirExpedicionYEmisor(cfdi);
             #endregion
-
-            cfdi.Emisor = CacheFacturacion.ObtenerEmisor(Repository.ConnectionString, Repository.Provider.CreateConnection() is OleDbConnection ? "System.Data.OleDb" : "System.Data.Odbc", "1");
 
             #region Receptor
             sSql = "SELECT tblCatClientes.COD_CLI, tblCatClientes.NOM_CLI, tblCatClientes.NOM_COM, tblCatClientes.RFC_CLI, tblCatClientes.CALL_NUM, tblCatClientes.COP_CLI, tblCatClientes.COL_CLI, tblCiudad.DES_CID, tblCiudad.MUN_CID, tblEstado.DES_EST, tblPais.DES_PAIS, tblCatClientes.NUM_EXT, tblCatClientes.NUM_INT, tblPais.NOM_PAIS, tblCatClientes.RIF_CFDI, tblCatClientes.REGIMEN FROM tblCatClientes " +

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.OleDb;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LorroRo.Models;
 
@@ -27,13 +26,9 @@ namespace LorroRo
             cfdi.TotalFacturar = 0;
             cfdi.Moneda = "PESOS MEXICANOS";
             cfdi.TipoMonedaAbrev = "XXX";
-            DataTable dtEmpresa = Repository.FillRecordSet("SELECT CP_EMP, DES_EXPED FROM tblEmpresa JOIN tblExpedicion ON tblEmpresa.EXPEDICION = tblExpedicion.COD_EXPED WHERE COD_EMPRESA = 1");
-            bool hayLugar = dtEmpresa.Rows.Count > 0 && !dtEmpresa.Rows[0][0].Equals(string.Empty);
-            cfdi.LugarExpedicion = hayLugar ? dtEmpresa.Rows[0]["CP_EMP"].ToString() : "No Identificado";
-            cfdi.LugarDeExpedicion = hayLugar ? dtEmpresa.Rows[0]["DES_EXPED"].ToString() : "No Identificado";
+            DefinirExpedicionYEmisor(cfdi);
             DataRow pago = Repository.FillRecordSet("SELECT CONF_CFDI, FEC_DOC, HORA_DOC FROM tblEncCargosAbonos WHERE FOL_DOC = '" + strFolioSql + "';").Rows[0];
             cfdi.Confirmacion = pago["CONF_CFDI"].ToString().Trim();
-            cfdi.Emisor = CacheFacturacion.ObtenerEmisor(Repository.ConnectionString, Repository.Provider.CreateConnection() is OleDbConnection ? "System.Data.OleDb" : "System.Data.Odbc", "1");
 
             DataRow cliente = Repository.FillRecordSet(@"SELECT DISTINCT tblCatClientes.COD_CLI, tblCatClientes.NOM_CLI, tblCatClientes.RFC_CLI, tblCatClientes.CALL_NUM, tblCatClientes.COP_CLI, tblCatClientes.COL_CLI, tblCiudad.DES_CID, tblCiudad.MUN_CID, tblEstado.DES_EST, tblPais.DES_PAIS, tblCatClientes.NUM_EXT, tblCatClientes.NUM_INT, tblPais.NOM_PAIS, tblCatClientes.RIF_CFDI, tblCatClientes.REGIMEN FROM tblCatClientes
                         INNER JOIN tblCiudad on tblCatClientes.COD_CID = tblCiudad.COD_CID
