@@ -62,6 +62,17 @@ namespace LorroRo
             return tipoDeCambio;
         }
 
+        protected bool RevisarSiEsFolioAnticipo(string folio)
+        {
+            // True when at least one row of the folio in tblEncCargosAbonos has a concept with
+            // CFDI_PAGO = 2. A null folio is queried as an empty string.
+            bool bRegresa = Repository.ExecuteScalar<int>("SELECT COUNT(*) " +
+                                                                         "FROM tblEncCargosAbonos AS CA " +
+                                                                         "INNER JOIN tblConceptos AS CO ON CA.CON_CEP = CO.COD_CON " +
+                                                                         "WHERE CA.FOL_DOC = '" + (folio ?? "").Replace("'", "''") + "' AND CO.CFDI_PAGO = 2;") > 0;
+            return bRegresa;
+        }
+
         /// <summary>
         /// Doubles single quotes for SQL string literals, so O'Neil becomes O''Neil. Null stays
         /// null.

@@ -10,13 +10,6 @@ namespace LorroRo
 {
     public partial class CFDiBuilderV4
     {
-        /// <summary>True when the folio is a charge/credit document whose concept is an advance (CFDI_PAGO = 2).</summary>
-        private bool RevisarSiEsFolioAnticipo(string folio)
-        {
-            return Repository.ExecuteScalar<int>("SELECT COUNT(*) FROM tblEncCargosAbonos AS CA INNER JOIN tblConceptos AS CO ON CA.CON_CEP = CO.COD_CON " +
-                                                 "WHERE CA.FOL_DOC = '" + SqlTexto(folio) + "' AND CO.CFDI_PAGO = 2;") > 0;
-        }
-
         /// <summary>The place of issue of company 1 (its postal code and place, "No Identificado" without them) and the issuer.</summary>
         private void DefinirExpedicionYEmisor(CFDiRequestV4 cfdi)
         {
