@@ -23,8 +23,8 @@ namespace LorroRo
         string ConnectionString { get; }
         DbProviderFactory Provider { get; }
         DataTable FillRecordSet(string sql);
-        T ExecuteScalar<T>(string sql);
-        int ExecuteNonQery(string sql, PSDataSources origen);
+        T ExecuteScalar<T>(string sql, params object[] valores);
+        int ExecuteNonQery(string sql, PSDataSources origen, params object[] valores);
         ParametrosGenerales GetEmpresaParametrosGenerales();
         Credenciales ObtenerCredenciales();
         string ObtenerRFCEmpresa();
@@ -95,19 +95,14 @@ namespace LorroRo
             return FillRecordSet(sql, PSDataSources.ConexionGlobal);
         }
 
-        internal int ExecuteNonQery(string sql, PSDataSources origen, params object[] valores)
+        public int ExecuteNonQery(string sql, PSDataSources origen, params object[] valores)
         {
             using (var conexion = Abrir(origen))
             using (var comando = Comando(conexion, sql, valores))
                 return comando.ExecuteNonQuery();
         }
 
-        public int ExecuteNonQery(string sql, PSDataSources origen)
-        {
-            return ExecuteNonQery(sql, origen, new object[0]);
-        }
-
-        internal T ExecuteScalar<T>(string sql, params object[] valores)
+        public T ExecuteScalar<T>(string sql, params object[] valores)
         {
             object valor;
             using (var conexion = Abrir(PSDataSources.ConexionGlobal))
@@ -117,11 +112,6 @@ namespace LorroRo
             if (valor == null || valor == DBNull.Value)
                 return typeof(T) == typeof(string) ? (T)(object)string.Empty : default(T);
             return (T)Convert.ChangeType(valor, typeof(T), CultureInfo.CurrentCulture);
-        }
-
-        public T ExecuteScalar<T>(string sql)
-        {
-            return ExecuteScalar<T>(sql, new object[0]);
         }
 
         /// <summary>
