@@ -40,8 +40,6 @@ namespace PS_Facturacion_Electronica
     /// <summary>Client of the cloud self-invoicing service; its endpoint comes from the program's config.</summary>
     public class PSServicioCFDiClient : ClientBase<IPSServicioCFDi>, IPSServicioCFDi
     {
-        public PSServicioCFDiClient() { }
-
         public string FW_EliminarTicket(string usuario, string password, string rfc, string sucursal, string folioTicket) { return Channel.FW_EliminarTicket(usuario, password, rfc, sucursal, folioTicket); }
         public string FW_EliminarTicketArreglo(string usuario, string password, string rfc, string sucursal, string[] foliosTickets) { return Channel.FW_EliminarTicketArreglo(usuario, password, rfc, sucursal, foliosTickets); }
         public string FW_EliminarTickets(string usuario, string password, string rfc, string sucursal) { return Channel.FW_EliminarTickets(usuario, password, rfc, sucursal); }
