@@ -1,4 +1,4 @@
--- Issue 14: the attendance/payroll database (FacturaElectronica8's second connection), read by the payroll
+-- Payroll: the attendance/payroll database (FacturaElectronica8's second connection), read by the payroll
 -- builders (CFDiBuilderV3/V4.GeneraNomina_PACIFIC) and written back with the stamp (tblRecibosEnc).
 -- Created by db/setup.sh when given its third argument. Table names are those the builders use; the server folds case.
 CREATE TABLE IF NOT EXISTS tblEmpresa (

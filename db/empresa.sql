@@ -67,7 +67,8 @@ CREATE TABLE tblConceptos (
   AGOTADO   TINYINT NOT NULL DEFAULT 0,
   AP_ABONO  SMALLINT NOT NULL DEFAULT 0,
   CFDI_PAGO  SMALLINT NOT NULL DEFAULT 0,
-  CON_AJUSTE SMALLINT NOT NULL DEFAULT 0
+  CON_AJUSTE SMALLINT NOT NULL DEFAULT 0,
+  IDE_CON   VARCHAR(10) NOT NULL DEFAULT ''
 );
 
 -- Routes with their current folio of each kind (FolioRuta, TypeFolio).
@@ -87,7 +88,7 @@ INSERT INTO tblEmpresa (COD_EMPRESA, NOM_EMP, NOM_COM) VALUES (1, 'EMPRESA DE PR
 INSERT INTO tblParametrosGenerales (COD_SUCU) VALUES ('01');
 
 
--- issue 4 (ProcesarMovimientos, route XML into the books): what ReadXmlVentaRuta reads and what PS_FuncionesVB
+-- ProcesarMovimientos (route XML into the books): what ReadXmlVentaRuta reads and what PS_FuncionesVB
 -- (clsDocumentos, clsCartera, clsCostos) writes back in the shape the reports, searches, Liquidador and EllaZo read.
 CREATE TABLE IF NOT EXISTS tblUsuarios (
   COD_USU VARCHAR(20) PRIMARY KEY,
@@ -486,7 +487,7 @@ INSERT IGNORE INTO tblTipoConcepto (COD_TIP, DES_TIP, FOL_TIP) VALUES ('CCLI', '
 INSERT IGNORE INTO tblConceptos (COD_CON, DES_CON, TIP_MOV, FOL_CON) VALUES ('NVEN', 'NOTA DE VENTA', 'CCLI', 'NV000000'), ('ABCL', 'ABONO DE CLIENTE', 'ACLI', 'AB000000'), ('DCLI', 'DEVOLUCION DE CLIENTE', 'ACLI', 'DV000000');
 INSERT IGNORE INTO tblMonedas (COD_MON, DES_MON, TIP_CAM) VALUES (1, 'PESOS', 1);
 
--- Issue 5 (Sistema Venta en Ruta y Liquidaciones): catalogs and documents its look-ups list, users, passwords
+-- Sistema Venta en Ruta y Liquidaciones: catalogs and documents its look-ups list, users, passwords
 -- and access rights.
 CREATE TABLE IF NOT EXISTS tblAgrupacionArt (COD_GPO VARCHAR(10) PRIMARY KEY, DES_GPO VARCHAR(60));
 CREATE TABLE IF NOT EXISTS tblCatAgrupacionArt (COD_AGR VARCHAR(10) PRIMARY KEY, DES_AGR VARCHAR(60), COD_GPO VARCHAR(10));
@@ -598,7 +599,7 @@ INSERT INTO tblMenusVentaRuta (COD_USUARIO, NUM_EMPRESA, COD_MENU, TIPO_MENU, NA
   WHERE u.COD_USU IN ('SUPERVISOR', 'CAJERO');
 INSERT INTO tblAutorizaciones (COD_USU, COD_AUT) VALUES ('SUPERVISOR', 1);
 
--- Issue 8 (home-delivery orders: ManagerPedidos, ManagerVendedores): the courier's ledger, the warehouse movements
+-- Home-delivery orders (ManagerPedidos, ManagerVendedores): the courier's ledger, the warehouse movements
 -- of Almacenista.TraspasoAlmacen, the order states, and the concepts their folios come from.
 -- Restaurant orders share the PEDI folios: AddPedido refuses a folio kept here.
 CREATE TABLE IF NOT EXISTS tblEncPedidosRest (FOL_PED VARCHAR(30) PRIMARY KEY);
@@ -651,7 +652,7 @@ INSERT IGNORE INTO tblTipoConcepto (COD_TIP, DES_TIP, FOL_TIP) VALUES ('SALM', '
 -- TALM/RMER: the two halves of a transfer; CREP/AREP: DELFIN.INI [ENTREGA DOMICILIO] CARGO_VENTA and ABONO_VENTA.
 INSERT IGNORE INTO tblConceptos (COD_CON, DES_CON, TIP_MOV, FOL_CON) VALUES ('TALM', 'TRASPASO ENTRE ALMACENES', 'SALM', 'TA000000'), ('RMER', 'RECEPCION DE MERCANCIA', 'EALM', 'RM000000'), ('CREP', 'CARGO AL REPARTIDOR', 'CLIQ', 'CR000000'), ('AREP', 'ABONO DEL REPARTIDOR', 'ALIQ', 'AR000000');
 
--- Issue 12 (electronic invoices v2/v3 through LorroRo): broker user, issuer data, invoice lines, returns, what
+-- Electronic invoices v2/v3 through LorroRo: broker user, issuer data, invoice lines, returns, what
 -- each payment brought in, the stamped CFDIs and the pending ones (the columns of tables created above are added
 -- in their definitions).
 CREATE TABLE IF NOT EXISTS tblServiciosElec (
@@ -912,7 +913,7 @@ CREATE TABLE IF NOT EXISTS tblFEPendientes (
   FEC_REG  DATETIME
 );
 
--- issue 9 (EllaZo layaway screen 1 of 2): price lists, volume prices, offers, article groups and warehouse types,
+-- EllaZo layaway screen (pricing): price lists, volume prices, offers, article groups and warehouse types,
 -- customer statuses, layaways. Columns it reads in tables above: TA_AGR/TA_ACT (tblParametrosGenerales), ART_CAD/MAR_UTI
 -- (tblCatArticulos), prices of tblUndCosPreArt, IMP_APTICKET/IMP_GRAFICA (tblCajas), SIN_EXIST/AP_ALM (tblCatAlmacenes).
 -- Supervisor authorizations (tblAutorizaciones.COD_AUT): 20 change sale prices, 21 delete a layaway row, 22 cancel a layaway.
@@ -1028,7 +1029,7 @@ CREATE TABLE IF NOT EXISTS tblApartadosRen (
 );
 INSERT IGNORE INTO tblStatusDoc (COD_STS, DES_STS) VALUES (4, 'CANCELADO'), (9, 'ABIERTO'), (10, 'SALDADO');
 
--- Issue 6 (Venta en Ruta reports): the load of each settlement per article and customer (what was loaded,
+-- Venta en Ruta reports: the load of each settlement per article and customer (what was loaded,
 -- sold, exchanged, returned), and the seller's ledger of charges (CON_GRL 'CLIQ') and payments ('ALIQ') per
 -- settlement (Pacific.Liquidador writes it).
 CREATE TABLE IF NOT EXISTS tblCargas (FOL_LIQ VARCHAR(20) NOT NULL, COD1_ART VARCHAR(30) NOT NULL, COD_UND VARCHAR(10), COD_CTE VARCHAR(20) NOT NULL DEFAULT '',
@@ -1037,7 +1038,7 @@ CREATE TABLE IF NOT EXISTS tblCargas (FOL_LIQ VARCHAR(20) NOT NULL, COD1_ART VAR
 CREATE TABLE IF NOT EXISTS tblMovVendedor (FOL_LIQ VARCHAR(20), FOL_CON VARCHAR(30), FOL_GRL VARCHAR(30), COD_CON VARCHAR(10), CON_GRL VARCHAR(10),
   IMPORTE DECIMAL(18,4) NOT NULL DEFAULT 0, COD_VEN VARCHAR(10));
 
--- issue 10 (EllaZo layaway screen 2 of 2): the folios of layaways (APAR), their installments (a concept with
+-- EllaZo layaway screen (documents): the folios of layaways (APAR), their installments (a concept with
 -- AP_ABONO set), customer advances (ANTI) and the cash ledger (OCAJ); the status of warehouse movements; online
 -- card payments of a register by reference until their documents are known (clsAuxiliarDeCaja). Columns of the
 -- cash ledger tblAuxCaja are in its definition above.
@@ -1048,11 +1049,12 @@ INSERT IGNORE INTO tblConceptos (COD_CON, DES_CON, TIP_MOV, FOL_CON, AP_ABONO) V
   ('ABAP', 'ABONO A APARTADO', 'ACLI', 'AA000000', 1), ('ANTI', 'ANTICIPO DE CLIENTE', 'ACLI', 'AN000000', 0);
 INSERT IGNORE INTO tblStatMovim (COD_STS, DES_STS) VALUES (1, 'APLICADO'), (2, 'CANCELADO');
 
--- Issue 7 (route operations: truck loading, route reception, settlement payments and closing): the concepts of
+-- Route operations (truck loading, route reception, settlement payments and closing): the concepts of
 -- DELFIN.INI [VTA EN RUTA] SOBRANTE, ENTCAMBIO and ABVEND and of the warehouse exits the reception books (SALM), and
 -- the three options of the main window (the closing's tblAuxCaja columns and tblCiudad.NOM_CID are added above).
 INSERT IGNORE INTO tblConceptos (COD_CON, DES_CON, TIP_MOV, FOL_CON) VALUES ('SALM', 'SALIDA DE ALMACEN', 'SALM', 'SA000000'),
-  ('SOBR', 'SOBRANTE DE RUTA', 'EALM', 'SO000000'), ('ECAM', 'ENTRADA POR INTERCAMBIO', 'EALM', 'EC000000'), ('ABVE', 'ABONO DEL VENDEDOR', 'ALIQ', 'AV000000');
+  ('SOBR', 'SOBRANTE DE RUTA', 'EALM', 'SO000000'), ('ECAM', 'ENTRADA POR INTERCAMBIO', 'EALM', 'EC000000'), ('ABVE', 'ABONO DEL VENDEDOR', 'ALIQ', 'AV000000'),
+  ('SRUT', 'SALIDA A RUTA', 'CLIQ', 'SR000000');
 INSERT IGNORE INTO tblPlantillaMenus (COD_PERFIL, MODULO_EDICION, NOMBRE_OPCION, ORDEN_MENU, DES_OPCION) VALUES
   (1, 1, 'mnuCargaCamion', '60', 'Carga de camiones'), (1, 1, 'mnuRecepcionRuta', '61', 'Recepción de ruta'), (1, 1, 'mnuPagoLiquidacion', '62', 'Pago y cierre de liquidación'),
   (2, 1, 'mnuCargaCamion', '60', 'Carga de camiones'), (2, 1, 'mnuRecepcionRuta', '61', 'Recepción de ruta'), (2, 1, 'mnuPagoLiquidacion', '62', 'Pago y cierre de liquidación');
@@ -1061,7 +1063,7 @@ INSERT INTO tblMenusVentaRuta (COD_USUARIO, NUM_EMPRESA, COD_MENU, TIPO_MENU, NA
   FROM tblUsuarios u INNER JOIN tblPlantillaMenus p ON p.COD_PERFIL = CAST(u.TIP_USU AS SIGNED) AND p.MODULO_EDICION = 1
   WHERE u.COD_USU IN ('SUPERVISOR', 'CAJERO') AND p.NOMBRE_OPCION IN ('mnuCargaCamion', 'mnuRecepcionRuta', 'mnuPagoLiquidacion');
 
--- Issue 15 (Factura Web service, 006): the log of ticket changes the service replays in the cloud (TIPO_OPE 1 add,
+-- Factura Web service (006): the log of ticket changes the service replays in the cloud (TIPO_OPE 1 add,
 -- 2 delete, 3 global sale, 4 update, 5 issuer data; XML_NOTAS the comma list of tickets; STS_OPE 1 pending), in the
 -- order of FacturacionWeb's positional INSERT. Its switch and interval are tblServiciosElec FACTWEB_ACTIVO/FACTWEB_TIMER.
 CREATE TABLE IF NOT EXISTS tblBitacoraFactWeb (

@@ -7,7 +7,7 @@
 #    on that database: MOTORDEDATOS=4 (ODBC) and an ODBC connection string on 127.0.0.1.
 # 3. Writes <binFolder>/DELFIN.INI (Pacific's) only if the program ships none.
 # 4. Writes the ODBC system DSN <dbName> (/etc/odbc.ini) on that database.
-# 5. With attendanceDbName: (re)creates that MariaDB database from db/asistencia.sql (payroll, issue 14), for the same user.
+# 5. With attendanceDbName: (re)creates that MariaDB database from db/asistencia.sql (payroll), for the same user.
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
 bin="${1:?usage: db/setup.sh <binFolder> [dbName]}"

@@ -1,4 +1,4 @@
--- Sample rows for trying "Sistema Venta en Ruta y Liquidaciones" by hand (issue 5): a few rows in each catalog
+-- Sample rows for trying "Sistema Venta en Ruta y Liquidaciones" by hand: a few rows in each catalog
 -- and documents dated in the last days. Load after db/setup.sh:  mysql enterprise < db/ventaenruta-demo.sql
 INSERT IGNORE INTO tblAgrupacionArt (COD_GPO, DES_GPO) VALUES ('BEB', 'BEBIDAS'), ('BOT', 'BOTANAS');
 INSERT IGNORE INTO tblCatAgrupacionArt (COD_AGR, DES_AGR, COD_GPO) VALUES ('REF', 'REFRESCOS', 'BEB'), ('AGU', 'AGUAS', 'BEB'), ('PAP', 'PAPAS', 'BOT');
@@ -7,6 +7,7 @@ INSERT IGNORE INTO tblSucursales (COD_SUCU, DES_SUCU, ES_PRINCIPAL) VALUES ('01'
 INSERT IGNORE INTO tblCatAlmacenes (COD_ALM, DES_ALM, COD_TIP, COD_SUCU) VALUES ('A01', 'ALMACEN GENERAL', 1, '01'), ('R01', 'CAMION 1', 2, '01');
 INSERT IGNORE INTO tblCajas (COD_CAJ, DES_CAJ, VEN_CAJ, CRE_CAJ, FAC_CAJ, TUR_CAJ) VALUES (1, 'CAJA PRINCIPAL', 1, 1, 1, 1);
 INSERT IGNORE INTO tblCamiones (NUM_CAM, DES_CAM, PLA_CAM, RES_CAM, CAR_MAX) VALUES ('C1', 'NISSAN ESTAQUITAS', 'ABC-123', 'JUAN PEREZ', 1500), ('C2', 'FORD F350', 'XYZ-987', 'PEDRO LOPEZ', 3500);
+INSERT IGNORE INTO tblConceptos (COD_CON, DES_CON, TIP_MOV) VALUES ('ING', 'INGRESOS', 'OCAJ'), ('RET', 'RETIROS', 'OCAJ');
 INSERT IGNORE INTO tblConceptoIE (COD_CIE, DES_CIE, COD_CON) VALUES ('FON', 'FONDO DE CAJA', 'ING'), ('GAS', 'GASOLINA', 'RET');
 INSERT IGNORE INTO tblEstado (COD_EST, DES_EST, NOM_EST, NUM_EST) VALUES ('JAL', 'JALISCO', 'JAL', 14), ('NL', 'NUEVO LEON', 'NL', 19);
 INSERT IGNORE INTO tblTiposPago (COD_PAG, DES_PAG) VALUES (1, 'EFECTIVO'), (2, 'CHEQUE'), (4, 'TARJETA');

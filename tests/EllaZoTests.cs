@@ -50,8 +50,8 @@ namespace Tests
                     "INSERT INTO tblCajas (COD_CAJ, DES_CAJ, IMP_APTICKET, IMP_GRAFICA) VALUES (1, 'CAJA UNO', 1, 1)",
                     "INSERT INTO tblFormasPago (COD_FRP, DES_FRP, COD_PAG) VALUES (1, 'EFECTIVO', 1)",
                     "INSERT INTO tblSucursales (COD_SUCU, ES_PRINCIPAL) VALUES ('01', 1)",
-                    "INSERT INTO tblUsuarios (COD_USU, PASS_USU) VALUES ('SUPER', SHA2('1234', 256))",
-                    "INSERT INTO tblAutorizaciones (COD_USU, COD_AUT) VALUES ('SUPER', 21), ('SUPER', 22)",
+                    "INSERT INTO tblUsuarios (COD_USU, PASS_USU, MAX_DES) VALUES ('SUPER', SHA2('1234', 256), 15)",
+                    "INSERT INTO tblAutorizaciones (COD_USU, COD_AUT) VALUES ('SUPER', 20), ('SUPER', 21), ('SUPER', 22)",
                 };
                 Comun.Ejecutar(Conexion, datos);
             }
@@ -193,23 +193,31 @@ namespace Tests
             decimal antes = Convert.ToDecimal(Valor("SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='01'"));
             decimal apartados = Convert.ToDecimal(Valor("SELECT IFNULL(SUM(EXI_ALM), 0) FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='AP'"));
             Agrega(f, "A1", "2");
+            // A second row with 10% off: 90.00 + 16% = 104.40, kept when the layaway is reopened.
+            Agrega(f, "A1", "1");
+            DataGridView g = Campo<DataGridView>(f, "dgvArticulos");
+            g.CurrentCell = g.Rows[1].Cells[0];
+            Responde(Clave, Importe("10"));
+            Llama(f, "btnDescuento_Click", f, EventArgs.Empty);
             string folio = Graba(f, "100");
-            Assert.Equal(132m, Convert.ToDecimal(Valor("SELECT SAL_DOC FROM tblApartadosEnc WHERE REF_DOC='" + folio + "'")));
-            Assert.Equal(apartados + 2, Convert.ToDecimal(Valor("SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='AP'")));
+            Assert.Equal(236.40m, Convert.ToDecimal(Valor("SELECT SAL_DOC FROM tblApartadosEnc WHERE REF_DOC='" + folio + "'")));
+            Assert.Equal(apartados + 3, Convert.ToDecimal(Valor("SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='AP'")));
             Abre(f, folio);
+            Assert.Equal("104.4000", g.Rows[1].Cells["c3"].Value);
             Responde(Importe("32"), Paga, Ok);
             Llama(f, "btnAbonar_Click", f, EventArgs.Empty);
             Abre(f, folio);
-            Responde(Importe("100"), Paga, Ok);
+            Responde(Importe("204.40"), Paga, Ok);
             Llama(f, "btnAbonar_Click", f, EventArgs.Empty);
             f.Close();
 
-            string nota = Valor("SELECT FOLIO_NVEN FROM tblApartadosEnc WHERE REF_DOC='" + folio + "' AND STS_DOC=10 AND SAL_DOC=0 AND TOT_PAG=232").ToString();
-            Assert.Equal(232m, Convert.ToDecimal(Valor("SELECT TOT_DOC FROM tblGralVentas WHERE REF_DOC='" + nota + "' AND SAL_DOC=0")));
-            Assert.Equal(232m, Convert.ToDecimal(Valor("SELECT SUM(IMP_DOC) FROM tblRenCargosAbonos WHERE FOL_REF='" + nota + "'")));
-            Assert.Equal(232m, Convert.ToDecimal(Valor("SELECT IMP_DOC FROM tblEncCargosAbonos WHERE FOL_DOC='" + nota + "' AND CON_GRL='CCLI'")));
-            Assert.Equal(232m, Convert.ToDecimal(Valor("SELECT SUM(IMP_MBA) FROM tblAuxCaja WHERE FOL_DOC='" + folio + "' OR REF_DOC='" + nota + "'")));
-            Assert.Equal(antes - 2, Convert.ToDecimal(Valor("SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='01'")));
+            string nota = Valor("SELECT FOLIO_NVEN FROM tblApartadosEnc WHERE REF_DOC='" + folio + "' AND STS_DOC=10 AND SAL_DOC=0 AND TOT_PAG=336.40").ToString();
+            Assert.Equal(336.40m, Convert.ToDecimal(Valor("SELECT TOT_DOC FROM tblGralVentas WHERE REF_DOC='" + nota + "' AND SAL_DOC=0")));
+            Assert.Equal(336.40m, Convert.ToDecimal(Valor("SELECT SUM(CAN_ART * PCIO_VEN + IMP1_REG + IMP2_REG) FROM tblRenVentas WHERE REF_DOC='" + nota + "'")));
+            Assert.Equal(336.40m, Convert.ToDecimal(Valor("SELECT SUM(IMP_DOC) FROM tblRenCargosAbonos WHERE FOL_REF='" + nota + "'")));
+            Assert.Equal(336.40m, Convert.ToDecimal(Valor("SELECT IMP_DOC FROM tblEncCargosAbonos WHERE FOL_DOC='" + nota + "' AND CON_GRL='CCLI'")));
+            Assert.Equal(336.40m, Convert.ToDecimal(Valor("SELECT SUM(IMP_MBA) FROM tblAuxCaja WHERE FOL_DOC='" + folio + "' OR REF_DOC='" + nota + "'")));
+            Assert.Equal(antes - 3, Convert.ToDecimal(Valor("SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='01'")));
             Assert.Equal(apartados, Convert.ToDecimal(Valor("SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='AP'")));
         }
 
@@ -281,11 +289,19 @@ namespace Tests
             Llama(f, "dgvArticulos_CellDoubleClick", f, new DataGridViewCellEventArgs(3, 0));
             Assert.Equal("1,392.00", Campo<TextBox>(f, "txtTotal").Text);
             Assert.Equal("1,200.00", Campo<TextBox>(f, "txtSubT").Text);
+            // The next-to-last row goes; an article refused after that leaves the last row in place.
+            DataGridView g = Campo<DataGridView>(f, "dgvArticulos");
+            g.CurrentCell = g.Rows[0].Cells[0];
             Responde(Clave);
             Llama(f, "btnBorrar_Click", f, EventArgs.Empty);
-            Assert.Equal("1,276.00", Campo<TextBox>(f, "txtTotal").Text);
-            Assert.Equal("1,100.00", Campo<TextBox>(f, "txtSubT").Text);
-            Assert.Equal("176.00", Campo<TextBox>(f, "txtImp").Text);
+            Assert.Equal("116.00", Campo<TextBox>(f, "txtTotal").Text);
+            Assert.Equal("100.00", Campo<TextBox>(f, "txtSubT").Text);
+            Assert.Equal("16.00", Campo<TextBox>(f, "txtImp").Text);
+            Responde(Ok);
+            Agrega(f, "A2", "5");
+            Assert.Empty(respuestas);
+            Assert.Equal("A1", g.Rows[0].Cells["c6"].Value);
+            Assert.Equal("116.00", Campo<TextBox>(f, "txtTotal").Text);
             f.Close();
         }
 

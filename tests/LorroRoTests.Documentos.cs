@@ -5,7 +5,7 @@ using static Tests.Comun;
 namespace Tests
 {
     /// <summary>
-    /// Issue 12 through FacturaElectronica8 as the point of sale calls it, in CFDI 3.3 ("v3") and 3.2 ("v2"): invoices
+    /// Electronic invoicing through FacturaElectronica8 as the point of sale calls it, in CFDI 3.3 ("v3") and 3.2 ("v2"): invoices
     /// without sale-note list, returns, credits, the advance chain, the payment complement and the reactivation of a
     /// ticket out of a global invoice, each stamped by the broker stand-in.
     /// </summary>

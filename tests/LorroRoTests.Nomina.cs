@@ -6,7 +6,7 @@ using static Tests.Comun;
 namespace Tests
 {
     /// <summary>
-    /// Issue 14 through FacturaElectronica8 as the point of sale calls it: a payroll receipt from the attendance
+    /// Payroll through FacturaElectronica8 as the point of sale calls it: a payroll receipt from the attendance
     /// database (enterprise_test_lorroro_asis, db/asistencia.sql), an invoice with the INE complement and a transfer
     /// with Carta Porte, each stamped by the broker stand-in.
     /// </summary>

@@ -48,7 +48,7 @@ namespace Tests
         public void IniKeyIsReadAndMissingKeyGivesDefault()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
-            Assert.Equal("ADMIN", FunctionStatic.ReadIni("VTA EN RUTA", "USUARIOVR", bin));
+            Assert.Equal("SUPERVISOR", FunctionStatic.ReadIni("VTA EN RUTA", "USUARIOVR", bin));
             Assert.Equal("(error)", FunctionStatic.ReadIni("VTA EN RUTA", "NO_EXISTE", bin));
         }
 

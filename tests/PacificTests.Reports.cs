@@ -11,7 +11,7 @@ using static Tests.Comun;
 namespace Tests
 {
     /// <summary>
-    /// The reports of "Sistema Venta en Ruta y Liquidaciones" (issue 6) on a database of their own,
+    /// The reports of "Sistema Venta en Ruta y Liquidaciones" on a database of their own,
     /// enterprise_test_reports: each report is drawn for real and its figures are read back from the
     /// pages of the preview window it opens.
     /// </summary>
@@ -43,7 +43,7 @@ namespace Tests
                 "('NV1', 1, 'A1', 'PZA', 10, 2, 10, 16), ('NV2', 1, 'A2', 'CJA', 5, 0, 10, 8)",
                 "INSERT INTO tblEncCargosAbonos (FOL_DOC, CON_GRL, COD_CLI, FEC_DOC, IMP_DOC, FOL_LIQ) VALUES ('AB1', 'ACLI', 'CL1', CURDATE(), 150, 'LQ1')",
                 "INSERT INTO tblRenCargosAbonos (FOL_DOC, FOL_REF, IMP_DOC) VALUES ('AB1', 'NV0', 150)",
-                "INSERT INTO tblConceptos (COD_CON, DES_CON) VALUES ('SRUT', 'SALIDA A RUTA'), ('ABVEN', 'ABONO DE VENDEDOR')",
+                "INSERT INTO tblConceptos (COD_CON, DES_CON) VALUES ('ABVEN', 'ABONO DE VENDEDOR')",
                 "INSERT INTO tblMovVendedor (FOL_LIQ, COD_CON, CON_GRL, IMPORTE, COD_VEN) VALUES ('LQ0', 'SRUT', 'CLIQ', 500, 'V2'), ('LQ0', 'ABVEN', 'ALIQ', 200, 'V2'), " +
                 "('LQ1', 'SRUT', 'CLIQ', 1000, 'V2'), ('LQ1', 'ABVEN', 'ALIQ', 800, 'V2')",
                 "INSERT INTO tblPais (COD_PAIS, DES_PAIS, NOM_PAIS) VALUES ('MEX', 'MEXICO', 'MX')" };
@@ -183,6 +183,15 @@ namespace Tests
             string todo = Todo(Paginas(paises.Show));
             Assert.Contains("Código|Descripción|Nomenclatura", todo);
             Assert.Contains("MEX|MEXICO|MX", todo);
+
+            SearchConceptos conceptos = new SearchConceptos(ReportesPath.Value, 1, "");
+            AlMostrar(conceptos.form, delegate
+            {
+                Llama(conceptos, "form_KeyDown", conceptos.form, new KeyEventArgs(Keys.Alt | Keys.P));
+                conceptos.form.Close();
+            });
+            todo = Todo(Paginas(conceptos.Show));
+            Assert.Contains("SRUT|SALIDA A RUTA|CARGOS A VENDEDORES|SR000000", todo);
         }
     }
 }

@@ -32,7 +32,9 @@ namespace Tests
                 "INSERT INTO tblLiquidaciones (FOL_LIQ, FEC_LIQ, RUTA, COD_VEN, COD_VEH, IMPORTE, EN_RUTA) VALUES " +
                 "('L1', DATE_SUB('" + hoy + "', INTERVAL 10 DAY), 'R1', 'V1', 'C1', 100, 0), " +
                 "('L2', DATE_SUB('" + hoy + "', INTERVAL 3 DAY), 'R2', 'V1', 'C1', 200, 0), " +
-                "('L3', '" + hoy + "', 'R1', 'V1', 'C1', 300, 0)");
+                "('L3', '" + hoy + "', 'R1', 'V1', 'C1', 300, 0)",
+                "INSERT INTO tblGralAlmacen (REF_MOV, FEC_MOV, COD_CON, CON_CEP) VALUES ('SA1', DATE_SUB('" + hoy + "', INTERVAL 10 DAY), 'SALM', 'SALM'), " +
+                "('SA2', DATE_SUB('" + hoy + "', INTERVAL 3 DAY), 'SALM', 'SALM'), ('NV1', DATE_SUB('" + hoy + "', INTERVAL 3 DAY), 'NVEN', 'NVEN')");
             screensPath = bin;
             return bin;
         }
@@ -79,6 +81,20 @@ namespace Tests
             liquidaciones.Show();
             Assert.Equal("L2 ", folios);
             Assert.Equal("L2", liquidaciones.PrincipalField);
+
+            // Warehouse movements: sale-note exits are left out.
+            SearchDocumentoAlmacen almacen = new SearchDocumentoAlmacen(Pantallas(), 1, "");
+            string movimientos = "";
+            AlMostrar(almacen.form, delegate
+            {
+                almacen.FechaIni.Value = DateTime.Today.AddDays(-5);
+                almacen.FechaFin.Value = DateTime.Today.AddDays(-1);
+                foreach (DataGridViewRow fila in almacen.dataGrid.Rows)
+                    movimientos += fila.Cells[0].Value + " ";
+                almacen.form.Close();
+            });
+            almacen.Show();
+            Assert.Equal("SA2 ", movimientos);
         }
 
         /// <summary>Runs xdotool on the display of the tests; true when it succeeds (a search finds a window).</summary>

@@ -227,7 +227,7 @@ namespace Pacific
             byte Provider = Convert.ToByte(DB.ProviderNumber);
 
                 // The statement ends at BETWEEN. SqlFecha supplies "date AND date" and SqlOrder
-                // supplies the ORDER BY, and they must be joined in that order.
+                // closes the parenthesis and supplies the ORDER BY, joined in that order.
                 Sql = "SELECT REF_MOV,FOL_GRL,FEC_MOV,COD_ALM,ALM_REF,COD_CON,DES_STS FROM tblGralAlmacen " +
                       " INNER JOIN tblStatMovim ON tblGralAlmacen.COD_STS=tblStatMovim.COD_STS" +
 
@@ -235,7 +235,7 @@ namespace Pacific
 
 
             SqlFecha = Formatos.GenerarFecha(FIni,Provider) + " AND " + Formatos.GenerarFecha(FFin,Provider);
-            SqlOrder = " ORDER BY FEC_MOV,REF_MOV;";
+            SqlOrder = ") ORDER BY FEC_MOV,REF_MOV;";
 
             ExecuteSearch();
             form.ShowDialog();

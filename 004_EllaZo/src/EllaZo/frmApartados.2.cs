@@ -80,9 +80,11 @@ namespace EllaZo
         /// </summary>
         private void EliminaRenglon()
         {
-            this.dgvArticulos.Rows.RemoveAt(this.dgvArticulos.CurrentCellAddress.Y);
+            int renglon = this.dgvArticulos.CurrentCellAddress.Y;
+            this.dgvArticulos.Rows.RemoveAt(renglon);
             if (this.dgvArticulos.Rows.Count > 0)
             {
+                this.dgvArticulos.CurrentCell = this.dgvArticulos.Rows[Math.Min(renglon, this.dgvArticulos.Rows.Count - 1)].Cells[0];
                 LansaNix soft = new LansaNix();
                 new DataTable();
                 string sCadenaConexion = Apartado.sCadenaConexion;

@@ -99,7 +99,7 @@ namespace EllaZo
 			bool imp2Covisa = false;
 
 			PS_PoliticasPrecios.clsPrecios objPrecio = new PS_PoliticasPrecios.clsPrecios();
-			// The price rules compute the discounted prices from the old pre-tax price, the tax
+			// The price rules compute the discounted prices from the unit's list price, the tax
 			// value and the captured amount. The results are then read back from the object's
 			// properties.
 			objPrecio.PrecioDescuentoConImpuesto( ref Apartado.sCadenaConexion, ref sCodArt, ref sCodUnd, ref cSinImp, ref cValImp, ref cTotFactura, ref bValidaPrecios);

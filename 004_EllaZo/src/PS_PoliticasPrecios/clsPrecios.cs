@@ -47,13 +47,19 @@ namespace PS_PoliticasPrecios
             return true;
         }
 
-        /// <summary>Lowers the price without taxes by cPorcentaje percent and works out the price with taxes.</summary>
+        /// <summary>
+        /// Lowers the unit's price without taxes (tblUndCosPreArt.PRE_UND at the article's exchange rate;
+        /// cPrecioSinImpuesto when the unit has no row) by cPorcentaje percent and works out the price
+        /// with taxes, so a discount applied again gives the same price.
+        /// </summary>
         public void PrecioDescuentoConImpuesto(ref string sCadenaConexion, ref string sCodigoArticulo, ref string sUnidad,
             ref decimal cPrecioSinImpuesto, ref decimal cImpuestoEnImporte, ref decimal cPorcentaje, ref bool bValidarPrecios)
         {
             clsArticulo articulo = new clsArticulo();
             articulo.DefinicionArticulo(sCadenaConexion, ref sCodigoArticulo);
-            decimal cSinImp = (cPrecioSinImpuesto - cImpuestoEnImporte) * (1 - cPorcentaje / 100) + cImpuestoEnImporte;
+            DataTable t = Datos.Tabla(sCadenaConexion, "SELECT PRE_UND FROM tblUndCosPreArt WHERE COD1_ART=? AND COD_UND=?", sCodigoArticulo, sUnidad);
+            decimal cPrecio = t.Rows.Count > 0 ? Datos.Decimal(t.Rows[0]["PRE_UND"]) * articulo.TipoDeCambio : cPrecioSinImpuesto;
+            decimal cSinImp = (cPrecio - cImpuestoEnImporte) * (1 - cPorcentaje / 100) + cImpuestoEnImporte;
             RecalcularPorParametros(0, false, articulo.Impuesto1Gravable, 4, articulo.PorcentajeImpuesto1,
                 articulo.PorcentajeImpuesto2, cSinImp, 0, cImpuestoEnImporte);
             CostoArticulo = Costo(sCadenaConexion, sCodigoArticulo, sUnidad);
