@@ -68,9 +68,9 @@ namespace ProcesarMovimientos
                 }
                 else
                 {
-                    // Any exception from a reader step sends the file to the error folder without
-                    // a note, and steps that already ran are not undone, so a file can be partly
-                    // applied.
+                    // Any exception from a reader step sends the file to the error folder with a
+                    // note holding the message, and steps that already ran are not undone, so a file
+                    // can be partly applied.
                     try
                     {
 
@@ -109,17 +109,20 @@ namespace ProcesarMovimientos
                             File.Move(defaultPath + "\\" + fileName, defaultPath + "\\Archivos procesados\\" + args.GetValue(0).ToString() + "_" + DateTime.Now.Date.ToString("dd-MM-yyyy") + " " + DateTime.Now.ToString("HHmmss") + ".Xml");
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        Console.WriteLine(ex.Message);
+                        string pathError = defaultPath + "\\Archivos con error\\" + args.GetValue(0).ToString() + "_" + DateTime.Now.Date.ToString("dd-MM-yyyy") + " " + DateTime.Now.ToString("HHmmss");
                         if (Directory.Exists(defaultPath + "\\Archivos con error"))
                         {
-                            File.Move(defaultPath + "\\" + fileName, defaultPath + "\\Archivos con error\\" + args.GetValue(0).ToString() + "_" + DateTime.Now.Date.ToString("dd-MM-yyyy") + " " + DateTime.Now.ToString("HHmmss") + ".Xml");
+                            File.Move(defaultPath + "\\" + fileName, pathError + ".Xml");
                         }
                         else
                         {
                             Directory.CreateDirectory(defaultPath + "\\Archivos con error");
-                            File.Move(defaultPath + "\\" + fileName, defaultPath + "\\Archivos con error\\" + args.GetValue(0).ToString() + "_" + DateTime.Now.Date.ToString("dd-MM-yyyy") + " " + DateTime.Now.ToString("HHmmss") + ".Xml");
+                            File.Move(defaultPath + "\\" + fileName, pathError + ".Xml");
                         }
+                        File.AppendAllText(pathError + ".Txt", ex.ToString() + Environment.NewLine);
                     }
                 }
 

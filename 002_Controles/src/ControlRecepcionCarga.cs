@@ -385,8 +385,9 @@ namespace Controles
 						if(globalSale.MovementsNumber > 0)
 						{
 							// Import order is sales, orders, payments, returns, visits. Any
-							// exception moves the file to "Archivos con error", so it is no longer
-							// treated as pending and is never retried from here.
+							// exception moves the file to "Archivos con error" with a note holding
+							// the message, so it is no longer treated as pending and is never
+							// retried from here.
 							try {
 						
 								XmlDocument xmlDocument = new XmlDocument();
@@ -405,11 +406,13 @@ namespace Controles
 								// receptions and PrintDocument find through folio*.Xml.
 								System.IO.File.Move(strPathXml + "\\" + this.Folio.Text + ".Xml", strPathXml + "\\Archivos procesados\\" + this.Folio.Text + "_" + DateTime.Now.Date.ToString("dd-MM-yyyy") + " " + DateTime.Now.ToString("HHmmss") + ".Xml");
 							}
-							catch {
+							catch (Exception ex) {
 								if(!System.IO.Directory.Exists(strPathXml + "\\Archivos con error"))
 									System.IO.Directory.CreateDirectory(strPathXml + "\\Archivos con error");
 
-								System.IO.File.Move(strPathXml + "\\" + this.Folio.Text + ".Xml", strPathXml + "\\Archivos con error\\" + this.Folio.Text + "_" + DateTime.Now.Date.ToString("dd-MM-yyyy") + " " + DateTime.Now.ToString("HHmmss") + ".Xml");
+								string pathError = strPathXml + "\\Archivos con error\\" + this.Folio.Text + "_" + DateTime.Now.Date.ToString("dd-MM-yyyy") + " " + DateTime.Now.ToString("HHmmss");
+								System.IO.File.Move(strPathXml + "\\" + this.Folio.Text + ".Xml", pathError + ".Xml");
+								System.IO.File.AppendAllText(pathError + ".Txt", ex.ToString() + Environment.NewLine);
 							}
 						}
 					}
