@@ -20,11 +20,11 @@ namespace Tests
 
         const string Datos = @"INSERT INTO tblUsuarios (COD_USU, NOM_USU, TIP_USU) VALUES ('ADMIN', 'ADMINISTRADOR', 'A');
 INSERT INTO tblCatClientes (COD_CLI, NOM_CLI, POR_DES, COD_RUTA) VALUES ('C0001', 'ABARROTES LUPITA', 0, 'R01'), ('C0002', 'MISCELANEA EL SOL', 0, 'R01');
-INSERT INTO tblImpuestos (COD_IMP, DES_IMP, POR_IMP, GRAVA_IMP, INTEGRA_IMP) VALUES (1, 'IVA', 16, 1, 0);
-INSERT INTO tblCatArticulos (COD1_ART, DES1_ART, COD_MON, COD_IMP, EXI_ACT) VALUES ('ART001', 'REFRESCO 600ML', 1, 1, 100), ('ART002', 'AGUA 1L CAJA', 1, 1, 288);
-INSERT INTO tblUndCosPreArt (COD1_ART, COD_UND, EQV_UND, IMPTO_IMP, COS_PRO) VALUES ('ART001', 'PZA', 1, 0, 30), ('ART002', 'CJA', 12, 0, 60);
-INSERT INTO tblExiPorAlmacen (COD1_ART, COD_ALM, EXI_ALM) VALUES ('ART001', 'RUTA', 100), ('ART002', 'RUTA', 288);
-INSERT INTO tblCostos (REF_MOV, FEC_MOV, COD1_ART, CAN_ART, COS_UNI, EXI_ART, TIP_MOV, COD_ALM, COD_UND, EQV_UND) VALUES ('EA000001', '2024-03-01', 'ART001', 100, 30, 100, 'EALM', 'RUTA', 'PZA', 1), ('EA000001', '2024-03-01', 'ART002', 288, 5, 288, 'EALM', 'RUTA', 'PZA', 1);
+INSERT INTO tblImpuestos (COD_IMP, DES_IMP, POR_IMP, GRAVA_IMP, INTEGRA_IMP) VALUES (1, 'IVA', 16, 1, 0), (2, 'IEPS', 8, 1, 1);
+INSERT INTO tblCatArticulos (COD1_ART, DES1_ART, COD_MON, COD_IMP, EXI_ACT) VALUES ('ART001', 'REFRESCO 600ML', 1, 1, 100), ('ART002', 'AGUA 1L CAJA', 1, 1, 288), ('ART003', 'GALLETAS', 1, 2, 100);
+INSERT INTO tblUndCosPreArt (COD1_ART, COD_UND, EQV_UND, IMPTO_IMP, COS_PRO) VALUES ('ART001', 'PZA', 1, 0, 30), ('ART002', 'CJA', 12, 0, 60), ('ART003', 'PZA', 1, 0, 50);
+INSERT INTO tblExiPorAlmacen (COD1_ART, COD_ALM, EXI_ALM) VALUES ('ART001', 'RUTA', 100), ('ART002', 'RUTA', 288), ('ART003', 'RUTA', 100);
+INSERT INTO tblCostos (REF_MOV, FEC_MOV, COD1_ART, CAN_ART, COS_UNI, EXI_ART, TIP_MOV, COD_ALM, COD_UND, EQV_UND) VALUES ('EA000001', '2024-03-01', 'ART001', 100, 30, 100, 'EALM', 'RUTA', 'PZA', 1), ('EA000001', '2024-03-01', 'ART002', 288, 5, 288, 'EALM', 'RUTA', 'PZA', 1), ('EA000001', '2024-03-01', 'ART003', 100, 50, 100, 'EALM', 'RUTA', 'PZA', 1);
 INSERT INTO tblSucursales (COD_SUCU, DES_SUCU, ES_PRINCIPAL) VALUES ('01', 'MATRIZ', -1);
 INSERT INTO tblCajas (COD_CAJ, DES_CAJ) VALUES (1, 'CAJA 1');
 INSERT INTO tblVendedores (COD_VEN, NOM_VEN, NUM_CAM, COD_RUTA) VALUES ('V01', 'JUAN PEREZ', 'C01', 'R01');
@@ -178,17 +178,20 @@ INSERT INTO tblLiquidaciones (FOL_LIQ, FEC_LIQ, RUTA, COD_VEN, EN_RUTA) VALUES (
                 container.IdMovement = "VTA0100";
                 container.MovementType = Pacific.MovementsType.Sale;
                 container.PaymentForm = Pacific.PaymentsForms.Credit;
-                container.SaleAmount = 116m;
+                container.SaleAmount = 224m;
                 container.AddNewMovement();
                 DataTable rows = new DataTable();
                 foreach (string column in new[] { "IdArticle", "Description", "Amount", "Unit", "Price" }) rows.Columns.Add(column);
+                // an article whose tax is included in its price, then one whose tax is not
+                rows.Rows.Add("ART003", "GALLETAS", "1", "PZA", "108.00");
                 rows.Rows.Add("ART001", "REFRESCO 600ML", "2", "PZA", "58.00");
                 container.AddSaleRows(rows, "VTA0100");
                 container.SaveFile(Xml + "/");
                 Run("mono", "ProcesarMovimientos.exe", "LIQ0000002", "1");
                 Assert.Single(Directory.GetFiles(Path.Combine(Xml, "Archivos procesados"), "LIQ0000002_*.Xml"));
-                Assert.Equal("C0002\t116.0000\t116.0000", Sql("SELECT COD_CLI, TOT_DOC, SAL_DOC FROM tblGralVentas WHERE FOL_LIQ='LIQ0000002'"));
-                Assert.Equal("116.0000", Sql("SELECT VTAS_CRED FROM tblLiquidaciones WHERE FOL_LIQ='LIQ0000002'"));
+                // 108 with its 8 included, plus 116 of which 16 is VAT
+                Assert.Equal("C0002\t208.0000\t16.0000\t224.0000\t224.0000", Sql("SELECT COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, SAL_DOC FROM tblGralVentas WHERE FOL_LIQ='LIQ0000002'"));
+                Assert.Equal("224.0000", Sql("SELECT VTAS_CRED FROM tblLiquidaciones WHERE FOL_LIQ='LIQ0000002'"));
             }
         }
     }

@@ -98,14 +98,16 @@ namespace Dortavex
 				// array, sees the same code used in the queries.
 				ArrayVentaItems.SetValue(codigoPrincipal, 9, i);
 				dbDataReader = dataBase.ExecuteReader("SELECT tblCatArticulos.REST_PTOS, tblMonedas.TIP_CAM FROM tblCatArticulos INNER JOIN tblMonedas ON tblCatArticulos.COD_MON=tblMonedas.COD_MON WHERE (COD1_ART='" + codigoArticulo.Replace("'", "''") + "')", dbConnection);
-				// When no row matches, tipoCambio and impuestoImporte keep the previous row's
-				// values, which are zero only on the first row.
+				// When no row matches, tipoCambio keeps the previous row's value, which is zero
+				// only on the first row.
 				if (dbDataReader.HasRows)
 				{
 					dbDataReader.Read();
 					tipoCambio = System.Convert.ToDecimal(dbDataReader["TIP_CAM"]);
 					ArrayVentaItems.SetValue(dbDataReader["REST_PTOS"].ToString(), 15, i);
 				}
+				dbDataReader.Close();
+				impuestoImporte = 0m;
 				dbDataReader = dataBase.ExecuteReader("SELECT tblUndCosPreArt.IMPTO_IMP FROM tblUndCosPreArt WHERE COD1_ART='" + codigoArticulo.Replace("'", "''") + "' AND COD_UND='" + codigoUnidad.Replace("'", "''") + "'", dbConnection);
 				if (dbDataReader.HasRows)
 				{
@@ -114,6 +116,8 @@ namespace Dortavex
 					// exchange rate before it is subtracted from the line amount.
 					impuestoImporte = System.Convert.ToDecimal(dbDataReader["IMPTO_IMP"]) * tipoCambio;
 				}
+				dbDataReader.Close();
+				impuestoIntegrado = 0m;
 				total += importe;
 				importeSinImpuesto = importe - impuestoImporte;
 				impuestos = new Impuestos(codigoArticulo, AppPath, companyId, conexionDelfinEmpresas);
@@ -124,8 +128,8 @@ namespace Dortavex
 					importeSinImpuesto /= 1m + impuestos.PorcentajeDivididoImpuesto1 + impuestos.PorcentajeDivididoImpuesto2;
 					if (impuestos.IntegradoImpuesto1 == 1)
 					{
-						// impuestoIntegrado is only assigned inside these conditions, so with both
-						// flags off it carries over from the previous row.
+						// impuestoIntegrado is reset for each row, so with both flags off it stays
+						// zero.
 						impuestoIntegrado = importeSinImpuesto * impuestos.PorcentajeDivididoImpuesto1;
 					}
 					if (impuestos.IntegradoImpuesto2 == 1)

@@ -90,14 +90,15 @@ namespace Pacific
 					DbConnection connection = dataBase.CreateDBConnection();
 					connection.Open();
 					// The customer's discount percent is copied into every row below. When the
-					// customer is not found it stays 0. This reader is left open while the
-					// connection is reused for the next query.
+					// customer is not found it stays 0. The reader is closed before the connection
+					// is reused for the next query.
 					DbDataReader reader = dataBase.ExecuteReader("SELECT POR_DES FROM tblCatClientes WHERE COD_CLI='"+idCliente.Replace("'", "''")+"'", connection);
 					if(reader.HasRows)
 					{
 						reader.Read();
 						porDescuento = Convert.ToDecimal(reader["POR_DES"]);
 					}
+					reader.Close();
                     //Detalle venta
                     XPathNodeIterator xmlIteratorPadre2 = nav.Select("StructTransation/SaleRows");								
 
@@ -233,6 +234,7 @@ namespace Pacific
 					{
 						serie = registros["COD_SUCU"].ToString();
 					}
+					registros.Close();
                     // The connection is closed here because the updates and COM calls below use
                     // dataBase.ExecuteCommand and the connection string, not this connection.
                     connection.Close();
@@ -400,6 +402,7 @@ namespace Pacific
 					{
 						serie = registros["COD_SUCU"].ToString();
 					}
+					registros.Close();
 					connection.Close();
 					string conexion = dataBase.ConnectionString;
 					documentos.GeneraPedido(conexion, ref folioMovimiento, idSeller, idCliente, ref pedido, fecha, alm, referencia, importeIntegrado, serie, noFact, 0, "", 0);
@@ -455,6 +458,7 @@ namespace Pacific
 						// discount.
 						Convert.ToDecimal(readerCli["POR_DES"]);
 					}//get descuent cliente
+					readerCli.Close();
 					//Detalle venta
 					XPathNodeIterator xmlIteratorPadre2 = nav.Select("StructTransation/SaleRows");								
 					cont = 0;
@@ -508,6 +512,7 @@ namespace Pacific
 								reader.Read();
 								moneda = Convert.ToInt16(reader["COD_MON"]);
 							}
+							reader.Close();
 							decimal Tcambio = 1;
 							if (moneda != 1)//check moneda
 							{
@@ -517,6 +522,7 @@ namespace Pacific
 									reader.Read();
 									Tcambio = Convert.ToDecimal(reader["TIP_CAM"]);
 								}
+								reader.Close();
 							}
                             decimal Costo = 0;
                             decimal ImpuestoIntegrado = 0;
@@ -530,6 +536,7 @@ namespace Pacific
 								Costo = Convert.ToDecimal(reader["COS_PRO"]) * Tcambio;
 								ImpuestoIntegrado = Convert.ToDecimal(reader["IMPTO_IMP"]) * Tcambio;
 							}
+							reader.Close();
 							devArt.SetValue(Costo.ToString(), 6, renglon);               //---costouni
 							devArt.SetValue(ImpuestoIntegrado.ToString(), 7, renglon);   //---i_precimp
 							devArt.SetValue(Tcambio.ToString(), 8, renglon);             //--t_cambio
@@ -594,6 +601,7 @@ namespace Pacific
 								// tblCatArticulos keeps the previous row's value.
 								nivel = Convert.ToByte(Convert.ToByte(reader["REST_PTOS"]));
 							}
+							reader.Close();
 							if (nivel == 0)
 							{
 								// cierre adds the running total importIntegrado, not the row
