@@ -32,12 +32,12 @@ namespace Dortavex
                 }
                 return (Devolucion)devoluciones[index];
             }
-            // Assigning null removes the item at index. Any other value is appended to the end and
-            // does not replace the item at index. The check lets index equal Count, so for example
-            // Count=3 with index 3 passes.
+            // Assigning null removes the item at index. Any other value replaces the item at index,
+            // or is appended when index equals Count. The check lets index equal Count for a
+            // non-null value, so for example Count=3 with index 3 passes.
             set
             {
-                if (index > devoluciones.Count || index < 0)
+                if (index > devoluciones.Count || index < 0 || (value == null && index == devoluciones.Count))
                 {
                     System.Windows.Forms.MessageBox.Show("No existe", "Información".ToString(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
                     return;
@@ -46,9 +46,13 @@ namespace Dortavex
                 {
                     devoluciones.Remove(devoluciones[index]);
                 }
-                else
+                else if (index == devoluciones.Count)
                 {
                     devoluciones.Add(value);
+                }
+                else
+                {
+                    devoluciones[index] = value;
                 }
             }
         }
