@@ -64,6 +64,7 @@ namespace Pacific
                     }
                 }
                 rs.Close();
+                conexion.Close();
                 return bValidateCode;
             }
             rs.Close();
@@ -84,6 +85,7 @@ namespace Pacific
                 }
             }
             rs.Close();
+            conexion.Close();
             return bValidateCode;
         }
 
