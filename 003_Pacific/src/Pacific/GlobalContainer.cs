@@ -360,13 +360,13 @@ namespace Pacific
                 // el precio se debe tomar sin el signo de pesos $
                 this.AddNewSaleRow(
                     folio_docto, (string)row[0],
-                    System.Convert.ToInt16(row[2]), (string)row[3],
+                    System.Convert.ToDecimal(row[2]), (string)row[3],
                     System.Convert.ToDecimal(row[4].ToString().Substring(1)));
             }
         }
         /// <summary>
-        /// Unlike the overload above, the price is parsed whole and the amount is not truncated to
-        /// Int16, so pass prices here without a currency sign.
+        /// Unlike the overload above, the price is parsed whole, so pass prices here without a
+        /// currency sign.
         /// </summary>
         public void AddSaleRows(DataTable saleRows, string idMovement)
         {
