@@ -260,6 +260,7 @@ namespace Pacific
                 this.CodigoImpuesto2 = Convert.ToInt16(DR["IMP2_ART"]);
 
             }
+            DR.Close();
             // A tax code with no tblImpuestos row leaves its rate, fraction and flag at 0.
             GetPorcentajeImpuesto1();
             GetPorcentajeImpuesto2();
@@ -318,6 +319,7 @@ namespace Pacific
                 this.porcentajeDivididoImpuesto1 = this.porcentajeImpuesto1 / 100;
                 this.gravable = Convert.ToByte(DR["GRAVA_IMP"]);
             }
+            DR.Close();
         }
         private void GetPorcentajeImpuesto2()
         {
@@ -328,6 +330,7 @@ namespace Pacific
                 this.porcentajeImpuesto2 = Convert.ToDecimal(DR["POR_IMP"]);
                 this.porcentajeDivididoImpuesto2 = this.porcentajeImpuesto2 / 100;
             }
+            DR.Close();
         }
 
         private void GetIntegradoImpuesto1()
@@ -338,6 +341,7 @@ namespace Pacific
                 DR.Read();
                 this.integradoImpuesto1 = Convert.ToByte(DR["INTEGRA_IMP"]);
             }
+            DR.Close();
         }
         private void GetIntegradoImpuesto2()
         {
@@ -347,6 +351,7 @@ namespace Pacific
                 DR.Read();
                 this.integradoImpuesto2 = Convert.ToByte(DR["INTEGRA_IMP"]);
             }
+            DR.Close();
         }
 
 
