@@ -51,24 +51,26 @@ namespace Pacific
         public decimal CalculaImporteExento( string unidad )
         {
             decimal importeExento = 0;
-            DbDataReader Reader = DB.ExecuteReader("SELECT IMPTO_IMP FROM tblUndCosPreArt WHERE COD1_ART='"+EscapaComillas(CodigoArticulo)+"' AND COD_UND='"+EscapaComillas(unidad)+"';",Cnx );
-
-            if (Reader.HasRows)
+            using (DbDataReader Reader = DB.ExecuteReader("SELECT IMPTO_IMP FROM tblUndCosPreArt WHERE COD1_ART='"+EscapaComillas(CodigoArticulo)+"' AND COD_UND='"+EscapaComillas(unidad)+"';",Cnx ))
             {
-                Reader.Read();
-                importeExento = (Reader.GetDecimal(0) * tipoCambio );
+                if (Reader.HasRows)
+                {
+                    Reader.Read();
+                    importeExento = (Reader.GetDecimal(0) * tipoCambio );
+                }
             }
             return importeExento;
         }
 
         private void GetTipoCambio()
         {
-            DbDataReader Reader = DB.ExecuteReader( "SELECT TIP_CAM FROM tblCatArticulos INNER JOIN tblMonedas ON tblCatArticulos.COD_MON=tblMonedas.COD_MON WHERE COD1_ART='" + EscapaComillas( CodigoArticulo ) + "';" ,Cnx);
-           
-            if(Reader.HasRows)
+            using (DbDataReader Reader = DB.ExecuteReader( "SELECT TIP_CAM FROM tblCatArticulos INNER JOIN tblMonedas ON tblCatArticulos.COD_MON=tblMonedas.COD_MON WHERE COD1_ART='" + EscapaComillas( CodigoArticulo ) + "';" ,Cnx))
             {
-                Reader.Read();
-                tipoCambio = Reader.GetDecimal(0);
+                if(Reader.HasRows)
+                {
+                    Reader.Read();
+                    tipoCambio = Reader.GetDecimal(0);
+                }
             }
         }
 
