@@ -102,7 +102,8 @@ namespace Pacific
             {
                 Sql = "SELECT FEC_PED,FOL_PED,COD_CLI,COD_VEN,HORA_DOC,TOT_PED,DES_STS FROM tblEncPedidos " +
                       "INNER JOIN tblStatusDoc ON tblEncPedidos.STS_PED=tblStatusDoc.COD_STS WHERE TIPO_PED=" +
-                      Convert.ToByte(tipoPedido) + " AND FEC_PED BETWEEN ";
+                      Convert.ToByte(tipoPedido) + " AND COD_STS=" + Convert.ToByte(estatusPedido) +
+                      " AND FEC_PED BETWEEN ";
             }
 
             SqlFecha = MiteVo.Formatos.GenerarFecha(fechaIni, providerNumber) + " AND " +
