@@ -450,9 +450,9 @@ namespace Pacific
 			System.Data.DataSet ds = basedatos.FillDataset(this.Sql+this.SqlFecha+this.SqlOrder);
 			System.Windows.Forms.BindingSource  bs			=	new System.Windows.Forms.BindingSource();
 			bs.DataSource						=	ds.Tables[0];
-			// The filter text is placed in the pattern as typed, so quotes must be kept out of it,
-			// which FunctionSearch_KeyPress does.
-			bs.Filter=field + " LIKE '%" + value + "%'";
+			// The filter text is placed in the pattern with any single quotes doubled, so pasted
+			// quotes keep the expression well formed.
+			bs.Filter=field + " LIKE '%" + value.Replace("'", "''") + "%'";
 			this.dataGrid.DataSource = bs;
 		}
 	}
