@@ -587,10 +587,10 @@ namespace Pacific
                     objPreview.Preview.DrawText(7000, iRen , "Grupo");
                     break;
                 case "FORMAS DE PAGO":
-                // This label is "LISTA DE PRECIOS", while the row switch in ImprimeTabla uses
-                // "LISTAS DE PRECIOS"; a Table value is matched only by the label spelled the same
-                // way.
+                // Both "LISTA DE PRECIOS" and "LISTAS DE PRECIOS" are accepted here; the row
+                // switch in ImprimeTabla uses "LISTAS DE PRECIOS".
                 case "LISTA DE PRECIOS":
+                case "LISTAS DE PRECIOS":
                 case "SUCURSALES":
                 case "ALMACENES":
                     objPreview.Preview.DrawText(100, iRen , "Código");
