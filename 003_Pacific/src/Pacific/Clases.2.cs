@@ -996,11 +996,11 @@ namespace Pacific
                 }
                 return (Pago) this.pagos[index];
             }
-            // Assigning null removes the entry at index. Any other value is appended to the end
-            // whatever index is given, and index equal to Count is accepted.
+            // Assigning null removes the entry at index. Any other value replaces the entry at
+            // index, or is appended when index equals Count.
             set
             {
-                if ((index > this.pagos.Count) || (index < 0))
+                if ((index > this.pagos.Count) || (index < 0) || (value == null && index == this.pagos.Count))
                 {
                     MessageBox.Show("No existe", "Información", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 }
@@ -1008,9 +1008,13 @@ namespace Pacific
                 {
                     this.pagos.Remove(this.pagos[index]);
                 }
-                else
+                else if (index == this.pagos.Count)
                 {
                     this.pagos.Add(value);
+                }
+                else
+                {
+                    this.pagos[index] = value;
                 }
             }
         }
@@ -1018,7 +1022,7 @@ namespace Pacific
 
     /// <summary>
     /// Order list with the same indexer rules as Pagos: a null assignment removes, and any other
-    /// value is appended.
+    /// value replaces the entry at index or is appended at index Count.
     /// </summary>
     public class Pedidos
     {
@@ -1061,7 +1065,7 @@ namespace Pacific
             }
             set
             {
-                if ((index > this.pedidos.Count) || (index < 0))
+                if ((index > this.pedidos.Count) || (index < 0) || (value == null && index == this.pedidos.Count))
                 {
                     MessageBox.Show("No existe", "Información", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 }
@@ -1069,9 +1073,13 @@ namespace Pacific
                 {
                     this.pedidos.Remove(this.pedidos[index]);
                 }
-                else
+                else if (index == this.pedidos.Count)
                 {
                     this.pedidos.Add(value);
+                }
+                else
+                {
+                    this.pedidos[index] = value;
                 }
             }
         }

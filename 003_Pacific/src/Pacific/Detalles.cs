@@ -39,11 +39,12 @@ namespace Pacific
                     return (Detalle)this.detalles[index];
                 }
             }
-            // A null value removes the item at index. Any other value is appended to the end
-            // whatever index is given. An index out of range only writes a console message.
+            // A null value removes the item at index. Any other value replaces the item at index,
+            // or is appended when index equals Count. An index out of range only writes a console
+            // message.
             set
             {
-                if (index > this.detalles.Count || index < 0)
+                if (index > this.detalles.Count || index < 0 || (value == null && index == this.detalles.Count))
                 {
                     System.Console.WriteLine("No existe");
                 }
@@ -51,9 +52,13 @@ namespace Pacific
                 {
                     this.detalles.Remove(this.detalles[index]);
                 }
-                else
+                else if (index == this.detalles.Count)
                 {
                     this.detalles.Add(value);
+                }
+                else
+                {
+                    this.detalles[index] = value;
                 }
             }
         }

@@ -4,7 +4,8 @@ namespace Pacific
 {
     /// <summary>
     /// Indexed list of DetallePago items, with the rules of Detalles: reading out of range throws,
-    /// a null assignment removes, any other value is appended.
+    /// a null assignment removes, any other value replaces the item at index or is appended at
+    /// index Count.
     /// </summary>
     public class DetallesPago
     {
@@ -30,7 +31,7 @@ namespace Pacific
             }
             set
             {
-                if (index > this.detalles.Count || index < 0)
+                if (index > this.detalles.Count || index < 0 || (value == null && index == this.detalles.Count))
                 {
                     System.Console.WriteLine("No existe");
                 }
@@ -38,9 +39,13 @@ namespace Pacific
                 {
                     this.detalles.Remove(this.detalles[index]);
                 }
-                else
+                else if (index == this.detalles.Count)
                 {
                     this.detalles.Add(value);
+                }
+                else
+                {
+                    this.detalles[index] = value;
                 }
             }
         }

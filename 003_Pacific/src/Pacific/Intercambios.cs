@@ -4,7 +4,7 @@ namespace Pacific
 {
     /// <summary>
     /// Collection of Intercambio objects, with the indexer rules of Ventas: a null assignment
-    /// removes, any other value is appended.
+    /// removes, any other value replaces the item at index or is appended at index Count.
     /// </summary>
     public class Intercambios
     {
@@ -30,7 +30,7 @@ namespace Pacific
             }
             set
             {
-                if (index > intercambios.Count || index < 0)
+                if (index > intercambios.Count || index < 0 || (value == null && index == intercambios.Count))
                 {
                     System.Console.WriteLine("No existe");
                     return;
@@ -40,7 +40,14 @@ namespace Pacific
                     intercambios.Remove(intercambios[index]);
                     return;
                 }
-                intercambios.Add(value);
+                if (index == intercambios.Count)
+                {
+                    intercambios.Add(value);
+                }
+                else
+                {
+                    intercambios[index] = value;
+                }
             }
         }
         public override string ToString()

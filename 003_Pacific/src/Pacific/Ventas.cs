@@ -40,9 +40,8 @@ namespace Pacific
             }
             set
             {
-                // Index equal to Count passes this check, but a null value then reaches
-                // ventas[index] and throws.
-                if (index > ventas.Count || index < 0)
+                // Index equal to Count passes this check only for a non-null value.
+                if (index > ventas.Count || index < 0 || (value == null && index == ventas.Count))
                 {
                     MessageBox.Show("No existe", "Información", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return;
@@ -52,9 +51,16 @@ namespace Pacific
                     ventas.Remove(ventas[index]);
                     return;
                 }
-                // A non-null value is appended to the list, whatever index was given; it does not
-                // replace the item at that index.
-                ventas.Add((object)value);
+                // A non-null value replaces the item at that index, or is appended when the
+                // index equals Count.
+                if (index == ventas.Count)
+                {
+                    ventas.Add((object)value);
+                }
+                else
+                {
+                    ventas[index] = (object)value;
+                }
             }
         }
         public override string ToString()
