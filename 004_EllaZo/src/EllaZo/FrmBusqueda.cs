@@ -294,6 +294,10 @@ namespace EllaZo
         {
             // The first column is taken whatever cell was clicked. A double click on a header also
             // arrives here and uses the current row.
+            if (dgvBusqueda.CurrentCell == null)
+            {
+                return;
+            }
             idSeleccionado = dgvBusqueda[0, dgvBusqueda.CurrentCell.RowIndex].Value.ToString();
             bandera = true;
             Close();
@@ -317,6 +321,10 @@ namespace EllaZo
             {
                 // The column is recorded before closing so a later filter uses the column the user
                 // was on.
+                if (dgvBusqueda.CurrentCell == null)
+                {
+                    return;
+                }
                 int columna = dgvBusqueda.CurrentCellAddress.X;
                 nombre = dgvBusqueda.Columns[columna].Name.ToString();
                 idSeleccionado = dgvBusqueda[0, dgvBusqueda.CurrentCell.RowIndex].Value.ToString();
