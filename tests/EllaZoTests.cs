@@ -103,13 +103,13 @@ namespace Tests
         readonly Queue<Action<Form>> respuestas = new Queue<Action<Form>>();
         readonly HashSet<Form> atendidos = new HashSet<Form>();
 
-        frmApartados Pantalla()
+        frmApartados Pantalla(string cliente = "C1")
         {
             Apartado.sCadenaConexion = db.Conexion;
             Apartado.bytManejadorBD = 4;
             Apartado.sRutaApp = PS_Folios.clsFolios.sRutaApp = BaseDeDatos.Carpeta;
             Apartado.iNumCaja = 1;
-            Apartado.sCodCliente = "C1";
+            Apartado.sCodCliente = cliente;
             Apartado.sCodVendedor = "V01";
             Apartado.sCodUsuario = "CAJERO";
             Apartado.sAlmacenMercancia = "01";
@@ -219,6 +219,18 @@ namespace Tests
             Assert.Equal(336.40m, Convert.ToDecimal(Valor("SELECT SUM(IMP_MBA) FROM tblAuxCaja WHERE FOL_DOC='" + folio + "' OR REF_DOC='" + nota + "'")));
             Assert.Equal(antes - 3, Convert.ToDecimal(Valor("SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='01'")));
             Assert.Equal(apartados, Convert.ToDecimal(Valor("SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD1_ART='A1' AND COD_ALM='AP'")));
+        }
+
+        [Fact]
+        public void ALayawayWhoseFolioIsTakenIsSavedUnderTheNextOne()
+        {
+            frmApartados f = Pantalla("C2");
+            Agrega(f, "A1", "1");
+            string tomado = new PS_Folios.clsFolios().GeneraFolio(false, "APAR", db.Conexion, 1, false);
+            Comun.Ejecutar(db.Conexion, new[] { "INSERT INTO tblApartadosEnc (REF_DOC, COD_CLI) VALUES ('" + tomado + "', 'C1')" });
+            Graba(f, "33");
+            f.Close();
+            Assert.Equal("1", Valor("SELECT COUNT(*) FROM tblApartadosEnc WHERE COD_CLI='C2' AND TOT_PAG=33 AND REF_DOC<>'" + tomado + "'"));
         }
 
         [Fact]

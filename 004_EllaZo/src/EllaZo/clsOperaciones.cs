@@ -86,6 +86,11 @@ namespace EllaZo
 				// with fresh peeked folios before the method returns. Callers reading the statics
 				// afterwards get those peeked values, not the folio that was inserted.
 				num++;
+				if (!result && PS_FuncionesVB.Conexion.Valor(dbConnection, "SELECT REF_DOC FROM tblApartadosEnc WHERE REF_DOC=?", sFolioDoc) != null)
+				{
+					objFolios.GeneraFolio(true, "APAR", Apartado.sCadenaConexion, 1, false);
+					objFolios.RegresaFolioGrl(true, "APAR", Apartado.sCadenaConexion);
+				}
 				sFolioDoc = objFolios.GeneraFolio(false, "APAR", Apartado.sCadenaConexion, 1, false);
 				sFolioGral = objFolios.RegresaFolioGrl(false, "APAR", Apartado.sCadenaConexion);
 				// After 30 rounds of 40 tries, which is 1200 insert attempts, flag marks failure.
@@ -101,8 +106,8 @@ namespace EllaZo
 				}
 			}
 			dbConnection.Close();
-			// Folios are consumed only when an insert succeeded. A failed save leaves both
-			// counters untouched.
+			// The inserted folios are consumed only when an insert succeeded. Each failed round
+			// whose folio was already taken has already advanced both counters.
 			if (!flag)
 			{
 				objFolios.GeneraFolio(true, "APAR", Apartado.sCadenaConexion, 1, false);
@@ -127,7 +132,7 @@ namespace EllaZo
 		/// Records one instalment: a receivable header and line under concept ACLI, an update of
 		/// the layaway balance, and, unless bCancelar is set, one cash ledger entry per payment
 		/// row. If the header cannot be saved after 3 folio advances, it shows a message and
-		/// returns without touching the balance or the ledger.
+		/// throws without touching the balance or the ledger.
 		/// </summary>
 		public void GrabaAbono(global::System.Int32 iTipo, global::System.Decimal AbonoRealizado, global::System.Int32 CodigoImpuesto, global::System.String sFechaDelAbono, global::System.String sNombreCliente, global::System.String FOL_DOCApartado, global::System.String FOL_REFApartado, global::System.Decimal SaldoApartado, global::System.Data.DataTable rstArregloPagos, global::System.Decimal cTCCambio, global::System.Decimal cTotCambio, global::System.Decimal cTotCambioME, global::System.Int32 iMonCambio, global::System.Int16 ManejadorBaseDatos, global::System.String sReferenciaPagoTC)
 		{
@@ -195,14 +200,15 @@ namespace EllaZo
 					}
 				}
 				// numReg == 0 after a failed or skipped insert makes this branch run, not the
-				// else. Each pass here force-advances both folios, and a fourth failure gives up.
+				// else. Each pass here force-advances both folios, and a fourth failure gives up
+				// with an exception.
 				if (intentos >= 40 || numReg == 0)
 				{
 					if (reintentos == 3)
 					{
 						global::System.Windows.Forms.MessageBox.Show(clsMensajes.RecursosDeMensajes(146, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish) + Environment.NewLine + clsMensajes.RecursosDeMensajes(817, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish), clsMensajes.RecursosDeMensajes(100, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish), global::System.Windows.Forms.MessageBoxButtons.OK, global::System.Windows.Forms.MessageBoxIcon.Asterisk);
 						dbConnection.Close();
-						return;
+						throw new InvalidOperationException(PS_Conexiones.Conexiones.sMensajeDeError);
 					}
 					folioDoc = objFolios.GeneraFolio(true, concepto, Apartado.sCadenaConexion, 1, false);
 					folioGral = objFolios.RegresaFolioGrl(true, "ACLI", Apartado.sCadenaConexion);
@@ -345,9 +351,10 @@ namespace EllaZo
 					}
 					formasPago.Clear();
 					bool grabado = false;
+					int intentosCaja = 0;
 					// Retries until the ledger entry is saved, advancing the folio when it is
-					// already in use. If GrabarAuxiliarDeCaja keeps failing, this loop never
-					// exits.
+					// already in use. If GrabarAuxiliarDeCaja keeps failing, it throws after 40
+					// failed attempts.
 					do
 					{
 						System.Data.DataTable auxCaja = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT FOL_GRL FROM tblAuxCaja WHERE (FOL_GRL='" + folioCaja + "') AND CON_GRL='OCAJ';");
@@ -358,6 +365,12 @@ namespace EllaZo
 						else if (clsAuxiliarDeCaja.GrabarAuxiliarDeCaja(ref adoConnection, folioDoc, MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(ManejadorBaseDatos)), Apartado.sCodCliente, folioCaja, referenciaPago, FOL_DOCApartado, global::System.Convert.ToInt16(codFormaPago), global::System.Convert.ToInt16(moneda), tipoCambio, saldoCambio, importeME, importeMB, concepto, concepto, global::System.Convert.ToInt16(Apartado.iNumCaja), Apartado.sCodUsuario, usuarioAutoriza, MiteVo.Formatos.GenerarHora(global::System.Convert.ToDateTime(hora), global::System.Convert.ToByte(ManejadorBaseDatos)), "OCAJ", folioCaja, importeCargo, porcentajeCargo, tipoCambioCambio, global::System.Convert.ToInt16(monedaCambio), cambioME, global::System.Convert.ToInt16(Apartado.iCajaTurno), "", ref numRefFE, false, false, ref errorAuxiliar, ref errorTarjeta, "", "", "", "", "", "", "", "", ""))
 						{
 							grabado = true;
+						}
+						else if (++intentosCaja >= 40)
+						{
+							adoConnection.Close();
+							dbConnection.Close();
+							throw new InvalidOperationException("No se pudo grabar el auxiliar de caja");
 						}
 						auxCaja.Clear();
 					}
@@ -382,7 +395,7 @@ namespace EllaZo
 		/// The last instalment. It follows the same receivable steps as GrabaAbono, then creates
 		/// the sales note and writes the cash ledger entries against the note's folio under
 		/// IVEN/NVEN. The receivable header always stores a zero open balance. On giving up after 3
-		/// folio advances it returns without closing dbConnection.
+		/// folio advances it closes dbConnection and throws.
 		/// </summary>
 		public void GrabaAbonoFinal(global::System.Int32 iTipo, global::System.Decimal AbonoRealizado, global::System.Int32 CodigoImpuesto, global::System.String fechadelAbono, global::System.String NombreCliete, global::System.String FOL_DOCApartado, global::System.String FOL_REFApartado, global::System.Decimal SaldoApartado, global::System.Data.DataTable rstArregloPagos, global::System.Decimal cTCCambio, global::System.Decimal cTotCambio, global::System.Decimal cTotCambioME, global::System.Int32 iMonCambio, global::System.Int16 ManejadorBaseDatos, global::System.String sReferenciaPagoTC, global::System.Windows.Forms.DataGridView dgvArticulos, global::System.Boolean AlmacenNV, global::System.Decimal TotalParaNV, global::System.Decimal SubTotalNV, global::System.Decimal cIva, global::System.String FolioANV, global::System.Decimal cImpIntNV)
 		{
@@ -440,7 +453,8 @@ namespace EllaZo
 					if (reintentos == 3)
 					{
 						global::System.Windows.Forms.MessageBox.Show(clsMensajes.RecursosDeMensajes(146, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish) + Environment.NewLine + clsMensajes.RecursosDeMensajes(817, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish), clsMensajes.RecursosDeMensajes(100, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish), global::System.Windows.Forms.MessageBoxButtons.OK, global::System.Windows.Forms.MessageBoxIcon.Asterisk);
-						return;
+						dbConnection.Close();
+						throw new InvalidOperationException(PS_Conexiones.Conexiones.sMensajeDeError);
 					}
 					folioDoc = objFolios.GeneraFolio(true, concepto, Apartado.sCadenaConexion, 1, false);
 					folioGral = objFolios.RegresaFolioGrl(true, "ACLI", Apartado.sCadenaConexion);
@@ -581,11 +595,18 @@ namespace EllaZo
 				if (!bCancelar)
 				{
 					bool grabado = false;
+					int intentosCaja = 0;
 					do
 					{
 						if (clsAuxiliarDeCaja.GrabarAuxiliarDeCaja(ref adoConnection, folioNota, MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(ManejadorBaseDatos)), Apartado.sCodCliente, folioNota, referenciaPago, folioDoc, global::System.Convert.ToInt16(codFormaPago), global::System.Convert.ToInt16(moneda), tipoCambio, saldoCambio, importeME, importeMB, concepto, conceptoCep, global::System.Convert.ToInt16(Apartado.iNumCaja), Apartado.sCodUsuario, usuarioAutoriza, MiteVo.Formatos.GenerarHora(global::System.Convert.ToDateTime(hora), global::System.Convert.ToByte(ManejadorBaseDatos)), "OCAJ", folioCaja, importeCargo, porcentajeCargo, tipoCambioCambio, global::System.Convert.ToInt16(monedaCambio), cambioME, global::System.Convert.ToInt16(Apartado.iCajaTurno), "", ref numRefFE, false, false, ref errorAuxiliar, ref errorTarjeta, "", "", "", "", "", "", "", "", ""))
 						{
 							grabado = true;
+						}
+						else if (++intentosCaja >= 40)
+						{
+							adoConnection.Close();
+							dbConnection.Close();
+							throw new InvalidOperationException("No se pudo grabar el auxiliar de caja");
 						}
 					}
 					while (!grabado);
@@ -917,8 +938,8 @@ namespace EllaZo
 		/// <summary>
 		/// Takes one instalment. With bCancelar set, it records a single cash row for the full
 		/// amount; otherwise it uses whatever the capture screen returns. Returns false when the
-		/// screen is dismissed or the save throws. It is also true when GrabaAbono gave up after
-		/// its message.
+		/// screen is dismissed or the save throws, as it does when GrabaAbono gives up after its
+		/// message.
 		/// </summary>
 		public bool Pago(global::System.Int32 CodigoImpuesto, global::System.String fecha, global::System.String nombrecliente, global::System.String FOL_DOC, global::System.String FOL_REF, global::System.Decimal TotalImporteAbono, global::System.Decimal SaldoDelAbono)
 		{
@@ -1058,7 +1079,7 @@ namespace EllaZo
 
 		/// <summary>
 		/// The final-instalment counterpart of Pago. It calls GrabaAbonoFinal, so a success also
-		/// creates the note and prints the ticket. Exceptions are not caught here.
+		/// creates the note and prints the ticket. A save that throws returns false.
 		/// </summary>
 		public bool PagoFinal(global::System.Int32 CodigoImpuesto, global::System.String fecha, global::System.String nombrecliente, global::System.String FOL_DOC, global::System.String FOL_REF, global::System.Decimal TotalImporteAbono, global::System.Decimal SaldoDelAbono, global::System.Windows.Forms.DataGridView dgvArticulos, global::System.Boolean AlmacenNV, global::System.Decimal TotalParaNV, global::System.Decimal SubTotalNV, global::System.Decimal cIva, global::System.String FolioANV, global::System.Decimal cImpIntNV)
 		{
@@ -1137,8 +1158,15 @@ namespace EllaZo
 					"0"
 				};
 				pDT.Rows.Add(renglonPago);
-				GrabaAbonoFinal(2, TotalImporteAbono, CodigoImpuesto, fecha, nombrecliente, FOL_DOC, FOL_REF, SaldoDelAbono, pDT, 1m, 0m, 0m, 1, global::System.Convert.ToInt16(Apartado.bytManejadorBD), "", dgvArticulos, AlmacenNV, TotalParaNV, SubTotalNV, cIva, FolioANV, cImpIntNV);
-				result = true;
+				try
+				{
+					GrabaAbonoFinal(2, TotalImporteAbono, CodigoImpuesto, fecha, nombrecliente, FOL_DOC, FOL_REF, SaldoDelAbono, pDT, 1m, 0m, 0m, 1, global::System.Convert.ToInt16(Apartado.bytManejadorBD), "", dgvArticulos, AlmacenNV, TotalParaNV, SubTotalNV, cIva, FolioANV, cImpIntNV);
+					result = true;
+				}
+				catch
+				{
+					result = false;
+				}
 			}
 			else
 			{
@@ -1162,8 +1190,15 @@ namespace EllaZo
 						}
 						pDT.Rows.Add(renglonPago);
 					}
-					GrabaAbonoFinal(2, TotalImporteAbono, CodigoImpuesto, fecha, nombrecliente, FOL_DOC, FOL_REF, SaldoDelAbono, pDT, clsFrmPVCapturaPago.TCCambio, clsFrmPVCapturaPago.TotalCambio, clsFrmPVCapturaPago.TotalCambioME, clsFrmPVCapturaPago.MonedaCambio, global::System.Convert.ToInt16(Apartado.bytManejadorBD), clsFrmPVCapturaPago.ReferenciaPacificTC, dgvArticulos, AlmacenNV, TotalParaNV, SubTotalNV, cIva, FolioANV, cImpIntNV);
-					result = true;
+					try
+					{
+						GrabaAbonoFinal(2, TotalImporteAbono, CodigoImpuesto, fecha, nombrecliente, FOL_DOC, FOL_REF, SaldoDelAbono, pDT, clsFrmPVCapturaPago.TCCambio, clsFrmPVCapturaPago.TotalCambio, clsFrmPVCapturaPago.TotalCambioME, clsFrmPVCapturaPago.MonedaCambio, global::System.Convert.ToInt16(Apartado.bytManejadorBD), clsFrmPVCapturaPago.ReferenciaPacificTC, dgvArticulos, AlmacenNV, TotalParaNV, SubTotalNV, cIva, FolioANV, cImpIntNV);
+						result = true;
+					}
+					catch
+					{
+						result = false;
+					}
 				}
 				else
 				{
