@@ -76,11 +76,18 @@ namespace EllaZo
             this.CantidadArts = 0;
             this.cImpInt = 0;
 
+            // Detail row index behind each grid row, in grid order.
+            System.Collections.Generic.List<int> filasRen = new System.Collections.Generic.List<int>();
             for (int i = 0; i < mTablaRen.Rows.Count; i++)
             {
+                int filasAntes = this.dgvAbonoCancelar.Rows.Count;
                 this.ArticuloCancelacion(mTablaRen.Rows[i]["COD1_ART"].ToString(),
                                          mTablaRen.Rows[i]["CAN_ART"].ToString(),
                                          mTablaRen.Rows[i]["COD_UND"].ToString());
+                if (this.dgvAbonoCancelar.Rows.Count > filasAntes)
+                {
+                    filasRen.Add(i);
+                }
             }
 
             //calcula la equivalencia de unidad, calcula el registrado y lo muestra en la pantalla
@@ -92,27 +99,27 @@ namespace EllaZo
                 cEQVUnidad = 0;
                 PrecioConImp = 0;
                 vTot = 0;
-                // Rows are matched by position: grid row i is taken to be detail row i. This holds
-                // only if ArticuloCancelacion added exactly one grid row per detail row, in order.
-                // Any skipped article shifts every later row or runs past the end of mTablaRen.
-                cEQVUnidad = Convert.ToDecimal(mTablaRen.Rows[i]["CAN_ART"].ToString());
-                PrecioConImp = Convert.ToDecimal(mTablaRen.Rows[i]["PCIO_VEN"].ToString());
+                // Grid row i is paired with the detail row recorded for it in filasRen, since
+                // ArticuloCancelacion may skip an article.
+                DataRow ren = mTablaRen.Rows[filasRen[i]];
+                cEQVUnidad = Convert.ToDecimal(ren["CAN_ART"].ToString());
+                PrecioConImp = Convert.ToDecimal(ren["PCIO_VEN"].ToString());
                 // IMP1_REG and IMP2_REG hold the tax for the whole line, so dividing by the
                 // quantity gives the tax per unit. Example: price 100, taxes 16 and 0, quantity 2
                 // gives 100 + 16/2 = 108 per unit. A zero quantity throws DivideByZeroException.
-                PrecioConImp = PrecioConImp + ((Convert.ToDecimal(mTablaRen.Rows[i]["IMP1_REG"].ToString()) + Convert.ToDecimal(mTablaRen.Rows[i]["IMP2_REG"].ToString())) / cEQVUnidad);
+                PrecioConImp = PrecioConImp + ((Convert.ToDecimal(ren["IMP1_REG"].ToString()) + Convert.ToDecimal(ren["IMP2_REG"].ToString())) / cEQVUnidad);
 
                 this.dgvAbonoCancelar.Rows[i].Cells["cc2"].Value = cEQVUnidad.ToString("#,##0.0000");
-                this.dgvAbonoCancelar.Rows[i].Cells["cc4"].Value = mTablaRen.Rows[i]["COD_UND"].ToString();
+                this.dgvAbonoCancelar.Rows[i].Cells["cc4"].Value = ren["COD_UND"].ToString();
                 this.dgvAbonoCancelar.Rows[i].Cells["cc3"].Value = PrecioConImp.ToString("#,##0.0000");
                 // The line total is the per-unit price with tax times the quantity. With the
                 // numbers above, 108 × 2 = 216.00.
                 vTot = PrecioConImp * cEQVUnidad;
                 this.dgvAbonoCancelar.Rows[i].Cells["cc5"].Value = vTot.ToString("#,##0.00");
 
-                this.dgvAbonoCancelar.Rows[i].Cells["cPCIO_VEN"].Value = mTablaRen.Rows[i]["PCIO_VEN"].ToString();
-                this.dgvAbonoCancelar.Rows[i].Cells["cIMP1_REG"].Value = mTablaRen.Rows[i]["IMP1_REG"].ToString();
-                this.dgvAbonoCancelar.Rows[i].Cells["cIMP2_REG"].Value = mTablaRen.Rows[i]["IMP2_REG"].ToString();
+                this.dgvAbonoCancelar.Rows[i].Cells["cPCIO_VEN"].Value = ren["PCIO_VEN"].ToString();
+                this.dgvAbonoCancelar.Rows[i].Cells["cIMP1_REG"].Value = ren["IMP1_REG"].ToString();
+                this.dgvAbonoCancelar.Rows[i].Cells["cIMP2_REG"].Value = ren["IMP2_REG"].ToString();
                 // Keeps the recalculated price with tax as the row's original price, so later
                 // price or discount changes have a baseline.
                 this.dgvAbonoCancelar.Rows[i].Cells["cPCIO_ORIG"].Value = this.dgvAbonoCancelar.Rows[i].Cells["cc3"].Value;
@@ -120,9 +127,9 @@ namespace EllaZo
             //aprobaciones
             DataTable mDataSet = Conexiones.DevuelveDataTable(conn, "SELECT * FROM tblApartadosRen WHERE REF_DOC='" + ValorSql(Folio) + "';");
             decimal ptjeDescto;
-            for (int i = 0; i < mDataSet.Rows.Count; i++)
+            for (int i = 0; i < this.dgvAbonoCancelar.Rows.Count; i++)
             {
-                ptjeDescto = Convert.ToDecimal(mDataSet.Rows[i]["POR_DES"].ToString());
+                ptjeDescto = Convert.ToDecimal(mDataSet.Rows[filasRen[i]]["POR_DES"].ToString());
 
                 // A line with a stored discount percentage is repriced through the discount path.
                 // Other lines go through the price check below.
@@ -136,9 +143,9 @@ namespace EllaZo
 
                     // Rebuilds the per-unit price with both taxes spread over the quantity in
                     // column cc2. This matches the formula used to fill cc3 above.
-                    PrecioCon = Convert.ToDecimal(mDataSet.Rows[i]["PCIO_VEN"].ToString()) +
-                                (Convert.ToDecimal(mDataSet.Rows[i]["IMP1_REG"].ToString()) / Convert.ToDecimal(this.dgvAbonoCancelar.Rows[i].Cells["cc2"].Value.ToString())) +
-                                (Convert.ToDecimal(mDataSet.Rows[i]["IMP2_REG"].ToString()) / Convert.ToDecimal(this.dgvAbonoCancelar.Rows[i].Cells["cc2"].Value.ToString()));
+                    PrecioCon = Convert.ToDecimal(mDataSet.Rows[filasRen[i]]["PCIO_VEN"].ToString()) +
+                                (Convert.ToDecimal(mDataSet.Rows[filasRen[i]]["IMP1_REG"].ToString()) / Convert.ToDecimal(this.dgvAbonoCancelar.Rows[i].Cells["cc2"].Value.ToString())) +
+                                (Convert.ToDecimal(mDataSet.Rows[filasRen[i]]["IMP2_REG"].ToString()) / Convert.ToDecimal(this.dgvAbonoCancelar.Rows[i].Cells["cc2"].Value.ToString()));
                     // Compares this against cPCIO_VEN, which holds the price without tax. The
                     // repricing path therefore runs whenever a line carries any tax.
                     if (Convert.ToDecimal(this.dgvAbonoCancelar.Rows[i].Cells["cPCIO_VEN"].Value.ToString()) != PrecioCon)
@@ -392,11 +399,14 @@ namespace EllaZo
                                 this.CantidadRen = this.CantidadRen + 1;
                             }
 
-                            // This runs even when pricing failed. With an empty grid, index -1
-                            // throws.
-                            this.dgvAbonoCancelar.Rows[this.dgvAbonoCancelar.Rows.Count - 1].Selected = true;
+                            // This runs even when pricing failed, so it is skipped while the grid
+                            // is empty.
+                            if (this.dgvAbonoCancelar.Rows.Count > 0)
+                            {
+                                this.dgvAbonoCancelar.Rows[this.dgvAbonoCancelar.Rows.Count - 1].Selected = true;
 
-                            this.dgvAbonoCancelar.CurrentCell = this.dgvAbonoCancelar.Rows[this.dgvAbonoCancelar.Rows.Count - 1].Cells[0];
+                                this.dgvAbonoCancelar.CurrentCell = this.dgvAbonoCancelar.Rows[this.dgvAbonoCancelar.Rows.Count - 1].Cells[0];
+                            }
                         }
                     }
                     else
@@ -408,8 +418,11 @@ namespace EllaZo
                 }
                 conn.Close();
             }
-            // Marks the current row's header. This assumes the grid has a current cell.
-            this.dgvAbonoCancelar.Rows[this.dgvAbonoCancelar.CurrentCellAddress.Y].HeaderCell.Value = " ";
+            // Marks the current row's header when the grid has a current cell.
+            if (this.dgvAbonoCancelar.CurrentCellAddress.Y >= 0)
+            {
+                this.dgvAbonoCancelar.Rows[this.dgvAbonoCancelar.CurrentCellAddress.Y].HeaderCell.Value = " ";
+            }
         }
        
 
@@ -543,6 +556,8 @@ namespace EllaZo
                 this.dgvAbonoCancelar.Rows[renglon].Cells["cc8"].Value = cImporteINT.ToString("#,##0.0000");
 
                 Decimal costoPromedio = Convert.ToDecimal(this.dgvAbonoCancelar.Rows[renglon].Cells["cc2"].Value.ToString()) * PrecioConImp;
+                this.dgvAbonoCancelar.Rows[renglon].Cells["cc3"].Value = PrecioConImp.ToString("#,##0.0000");
+                this.dgvAbonoCancelar.Rows[renglon].Cells["cc5"].Value = costoPromedio.ToString("#,##0.00");
                       
                 this.dgvAbonoCancelar.Rows[renglon].Cells["cPCIO_VEN"].Value = Precio.ToString("#,##0.0000");
                 // A price override clears the row's stored discount factor to zero.

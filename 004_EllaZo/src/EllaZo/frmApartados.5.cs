@@ -407,9 +407,17 @@ namespace EllaZo
 
             cImpInt = 0;
 
+            // Detail row index behind each grid row, in grid order, since Articulo may skip an
+            // article.
+            System.Collections.Generic.List<int> filasRen = new System.Collections.Generic.List<int>();
             for (iCont = 0; iCont < rstNota2.Rows.Count; iCont++)
             {
+                int filasAntes = dgvArticulos.Rows.Count;
                 Articulo(rstNota2.Rows[iCont]["COD1_ART"].ToString(), rstNota2.Rows[iCont]["CAN_ART"].ToString(), rstNota2.Rows[iCont]["COD_UND"].ToString());
+                if (dgvArticulos.Rows.Count > filasAntes)
+                {
+                    filasRen.Add(iCont);
+                }
             }
 
             decimal cTotalArt = 0;
@@ -418,29 +426,30 @@ namespace EllaZo
 
             for (iCont = 0; iCont < dgvArticulos.Rows.Count; iCont++)
             {
+                DataRow ren = rstNota2.Rows[filasRen[iCont]];
                 cCantidad = 0;
                 cTotalArt = 0;
                 cPrecioU = 0;
 
-                cCantidad = Convert.ToDecimal(rstNota2.Rows[iCont]["CAN_ART"].ToString());
-                cPrecioU = Convert.ToDecimal(rstNota2.Rows[iCont]["PCIO_VEN"].ToString());
+                cCantidad = Convert.ToDecimal(ren["CAN_ART"].ToString());
+                cPrecioU = Convert.ToDecimal(ren["PCIO_VEN"].ToString());
 
                 // Adds per-unit tax to the price, for example 100 + (16 + 0) / 2 units = 108. A
                 // zero quantity would divide by zero.
-                cPrecioU = cPrecioU + ((Convert.ToDecimal(rstNota2.Rows[iCont]["IMP1_REG"].ToString()) + Convert.ToDecimal(rstNota2.Rows[iCont]["IMP2_REG"].ToString())) / cCantidad);
+                cPrecioU = cPrecioU + ((Convert.ToDecimal(ren["IMP1_REG"].ToString()) + Convert.ToDecimal(ren["IMP2_REG"].ToString())) / cCantidad);
 
                 dgvArticulos.Rows[iCont].Cells["c2"].Value = cCantidad.ToString("#,##0.0000");
-                dgvArticulos.Rows[iCont].Cells["c4"].Value = rstNota2.Rows[iCont]["COD_UND"].ToString();
+                dgvArticulos.Rows[iCont].Cells["c4"].Value = ren["COD_UND"].ToString();
                 dgvArticulos.Rows[iCont].Cells["c3"].Value = cPrecioU.ToString("#,##0.0000");
 
                 cTotalArt = (cPrecioU * cCantidad);
                 dgvArticulos.Rows[iCont].Cells["c5"].Value = cTotalArt.ToString("#,##0.00");
 
-                dgvArticulos.Rows[iCont].Cells["PCIO_VEN"].Value = rstNota2.Rows[iCont]["PCIO_VEN"].ToString();
-                dgvArticulos.Rows[iCont].Cells["IMP1_REG"].Value = rstNota2.Rows[iCont]["IMP1_REG"].ToString();
-                dgvArticulos.Rows[iCont].Cells["IMP2_REG"].Value = rstNota2.Rows[iCont]["IMP2_REG"].ToString();
+                dgvArticulos.Rows[iCont].Cells["PCIO_VEN"].Value = ren["PCIO_VEN"].ToString();
+                dgvArticulos.Rows[iCont].Cells["IMP1_REG"].Value = ren["IMP1_REG"].ToString();
+                dgvArticulos.Rows[iCont].Cells["IMP2_REG"].Value = ren["IMP2_REG"].ToString();
 
-                dgvArticulos.Rows[iCont].Cells["PCIO_ORIG"].Value = Convert.ToDecimal(rstNota2.Rows[iCont]["PCIO_VEN"].ToString());
+                dgvArticulos.Rows[iCont].Cells["PCIO_ORIG"].Value = Convert.ToDecimal(ren["PCIO_VEN"].ToString());
             }
 
 
@@ -469,12 +478,12 @@ namespace EllaZo
             DataTable TemRen;
             TemRen = Conexiones.DevuelveDataTable(Conexion, "SELECT * FROM tblApartadosRen WHERE REF_DOC='" + SqlTexto(txtFolio.Text) + "';");
 
-            for (iCont = 0; iCont < TemRen.Rows.Count; iCont++)
+            for (iCont = 0; iCont < dgvArticulos.Rows.Count; iCont++)
             {
                 // When a row has a discount percentage, the discount is reapplied. Otherwise the
                 // price including tax is recomputed and reapplied only when it differs from the
                 // stored sale price.
-                decimal cTotalPrecio = Convert.ToDecimal(TemRen.Rows[iCont]["POR_DES"].ToString());
+                decimal cTotalPrecio = Convert.ToDecimal(TemRen.Rows[filasRen[iCont]]["POR_DES"].ToString());
 
                 if (cTotalPrecio != 0)
                 {
@@ -482,7 +491,7 @@ namespace EllaZo
                 }
                 else
                 {
-                    cTotalPrecio = Convert.ToDecimal(TemRen.Rows[iCont]["PCIO_VEN"].ToString()) + Convert.ToDecimal(TemRen.Rows[iCont]["IMP1_REG"].ToString()) / Convert.ToDecimal(dgvArticulos.Rows[iCont].Cells["c2"].Value.ToString()) + Convert.ToDecimal(TemRen.Rows[iCont]["IMP2_REG"].ToString()) / Convert.ToDecimal(dgvArticulos.Rows[iCont].Cells["c2"].Value.ToString());
+                    cTotalPrecio = Convert.ToDecimal(TemRen.Rows[filasRen[iCont]]["PCIO_VEN"].ToString()) + Convert.ToDecimal(TemRen.Rows[filasRen[iCont]]["IMP1_REG"].ToString()) / Convert.ToDecimal(dgvArticulos.Rows[iCont].Cells["c2"].Value.ToString()) + Convert.ToDecimal(TemRen.Rows[filasRen[iCont]]["IMP2_REG"].ToString()) / Convert.ToDecimal(dgvArticulos.Rows[iCont].Cells["c2"].Value.ToString());
                     if (Convert.ToDecimal(dgvArticulos.Rows[iCont].Cells["PCIO_VEN"].Value.ToString()) != cTotalPrecio)
                     {
                         CambiarPrecio1(cTotalPrecio, iCont);

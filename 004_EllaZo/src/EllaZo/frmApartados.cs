@@ -808,8 +808,13 @@ public partial class frmApartados : System.Windows.Forms.Form
                             }
 
                             //'Establece la pocisión del curso al final del DataGridView
-                            dgvArticulos.Rows[dgvArticulos.Rows.Count - 1].Selected = true;
-                            dgvArticulos.CurrentCell = dgvArticulos.Rows[dgvArticulos.Rows.Count - 1].Cells[0];
+                            // Skipped while the grid is empty, as after a rejected first row of
+                            // a reopened layaway.
+                            if (dgvArticulos.Rows.Count > 0)
+                            {
+                                dgvArticulos.Rows[dgvArticulos.Rows.Count - 1].Selected = true;
+                                dgvArticulos.CurrentCell = dgvArticulos.Rows[dgvArticulos.Rows.Count - 1].Cells[0];
+                            }
 
                         }
                         else
@@ -851,8 +856,12 @@ public partial class frmApartados : System.Windows.Forms.Form
             Respuesta = System.Windows.Forms.MessageBox.Show("Favor de capturar un artículo", "Artículo", MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
             txtCodigo.Focus();
         }
-        // Runs after every path, including rejections, and blanks the header of the current row.
-        dgvArticulos.Rows[dgvArticulos.CurrentCellAddress.Y].HeaderCell.Value = " ";
+        // Runs after every path, including rejections, and blanks the header of the current row
+        // when the grid has one.
+        if (dgvArticulos.CurrentCellAddress.Y >= 0)
+        {
+            dgvArticulos.Rows[dgvArticulos.CurrentCellAddress.Y].HeaderCell.Value = " ";
+        }
     }
 
 	/// <summary>
