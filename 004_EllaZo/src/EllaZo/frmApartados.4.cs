@@ -206,6 +206,7 @@ namespace EllaZo
                 // The exit lines just written are read back. The entry pass takes article,
                 // quantity, unit and equivalence for its cost layers from this table by position.
                 Renglones = PS_Conexiones.Conexiones.DevuelveDataTable(conexionOrigen, "SELECT * FROM tblRenAlmacen WHERE REF_MOV ='" + TextoSql(RefMov) + "';");
+                Renglones = OrdenaRenglones(conexionOrigen, Renglones);
 
                 MovRef = "RMER";
                 Proce = "EALM";
@@ -290,6 +291,32 @@ namespace EllaZo
                     }
                 }
             }
+        }
+        /// <summary>
+        /// Returns the exit lines arranged in the same order as the non-service grid rows.
+        /// </summary>
+        private DataTable OrdenaRenglones(System.Data.Common.DbConnection conexionOrigen, DataTable renglones)
+        {
+            DataTable ordenados = renglones.Clone();
+            foreach (DataGridViewRow row in dgvArticulos.Rows)
+            {
+                string art = row.Cells["c6"].Value.ToString();
+                if (VaArtServ(conexionOrigen, art) == true)
+                {
+                    string und = row.Cells["c4"].Value.ToString().Trim();
+                    decimal can = Convert.ToDecimal(row.Cells["c2"].Value.ToString());
+                    foreach (DataRow ren in renglones.Rows)
+                    {
+                        if (ren.RowState != DataRowState.Deleted && ren["COD1_ART"].ToString().Trim() == art.Trim() && ren["COD_UND"].ToString().Trim() == und && Convert.ToDecimal(ren["CAN_REN"].ToString()) == can)
+                        {
+                            ordenados.ImportRow(ren);
+                            ren.Delete();
+                            break;
+                        }
+                    }
+                }
+            }
+            return ordenados;
         }
         /// <summary>
         /// Returns true as soon as one row passes VaArtServ, so the grid is scanned only until the

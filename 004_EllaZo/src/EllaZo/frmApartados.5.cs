@@ -23,7 +23,6 @@ namespace EllaZo
             var obtenerFolio = new PS_Folios.clsFolios();
             var almacen = new PS_FuncionesVB.clsAlmacen();
             var costo = new PS_FuncionesVB.clsCostos();
-            var dtArts = new DataTable();
 
             //haga el folio de la entrada por notas de cambio
             string sFolioAP = obtenerFolio.GeneraFolio(false, "TALM", Apartado.sCadenaConexion, 1, false);
@@ -159,10 +158,6 @@ namespace EllaZo
             }
 
             //EJECUTAR LA ENTRADA AL ALMACEN ORIGEN
-            dtArts = PS_Conexiones.Conexiones.DevuelveDataTable(conexionOrigen, "SELECT * FROM tblRenAlmacen WHERE REF_MOV ='" + SqlTexto(sFolioAP) + "';");
-
-            // Reads the outgoing rows back so the entry can reuse their stored quantity, unit and
-            // equivalence by position. This relies on the query returning them in grid order.
             string sRefMov = PS_Conexiones.Conexiones.DevuelveValorConSentencia(conexionOrigen, "SELECT REF_MOV FROM tblRenAlmacen WHERE REF_MOV ='" + SqlTexto(sFolioAP) + "';");
 
             codTipMov = "RMER";
@@ -251,13 +246,13 @@ namespace EllaZo
                 // The result is discarded; the only effect is to throw if sFec2 does not parse as
                 // a date.
                 Convert.ToDateTime(sFec2);
-                // dtArts is indexed by grid position, so the grid and the outgoing rows must have
-                // the same count and order.
-                costo.GrabarCapaDeCostos(ref sRefMovAlmacen, sFolioLocal, MiteVo.Formatos.GenerarFecha(DateTime.Now, bytManejadorBD), STipMov1, dtArts.Rows[iCont]["COD1_ART"].ToString(), Convert.ToDecimal(dtArts.Rows[iCont]["CAN_REN"].ToString()), dtArts.Rows[iCont]["COD_UND"].ToString(), Convert.ToDecimal(dtArts.Rows[iCont]["EQV_UND"].ToString()), Convert.ToDecimal(dgvArticulos.Rows[iCont].Cells["CantidadPrecio"].Value.ToString()), System.Convert.ToInt16(iCodmon), cPrecioVentaFinal, destinoAlm, 0, cantidadArt, "", "'18000101'", "", MiteVo.Formatos.GenerarFecha(DateTime.Now, bytManejadorBD));
-                Almacenes.ActualizarExistencia(ConexionProcesarDestino, cantidadArt, dtArts.Rows[iCont]["COD1_ART"].ToString(), destinoAlm, true);
+                // The entry takes article, quantity, unit and equivalence from the same grid row
+                // that its outgoing row was written from.
+                costo.GrabarCapaDeCostos(ref sRefMovAlmacen, sFolioLocal, MiteVo.Formatos.GenerarFecha(DateTime.Now, bytManejadorBD), STipMov1, dgvArticulos.Rows[iCont].Cells["c6"].Value.ToString(), Convert.ToDecimal(dgvArticulos.Rows[iCont].Cells["c2"].Value.ToString()), dgvArticulos.Rows[iCont].Cells["c4"].Value.ToString(), Convert.ToDecimal(dgvArticulos.Rows[iCont].Cells["EQV_UND"].Value.ToString()), Convert.ToDecimal(dgvArticulos.Rows[iCont].Cells["CantidadPrecio"].Value.ToString()), System.Convert.ToInt16(iCodmon), cPrecioVentaFinal, destinoAlm, 0, cantidadArt, "", "'18000101'", "", MiteVo.Formatos.GenerarFecha(DateTime.Now, bytManejadorBD));
+                Almacenes.ActualizarExistencia(ConexionProcesarDestino, cantidadArt, dgvArticulos.Rows[iCont].Cells["c6"].Value.ToString(), destinoAlm, true);
 
                 //Actualizar costo promedio
-                costo.CalCostoPromedioNET(dtArts.Rows[iCont]["COD1_ART"].ToString(), sRefMovAlmacen, MiteVo.Formatos.GenerarFecha(DateTime.Now, bytManejadorBD));
+                costo.CalCostoPromedioNET(dgvArticulos.Rows[iCont].Cells["c6"].Value.ToString(), sRefMovAlmacen, MiteVo.Formatos.GenerarFecha(DateTime.Now, bytManejadorBD));
             }
 
         }
