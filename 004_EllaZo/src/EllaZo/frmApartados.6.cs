@@ -419,7 +419,7 @@ namespace EllaZo
 
 
             // Authorization is asked for when the INI key is 1 or its read returns "(error)".
-            if (Convert.ToInt16(PS_ArchivosTexto.ArchivosTexto.LeerArchivoINI("AUTORIZACION", "CAMBIO_DE_PRECIO", Apartado.sRutaApp + @"\Delfin.ini")) == 1 || PS_ArchivosTexto.ArchivosTexto.LeerArchivoINI("AUTORIZACION", "CAMBIO_DE_PRECIO", Apartado.sRutaApp + @"\Delfin.ini") == "(error)")
+            if (PS_ArchivosTexto.ArchivosTexto.LeerArchivoINI("AUTORIZACION", "CAMBIO_DE_PRECIO", Apartado.sRutaApp + @"\Delfin.ini") == "(error)" || Convert.ToInt16(PS_ArchivosTexto.ArchivosTexto.LeerArchivoINI("AUTORIZACION", "CAMBIO_DE_PRECIO", Apartado.sRutaApp + @"\Delfin.ini")) == 1)
             {
                 autorizacion.MostrarPasswordAutorizacion(Apartado.sCadenaConexion, false, Proyecto, PS_FormasVB.PSOpcionesDeAutorizacion.PV_CambiarPreciosVenta);
                 autorizado = autorizacion.AutorizacionExitosa;
@@ -525,6 +525,7 @@ namespace EllaZo
                 cnn = null;
                 cnn = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
                 string EQV_UND = PS_Conexiones.Conexiones.DevuelveValorConSentencia(cnn, "SELECT EQV_UND FROM tblUndCosPreArt WHERE COD1_ART='" + SqlTexto(codart) + "' AND COD_UND='" + SqlTexto(codund) + "';");
+                cnn.Close();
                 cnn = null;
 
 
