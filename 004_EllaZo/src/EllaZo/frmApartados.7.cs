@@ -317,9 +317,11 @@ namespace EllaZo
 				this.dgvArticulos.Rows[renglon].Cells["IMP1_REG"].Value = ValorImp1.ToString("#,##0.0000");
 				this.dgvArticulos.Rows[renglon].Cells["IMP2_REG"].Value = ValorImp2.ToString("#,##0.0000");
 				this.dgvArticulos.Rows[renglon].Cells["c8"].Value = cImpto.ToString("#,##0.0000");
-				// total is computed but never written. c3 and c5 keep their old values here while
-				// PCIO_VEN and the taxes change.
+				// The line total is units times the new price including tax. c3 and c5 are updated
+				// along with PCIO_VEN and the taxes.
+				this.dgvArticulos.Rows[renglon].Cells["c3"].Value = cConImp.ToString("#,##0.0000");
 				decimal total = Convert.ToDecimal(dgvArticulos.Rows[renglon].Cells["c2"].Value.ToString()) * cConImp;
+				this.dgvArticulos.Rows[renglon].Cells["c5"].Value = total.ToString("#,##0.00");
 				this.dgvArticulos.Rows[renglon].Cells["PCIO_VEN"].Value = cSinImp.ToString("#,##0.0000");
 				// cTotFactura is reset to "0". The discount methods instead store the captured
 				// amount there.
