@@ -23,8 +23,9 @@ namespace EllaZo
             string sSQLExiArt = "SELECT * FROM tblExiPorAlmacen WHERE COD1_ART = '" + PS_Conexiones.Conexiones.EscapaCadena(CodArt) + "' AND COD_ALM = '" + PS_Conexiones.Conexiones.EscapaCadena(Apartado.sAlmacenMercancia) + "' ";
             DataTable dtExistencias;
             dtExistencias = PS_Conexiones.Conexiones.DevuelveDataTable(cnnPublica, sSQLExiArt);
-            // Rows[0] assumes the article has a stock row for this warehouse; with no row this
-            // throws instead of returning false.
+            // An article with no stock row for this warehouse returns false.
+            if (dtExistencias.Rows.Count == 0)
+                return false;
             decimal ExiActual = Convert.ToDecimal(dtExistencias.Rows[0]["EXI_ALM"].ToString());
             decimal ConvertedQTY = 0;
             string GetConvertedQuantity = "SELECT EQV_UND FROM tblundcospreart WHERE COD1_ART = '" + PS_Conexiones.Conexiones.EscapaCadena(CodArt) + "' AND COD_UND = '" + PS_Conexiones.Conexiones.EscapaCadena(unidad) + "'";
