@@ -209,7 +209,9 @@ namespace EllaZo
                     LansaNix PDLL = new LansaNix();
                     
                     int mListaDePrecios;
-                    short SCODEMPRESA = Convert.ToInt16(Conexiones.DevuelveValorConSentencia(conn, "SELECT COD_EMPRESA FROM tblCatArticulos WHERE COD1_ART='" + ValorSql(Codigo) + "'"));
+                    // The same default of 1 applies to an empty COD_EMPRESA here.
+                    string sCodEmp = Conexiones.DevuelveValorConSentencia(conn, "SELECT COD_EMPRESA FROM tblCatArticulos WHERE COD1_ART='" + ValorSql(Codigo) + "'");
+                    short SCODEMPRESA = Convert.ToInt16(sCodEmp.Length == 0 ? "1" : sCodEmp);
                     DataTable mTabla = new DataTable();
 
                     string ruta = Apartado.sCadenaConexion;

@@ -507,8 +507,8 @@ public partial class frmApartados : System.Windows.Forms.Form
                             sSQL = "SELECT * FROM tblExiPorAlmacen WHERE COD1_ART = '" + TextoSql(Codigo) + "' AND COD_ALM = '" + TextoSql(EllaZo.Apartado.sAlmacenMercancia) + "' ";
                             dtPaqTipos = PS_Conexiones.Conexiones.DevuelveDataTable(cnn, sSQL);
 
-                            // Throws when the article has no stock row for this warehouse.
-                            decimal dExistencia = Convert.ToDecimal(dtPaqTipos.Rows[0]["EXI_ALM"].ToString());
+                            // An article with no stock row for this warehouse counts as zero stock.
+                            decimal dExistencia = dtPaqTipos.Rows.Count > 0 ? Convert.ToDecimal(dtPaqTipos.Rows[0]["EXI_ALM"].ToString()) : 0;
 
                             decimal dTemporal = 0;
 
@@ -607,9 +607,9 @@ public partial class frmApartados : System.Windows.Forms.Form
                     int iListaP;
                     short iCodEmp;
 
-                    // This second read is not given the default of 1, so an empty COD_EMPRESA
-                    // throws in ToInt16 here.
-                    iCodEmp = System.Convert.ToInt16(PS_Conexiones.Conexiones.DevuelveValorConSentencia(cnn, "SELECT COD_EMPRESA FROM tblCatArticulos WHERE COD1_ART='" + TextoSql(Codigo) + "'"));
+                    // This second read uses the same default of 1 for an empty COD_EMPRESA.
+                    string sCodEmp = PS_Conexiones.Conexiones.DevuelveValorConSentencia(cnn, "SELECT COD_EMPRESA FROM tblCatArticulos WHERE COD1_ART='" + TextoSql(Codigo) + "'");
+                    iCodEmp = System.Convert.ToInt16(sCodEmp.Length == 0 ? "1" : sCodEmp);
                     System.Data.DataTable dtCliente = new System.Data.DataTable();
                     sCnn = EllaZo.Apartado.sCadenaConexion;
                     string sCodCliente = txtClaveC.Text;
