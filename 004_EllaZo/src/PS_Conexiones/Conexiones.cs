@@ -66,7 +66,7 @@ namespace PS_Conexiones
                     cadenaDeUsuario = "Server=" + nombreUsuario + ";" + contrasena + ";Persist Security Info=False;" + cadenaDeUsuario + ";Password=" + clave + ";";
                 }
                 else
-                    cadenaDeUsuario = "Server=" + nombreUsuario + ";" + contrasena + ";Trusted_Connection=Yes;";
+                    cadenaDeUsuario = sCadenaDeConexion;
 
                 sCadenaDeConexion = cadenaDeUsuario;
             }
