@@ -102,9 +102,10 @@ namespace LorroRo
                 // above.
                 banderaGeneracion = engineFactory.GenerarPrefacturaV2(cfdiRequest, username, password, out result);
             }
-            catch
+            catch (Exception ex)
             {
                 banderaGeneracion = false;
+                Repository.GuardaEntblFEPendientes(strFacturaFolio, "0" + strTipoDocto.ToString(), strEmails, ex.Message);
             }
             if (banderaGeneracion)
             {
@@ -138,8 +139,8 @@ namespace LorroRo
             }
             else
             {
-                // Only ErrorResponse failures are shown and queued. Any other failure just returns
-                // false.
+                // Only ErrorResponse failures are shown and queued here; an exception was already
+                // queued where it was caught.
                 if (result is ErrorResponse)
                 {
                     var listadoErrores = result as ErrorResponse;
