@@ -57,9 +57,12 @@ namespace LorroRo
                 blnSuccess = objCFDI.GenerarPrefacturaV3(objCFDiRequestV3, currentEnvironment, currentToken,
                     out objOperationResult);
             }
-            catch (Exception)
+            catch (Exception error)
             {
                 blnSuccess = false;
+                objOperationResult = new OperationResult();
+                strErrorMessage = "La factura '" + strFolioGlobal + "' no pudo ser generada." + "\r\nMensaje: " + error.Message;
+                Repository.GuardaEntblFEPendientes(strFolioGlobal, "0" + bTipoDocto, strEmails, strErrorMessage);
             }
 
             if (blnSuccess)
@@ -90,8 +93,8 @@ namespace LorroRo
             }
             else
             {
-                // Only an ErrorResponse result is stored as pending; any other failure, including
-                // an exception, returns false silently.
+                // Only an ErrorResponse result is stored as pending here; an exception was already
+                // stored as pending where it was caught.
                 if (objOperationResult is ErrorResponse)
                 {
                     ErrorResponse objErrorResponse = (ErrorResponse)objOperationResult;
