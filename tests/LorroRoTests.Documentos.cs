@@ -173,15 +173,15 @@ namespace Tests
         [Fact]
         public void AGlobalInvoiceIn33AndTheReactivationOfOneTicket()
         {
-            // Tickets NV-50 and NV-51 (copies of NV-1) of the general public, invoiced together as G-3 by the point of sale.
+            // Tickets NV-50, NV-51 and NV-52 (copies of NV-1) of the general public, invoiced together as G-3 by the point of sale.
             string[] datos =
             {
                 "INSERT INTO tblCatClientes (COD_CLI, NOM_CLI, RFC_CLI, COP_CLI, COD_CID, COD_EST, COD_PAIS) VALUES ('PG3', 'PUBLICO EN GENERAL', 'XAXX010101000', '20000', 'AGS', 'AGS', 'MEX')",
                 "INSERT INTO tblCatArticulos (COD1_ART, DES1_ART, UND_CFDI, CVE_CFDI) VALUES ('PS_CFDI33_GLOBAL_SAT', 'VENTA', 'ACT', '01010101')",
-                "INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, SAT_MPAGO) VALUES ('G-3', CURDATE(), CURTIME(), 'PG3', 200, 32, 232, 'PUE')",
+                "INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, SAT_MPAGO) VALUES ('G-3', CURDATE(), CURTIME(), 'PG3', 300, 48, 348, 'PUE')",
             };
             Ejecutar(db.Conexion, datos);
-            TicketsEnGlobal("G-3", "PG3", "PS_CFDI33_GLOBAL_SAT", "PZA", "NV-50", "NV-51");
+            TicketsEnGlobal("G-3", "PG3", "PS_CFDI33_GLOBAL_SAT", "PZA", "NV-50", "NV-51", "NV-52");
             using (var broker = AbrirBroker())
             using (CerrarMensajes())
             {
@@ -190,15 +190,15 @@ namespace Tests
                 Assert.True(pdv.GeneraFactura("v3", "G-3", 1, "", false, false, 0, false), pdv.strErrorMessage);
                 var xml = Cfdi("G-3", 1);
                 var ns = Espacios(xml);
-                Assert.Equal("232.00", xml.DocumentElement.GetAttribute("Total"));
+                Assert.Equal("348.00", xml.DocumentElement.GetAttribute("Total"));
                 Assert.Equal("XAXX010101000", ((XmlElement)xml.SelectSingleNode("//cfdi:Receptor", ns)).GetAttribute("Rfc"));
-                Assert.Equal(2, xml.SelectNodes("//cfdi:Concepto", ns).Count);
+                Assert.Equal(3, xml.SelectNodes("//cfdi:Concepto", ns).Count);
                 string uuid = db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'G-3'");
 
-                // NV-51 is taken out of G-3: a credit note (E) for its 116.00, related (01) to the global invoice.
-                Assert.True(pdv.ReactivarTicketEnGlobal("v3", "NV-51", "G-3", 1, ""), pdv.strErrorMessage);
+                // NV-51 and NV-52 are taken out of G-3: a credit note (E) for their 232.00, related (01) to the global invoice.
+                Assert.True(pdv.ReactivarTicketEnGlobal("v3", "NV-51;NV-52", "G-3", 1, ""), pdv.strErrorMessage);
                 xml.LoadXml(pdv.strRespuestaXML);
-                Assert.Equal(new[] { "3.3", "E", "116.00" }, new[] { xml.DocumentElement.GetAttribute("Version"), xml.DocumentElement.GetAttribute("TipoDeComprobante"), xml.DocumentElement.GetAttribute("Total") });
+                Assert.Equal(new[] { "3.3", "E", "232.00" }, new[] { xml.DocumentElement.GetAttribute("Version"), xml.DocumentElement.GetAttribute("TipoDeComprobante"), xml.DocumentElement.GetAttribute("Total") });
                 Assert.Equal(new[] { "01", uuid }, Relacion(xml));
             }
         }

@@ -211,7 +211,7 @@ namespace LorroRo
                 // Rows are grouped only by the first and second tax code, so each row, and each
                 // concept built from it, sums every selected ticket line that shares that tax pair
                 // rather than standing for one article.
-                dtNotaDeVentaDetalle = this.Repository.FillRecordSet("SELECT FOLIO_FAC, COD1_ART, SUM(CAN_ART) AS CAN_ART, SUM(PCIO_VEN) AS PCIO_VEN, 'ACT' AS COD_UND, 0.0000 AS POR_DES, IMP1_ART, IMP2_ART, 1 AS EQV_UND, 0.0000 AS DECTO_ADI, 1 AS COD_MON, SUM(IMP1_REG) AS IMP1_REG, SUM(IMP2_REG) AS IMP2_REG, COD1_IMP, COD2_IMP, SUM(IMPTO_IMP) AS IMPTO_IMP, 1 AS TIP_CAM, 0 AS NUM_MOV, SUM(IMP_SINDESC) AS IMP_SINDESC, SUM(DCTO_GRAL) AS DCTO_GRAL, SUM(PCIO_UNI) AS PCIO_UNI, '' NUM_LOT, FEC_CAD, 'ACT' AS UND_CFDI, FOLIO_NV, CVEART_CFDI, SUM(IMPINT_REN) AS IMPINT_REN FROM tblFacturasRen WHERE FOLIO_FAC = '" + folioGlobalSql + "' AND FOLIO_NV IN ('" + strFolioNV + "') GROUP BY COD1_IMP, COD2_IMP;");
+                dtNotaDeVentaDetalle = this.Repository.FillRecordSet("SELECT FOLIO_FAC, COD1_ART, SUM(CAN_ART) AS CAN_ART, SUM(PCIO_VEN) AS PCIO_VEN, SUM(PCIO_VEN * CAN_ART) AS IMP_LINEAS, 'ACT' AS COD_UND, 0.0000 AS POR_DES, IMP1_ART, IMP2_ART, 1 AS EQV_UND, 0.0000 AS DECTO_ADI, 1 AS COD_MON, SUM(IMP1_REG) AS IMP1_REG, SUM(IMP2_REG) AS IMP2_REG, COD1_IMP, COD2_IMP, SUM(IMPTO_IMP) AS IMPTO_IMP, 1 AS TIP_CAM, 0 AS NUM_MOV, SUM(IMP_SINDESC) AS IMP_SINDESC, SUM(DCTO_GRAL) AS DCTO_GRAL, SUM(PCIO_UNI) AS PCIO_UNI, '' NUM_LOT, FEC_CAD, 'ACT' AS UND_CFDI, FOLIO_NV, CVEART_CFDI, SUM(IMPINT_REN) AS IMPINT_REN FROM tblFacturasRen WHERE FOLIO_FAC = '" + folioGlobalSql + "' AND FOLIO_NV IN ('" + strFolioNV + "') GROUP BY COD1_IMP, COD2_IMP;");
 
                 List<ConceptoV33> conceptos = new List<ConceptoV33>();
 
@@ -225,11 +225,11 @@ namespace LorroRo
                     #region Cálculos para la información financiera no factura global
                     if ((!oCFDiRequest.TipoDeComprobante.Equals("T") && !oCFDiRequest.TipoDeComprobante.Equals("P")) & bDescuentoDesglosado)
                     {
-                        // Without the IEPS breakdown the unit value is the pre-discount amount
-                        // divided by quantity. With it, the net price is grossed back up. For
+                        // Without the IEPS breakdown the unit value is the pre-discount amount,
+                        // since the quantity is one. With it, the net price is grossed back up. For
                         // example, PCIO_VEN 90 with DCTO_GRAL 10 gives 90 / 90 * 100 = 100. A
-                        // DCTO_GRAL of 100 or a CAN_ART of 0 makes the divisor zero and throws.
-                        auxValorUnitario = !desglosarIEPS ? Convert.ToDecimal(dr["IMP_SINDESC"]) / Convert.ToDecimal(dr["CAN_ART"].ToString()) : Convert.ToDecimal(dr["PCIO_VEN"]) / (100 - Convert.ToDecimal(dr["DCTO_GRAL"])) * 100;
+                        // DCTO_GRAL of 100 makes the divisor zero and throws.
+                        auxValorUnitario = !desglosarIEPS ? Convert.ToDecimal(dr["IMP_SINDESC"]) : Convert.ToDecimal(dr["PCIO_VEN"]) / (100 - Convert.ToDecimal(dr["DCTO_GRAL"])) * 100;
                         decimal aux_imp_int = 0.00M;
                         int impuestoId = Convert.ToInt32(dr["COD1_IMP"].ToString()),
                             impuestoId2 = Convert.ToInt32(dr["COD2_IMP"].ToString());
@@ -253,7 +253,7 @@ namespace LorroRo
 
                     else
                     {
-                        auxValorUnitario = Convert.ToDecimal(dr["PCIO_VEN"]);
+                        auxValorUnitario = Convert.ToDecimal(dr["IMP_LINEAS"]);
                         decimal aux_imp_int = 0.00M;
 
                         int impuestoId = Convert.ToInt32(dr["COD1_IMP"].ToString());
@@ -265,9 +265,8 @@ namespace LorroRo
                             aux_imp_int = Convert.ToDecimal(dr["IMPINT_REN"]);
                         }
                         Desc = Math.Round(((Convert.ToDecimal(dr["IMP_SINDESC"]) - aux_imp_int) * Convert.ToDecimal(dr["DCTO_GRAL"])) / 100, 2);
-                        // The amount is price times summed quantity, computed in double and
-                        // rounded to 2 places.
-                        cpto.Importe = (decimal)Math.Round(((double)auxValorUnitario * Convert.ToDouble(dr["CAN_ART"])), 2);
+                        // The amount is the sum of the line amounts, rounded to 2 places.
+                        cpto.Importe = Math.Round(auxValorUnitario, 2);
                     }
                     #endregion
                     // VALIDAR SI VALOR UNITARIO EN CERO 
