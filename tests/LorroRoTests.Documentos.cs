@@ -151,8 +151,11 @@ namespace Tests
             {
                 broker.AgregarFolios(3);
                 var pdv = PuntoDeVenta(db);
-                foreach (string folio in new[] { "F-40", "F-41" })
-                    Assert.True(pdv.GeneraFactura("v3", folio, 1, "", false, false, 0, false), pdv.strErrorMessage);
+                // F-40 is invoiced with the payment method PPD given, which is paid later: form 99.
+                Assert.True(pdv.GeneraFactura("v3", "F-40", 1, "", false, false, 0, "PPD", null, false, false, false, "", "", "", "", "", ""), pdv.strErrorMessage);
+                var factura = Cfdi("F-40", 1).DocumentElement;
+                Assert.Equal(new[] { "PPD", "99" }, new[] { factura.GetAttribute("MetodoPago"), factura.GetAttribute("FormaPago") });
+                Assert.True(pdv.GeneraFactura("v3", "F-41", 1, "", false, false, 0, false), pdv.strErrorMessage);
                 // Payment PAG-3 in cash: 50.00 of F-40 (NV-40) and all 116.00 of F-41 (NV-41).
                 Pago("PAG-3", "NV-40", "NV-41");
 

@@ -41,7 +41,7 @@ namespace LorroRo
 
             if (bDescuentoDesglosado)
             {
-                var dtImpuestosIntegrados = Repository.FillRecordSet("SELECT COUNT(FR.ImpInt_Ren) AS CambiarSiMayorACero FROM tblfacturasren AS FR LEFT JOIN tblImpuestos AS I1 ON FR.Cod1_Imp = I1.Cod_Imp AND I1.Integra_Imp = 0                           LEFT JOIN tblImpuestos AS I2 ON FR.Cod2_Imp = I2.Cod_Imp AND I2.Integra_Imp = 0 WHERE Folio_Fac = '" + strFolioSql + "' AND FR.ImpInt_Ren > 0 \t               AND (I1.Integra_Imp IS NOT NULL AND I2.Integra_Imp IS NOT NULL AND I1.Integra_Imp > 0 AND I2.Integra_Imp > 0);");
+                var dtImpuestosIntegrados = Repository.FillRecordSet("SELECT COUNT(FR.ImpInt_Ren) AS CambiarSiMayorACero FROM tblfacturasren AS FR LEFT JOIN tblImpuestos AS I1 ON FR.Cod1_Imp = I1.Cod_Imp                           LEFT JOIN tblImpuestos AS I2 ON FR.Cod2_Imp = I2.Cod_Imp WHERE Folio_Fac = '" + strFolioSql + "' AND FR.ImpInt_Ren > 0 \t               AND (I1.Integra_Imp IS NOT NULL AND I2.Integra_Imp IS NOT NULL AND I1.Integra_Imp > 0 AND I2.Integra_Imp > 0);");
                 // Any positive count turns off the itemized discount for every line of the
                 // document.
                 if (Convert.ToInt32(dtImpuestosIntegrados.Rows[0]["CambiarSiMayorACero"]) > 0) bDescuentoDesglosado = false;
@@ -150,10 +150,11 @@ namespace LorroRo
             else
             {
                 strSql = string.Empty;
-                // A supplied form skips every lookup below.
-                if (!string.IsNullOrEmpty(formaPagoSAT))
+                // formaPagoSAT is the caller's payment method (PUE/PPD, MetodoDePago below): PPD
+                // always uses form "99"; any other value looks the form up below.
+                if (formaPagoSAT == "PPD")
                 {
-                    CFDi.FormaPago = formaPagoSAT;
+                    CFDi.FormaPago = "99";
                 }
                 else
                 {
@@ -451,7 +452,8 @@ namespace LorroRo
                     #endregion
                     // Price after discount, plus the first tax rate. For example, (100 - 0) * 1.16
                     // = 116.
-                    Concepto.ValorUnitarioConImpuesto = Concepto.ValorUnitario - decGenDescuento + ((Concepto.ValorUnitario - decGenDescuento) * Convert.ToDecimal(wRow["IMP1_ART"]) / 100);//Precio*cantidad(venta)-descuento(cliente) + Precio * cantidad(venta)-descuento(cliente) * Tasa de impuesto
+                    var decDescuentoUnitario = Concepto.Cantidad != 0 ? decGenDescuento / Concepto.Cantidad : decGenDescuento;
+                    Concepto.ValorUnitarioConImpuesto = Concepto.ValorUnitario - decDescuentoUnitario + ((Concepto.ValorUnitario - decDescuentoUnitario) * Convert.ToDecimal(wRow["IMP1_ART"]) / 100);//Precio*cantidad(venta)-descuento(cliente) + Precio * cantidad(venta)-descuento(cliente) * Tasa de impuesto
 
                     #region Informacion Descuentos
                     //Incrementar en el Concepto.Descuento y para InformacionDeDescuento.TotalDescuento
@@ -637,12 +639,13 @@ namespace LorroRo
                         if (Convert.ToDecimal(wRow["IMP_RETIVA"].ToString()) > 0)
                         {
                             // The retention base is the base of this line's transferred 002 tax.
-                            // If the line has no such tax, imp2 is null and .Base throws.
+                            // If the line has no such tax, the line amount less any itemized
+                            // discount is used, as for ISR.
                             var imp2 = ImpuestosConcepto.Where(x => x.ClaveImpuesto == "002").Where(x => x.Tipo == TipoImpuestos.Traslado).FirstOrDefault();
                             strConsulta = "SELECT * FROM tblFacturasEnc WHERE FOLIO_FAC = '" + strFolioSql + "'";
                             dtServ = Repository.FillRecordSet(strConsulta);
                             var impuestoConceptoIVA = new ImpuestoConcepto();
-                            impuestoConceptoIVA.Base = Math.Round(imp2.Base, 6);
+                            impuestoConceptoIVA.Base = Math.Round(imp2 != null ? imp2.Base : (bDescuentoDesglosado ? Concepto.Importe - Concepto.Descuento : Concepto.Importe), 6);
                             impuestoConceptoIVA.ClaveImpuesto = "002";
                             impuestoConceptoIVA.Tipo = TipoImpuestos.Retenido;
                             impuestoConceptoIVA.TipoFactor = "Tasa";
@@ -844,13 +847,13 @@ namespace LorroRo
 
                         if (Convert.ToDecimal(wRow["IMP_RETIVA"].ToString()) > 0)
                         {
-                            // As with invoices, the line must carry a transferred 002 tax,
-                            // otherwise impuestoContent is null.
+                            // As with invoices, a line without a transferred 002 tax uses the
+                            // line amount less any itemized discount, as for ISR.
                             var impuestoContent = ImpuestosConcepto.Where(x => x.ClaveImpuesto == "002").Where(x => x.Tipo == TipoImpuestos.Traslado).FirstOrDefault();
                             strConsulta = "SELECT * FROM tblEncDevolucion WHERE FOL_DEV = '" + strFolioSql + "'";
                             dtServ = Repository.FillRecordSet(strConsulta);
                             var impuestoConceptoIVA = new ImpuestoConcepto();
-                            impuestoConceptoIVA.Base = Math.Round(impuestoContent.Base, 6);
+                            impuestoConceptoIVA.Base = Math.Round(impuestoContent != null ? impuestoContent.Base : (bDescuentoDesglosado ? Concepto.Importe - Concepto.Descuento : Concepto.Importe), 6);
                             impuestoConceptoIVA.ClaveImpuesto = "002";
                             impuestoConceptoIVA.Tipo = TipoImpuestos.Retenido;
                             impuestoConceptoIVA.TipoFactor = "Tasa";
