@@ -38,7 +38,7 @@ namespace LorroRo
                     // A note with no invoice is looked up directly as an electronic document. Its
                     // absence raises an error.
                     if (fac.Rows.Count.Equals(0))
-                        doctoPrevs = ObtenerFoliosRelacionadosAnticipos_DatosCFDI(nv["FOL_REF"].ToString(), esFolioAnticipo, true, null, doctoPrevs);
+                        doctoPrevs = ObtenerFoliosRelacionadosAnticipos_DatosCFDI(nv["FOL_REF"].ToString(), esFolioAnticipo, true, nv["IMP_DOC"].ToString(), doctoPrevs);
                     else
                     {
                         foreach (DataRow factura in fac.Rows)
@@ -180,6 +180,7 @@ namespace LorroRo
             // There is one row per SAT payment key, largest total first, and each row becomes its
             // own payment node.
             DataTable dtFormasPago = Repository.FillRecordSet(strSQL);
+            Complemento complement = null;
             foreach (DataRow rFormasPago in dtFormasPago.Rows)
             {
                 DateTime strFechaDocto = Convert.ToDateTime(dtDatosRelacionados.Rows[0]["FEC_DOC"]);
@@ -352,8 +353,11 @@ namespace LorroRo
                     }
                     recepcionPago.DocumentoRelacionado.Add(docRelacionado);
                 }
-                Complemento complement = new Complemento();
-                cfdiRequestC.Complemento = complement;
+                if (complement == null)
+                {
+                    complement = new Complemento();
+                    cfdiRequestC.Complemento = complement;
+                }
                 cfdiRequestC.Complemento.Complementos.Add(recepcionPago);
             }
             cfdiRequestC.NotaDeVentas = new List<string>();
