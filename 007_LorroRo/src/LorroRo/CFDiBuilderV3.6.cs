@@ -355,6 +355,8 @@ namespace LorroRo
 
                 oCfdiRelacionados.Add(oInfo);
             }
+            // Without related rows the IN lists below would be empty, so no request is built.
+            if (oCfdiRelacionados.Count == 0) return null;
             sFolios = sFolios.Substring(0, sFolios.Length - 1);
             // The related-CFDI node is attached only when at least one related row exists.
             if (oCfdiRelacionados.Count > 0)
@@ -366,7 +368,7 @@ namespace LorroRo
 
             #endregion
             #region Cálculo de Subtotal, Total, impuestos segun el análisis
-            sSql = "SELECT SUM(IMP_DOC) AS IMP_DOC, SUM(IVA_DOC) AS IVA_DOC, POR_IMP FROM tblEncCargosAbonos WHERE FOL_DOC ";
+            sSql = "SELECT SUM(IMP_DOC) AS IMP_DOC, SUM(IVA_DOC) AS IVA_DOC, MAX(POR_IMP) AS POR_IMP FROM tblEncCargosAbonos WHERE FOL_DOC ";
             sSql += bEsAnticipo ? "= '" + (strFacturaFolio ?? "").Replace("'", "''") + "';" : "IN (" + sFolios + ");";
             DataTable dtInfoFacturaRelacionada = Repository.FillRecordSet(sSql);
             // IMP_DOC is treated as tax-inclusive. With IMP_DOC 1160.00 and IVA_DOC 160.00,

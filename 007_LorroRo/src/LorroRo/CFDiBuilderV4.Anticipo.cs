@@ -77,6 +77,8 @@ namespace LorroRo
                 UUID = dr["TIMBRE_UUID"].ToString(),
                 Importe = Convert.ToDecimal(dr["IMP_DOC"].ToString())
             }).ToArray();
+            // Without related rows the IN lists below would be empty, so no request is built.
+            if (relacionados.Length == 0) return null;
             string sFolios = string.Join(",", relacionados.Select(r => "'" + SqlTexto(r.FolioInternoPS) + "'"));
             if (relacionados.Length > 0)
                 cfdi.CfdiRelacionados = new ComprobanteCfdiRelacionados { TipoRelacion = "07", CfdiRelacionado = relacionados };
