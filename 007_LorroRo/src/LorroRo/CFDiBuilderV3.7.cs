@@ -77,6 +77,7 @@ namespace LorroRo
 				}
 				catch (Exception ex)
 				{
+					strUltimoError = ex.Message;
 					System.Windows.Forms.MessageBox.Show("MENSAJE: Error Response(Exception:" + ex.Message);
 				}
 			}
@@ -510,6 +511,7 @@ namespace LorroRo
 					//Actualizar cargo aplicado el anircipo
 					strSQLTmp = "UPDATE tblEncCargosAbonos SET SAL_DOC=SAL_DOC+" + strImporteDocRel +
 								" WHERE FOL_DOC='" + strFolioPago + "' AND CON_GRL='CCLI'";
+					intRet = r.ExecuteNonQery(strSQLTmp, PSDataSources.ConexionGlobal);
 					strSQLTmp = "UPDATE tblRenCargosAbonos SET SAL_DOC=SAL_DOC+" + strImporteDocRel +
 								" WHERE FOL_DOC='" + strFolioPago + "' AND CON_GRL='CCLI'";
 					intRet = r.ExecuteNonQery(strSQLTmp, PSDataSources.ConexionGlobal);
@@ -562,7 +564,11 @@ namespace LorroRo
 			if (mensajeError == string.Empty)
 				sResult = ((CFDiCancelacionResponse)operationResult).Results[0].XmlRespuesta;
 			else
+			{
 				ReturnValue = mensajeError;
+				strErrorMessage = ReturnValue;
+				return string.Empty;
+			}
 
 			XmlDocument objXMLDoc = new XmlDocument();
 			objXMLDoc.LoadXml(sResult);
@@ -633,7 +639,11 @@ namespace LorroRo
 			if (mensajeError == string.Empty)
 				sResult = ((CFDiCancelacionResponse)operationResult).Results[0].XmlRespuesta;
 			else
+			{
 				ReturnValue = mensajeError;
+				strErrorMessage = ReturnValue;
+				return string.Empty;
+			}
 
 			XmlDocument objXMLDoc = new XmlDocument();
 			objXMLDoc.LoadXml(sResult);
@@ -846,6 +856,7 @@ namespace LorroRo
 					catch (System.Exception ex)
 					{
 						bDocumentoGenerado = false;
+						strErrorMessage = ex.Message;
 					}
 
 					if (bDocumentoGenerado)
@@ -853,7 +864,7 @@ namespace LorroRo
 						var cfdiResponse = (CFDiResponse)operationResult;
 						strFolioPrefactura = cfdiResponse.FolioPrefactura;
 					}
-					else
+					else if (operationResult is ErrorResponse)
 					{
 						strErrorMessage = ((ErrorResponse)operationResult).Mensaje;
 					}
