@@ -128,13 +128,16 @@ namespace LorroRo
             try
             {
                 var cfdi = new LansaNix.Framework.CFDi.Engine.CFDi();
-                // Any exception from the engine becomes false, and the failure branch below then
-                // depends only on the type of operationResult.
+                // An exception from the engine is shown, recorded as pending and returns false.
                 iReturn = cfdi.GenerarPrefacturaV3(pacificCfdiRequest, Key, Name, out operationResult);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 iReturn = false;
+                strRespuestaXML = string.Empty;
+                strErrorMessage = "La factura '" + strFacturaFolio + "' no pudo ser generada.\r\nMensaje: " + ex.Message;
+                MessageBox.Show(strErrorMessage, "Contoso FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                Repository.GuardaEntblFEPendientes(strFacturaFolio, "0" + strTipoDocto.ToString(), strEmails, strErrorMessage);
             }
 
             if (iReturn)
@@ -186,7 +189,7 @@ namespace LorroRo
             }
             else
             {
-                // Only an ErrorResponse is reported and recorded. When the engine throws or fails
+                // Only an ErrorResponse is reported and recorded here. When the engine fails
                 // with any other result type, the method returns false with no message and no
                 // pending record. strErrorMessage and strRespuestaXML then keep whatever an
                 // earlier call left in them.
@@ -249,9 +252,12 @@ namespace LorroRo
                 var cfdi = new LansaNix.Framework.CFDi.Engine.CFDi();
                 iReturn = cfdi.GenerarPrefacturaV3(pacificCfdiRequest, Key, Name, out operationResult);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 iReturn = false;
+                strErrorMessage = "La factura '" + strFacturaFolio + "' no pudo ser generada.\r\nMensaje: " + ex.Message;
+                MessageBox.Show(strErrorMessage, "Contoso FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                Repository.GuardaEntblFEPendientes(strFacturaFolio, "0" + strTipoDocto.ToString(), strEmails, strErrorMessage);
             }
             if (iReturn)
             {
@@ -340,9 +346,12 @@ namespace LorroRo
                 var cfdi = new LansaNix.Framework.CFDi.Engine.CFDi();
                 iReturn = cfdi.GenerarPrefacturaV3(pacificCfdiRequest, Key, Name, out operationResult);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 iReturn = false;
+                strErrorMessage = "La factura '" + strFacturaFolio + "' no pudo ser generada.\r\nMensaje: " + ex.Message;
+                MessageBox.Show(strErrorMessage, "Contoso FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                Repository.GuardaEntblFEPendientes(strFacturaFolio, "0" + strTipoDocto.ToString(), strEmails, strErrorMessage);
             }
 
             if (iReturn)
@@ -361,6 +370,7 @@ namespace LorroRo
                     // Para insertar la celda bidimencional (QR) -------------------------
                     Generar_QRCodeImagen(strFacturaFolio);
                     // -------------------------------------------------------------------
+                    strRespuestaXML = MostrarFacturaResponse.XmlResponse;
                 }
                 else
                 {
@@ -432,9 +442,11 @@ namespace LorroRo
                 var cfdi = new LansaNix.Framework.CFDi.Engine.CFDi();
                 iReturn = cfdi.GenerarPrefacturaV3(pacificCfdiRequest, Key, Name, out operationResult);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 iReturn = false;
+                strErrorMessage = "La factura '" + iFolioInterno + "' no pudo ser generada.\r\nMensaje: " + ex.Message;
+                MessageBox.Show(strErrorMessage, "Contoso FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
 
             if (iReturn)
@@ -520,9 +532,12 @@ namespace LorroRo
                 var cfdi = new LansaNix.Framework.CFDi.Engine.CFDi();
                 iReturn = cfdi.GenerarPrefacturaV3(pacificCfdiRequest, Key, Name, out operationResult);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 iReturn = false;
+                strErrorMessage = "La factura '" + facturaFolio + "' no pudo ser generada.\r\nMensaje: " + ex.Message;
+                MessageBox.Show(strErrorMessage, "Contoso FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                Repository.GuardaEntblFEPendientes(facturaFolio, "0" + tipoDoctoStr, emails, strErrorMessage);
             }
 
             if (iReturn)
@@ -541,6 +556,7 @@ namespace LorroRo
                     // Para insertar la celda bidimencional (QR) -------------------------
                     Generar_QRCodeImagen(facturaFolio);
                     // -------------------------------------------------------------------
+                    strRespuestaXML = MostrarFacturaResponse.XmlResponse;
                 }
                 else
                 {
@@ -607,9 +623,12 @@ namespace LorroRo
                 var cfdi = new LansaNix.Framework.CFDi.Engine.CFDi();
                 iReturn = cfdi.GenerarPrefacturaV3(pacificCfdiRequest, Key, Name, out operationResult);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 iReturn = false;
+                strErrorMessage = "La factura '" + strFacturaFolio + "' no pudo ser generada.\r\nMensaje: " + ex.Message;
+                MessageBox.Show(strErrorMessage, "Contoso FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                Repository.GuardaEntblFEPendientes(strFacturaFolio, "0" + strTipoDocto.ToString(), strEmails, strErrorMessage);
             }
 
             if (iReturn)
