@@ -48,9 +48,9 @@ namespace LorroRo
                 dtImpESpecial = Repository.FillRecordSet("SELECT COUNT(FR.ImpInt_Ren) AS CambiarSiMayorACero " +
                                                                "FROM tblfacturasren AS FR " +
                                                                "LEFT JOIN tblImpuestos AS I1 " +
-                                                               "ON FR.Cod1_Imp = I1.Cod_Imp AND I1.Integra_Imp = 0  " +
+                                                               "ON FR.Cod1_Imp = I1.Cod_Imp " +
                                                                "LEFT JOIN tblImpuestos AS I2 " +
-                                                               "ON FR.Cod2_Imp = I2.Cod_Imp AND I2.Integra_Imp = 0 " +
+                                                               "ON FR.Cod2_Imp = I2.Cod_Imp " +
                                                                "WHERE Folio_Fac = '" + strFacturaFolio + "' AND FR.ImpInt_Ren > 0 " +
                                                                "AND (I1.Integra_Imp IS NOT NULL " +
                                                                "AND I2.Integra_Imp IS NOT NULL " +
@@ -447,7 +447,8 @@ namespace LorroRo
                     var dtClaveSAT1 = Repository.FillRecordSet(strSQL);
                     objConcepto.Clave = dtClaveSAT1.Rows.Count.Equals(0) || dtClaveSAT1.Rows[0][0].Equals(string.Empty) ? rengfac["COD1_ART"].ToString() : dtClaveSAT1.Rows[0]["COD_BARRAS"].ToString();
 
-                    objConcepto.ValorUnitarioConImpuesto = objConcepto.ValorUnitario - descuentoConcepto + ((objConcepto.ValorUnitario - descuentoConcepto) * Convert.ToDecimal(rengfac["IMP1_ART"]) / Convert.ToDecimal(100));
+                    var descuentoUnitario = objConcepto.Cantidad != 0 ? descuentoConcepto / objConcepto.Cantidad : descuentoConcepto;
+                    objConcepto.ValorUnitarioConImpuesto = objConcepto.ValorUnitario - descuentoUnitario + ((objConcepto.ValorUnitario - descuentoUnitario) * Convert.ToDecimal(rengfac["IMP1_ART"]) / Convert.ToDecimal(100));
                     Decimal importeD = descuentoConcepto;
                     if (bDescuentoDesglosado && importeD > 0)
                     {
@@ -611,7 +612,7 @@ namespace LorroRo
                             var impto = imptoConceptos.Where(x => x.ClaveImpuesto == "002").Where(x => x.Tipo == TipoImpuestos.Traslado).FirstOrDefault();
                             var dtEnc = Repository.FillRecordSet("SELECT * FROM tblFacturasEnc WHERE FOLIO_FAC = '" + strFacturaFolio + "'");
                             ImpuestoConcepto oRetIVA = new ImpuestoConcepto();
-                            oRetIVA.Base = Math.Round(impto.Base, 6);
+                            oRetIVA.Base = Math.Round(impto != null ? impto.Base : (bDescuentoDesglosado ? objConcepto.Importe - objConcepto.Descuento : objConcepto.Importe) - Convert.ToDecimal(rengfac["IMPINT_REN"]), 6);
                             oRetIVA.ClaveImpuesto = "002";
                             oRetIVA.Tipo = TipoImpuestos.Retencion;
                             oRetIVA.TipoFactor = "Tasa";
@@ -814,7 +815,7 @@ namespace LorroRo
                             var impto = imptoConceptos.Where(x => x.ClaveImpuesto == "002").Where(x => x.Tipo == TipoImpuestos.Traslado).FirstOrDefault();
                             var dtEnc = Repository.FillRecordSet("SELECT * FROM tblEncDevolucion WHERE FOL_DEV = '" + strFacturaFolio + "'");
                             ImpuestoConcepto oRetIVA = new ImpuestoConcepto();
-                            oRetIVA.Base = Math.Round(impto.Base, 6);
+                            oRetIVA.Base = Math.Round(impto != null ? impto.Base : (bDescuentoDesglosado ? objConcepto.Importe - objConcepto.Descuento : objConcepto.Importe), 6);
                             oRetIVA.ClaveImpuesto = "002";
                             oRetIVA.Tipo = TipoImpuestos.Retencion;
                             oRetIVA.TipoFactor = "Tasa";
@@ -1128,7 +1129,7 @@ namespace LorroRo
                             break;
 
                         case "9":
-                            imptoConcepto.TipoFactor = " Exento";
+                            imptoConcepto.TipoFactor = "Exento";
                             break;
                     }
                     if (Convert.ToDecimal(dtRES.Rows[0]["POR_IMP"]).Equals(0))
