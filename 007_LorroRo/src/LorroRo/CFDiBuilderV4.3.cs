@@ -34,7 +34,7 @@ namespace LorroRo
                     // A sales note not tied to any invoice is looked up by its own folio, and a
                     // missing electronic invoice then throws instead of being skipped.
                     if (rRel.Rows.Count.Equals(0))
-                        relFacts = ObtenerFoliosRelacionadosAnticipos_DatosCFDI(rNot["FOL_REF"].ToString(), esFolioAnticipo, true, null, relFacts);
+                        relFacts = ObtenerFoliosRelacionadosAnticipos_DatosCFDI(rNot["FOL_REF"].ToString(), esFolioAnticipo, true, rNot["IMP_DOC"].ToString(), relFacts);
                     else
                     {
                         foreach (DataRow dr in rRel.Rows)
