@@ -56,9 +56,10 @@ namespace LorroRo
                     LansaNix.Framework.CFDi.Engine.CFDi respCFD = new LansaNix.Framework.CFDi.Engine.CFDi();
                     retorno = respCFD.GenerarPrefacturaV4(cFDiRequest, clavePAC, passPAC, out result);
                 }
-                catch(Exception)
+                catch(Exception exc)
                 {
                     retorno = false;           
+                    strErrorMessage = exc.Message;
                 }
                 if (retorno)
                 {
@@ -67,7 +68,9 @@ namespace LorroRo
                 }
                 else
                 {
-                    strErrorMessage = ((LansaNix.Framework.CFDi.Business.Entity.Contract.ErrorResponse)(object)result).Mensaje;
+                    LansaNix.Framework.CFDi.Business.Entity.Contract.ErrorResponse errorResponse = (object)result as LansaNix.Framework.CFDi.Business.Entity.Contract.ErrorResponse;
+                    if (errorResponse != null)
+                        strErrorMessage = errorResponse.Mensaje;
                 }
             }
             else
