@@ -202,12 +202,12 @@ namespace LorroRo
 
                             totalx += Math.Round(conceptoTicket.Importe, 2);
 
-                        // A zero amount is replaced by unit value × original CAN_ART, so a line
-                        // never keeps an Importe of zero. Example: 0.000001 × 5 = 0.000005.
+                        // A zero amount is replaced by unit value × the quantity kept after
+                        // returns. Example: 0.000001 × 5 = 0.000005.
                         if (conceptoTicket.Importe == 0)
                         {
-                            totalx += decDescuentoConcepto * Convert.ToDecimal(row["CAN_ART"]);
-                            conceptoTicket.Importe = decDescuentoConcepto * Convert.ToDecimal(row["CAN_ART"]);
+                            totalx += decDescuentoConcepto * (Convert.ToDecimal(row["CAN_ART"]) - Convert.ToDecimal(row["CAN_DEV"]));
+                            conceptoTicket.Importe = decDescuentoConcepto * (Convert.ToDecimal(row["CAN_ART"]) - Convert.ToDecimal(row["CAN_DEV"]));
                         }
 
                         // A description saved for this exact ticket line replaces the catalog
@@ -253,10 +253,11 @@ namespace LorroRo
                         // the article code is used.
                         conceptoTicket.Clave = dtCodBarras.Rows.Count.Equals(0) || dtCodBarras.Rows[0][0].Equals(string.Empty) ?
                             row["COD1_ART"].ToString() : dtCodBarras.Rows[0]["COD_BARRAS"].ToString();
-                        // This is the unit value minus desct, with tax 1's percent added on top.
-                        // Example: 100 with desct 0 and IMP1_ART 16 gives 116.
+                        // This is the unit value minus desct per unit, with tax 1's percent added
+                        // on top. Example: 100 with desct 0 and IMP1_ART 16 gives 116.
+                        decimal desctUnitario = Convert.ToDecimal(row["CAN_ART"]) != 0 ? desct / Convert.ToDecimal(row["CAN_ART"]) : desct;
                         conceptoTicket.ValorUnitarioConImpuesto =
-                            conceptoTicket.ValorUnitario - desct + (conceptoTicket.ValorUnitario - desct) * (Convert.ToDecimal(row["IMP1_ART"]) / 100);
+                            conceptoTicket.ValorUnitario - desctUnitario + (conceptoTicket.ValorUnitario - desctUnitario) * (Convert.ToDecimal(row["IMP1_ART"]) / 100);
                         decimal decDescuentoConceptoLocal = desct;
 
                         // The discount is recorded only in breakdown mode and only when positive.
@@ -273,8 +274,8 @@ namespace LorroRo
                         List < ImpuestoConcepto> lstImpuestosConcepto = new List<ImpuestoConcepto>();
                         int cod_imp1_int = Convert.ToInt32(row["COD1_IMP"].ToString());
                         DataTable impuesto = Repository.FillRecordSet("SELECT CLAVE_CFDI, EN_IMPORTE, TIPO_IMP FROM tblImpuestos WHERE COD_IMP = " + row["COD1_IMP"].ToString());
-                        // Codes with TIPO_IMP "3" add nothing to the line's tax list or to the
-                        // summary.
+                        // Codes with TIPO_IMP "3" add nothing to the line's tax list; their amount
+                        // goes to the summary, for the local-tax complement.
                         if (impuesto.Rows[0]["TIPO_IMP"].ToString() != "3")
                         { // 03 = IEPS
                             ImpuestoConcepto impuestoConcepto = new ImpuestoConcepto();
@@ -285,6 +286,8 @@ namespace LorroRo
                                 impuestoConcepto.Base = Convert.ToDecimal(row["IMP_SINDESC"]) - conceptoTicket.Descuento - Convert.ToDecimal(row["IMPINT_REN"]);
                             else
                                 impuestoConcepto.Base = conceptoTicket.Importe - Convert.ToDecimal(row["IMPINT_REN"]);
+                            if (bDescuentoDesglosado && Convert.ToDecimal(row["CAN_DEV"]) > 0)
+                                impuestoConcepto.Base = impuestoConcepto.Base * conceptoTicket.Cantidad / Convert.ToDecimal(row["CAN_ART"]);
 
                             // When the line amount rounds to zero, the unit value is used as the
                             // base instead.
@@ -335,6 +338,10 @@ namespace LorroRo
                             if (!(localRepo.EsImpuestoIntegrado(cod_imp1_int) > 0))
                                 lstImpuestosConcepto.Add(impuestoConcepto);
                         }
+                        else if (!dctImpuestos.ContainsKey(cod_imp1_int))
+                            dctImpuestos.Add(cod_imp1_int, Math.Round(Convert.ToDecimal(row["IMP1_REG"]), 2));
+                        else
+                            dctImpuestos[cod_imp1_int] += Math.Round(Convert.ToDecimal(row["IMP1_REG"]), 2);
 
                         // The second tax applies only when its rate IMP2_ART is positive, whether
                         // or not the code is already in the summary.
@@ -364,8 +371,11 @@ namespace LorroRo
                                 ImpuestoConcepto impuestoConcepto = new ImpuestoConcepto();
                                 // The second tax's base is always IMP_SINDESC minus the line
                                 // discount, whatever bDescuentoDesglosado is. Without the
-                                // breakdown Descuento stays 0, so the base is IMP_SINDESC.
+                                // breakdown Descuento stays 0, so the base is IMP_SINDESC. With
+                                // returns it is prorated to the quantity kept, as the tax is.
                                 impuestoConcepto.Base = Convert.ToDecimal(row["IMP_SINDESC"]) - conceptoTicket.Descuento;
+                                if (Convert.ToDecimal(row["CAN_DEV"]) > 0)
+                                    impuestoConcepto.Base = impuestoConcepto.Base * conceptoTicket.Cantidad / Convert.ToDecimal(row["CAN_ART"]);
 
                                 if (Math.Round(conceptoTicket.Importe, 2).Equals(0)) //Ajuste para mostrar la base correcta para prod y servicios
                                     impuestoConcepto.Base = conceptoTicket.ValorUnitario;
@@ -408,6 +418,10 @@ namespace LorroRo
                                 else
                                     decTotFac += impuestoConcepto.Importe;
                                 }
+                            else if (!dctImpuestos.ContainsKey(cod_imp2_local))
+                                dctImpuestos.Add(cod_imp2_local, Math.Round(Convert.ToDecimal(row["IMP2_REG"]), 2));
+                            else
+                                dctImpuestos[cod_imp2_local] += Math.Round(Convert.ToDecimal(row["IMP2_REG"]), 2);
                             }
 
                         // Impuestos is left unset when the line has no listed taxes.

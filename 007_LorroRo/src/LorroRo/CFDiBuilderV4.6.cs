@@ -243,12 +243,12 @@ namespace LorroRo
 
                         decEfect += Math.Round(concepto.Importe, 2);
 
-                        // A line whose amount comes to zero, including a fully returned one, is
-                        // reported at unit value times the sold quantity.
+                        // A line whose amount comes to zero is reported at unit value times the
+                        // quantity kept after returns.
                         if (concepto.Importe == 0)
                         {
-                            decEfect = decEfect + (decIvaPart * Convert.ToDecimal(row["CAN_ART"]));
-                            concepto.Importe = decIvaPart * Convert.ToDecimal(row["CAN_ART"]);
+                            decEfect = decEfect + (decIvaPart * (Convert.ToDecimal(row["CAN_ART"]) - Convert.ToDecimal(row["CAN_DEV"])));
+                            concepto.Importe = decIvaPart * (Convert.ToDecimal(row["CAN_ART"]) - Convert.ToDecimal(row["CAN_DEV"]));
                         }
 
                         strSelectQry = "SELECT DESC_ART FROM tblNVDescripciones WHERE FOLIO_NV = '" + strFolioSql + "' AND COD_ART = '" + row["COD1_ART"].ToString().Replace("'", "''") + "' AND NUM_MOV = " + row["NUM_MOV"].ToString();
@@ -302,8 +302,9 @@ namespace LorroRo
 
                         // This is the unit value after the discount, plus the first tax rate. For
                         // example, 100 with discount 10 at IMP1_ART 16 gives 90 + 14.40 = 104.40.
-                        concepto.ValorUnitarioConImpuesto = (concepto.ValorUnitario - dIepsPartida) +
-                                (concepto.ValorUnitario - dIepsPartida) * Convert.ToDecimal(row["IMP1_ART"]) / 100;
+                        var dDescuentoUnitario = Convert.ToDecimal(row["CAN_ART"]) != 0 ? dIepsPartida / Convert.ToDecimal(row["CAN_ART"]) : dIepsPartida;
+                        concepto.ValorUnitarioConImpuesto = (concepto.ValorUnitario - dDescuentoUnitario) +
+                                (concepto.ValorUnitario - dDescuentoUnitario) * Convert.ToDecimal(row["IMP1_ART"]) / 100;
 
                         decimal dDecuent = dIepsPartida;
 
@@ -331,6 +332,8 @@ namespace LorroRo
                                 impuestoConcepto1.Base = Convert.ToDecimal(row["IMP_SINDESC"]) - concepto.Descuento - Convert.ToDecimal(row["IMPINT_REN"]);
                             else
                                 impuestoConcepto1.Base = concepto.Importe - Convert.ToDecimal(row["IMPINT_REN"]);
+                            if (bDescuentoDesglosado && Convert.ToDecimal(row["CAN_DEV"]) > 0)
+                                impuestoConcepto1.Base = impuestoConcepto1.Base * concepto.Cantidad / Convert.ToDecimal(row["CAN_ART"]);
 
                             if (Math.Round(concepto.Importe, 2).Equals(0))
                                 impuestoConcepto1.Base = concepto.ValorUnitario;
@@ -374,6 +377,13 @@ namespace LorroRo
                             if (r.EsImpuestoIntegrado(idImpuesto) <= 0)
                                 impuestoConceptos.Add(impuestoConcepto1);
                         }
+                        else
+                        {
+                            if (!importesPorImpuesto.ContainsKey(idImpuesto))
+                                importesPorImpuesto.Add(idImpuesto, Math.Round(Convert.ToDecimal(row["IMP1_REG"]), 2));
+                            else
+                                importesPorImpuesto[idImpuesto] = importesPorImpuesto[idImpuesto] + Math.Round(Convert.ToDecimal(row["IMP1_REG"]), 2);
+                        }
 
                         //Se agrega el previo a validar el 2o impuesto, si hay en tblRenVentas
                         bool bTieneImpuesto2 = false;
@@ -408,8 +418,11 @@ namespace LorroRo
                             {
                                 var impuestoConcepto2 = new ImpuestoConcepto();
                                 // The second tax's base is always taken from IMP_SINDESC minus the
-                                // line discount, whatever bDescuentoDesglosado is.
+                                // line discount, whatever bDescuentoDesglosado is, prorated to the
+                                // quantity kept after returns as the tax is.
                                 impuestoConcepto2.Base = Convert.ToDecimal(row["IMP_SINDESC"]) - concepto.Descuento;
+                                if (Convert.ToDecimal(row["CAN_DEV"]) > 0)
+                                    impuestoConcepto2.Base = impuestoConcepto2.Base * concepto.Cantidad / Convert.ToDecimal(row["CAN_ART"]);
                                 if (Math.Round(concepto.Importe, 2).Equals(0))
                                     impuestoConcepto2.Base = concepto.ValorUnitario;
 
