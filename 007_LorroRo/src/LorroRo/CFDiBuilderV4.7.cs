@@ -59,11 +59,15 @@ namespace LorroRo
 			{
 				bRetorno = ctrPackCFDi.GenerarPrefacturaV4(objCFDi, strProveedorServicioWeb, strProveedorCredencial, out opRes);
 			}
-			catch (System.Exception)
+			catch (System.Exception ex)
 			{
-				// An exception is treated as a failed request, so it falls through to the
-				// ErrorResponse check below.
+				// An exception is treated as a failed request; it is reported and stored as pending here.
 				bRetorno = false;
+				opRes = new OperationResult();
+				strErrorMessage = "La factura '" + strFolioGlobal + "' no pudo ser generada."
+					+ "\r\nMensaje: " + ex.Message;
+				MessageBox.Show(strErrorMessage, "Contoso FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+				Repository.GuardaEntblFEPendientes(strFolioGlobal, "0" + bTipoDocto.ToString(), strEmails, strErrorMessage);
 			}
 
 			if (bRetorno)
@@ -90,8 +94,8 @@ namespace LorroRo
 			}
 			else
 			{
-				// Only an ErrorResponse result is reported and stored as pending; any other
-				// failure returns false silently.
+				// Only an ErrorResponse result is reported and stored as pending here; an
+				// exception was already reported and stored where it was caught.
 				if (opRes is ErrorResponse)
 				{
 					ErrorResponse Error = (ErrorResponse)opRes;
