@@ -314,40 +314,40 @@ namespace Tests
         }
 
         [Fact]
-        public void AGlobalInvoiceOfTwoTicketsAndTheReactivationOfOne()
+        public void AGlobalInvoiceOfThreeTicketsAndTheReactivationOfTwo()
         {
             using (var broker = AbrirBroker())
             using (CerrarMensajes())
             {
                 broker.AgregarFolios(2);
-                // Tickets NV-8 and NV-9 (copies of NV-1) of the general public, invoiced together as G-1 by the point of sale.
+                // Tickets NV-8, NV-9 and NV-19 (copies of NV-1) of the general public, invoiced together as G-1 by the point of sale.
                 string[] datos =
                 {
                     "INSERT INTO tblCatClientes (COD_CLI, NOM_CLI, RFC_CLI, COP_CLI, COD_CID, COD_EST, COD_PAIS, REGIMEN) VALUES ('PG', 'PUBLICO EN GENERAL', 'XAXX010101000', '20000', 'AGS', 'AGS', 'MEX', '616')",
                     "INSERT INTO tblCatArticulos (COD1_ART, DES1_ART, UND_CFDI, CVE_CFDI) VALUES ('PS_CFDI_PUBLICOG_SAT', 'VENTA', 'ACT', '01010101')",
                     "INSERT INTO tblCatUnidades (COD_UND, DES_UND, CVE_CFDI) VALUES ('ACT', 'ACTIVIDAD', 'ACT')",
-                    "INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, SAT_MPAGO) VALUES ('G-1', CURDATE(), CURTIME(), 'PG', 200, 32, 232, 'PUE')",
+                    "INSERT INTO tblFacturasEnc (FOLIO_FAC, FEC_FAC, HORA_FAC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, SAT_MPAGO) VALUES ('G-1', CURDATE(), CURTIME(), 'PG', 300, 48, 348, 'PUE')",
                 };
                 Ejecutar(db.Conexion, datos);
-                TicketsEnGlobal("G-1", "PG", "PS_CFDI_PUBLICOG_SAT", "ACT", "NV-8", "NV-9");
+                TicketsEnGlobal("G-1", "PG", "PS_CFDI_PUBLICOG_SAT", "ACT", "NV-8", "NV-9", "NV-19");
                 var pdv = PuntoDeVenta(db);
                 Assert.True(pdv.GeneraFactura("v4", "G-1", 0, "", false, false, 0, null, null, false, false, false, "01", "Diario", "12", "Diciembre", "2026", ""), pdv.strErrorMessage);
                 var xml = new XmlDocument();
                 xml.LoadXml(pdv.strRespuestaXML);
                 var ns = new XmlNamespaceManager(xml.NameTable);
                 ns.AddNamespace("cfdi", "http://www.sat.gob.mx/cfd/4");
-                Assert.Equal("232.00", xml.DocumentElement.GetAttribute("Total"));
+                Assert.Equal("348.00", xml.DocumentElement.GetAttribute("Total"));
                 var global = (XmlElement)xml.SelectSingleNode("//cfdi:InformacionGlobal", ns);
                 Assert.Equal(new[] { "01", "12", "2026" }, new[] { global.GetAttribute("Periodicidad"), global.GetAttribute("Meses"), global.GetAttribute("Año") });
                 Assert.Equal("XAXX010101000", ((XmlElement)xml.SelectSingleNode("//cfdi:Receptor", ns)).GetAttribute("Rfc"));
-                Assert.Equal(2, xml.SelectNodes("//cfdi:Concepto", ns).Count);
+                Assert.Equal(3, xml.SelectNodes("//cfdi:Concepto", ns).Count);
                 string uuid = db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'G-1'");
 
-                // NV-9 is taken out of G-1: a credit note (E) for its 116.00, related (01) to the global invoice.
-                Assert.True(pdv.ReactivarTicketEnGlobal("v4", "NV-9", "G-1", 1, ""), pdv.strErrorMessage);
+                // NV-9 and NV-19 are taken out of G-1: a credit note (E) for their 232.00, related (01) to the global invoice.
+                Assert.True(pdv.ReactivarTicketEnGlobal("v4", "NV-9;NV-19", "G-1", 1, ""), pdv.strErrorMessage);
                 xml.LoadXml(pdv.strRespuestaXML);
                 Assert.Equal("E", xml.DocumentElement.GetAttribute("TipoDeComprobante"));
-                Assert.Equal("116.00", xml.DocumentElement.GetAttribute("Total"));
+                Assert.Equal("232.00", xml.DocumentElement.GetAttribute("Total"));
                 Assert.Equal("01", ((XmlElement)xml.SelectSingleNode("//cfdi:CfdiRelacionados", ns)).GetAttribute("TipoRelacion"));
                 Assert.Equal(uuid, ((XmlElement)xml.SelectSingleNode("//cfdi:CfdiRelacionado", ns)).GetAttribute("UUID"));
                 Assert.Equal("01", ((XmlElement)xml.SelectSingleNode("//cfdi:InformacionGlobal", ns)).GetAttribute("Periodicidad"));

@@ -61,6 +61,11 @@ namespace LorroRo
             {
                 //Consulta uuid de la factura global
                 var dtUuid = repositoryAdmon.FillRecordSet("SELECT TIMBRE_UUID FROM tblFacturaElectronica INNER JOIN tblFacturasEnc ON FOLIO_INTERNO = FOLIO_FAC WHERE FOLIO_INTERNO = '" + strFolioGlobalSql + "';");
+                if (dtUuid.Rows.Count.Equals(0))
+                {
+                    Cursor.Current = Cursors.Default;
+                    return null;
+                }
                 // Rows[0] assumes the global invoice has a stamped row. The original request is
                 // fetched by its UUID only so that its InformacionGlobal block can be carried into
                 // this credit note.
@@ -233,7 +238,7 @@ namespace LorroRo
                     dtDetalle =
                         Repository.FillRecordSet(
                             "SELECT FOLIO_FAC, COD1_ART, SUM(CAN_ART) AS CAN_ART," +
-                            " SUM(PCIO_VEN) AS PCIO_VEN, 'ACT' AS COD_UND, 0.0000 AS POR_DES, IMP1_ART, IMP2_ART, 1 AS EQV_UND, 0.0000 AS DECTO_ADI," +
+                            " SUM(PCIO_VEN) AS PCIO_VEN, SUM(PCIO_VEN * CAN_ART) AS IMP_LINEAS, 'ACT' AS COD_UND, 0.0000 AS POR_DES, IMP1_ART, IMP2_ART, 1 AS EQV_UND, 0.0000 AS DECTO_ADI," +
                             " 1 AS COD_MON, SUM(IMP1_REG) AS IMP1_REG, SUM(IMP2_REG) AS IMP2_REG, COD1_IMP," +
                             " COD2_IMP, SUM(IMPTO_IMP) AS IMPTO_IMP, 1 AS TIP_CAM, 0 AS NUM_MOV, SUM(IMP_SINDESC) AS IMP_SINDESC, SUM(DCTO_GRAL) AS DCTO_GRAL, SUM(PCIO_UNI) AS PCIO_UNI, '' NUM_LOT, FEC_CAD, 'ACT' AS UND_CFDI, FOLIO_NV, CVEART_CFDI, SUM(IMPINT_REN) AS IMPINT_REN " +
                             "FROM tblFacturasRen WHERE FOLIO_FAC = '" + strFolioGlobalSql + "' AND FOLIO_NV IN ('" + strFolioNV + "') " +
@@ -253,11 +258,11 @@ namespace LorroRo
                         decimal impuestosIn = 0;
                         if (!(request.TipoDeComprobante == "T" || request.TipoDeComprobante == "P") && bDescuentoDesglosado)
                         {
-                            // Without IEPS breakdown the unit value is the pre-discount amount
-                            // over quantity, so CAN_ART must not be zero. With it, the sale price
-                            // is grossed back up by the discount: PCIO_VEN 90 with DCTO_GRAL 10
-                            // gives 90/90*100 = 100. DCTO_GRAL must stay below 100.
-                            dblDesc_Cliente = !desglosarIEPS ? Convert.ToDecimal(row["IMP_SINDESC"]) / Convert.ToDecimal(row["CAN_ART"].ToString()) :
+                            // Without IEPS breakdown the unit value is the pre-discount amount,
+                            // since the quantity is one. With it, the sale price is grossed back
+                            // up by the discount: PCIO_VEN 90 with DCTO_GRAL 10 gives 90/90*100 =
+                            // 100. DCTO_GRAL must stay below 100.
+                            dblDesc_Cliente = !desglosarIEPS ? Convert.ToDecimal(row["IMP_SINDESC"]) :
                                              Convert.ToDecimal(row["PCIO_VEN"]) / (100 - Convert.ToDecimal(row["DCTO_GRAL"])) * 100;
 
                             var IMP_INT = Convert.ToInt32(row["COD1_IMP"].ToString());
@@ -283,7 +288,7 @@ namespace LorroRo
                         }
                         else
                         {
-                            dblDesc_Cliente = Convert.ToDecimal(row["PCIO_VEN"]);
+                            dblDesc_Cliente = Convert.ToDecimal(row["IMP_LINEAS"]);
                             decimal impuestosIn2 = 0;
                             var IMP_INT = Convert.ToInt32(row["COD1_IMP"].ToString());
                             var IMP_INT2 = Convert.ToInt32(row["COD2_IMP"].ToString());
@@ -300,8 +305,8 @@ namespace LorroRo
                             descuento = Math.Round((Convert.ToDecimal(row["IMP_SINDESC"]) - impuestosIn2)
                                                 * Convert.ToDecimal(row["DCTO_GRAL"]) / 100, 2);
 
-                            // Amount is unit price times quantity, rounded to 2 decimals.
-                            concepto.Importe = (decimal)Math.Round((double)dblDesc_Cliente * Convert.ToDouble(row["CAN_ART"]), 2);
+                            // Amount is the sum of the line amounts, rounded to 2 decimals.
+                            concepto.Importe = Math.Round(dblDesc_Cliente, 2);
                             //importe = ROUND(precioUnitario * cantidad, 2) Calcular el importe multiplicando el precio unitario por la cantidad
                         }
 
