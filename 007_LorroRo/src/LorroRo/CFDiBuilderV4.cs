@@ -119,9 +119,16 @@ namespace LorroRo
 
                 bResultado = cfdiEngine.GenerarPrefacturaV4(cfDi, strUserAsigPac, strPasswordAsigPac, out response);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 bResultado = false;
+                strErrorMessage = "La factura '" + strFacturaFolio + "' no pudo ser generada.\r\n" +
+                                  "Mensaje: " + ex.Message;
+                MessageBox.Show(strErrorMessage,
+                    "LansaNix FE (DLL)",
+                    MessageBoxButtons.OK,
+                    MessageBoxIcon.Asterisk);
+                Repository.GuardaEntblFEPendientes(strFacturaFolio, "0" + strTipoDocto.ToString(), strEmails, strErrorMessage);
             }
 
             if (bResultado)
@@ -244,9 +251,12 @@ namespace LorroRo
                 var cfdiEngine = new LansaNix.Framework.CFDi.Engine.CFDi();
                 bResultado = cfdiEngine.GenerarPrefacturaV4(cfDi, strUserAsigPac, strPasswordAsigPac, out response);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 bResultado = false;
+                strErrorMessage = "La factura '" + strFacturaFolio + "' no pudo ser generada.\r\nMensaje: " + ex.Message;
+                MessageBox.Show(strErrorMessage, "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                Repository.GuardaEntblFEPendientes(strFacturaFolio, "0" + strTipoDocto.ToString(), strEmails, strErrorMessage);
             }
             if (bResultado)
             {
@@ -344,9 +354,12 @@ namespace LorroRo
 
                 bResultado = cfdiEngine.GenerarPrefacturaV4(cfDi, strUserAsigPac, strPasswordAsigPac, out response);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 bResultado = false;
+                strErrorMessage = "La factura '" + strFacturaFolio + "' no pudo ser generada.\r\nMensaje: " + ex.Message;
+                MessageBox.Show(strErrorMessage, "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                Repository.GuardaEntblFEPendientes(strFacturaFolio, "0" + strTipoDocto.ToString(), strEmails, strErrorMessage);
             }
 
             if (bResultado)
@@ -365,11 +378,12 @@ namespace LorroRo
 
                 bResultado = resultado.ProcesoExitoso;
 
-                // This path never sets strRespuestaXML on success and never sets strErrorMessage
-                // on a display failure. Callers see whatever values those fields held before.
+                // This path never sets strErrorMessage on a display failure. Callers see whatever
+                // value that field held before.
                 if (resultado.ProcesoExitoso)
                 {
                     Generar_QRCodeImagen(strFacturaFolio);
+                    strRespuestaXML = resultado.XmlResponse;
                 }
                 else
                 {
@@ -392,9 +406,8 @@ namespace LorroRo
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Asterisk);
 
-                    // This XML starts at INVOICE, unlike the sales-invoice variant that starts at
-                    // EI.
-                    strRespuestaXML = "<INVOICE FolioInterno=\"" + strFacturaFolio + "\" TipoDeComprobante=\"" + strTipoDocto + "\" status=\"-1\" folio_fiscal=\"\" serie_fiscal=\"\" error_message=\"Error al comunicarse con el Broker.\" sello=\"\" anoAprobacion=\"\" noAprobacion=\"\" noCertificado=\"\" cadenaOriginal=\"\" /></INVOICES></EI>";
+                    // Like the sales-invoice variant, this XML starts at EI.
+                    strRespuestaXML = "<EI><INVOICES><INVOICE FolioInterno=\"" + strFacturaFolio + "\" TipoDeComprobante=\"" + strTipoDocto + "\" status=\"-1\" folio_fiscal=\"\" serie_fiscal=\"\" error_message=\"Error al comunicarse con el Broker.\" sello=\"\" anoAprobacion=\"\" noAprobacion=\"\" noCertificado=\"\" cadenaOriginal=\"\" /></INVOICES></EI>";
                     strErrorMessage = "La factura '" + strFacturaFolio + "' no pudo ser generada.\r\n" +
                                       "ErrorID: " + error.ErrorID + "\r\n" +
                                       "Mensaje: " + error.Mensaje;
@@ -472,9 +485,11 @@ namespace LorroRo
 
                 bResultado = cfdiEngine.GenerarPrefacturaV4(cfDi, strUserAsigPac, strPasswordAsigPac, out response);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 bResultado = false;
+                strErrorMessage = "La factura '" + strFolioRecibo + "' no pudo ser generada.\r\nMensaje: " + ex.Message;
+                MessageBox.Show(strErrorMessage, "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
 
             if (bResultado)
@@ -613,9 +628,12 @@ namespace LorroRo
 
                 bResultado = cfdiEngine.GenerarPrefacturaV4(cfDi, strUserAsigPac, strPasswordAsigPac, out response);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 bResultado = false;
+                strErrorMessage = "La factura '" + facturaFolio + "' no pudo ser generada.\r\nMensaje: " + ex.Message;
+                MessageBox.Show(strErrorMessage, "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                Repository.GuardaEntblFEPendientes(facturaFolio, "0" + strTipoDocto.ToString(), emails, strErrorMessage);
             }
 
             if (bResultado)
@@ -637,6 +655,7 @@ namespace LorroRo
                 if (resultado.ProcesoExitoso)
                 {
                     Generar_QRCodeImagen(facturaFolio);
+                    strRespuestaXML = resultado.XmlResponse;
                 }
                 else
                 {
@@ -659,8 +678,8 @@ namespace LorroRo
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Asterisk);
 
-                    // Like the payments variant, this XML starts at INVOICE rather than EI.
-                    strRespuestaXML = "<INVOICE FolioInterno=\"" + facturaFolio + "\" TipoDeComprobante=\"" + strTipoDocto + "\" status=\"-1\" folio_fiscal=\"\" serie_fiscal=\"\" error_message=\"Error al comunicarse con el Broker.\" sello=\"\" anoAprobacion=\"\" noAprobacion=\"\" noCertificado=\"\" cadenaOriginal=\"\" /></INVOICES></EI>";
+                    // Like the payments variant, this XML starts at EI.
+                    strRespuestaXML = "<EI><INVOICES><INVOICE FolioInterno=\"" + facturaFolio + "\" TipoDeComprobante=\"" + strTipoDocto + "\" status=\"-1\" folio_fiscal=\"\" serie_fiscal=\"\" error_message=\"Error al comunicarse con el Broker.\" sello=\"\" anoAprobacion=\"\" noAprobacion=\"\" noCertificado=\"\" cadenaOriginal=\"\" /></INVOICES></EI>";
                     strErrorMessage = "La factura '" + facturaFolio + "' no pudo ser generada.\r\n" +
                                       "ErrorID: " + error.ErrorID + "\r\n" +
                                       "Mensaje: " + error.Mensaje;
@@ -722,9 +741,12 @@ namespace LorroRo
 
                 bResultado = cfdiEngine.GenerarPrefacturaV4(cfDi, strUserAsigPac, strPasswordAsigPac, out response);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 bResultado = false;
+                strErrorMessage = "La factura '" + strFacturaFolio + "' no pudo ser generada.\r\nMensaje: " + ex.Message;
+                MessageBox.Show(strErrorMessage, "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                Repository.GuardaEntblFEPendientes(strFacturaFolio, "0" + strTipoDocto.ToString(), strEmails, strErrorMessage);
             }
 
             if (bResultado)
