@@ -168,12 +168,13 @@ namespace LorroRo
                             }
                             break;
                         case "E":
-                            // In this branch the message is shown but result is left unchanged, so
-                            // this case alone does not make the request invalid.
+                            // In this branch the message is shown and result is set to false, so
+                            // this case makes the request invalid.
                             if (!neo2.Receptor.PeriodicidadPago.Equals("99"))
                             {
                                 MessageBox.Show("El valor PeriodicidadPago debe ser '99'" + Environment.NewLine +
                                                "para la nómina Extraordinaria.", "Contoso FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                result = false;
                             }
                             break;
                         default:
