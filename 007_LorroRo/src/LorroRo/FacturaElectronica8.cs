@@ -622,10 +622,10 @@ namespace LorroRo
             switch (version)
             {
                 case "v3":
-                    retorno = new CFDiBuilderV3(_connectionString, _connectionStringAsistencia).ConsultarEstatusComprobante(timbreUUID, true, out strMessage);
+                    retorno = new CFDiBuilderV3(_connectionString, _connectionStringAsistencia).ConsultarEstatusComprobante(timbreUUID, estatusDeCancelacion, out strMessage);
                     break;
                 case "v4":
-                    retorno = new CFDiBuilderV4(_connectionString, _connectionStringAsistencia).ConsultarEstatusComprobante(timbreUUID, true, out strMessage);
+                    retorno = new CFDiBuilderV4(_connectionString, _connectionStringAsistencia).ConsultarEstatusComprobante(timbreUUID, estatusDeCancelacion, out strMessage);
                     break;
             }
 
