@@ -60,13 +60,17 @@ namespace Tests
         public void DeclinedSaleSendsTheMovementAsDenied()
         {
             NetPay netPay = new NetPay();
+            // after an approved sale on the same object, the declined one keeps none of its card data
+            netPay.Venta("{\"Total\":20.00,\"Propina\":0,\"Folio\":\"F-099\",\"MesesSin\":0}");
             JObject[] movimientos = MovimientosTras(() => netPay.Venta("{\"Total\":99.05,\"Propina\":0,\"Folio\":\"F-101\",\"MesesSin\":0}"));
 
             Assert.False(netPay.transaccionExitosa);
             Assert.Equal("DENEGADO", netPay.codigoAutorizacion);
+            Assert.Equal("", netPay.numeroTarjeta);
             JObject m = Assert.Single(movimientos);
             Assert.Equal("DENEGADO", (string)m["APROBACION_MOV"]);
             Assert.Equal("99.05", (string)m["IMPORTE_MOVTC"]);
+            Assert.Equal("", (string)m["NUM_TARJETA"]);
         }
 
         [Fact]

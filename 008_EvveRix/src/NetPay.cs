@@ -67,7 +67,7 @@ namespace EvveRix
         {
             string regreso = "";
             connectorPAX.ReceiveData();
-            if (connectorPAX.getResponse() != null)
+            if (connectorPAX.getResponse() != null && !string.IsNullOrEmpty(connectorPAX.getResponseCode()))
             {
                 string jsonresponse = JsonConvert.SerializeObject(connectorPAX.getResponse(), Formatting.Indented);
                 CrearTxtUnico(jsonresponse, "Respuesta");
@@ -110,6 +110,11 @@ namespace EvveRix
                             transaccionExitosa = true;
                         }else{
                             codigoAutorizacion = "DENEGADO";
+                            transaccionExitosa = false;
+                            numeroTarjeta = "";
+                            terminal = "";
+                            idReferencia = "";
+                            importe_C = connectorPAX.getAmount();
                         }
                         tipoTransaccionM = connectorPAX.getPromotion();                        
                         String resumen =    "Número de Tarjeta: " + numeroTarjeta + "\n" +
@@ -383,6 +388,9 @@ namespace EvveRix
             }else{
                 codigoAutorizacion = "DENEGADO";
                 transaccionExitosa = false;
+                numeroTarjeta = "";
+                terminal = "";
+                idReferencia = "";
                 importe_C = connectorPAX.getAmount();
             }
             tipoTransaccionM = connectorPAX.getPromotion() ?? "0";
