@@ -9,6 +9,7 @@ namespace EvveRix.json
             if (json != ""){
                 clsRespuestaPinPad data= JsonConvert.DeserializeObject<clsRespuestaPinPad>(json);
                 this.data = data.data;
+                this.idReport = data.idReport;
             }
         }
         public string data { get; set; }
