@@ -127,6 +127,9 @@ namespace DaldaDor
                 int width = bmp.Width;
                 int height = bmp.Height;
 
+                // ESC 3 n sets the line spacing to 24 dots so the bands join without gaps.
+                ms.Write(new byte[] { 0x1B, 0x33, 24 }, 0, 3);
+
                 // The image is sent in bands 24 dots high. Rows past the bottom of the last band
                 // are padded as white. For example, a height of 50 gives 3 bands.
                 for (int y = 0; y < height; y += 24)
