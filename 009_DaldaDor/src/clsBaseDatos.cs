@@ -99,8 +99,15 @@ namespace DaldaDor
         {
                   
             // Returns "S" or "N" and not a bool. For "MySQLNew" abreConexion does nothing, so the
-            // test returns "S" without contacting the server.
-            try { abreConexion();cerrarConexion(); }
+            // test opens and closes its own connection built from the stored connection string.
+            try
+            {
+                if (TipoBaseDatos == "MySQLNew")
+                {
+                    using (MySqlConnection cn = new MySqlConnection(cxnMySQL.ConnectionString)) { cn.Open(); cn.Close(); }
+                }
+                else { abreConexion(); cerrarConexion(); }
+            }
             catch (Exception)
             { return "N"; }
             return "S";
