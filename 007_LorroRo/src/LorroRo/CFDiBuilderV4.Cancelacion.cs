@@ -5,7 +5,7 @@ namespace LorroRo
     /// <summary>
     /// Status, cancellation (with the SAT motive and substitute UUID), re-activation, pending cancellation requests and
     /// their answer, and the web ticket key of CFDI 4.0 documents. None of them builds a request, so they are the same
-    /// calls as CFDiBuilderV3's (CFDiBuilderV3.7): each is handed to a V3 builder on the same connections, whose
+    /// calls as CFDiBuilderV3's (CFDiBuilderV3.Cancelacion): each is handed to a V3 builder on the same connections, whose
     /// messages are then this builder's.
     /// </summary>
     public partial class CFDiBuilderV4
