@@ -44,7 +44,7 @@ PY
 
 # The plainest working settings are those Pacific ships.
 if ! ls "$bin" | grep -qix 'delfin.ini'; then
-  cp "$here/../003_Pacific/DELFIN.INI" "$bin/DELFIN.INI"
+  cp "$here/../Pacific/DELFIN.INI" "$bin/DELFIN.INI"
 fi
 # 4. An ODBC system DSN named <dbName> on the database, for code that connects with "DSN=" + name (LorroRo's
 #    FacturaElectronica8 and its builders, the Factura Web service).

@@ -25,7 +25,7 @@ namespace Tests
             {
                 // A program folder of its own: the layaway program's DELFIN.INI and the registry Delfin.mdb the folios read.
                 Directory.CreateDirectory(Carpeta);
-                File.Copy(Path.Combine(Comun.Raiz(), "004_EllaZo", "src", "Apartados", "DELFIN.INI"), Path.Combine(Carpeta, "DELFIN.INI"), true);
+                File.Copy(Path.Combine(Comun.Raiz(), "EllaZo", "src", "Apartados", "DELFIN.INI"), Path.Combine(Carpeta, "DELFIN.INI"), true);
                 Comun.Instalar(Carpeta, "enterprise_test_ellazo");
                 Conexion = Comun.Conexion("enterprise_test_ellazo");
                 string hoy = DateTime.Today.ToString("yyyy-MM-dd");

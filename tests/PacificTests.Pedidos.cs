@@ -15,7 +15,7 @@ namespace Tests
         static readonly Lazy<string> PedidosPath = new Lazy<string>(() =>
         {
             string bin = Path.Combine(Path.GetTempPath(), "pacific_pedidos_tests");
-            Comun.Instalar(bin, "enterprise_test_pedidos", "003_Pacific/example/PedidosEjemplo/setup.sh");
+            Comun.Instalar(bin, "enterprise_test_pedidos", "Pacific/example/PedidosEjemplo/setup.sh");
             return bin;
         });
 
