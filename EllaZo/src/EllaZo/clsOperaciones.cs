@@ -53,8 +53,8 @@ namespace EllaZo
 		public bool GuardaEncAbono(string REF_DOC, string FEC_DOC, string COD_CLI, decimal SUB_DOC, decimal IVA_DOC, decimal TOT_DOC, decimal TOT_PAG, short STS_DOC, short PLA_PAG, string FOL_GRL, string NOTA, string COD_USU, string FEC_VEN, string FEC_UPAG, decimal IMPTO_IMPTOT, decimal IMPTO_INT)
 		{
 			bool result = false;
-			bool flag = false;
-			int num = 0;
+			bool fallo = false;
+			int rondas = 0;
 			// The first argument false reads the next folio without consuming it. The true calls
 			// after a successful insert are what advance the counter.
 			sFolioDoc = objFolios.GeneraFolio(false, "APAR", Apartado.sCadenaConexion, 1, false);
@@ -64,7 +64,7 @@ namespace EllaZo
 			{
 				// Up to 40 insert attempts per folio pair. Any exception is swallowed so the loop
 				// can try again.
-				for (int num2 = 0; num2 < 40; num2++)
+				for (int intentos = 0; intentos < 40; intentos++)
 				{
 					try
 					{
@@ -72,9 +72,9 @@ namespace EllaZo
 						PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblApartadosEnc (REF_DOC,FOL_GRL,FEC_DOC,COD_CLI,SUB_DOC,IVA_DOC,TOT_DOC,TOT_PAG,SAL_DOC,STS_DOC,PLA_PAG,NOTA,COD_USU,FEC_VEN,FEC_UPAG,IMPTO_IMPTOT,IMPTO_INT,COD_CAJ,FOLIO_NVEN) VALUES ('" + EscapaTexto(sFolioDoc) + "', '" + EscapaTexto(sFolioGral) + "','" + EscapaTexto(FEC_DOC) + "','" + EscapaTexto(COD_CLI) + "'," + SUB_DOC + "," + IVA_DOC + "," + TOT_DOC + ",0," + TOT_DOC + "," + STS_DOC + "," + PLA_PAG + ",'" + EscapaTexto(NOTA) + "','" + EscapaTexto(COD_USU) + "','" + EscapaTexto(FEC_VEN) + "','" + EscapaTexto(FEC_UPAG) + "'," + IMPTO_IMPTOT + "," + IMPTO_INT + "," + global::System.Convert.ToInt16(Apartado.iNumCaja) + ",'');", ref numReg);
 						if (numReg != 0)
 						{
-							// Setting num2 past the limit of 40 ends the inner loop as soon as one
+							// Setting intentos past the limit of 40 ends the inner loop as soon as one
 							// row has been inserted.
-							num2 = 51;
+							intentos = 51;
 							result = true;
 						}
 					}
@@ -85,7 +85,7 @@ namespace EllaZo
 				// This code also runs after a success, so sFolioDoc and sFolioGral are overwritten
 				// with fresh peeked folios before the method returns. Callers reading the statics
 				// afterwards get those peeked values, not the folio that was inserted.
-				num++;
+				rondas++;
 				if (!result && PS_FuncionesVB.Conexion.Valor(dbConnection, "SELECT REF_DOC FROM tblApartadosEnc WHERE REF_DOC=?", sFolioDoc) != null)
 				{
 					objFolios.GeneraFolio(true, "APAR", Apartado.sCadenaConexion, 1, false);
@@ -93,11 +93,11 @@ namespace EllaZo
 				}
 				sFolioDoc = objFolios.GeneraFolio(false, "APAR", Apartado.sCadenaConexion, 1, false);
 				sFolioGral = objFolios.RegresaFolioGrl(false, "APAR", Apartado.sCadenaConexion);
-				// After 30 rounds of 40 tries, which is 1200 insert attempts, flag marks failure.
+				// After 30 rounds of 40 tries, which is 1200 insert attempts, fallo marks failure.
 				// result is also set true here only so the loop can break.
-				if (num == 30)
+				if (rondas == 30)
 				{
-					flag = true;
+					fallo = true;
 					result = true;
 				}
 				if (result)
@@ -108,7 +108,7 @@ namespace EllaZo
 			dbConnection.Close();
 			// The inserted folios are consumed only when an insert succeeded. Each failed round
 			// whose folio was already taken has already advanced both counters.
-			if (!flag)
+			if (!fallo)
 			{
 				objFolios.GeneraFolio(true, "APAR", Apartado.sCadenaConexion, 1, false);
 				objFolios.RegresaFolioGrl(true, "APAR", Apartado.sCadenaConexion);
@@ -234,24 +234,24 @@ namespace EllaZo
 			objFolios.GeneraFolio(true, concepto, Apartado.sCadenaConexion, 1, false);
 			objFolios.RegresaFolioGrl(true, "ACLI", Apartado.sCadenaConexion);
 			PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblRenCargosAbonos (FOL_DOC, FEC_DOC, SAL_DOC, IMP_DOC, COD_CON, CON_CEP, CON_GRL, FOL_GRL, COD_CLI, FOL_REF, COD_STS, TOT_DOC, NUM_MOV) VALUES ('" + folioDoc + "', " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", 0, " + AbonoRealizado + ", '" + EscapaTexto(concepto) + "', '" + EscapaTexto(concepto) + "', 'ACLI', '" + folioGral + "', '" + EscapaTexto(Apartado.sCodCliente) + "', '" + EscapaTexto(FOL_REFApartado) + "', " + codStatus + ", " + SaldoApartado + ", " + numMov + ");");
-			System.Data.DataTable dataTable = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT SAL_DOC,TOT_PAG,TOT_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FOL_REFApartado) + "';");
-			if (dataTable.Rows.Count > 0)
+			System.Data.DataTable encApartado = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT SAL_DOC,TOT_PAG,TOT_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FOL_REFApartado) + "';");
+			if (encApartado.Rows.Count > 0)
 			{
-				for (int i = 0; i < dataTable.Rows.Count; i++)
+				for (int i = 0; i < encApartado.Rows.Count; i++)
 				{
 					// The new balance is the stored balance minus the payment, floored at 0. For
 					// example, 300 − 500 becomes 0.
-					saldoCambio = global::System.Convert.ToDecimal(dataTable.Rows[i]["SAL_DOC"].ToString()) - importeAbono;
-					decimal totalPagado = global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_PAG"].ToString()) + importeAbono;
+					saldoCambio = global::System.Convert.ToDecimal(encApartado.Rows[i]["SAL_DOC"].ToString()) - importeAbono;
+					decimal totalPagado = global::System.Convert.ToDecimal(encApartado.Rows[i]["TOT_PAG"].ToString()) + importeAbono;
 					if (saldoCambio < 0m)
 					{
 						saldoCambio = 0m;
 					}
 					// The cap compares the stored TOT_PAG, not the new sum. A payment that
 					// overshoots TOT_DOC is therefore not capped on the same update.
-					if (global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_PAG"].ToString()) > global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_DOC"].ToString()))
+					if (global::System.Convert.ToDecimal(encApartado.Rows[i]["TOT_PAG"].ToString()) > global::System.Convert.ToDecimal(encApartado.Rows[i]["TOT_DOC"].ToString()))
 					{
-						totalPagado = global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_DOC"].ToString());
+						totalPagado = global::System.Convert.ToDecimal(encApartado.Rows[i]["TOT_DOC"].ToString());
 					}
 					// Reads by FOL_REFApartado but updates by FOL_DOCApartado. Each row read
 					// issues an UPDATE on the same row set, so duplicate reads repeat the update.
@@ -478,20 +478,20 @@ namespace EllaZo
 			objFolios.GeneraFolio(true, concepto, Apartado.sCadenaConexion, 1, false);
 			objFolios.RegresaFolioGrl(true, "ACLI", Apartado.sCadenaConexion);
 			PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblRenCargosAbonos (FOL_DOC, FEC_DOC, SAL_DOC, IMP_DOC, COD_CON, CON_CEP, CON_GRL, FOL_GRL, COD_CLI, FOL_REF, COD_STS, TOT_DOC, NUM_MOV) VALUES ('" + folioDoc + "', " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", 0, " + AbonoRealizado + ", '" + EscapaTexto(concepto) + "', '" + EscapaTexto(concepto) + "', 'ACLI', '" + folioGral + "', '" + EscapaTexto(Apartado.sCodCliente) + "', '" + EscapaTexto(FOL_REFApartado) + "', " + codStatus + ", " + SaldoApartado + ", " + numMov + ");");
-			System.Data.DataTable dataTable = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT SAL_DOC,TOT_PAG,TOT_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FOL_REFApartado) + "';");
-			if (dataTable.Rows.Count > 0)
+			System.Data.DataTable encApartado = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT SAL_DOC,TOT_PAG,TOT_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FOL_REFApartado) + "';");
+			if (encApartado.Rows.Count > 0)
 			{
-				for (int i = 0; i < dataTable.Rows.Count; i++)
+				for (int i = 0; i < encApartado.Rows.Count; i++)
 				{
-					saldoCambio = global::System.Convert.ToDecimal(dataTable.Rows[i]["SAL_DOC"].ToString()) - importeAbono;
-					decimal totalPagado = global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_PAG"].ToString()) + importeAbono;
+					saldoCambio = global::System.Convert.ToDecimal(encApartado.Rows[i]["SAL_DOC"].ToString()) - importeAbono;
+					decimal totalPagado = global::System.Convert.ToDecimal(encApartado.Rows[i]["TOT_PAG"].ToString()) + importeAbono;
 					if (saldoCambio < 0m)
 					{
 						saldoCambio = 0m;
 					}
-					if (global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_PAG"].ToString()) > global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_DOC"].ToString()))
+					if (global::System.Convert.ToDecimal(encApartado.Rows[i]["TOT_PAG"].ToString()) > global::System.Convert.ToDecimal(encApartado.Rows[i]["TOT_DOC"].ToString()))
 					{
-						totalPagado = global::System.Convert.ToDecimal(dataTable.Rows[i]["TOT_DOC"].ToString());
+						totalPagado = global::System.Convert.ToDecimal(encApartado.Rows[i]["TOT_DOC"].ToString());
 					}
 					PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblApartadosEnc SET SAL_DOC=" + saldoCambio + ",TOT_PAG=" + totalPagado + ",FEC_UPAG=" + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + " WHERE REF_DOC='" + EscapaTexto(FOL_DOCApartado) + "';");
 				}
@@ -634,131 +634,131 @@ namespace EllaZo
 		{
 			PS_FuncionesVB.clsDocumentos clsDocumentos = new PS_FuncionesVB.clsDocumentos();
 			PS_FuncionesVB.clsTicket clsTicket = new PS_FuncionesVB.clsTicket();
-			bool flag = false;
-			string format = DateTime.Now.ToString("yyyy-MM-dd");
-			string text = "";
+			bool reimpresion = false;
+			string fecha = DateTime.Now.ToString("yyyy-MM-dd");
+			string almacen = "";
 			System.Data.Common.DbConnection dbConnection = null;
 			dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
 			// The 44 by N and 11 by N layouts are positional, so each index must match what
 			// GeneraNotaVenta and ImprimeTicket expect.
-			string[,] array = new string[44, dgvArticulos.Rows.Count];
-			string[,] array2 = new string[11, dgvArticulos.Rows.Count];
-			string[] array3 = new string[6];
-			string[,] array4 = new string[20, 0];
+			string[,] partidasNota = new string[44, dgvArticulos.Rows.Count];
+			string[,] partidasTicket = new string[11, dgvArticulos.Rows.Count];
+			string[] parametrosTicket = new string[6];
+			string[,] seriesNota = new string[20, 0];
 			for (int i = 0; i < dgvArticulos.Rows.Count; i++)
 			{
-				array[0, i] = dgvArticulos.Rows[i].Cells["c2"].Value.ToString();
-				array[1, i] = dgvArticulos.Rows[i].Cells["c4"].Value.ToString();
-				array[2, i] = dgvArticulos.Rows[i].Cells["PCIO_VEN"].Value.ToString();
-				array[3, i] = dgvArticulos.Rows[i].Cells["IMP1_ART"].Value.ToString();
-				array[4, i] = dgvArticulos.Rows[i].Cells["IMP2_ART"].Value.ToString();
-				array[5, i] = Apartado.sCodVendedor;
+				partidasNota[0, i] = dgvArticulos.Rows[i].Cells["c2"].Value.ToString();
+				partidasNota[1, i] = dgvArticulos.Rows[i].Cells["c4"].Value.ToString();
+				partidasNota[2, i] = dgvArticulos.Rows[i].Cells["PCIO_VEN"].Value.ToString();
+				partidasNota[3, i] = dgvArticulos.Rows[i].Cells["IMP1_ART"].Value.ToString();
+				partidasNota[4, i] = dgvArticulos.Rows[i].Cells["IMP2_ART"].Value.ToString();
+				partidasNota[5, i] = Apartado.sCodVendedor;
 				if (AlmacenNV)
 				{
-					// text ends up holding the warehouse of the last row, and that warehouse alone
+					// almacen ends up holding the warehouse of the last row, and that warehouse alone
 					// picks the branch passed as sCentro.
-					text = (array[6, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_ALM FROM tblCatAlmacenes WHERE AP_ALM <> 0"));
+					almacen = (partidasNota[6, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_ALM FROM tblCatAlmacenes WHERE AP_ALM <> 0"));
 				}
 				else
 				{
-					text = (array[6, i] = Apartado.sAlmacenMercancia);
+					almacen = (partidasNota[6, i] = Apartado.sAlmacenMercancia);
 				}
-				array[7, i] = "0";
-				array[8, i] = "0";
-				array[9, i] = dgvArticulos.Rows[i].Cells["c6"].Value.ToString();
-				array[10, i] = dgvArticulos.Rows[i].Cells["C1"].Value.ToString();
+				partidasNota[7, i] = "0";
+				partidasNota[8, i] = "0";
+				partidasNota[9, i] = dgvArticulos.Rows[i].Cells["c6"].Value.ToString();
+				partidasNota[10, i] = dgvArticulos.Rows[i].Cells["C1"].Value.ToString();
 				// The result of this query is discarded.
 				PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT POR_DES FROM tblApartadosRen WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "' AND REF_DOC='" + EscapaTexto(FOL_DOCApartado) + "'");
-				array[11, i] = dgvArticulos.Rows[i].Cells["cTotFactura"].Value.ToString();
-				array[12, i] = dgvArticulos.Rows[i].Cells["IMPTO_IMP"].Value.ToString();
-				array[13, i] = dgvArticulos.Rows[i].Cells["Gravable"].Value.ToString();
-				array[14, i] = dgvArticulos.Rows[i].Cells["c3"].Value.ToString();
-				array[15, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT REST_PTOS FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "'");
-				array[16, i] = "";
-				array[17, i] = "";
-				array[18, i] = "0";
-				array[19, i] = "0";
-				array[20, i] = "0";
-				array[21, i] = "1";
-				array[22, i] = dgvArticulos.Rows[i].Cells["PCIO_ORIG"].Value.ToString();
-				array[23, i] = "";
-				array[24, i] = "";
-				array[25, i] = "";
-				array[26, i] = "";
-				array[27, i] = "";
-				array[28, i] = "";
-				array[29, i] = "0";
-				array[30, i] = "";
-				array[31, i] = "0";
-				array[32, i] = "0";
-				array[33, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PRE_UND FROM tblUndCosPreArt WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "' AND COD_UND='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c4"].Value.ToString()) + "';");
-				array[34, i] = "";
-				array[35, i] = "";
-				array[36, i] = "";
+				partidasNota[11, i] = dgvArticulos.Rows[i].Cells["cTotFactura"].Value.ToString();
+				partidasNota[12, i] = dgvArticulos.Rows[i].Cells["IMPTO_IMP"].Value.ToString();
+				partidasNota[13, i] = dgvArticulos.Rows[i].Cells["Gravable"].Value.ToString();
+				partidasNota[14, i] = dgvArticulos.Rows[i].Cells["c3"].Value.ToString();
+				partidasNota[15, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT REST_PTOS FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "'");
+				partidasNota[16, i] = "";
+				partidasNota[17, i] = "";
+				partidasNota[18, i] = "0";
+				partidasNota[19, i] = "0";
+				partidasNota[20, i] = "0";
+				partidasNota[21, i] = "1";
+				partidasNota[22, i] = dgvArticulos.Rows[i].Cells["PCIO_ORIG"].Value.ToString();
+				partidasNota[23, i] = "";
+				partidasNota[24, i] = "";
+				partidasNota[25, i] = "";
+				partidasNota[26, i] = "";
+				partidasNota[27, i] = "";
+				partidasNota[28, i] = "";
+				partidasNota[29, i] = "0";
+				partidasNota[30, i] = "";
+				partidasNota[31, i] = "0";
+				partidasNota[32, i] = "0";
+				partidasNota[33, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PRE_UND FROM tblUndCosPreArt WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "' AND COD_UND='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c4"].Value.ToString()) + "';");
+				partidasNota[34, i] = "";
+				partidasNota[35, i] = "";
+				partidasNota[36, i] = "";
 				// These Convert calls throw when the article is missing from the catalogue,
 				// because the query then returns nothing to convert.
-				int num = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMP_LOCAL FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
-				int num2 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_IMP FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
-				int num3 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMP2_ART FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
-				decimal num4 = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMPTE_IMP FROM tblImpuestos WHERE COD_IMP=" + num + ";"));
-				array[37, i] = num.ToString();
-				array[38, i] = num2.ToString();
-				array[39, i] = num3.ToString();
-				array[40, i] = num4.ToString();
-				int num5 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_MON FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
-				byte b = global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT ES_SERVICIO FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
-				byte b2 = global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT ART_CAD FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
-				array[41, i] = num5.ToString();
-				array[42, i] = b.ToString();
-				array[43, i] = b2.ToString();
-				array2[0, i] = dgvArticulos.Rows[i].Cells["c2"].Value.ToString();
-				array2[1, i] = dgvArticulos.Rows[i].Cells["c6"].Value.ToString();
-				array2[2, i] = dgvArticulos.Rows[i].Cells["c4"].Value.ToString();
-				array2[3, i] = dgvArticulos.Rows[i].Cells["PCIO_VEN"].Value.ToString();
-				array2[4, i] = dgvArticulos.Rows[i].Cells["Exento"].Value.ToString();
-				array2[5, i] = dgvArticulos.Rows[i].Cells["c3"].Value.ToString();
-				array2[6, i] = "0";
-				array2[7, i] = "";
-				array2[8, i] = dgvArticulos.Rows[i].Cells["cTotFactura"].Value.ToString();
-				array2[9, i] = "";
-				array2[10, i] = "";
-				array3[0] = "";
-				array3[1] = "";
-				array3[2] = "";
-				array3[3] = "";
-				array3[4] = "";
-				array3[5] = "";
+				int impuestoLocal = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMP_LOCAL FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
+				int codImpuesto = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_IMP FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
+				int impuesto2 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMP2_ART FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
+				decimal importeImpuestoLocal = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMPTE_IMP FROM tblImpuestos WHERE COD_IMP=" + impuestoLocal + ";"));
+				partidasNota[37, i] = impuestoLocal.ToString();
+				partidasNota[38, i] = codImpuesto.ToString();
+				partidasNota[39, i] = impuesto2.ToString();
+				partidasNota[40, i] = importeImpuestoLocal.ToString();
+				int monedaArticulo = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_MON FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
+				byte esServicio = global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT ES_SERVICIO FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
+				byte manejaCaducidad = global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT ART_CAD FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["c6"].Value.ToString()) + "';"));
+				partidasNota[41, i] = monedaArticulo.ToString();
+				partidasNota[42, i] = esServicio.ToString();
+				partidasNota[43, i] = manejaCaducidad.ToString();
+				partidasTicket[0, i] = dgvArticulos.Rows[i].Cells["c2"].Value.ToString();
+				partidasTicket[1, i] = dgvArticulos.Rows[i].Cells["c6"].Value.ToString();
+				partidasTicket[2, i] = dgvArticulos.Rows[i].Cells["c4"].Value.ToString();
+				partidasTicket[3, i] = dgvArticulos.Rows[i].Cells["PCIO_VEN"].Value.ToString();
+				partidasTicket[4, i] = dgvArticulos.Rows[i].Cells["Exento"].Value.ToString();
+				partidasTicket[5, i] = dgvArticulos.Rows[i].Cells["c3"].Value.ToString();
+				partidasTicket[6, i] = "0";
+				partidasTicket[7, i] = "";
+				partidasTicket[8, i] = dgvArticulos.Rows[i].Cells["cTotFactura"].Value.ToString();
+				partidasTicket[9, i] = "";
+				partidasTicket[10, i] = "";
+				parametrosTicket[0] = "";
+				parametrosTicket[1] = "";
+				parametrosTicket[2] = "";
+				parametrosTicket[3] = "";
+				parametrosTicket[4] = "";
+				parametrosTicket[5] = "";
 			}
-			Array forValidacion = array;
-			Array pObjectRegistro = array2;
-			Array pParametrosFormasPago = array3;
-			Array valoresOrdenCompra = array4;
+			Array forValidacion = partidasNota;
+			Array pObjectRegistro = partidasTicket;
+			Array pParametrosFormasPago = parametrosTicket;
+			Array valoresOrdenCompra = seriesNota;
 			Array importesporFormaVtaEmp = new string[2, 0];
-			string sCentro = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_SUCU FROM tblCatAlmacenes WHERE COD_ALM='" + EscapaTexto(text) + "'");
+			string sCentro = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_SUCU FROM tblCatAlmacenes WHERE COD_ALM='" + EscapaTexto(almacen) + "'");
 			short ArticulosBorrados = 0;
-			if (clsDocumentos.GeneraNotaVenta(Apartado.sCadenaConexion, 1, 1, Apartado.bFacEmp, Apartado.sCodCliente, global::System.Convert.ToDateTime(format), TotalParaNV, ref forValidacion, global::System.Convert.ToInt16(Apartado.iNumCaja), SubTotalNV, cIva, cImpIntNV, Apartado.sCodUsuario, "", sCentro, 0m, 0m, true, "", "", ref valoresOrdenCompra, "", ref ArticulosBorrados))
+			if (clsDocumentos.GeneraNotaVenta(Apartado.sCadenaConexion, 1, 1, Apartado.bFacEmp, Apartado.sCodCliente, global::System.Convert.ToDateTime(fecha), TotalParaNV, ref forValidacion, global::System.Convert.ToInt16(Apartado.iNumCaja), SubTotalNV, cIva, cImpIntNV, Apartado.sCodUsuario, "", sCentro, 0m, 0m, true, "", "", ref valoresOrdenCompra, "", ref ArticulosBorrados))
 			{
 				PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblApartadosEnc SET FOLIO_NVEN='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "', STS_DOC=10 WHERE REF_DOC='" + EscapaTexto(FolioANV) + "';");
-				System.Data.DataTable dataTable = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT FOL_DOC FROM tblRenCargosAbonos WHERE FOL_REF='" + EscapaTexto(FolioANV) + "';");
-				foreach (System.Data.DataRow dataRow in dataTable.Rows)
+				System.Data.DataTable abonos = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT FOL_DOC FROM tblRenCargosAbonos WHERE FOL_REF='" + EscapaTexto(FolioANV) + "';");
+				foreach (System.Data.DataRow abono in abonos.Rows)
 				{
 					// Zeroes the open balance of every instalment tied to the layaway, since the
 					// debt now lives on the note.
-					PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblEncCargosAbonos SET SAL_DOC = 0 WHERE FOL_DOC='" + EscapaTexto(dataRow["FOL_DOC"].ToString()) + "';");
+					PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblEncCargosAbonos SET SAL_DOC = 0 WHERE FOL_DOC='" + EscapaTexto(abono["FOL_DOC"].ToString()) + "';");
 				}
 				// Must run before FOL_REF is repointed. CargoNota reads the header saved last in
 				// Apartado.sFolioDocNota.
 				CargoNota(clsDocumentos.FolioNotaVenta, FOL_DOCApartado);
 				PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblRenCargosAbonos SET FOL_REF='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "' WHERE FOL_REF='" + EscapaTexto(FolioANV) + "';");
-				decimal num6 = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IVA_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FolioANV) + "';"));
+				decimal ivaApartado = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IVA_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FolioANV) + "';"));
 				// An UPDATE sent through a value-returning call. The layaway tax total replaces
 				// the tax total on the note.
-				PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "UPDATE tblGralVentas SET IVA_DOC=" + num6 + " WHERE REF_DOC='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "';");
+				PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "UPDATE tblGralVentas SET IVA_DOC=" + ivaApartado + " WHERE REF_DOC='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "';");
 				Array pArregloTotalCapturaPagos = new string[11, 0];
 				string sImpuestos = "";
 				string sContpaq = "";
 				string sNombreImpuestoExento = "";
-				clsTicket.ImprimeTicket(Apartado.sCadenaConexion, Apartado.bytManejadorBD, Apartado.sRutaApp, clsDocumentos.FolioNotaVenta, ref importesporFormaVtaEmp, Apartado.sCodVendedor, global::System.Convert.ToInt16(Apartado.iNumCaja), 0, 0m, 0m, 0m, 1, ref pObjectRegistro, ref pParametrosFormasPago, ref flag, ref pArregloTotalCapturaPagos, ref sImpuestos, ref sContpaq, ref sNombreImpuestoExento, ref Apartado.sVersionExe);
+				clsTicket.ImprimeTicket(Apartado.sCadenaConexion, Apartado.bytManejadorBD, Apartado.sRutaApp, clsDocumentos.FolioNotaVenta, ref importesporFormaVtaEmp, Apartado.sCodVendedor, global::System.Convert.ToInt16(Apartado.iNumCaja), 0, 0m, 0m, 0m, 1, ref pObjectRegistro, ref pParametrosFormasPago, ref reimpresion, ref pArregloTotalCapturaPagos, ref sImpuestos, ref sContpaq, ref sNombreImpuestoExento, ref Apartado.sVersionExe);
 			}
 			else
 			{
@@ -776,118 +776,118 @@ namespace EllaZo
 		{
 			PS_FuncionesVB.clsDocumentos clsDocumentos = new PS_FuncionesVB.clsDocumentos();
 			PS_FuncionesVB.clsTicket clsTicket = new PS_FuncionesVB.clsTicket();
-			bool flag = false;
-			string format = DateTime.Now.ToString("yyyy-MM-dd");
-			string text = "";
+			bool reimpresion = false;
+			string fecha = DateTime.Now.ToString("yyyy-MM-dd");
+			string almacen = "";
 			System.Data.Common.DbConnection dbConnection = null;
 			dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
-			string[,] array = new string[44, dgvArticulos.Rows.Count];
-			string[,] array2 = new string[11, dgvArticulos.Rows.Count];
-			string[] array3 = new string[6];
-			string[,] array4 = new string[20, 0];
+			string[,] partidasNota = new string[44, dgvArticulos.Rows.Count];
+			string[,] partidasTicket = new string[11, dgvArticulos.Rows.Count];
+			string[] parametrosTicket = new string[6];
+			string[,] seriesNota = new string[20, 0];
 			for (int i = 0; i < dgvArticulos.Rows.Count; i++)
 			{
-				array[0, i] = dgvArticulos.Rows[i].Cells["cc2"].Value.ToString();
-				array[1, i] = dgvArticulos.Rows[i].Cells["cc4"].Value.ToString();
-				array[2, i] = dgvArticulos.Rows[i].Cells["cPCIO_VEN"].Value.ToString();
-				array[3, i] = dgvArticulos.Rows[i].Cells["cIMP1_ART"].Value.ToString();
-				array[4, i] = dgvArticulos.Rows[i].Cells["cIMP2_ART"].Value.ToString();
-				array[5, i] = Apartado.sCodVendedor;
+				partidasNota[0, i] = dgvArticulos.Rows[i].Cells["cc2"].Value.ToString();
+				partidasNota[1, i] = dgvArticulos.Rows[i].Cells["cc4"].Value.ToString();
+				partidasNota[2, i] = dgvArticulos.Rows[i].Cells["cPCIO_VEN"].Value.ToString();
+				partidasNota[3, i] = dgvArticulos.Rows[i].Cells["cIMP1_ART"].Value.ToString();
+				partidasNota[4, i] = dgvArticulos.Rows[i].Cells["cIMP2_ART"].Value.ToString();
+				partidasNota[5, i] = Apartado.sCodVendedor;
 				if (AlmacenNV)
 				{
-					text = (array[6, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_ALM FROM tblCatAlmacenes WHERE AP_ALM <> 0"));
+					almacen = (partidasNota[6, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_ALM FROM tblCatAlmacenes WHERE AP_ALM <> 0"));
 				}
 				else
 				{
-					text = (array[6, i] = Apartado.sAlmacenMercancia);
+					almacen = (partidasNota[6, i] = Apartado.sAlmacenMercancia);
 				}
-				array[7, i] = "0";
-				array[8, i] = "0";
-				array[9, i] = dgvArticulos.Rows[i].Cells["cc6"].Value.ToString();
-				array[10, i] = "0";
+				partidasNota[7, i] = "0";
+				partidasNota[8, i] = "0";
+				partidasNota[9, i] = dgvArticulos.Rows[i].Cells["cc6"].Value.ToString();
+				partidasNota[10, i] = "0";
 				PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT POR_DES FROM tblApartadosRen WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "' AND REF_DOC='" + EscapaTexto(FOL_DOCApartado) + "'");
-				array[11, i] = dgvArticulos.Rows[i].Cells["ccTotFactura"].Value.ToString();
-				array[12, i] = dgvArticulos.Rows[i].Cells["cIMPTO_IMP"].Value.ToString();
-				array[13, i] = dgvArticulos.Rows[i].Cells["cGravable"].Value.ToString();
-				array[14, i] = dgvArticulos.Rows[i].Cells["cc3"].Value.ToString();
-				array[15, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT REST_PTOS FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "'");
-				array[16, i] = "";
-				array[17, i] = "";
-				array[18, i] = "0";
-				array[19, i] = "0";
-				array[20, i] = "0";
-				array[21, i] = "1";
-				array[22, i] = dgvArticulos.Rows[i].Cells["cPCIO_ORIG"].Value.ToString();
-				array[23, i] = "";
-				array[24, i] = "";
-				array[25, i] = "";
-				array[26, i] = "";
-				array[27, i] = "";
-				array[28, i] = "";
-				array[29, i] = "0";
-				array[30, i] = "";
-				array[31, i] = "0";
-				array[32, i] = "0";
-				array[33, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PRE_UND FROM tblUndCosPreArt WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "' AND COD_UND='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc4"].Value.ToString()) + "';");
-				array[34, i] = "";
-				array[35, i] = "";
-				array[36, i] = "";
-				int num = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMP_LOCAL FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
-				int num2 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_IMP FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
-				int num3 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMP2_ART FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
-				decimal num4 = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMPTE_IMP FROM tblImpuestos WHERE COD_IMP=" + num + ";"));
-				array[37, i] = num.ToString();
-				array[38, i] = num2.ToString();
-				array[39, i] = num3.ToString();
-				array[40, i] = num4.ToString();
-				int num5 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_MON FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
-				byte b = global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT ES_SERVICIO FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
-				byte b2 = global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT ART_CAD FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
-				array[41, i] = num5.ToString();
-				array[42, i] = b.ToString();
-				array[43, i] = b2.ToString();
-				array2[0, i] = dgvArticulos.Rows[i].Cells["cc2"].Value.ToString();
-				array2[1, i] = dgvArticulos.Rows[i].Cells["cc6"].Value.ToString();
-				array2[2, i] = dgvArticulos.Rows[i].Cells["cc4"].Value.ToString();
-				array2[3, i] = dgvArticulos.Rows[i].Cells["cPCIO_VEN"].Value.ToString();
-				array2[4, i] = dgvArticulos.Rows[i].Cells["cExento"].Value.ToString();
-				array2[5, i] = dgvArticulos.Rows[i].Cells["cc3"].Value.ToString();
-				array2[6, i] = "0";
-				array2[7, i] = "";
-				array2[8, i] = dgvArticulos.Rows[i].Cells["ccTotFactura"].Value.ToString();
-				array2[9, i] = "";
-				array2[10, i] = "";
-				array3[0] = "";
-				array3[1] = "";
-				array3[2] = "";
-				array3[3] = "";
-				array3[4] = "";
-				array3[5] = "";
+				partidasNota[11, i] = dgvArticulos.Rows[i].Cells["ccTotFactura"].Value.ToString();
+				partidasNota[12, i] = dgvArticulos.Rows[i].Cells["cIMPTO_IMP"].Value.ToString();
+				partidasNota[13, i] = dgvArticulos.Rows[i].Cells["cGravable"].Value.ToString();
+				partidasNota[14, i] = dgvArticulos.Rows[i].Cells["cc3"].Value.ToString();
+				partidasNota[15, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT REST_PTOS FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "'");
+				partidasNota[16, i] = "";
+				partidasNota[17, i] = "";
+				partidasNota[18, i] = "0";
+				partidasNota[19, i] = "0";
+				partidasNota[20, i] = "0";
+				partidasNota[21, i] = "1";
+				partidasNota[22, i] = dgvArticulos.Rows[i].Cells["cPCIO_ORIG"].Value.ToString();
+				partidasNota[23, i] = "";
+				partidasNota[24, i] = "";
+				partidasNota[25, i] = "";
+				partidasNota[26, i] = "";
+				partidasNota[27, i] = "";
+				partidasNota[28, i] = "";
+				partidasNota[29, i] = "0";
+				partidasNota[30, i] = "";
+				partidasNota[31, i] = "0";
+				partidasNota[32, i] = "0";
+				partidasNota[33, i] = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PRE_UND FROM tblUndCosPreArt WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "' AND COD_UND='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc4"].Value.ToString()) + "';");
+				partidasNota[34, i] = "";
+				partidasNota[35, i] = "";
+				partidasNota[36, i] = "";
+				int impuestoLocal = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMP_LOCAL FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
+				int codImpuesto = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_IMP FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
+				int impuesto2 = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMP2_ART FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
+				decimal importeImpuestoLocal = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IMPTE_IMP FROM tblImpuestos WHERE COD_IMP=" + impuestoLocal + ";"));
+				partidasNota[37, i] = impuestoLocal.ToString();
+				partidasNota[38, i] = codImpuesto.ToString();
+				partidasNota[39, i] = impuesto2.ToString();
+				partidasNota[40, i] = importeImpuestoLocal.ToString();
+				int monedaArticulo = global::System.Convert.ToInt32(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_MON FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
+				byte esServicio = global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT ES_SERVICIO FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
+				byte manejaCaducidad = global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT ART_CAD FROM tblCatArticulos WHERE COD1_ART='" + EscapaTexto(dgvArticulos.Rows[i].Cells["cc6"].Value.ToString()) + "';"));
+				partidasNota[41, i] = monedaArticulo.ToString();
+				partidasNota[42, i] = esServicio.ToString();
+				partidasNota[43, i] = manejaCaducidad.ToString();
+				partidasTicket[0, i] = dgvArticulos.Rows[i].Cells["cc2"].Value.ToString();
+				partidasTicket[1, i] = dgvArticulos.Rows[i].Cells["cc6"].Value.ToString();
+				partidasTicket[2, i] = dgvArticulos.Rows[i].Cells["cc4"].Value.ToString();
+				partidasTicket[3, i] = dgvArticulos.Rows[i].Cells["cPCIO_VEN"].Value.ToString();
+				partidasTicket[4, i] = dgvArticulos.Rows[i].Cells["cExento"].Value.ToString();
+				partidasTicket[5, i] = dgvArticulos.Rows[i].Cells["cc3"].Value.ToString();
+				partidasTicket[6, i] = "0";
+				partidasTicket[7, i] = "";
+				partidasTicket[8, i] = dgvArticulos.Rows[i].Cells["ccTotFactura"].Value.ToString();
+				partidasTicket[9, i] = "";
+				partidasTicket[10, i] = "";
+				parametrosTicket[0] = "";
+				parametrosTicket[1] = "";
+				parametrosTicket[2] = "";
+				parametrosTicket[3] = "";
+				parametrosTicket[4] = "";
+				parametrosTicket[5] = "";
 			}
-			Array forValidacion = array;
-			Array pObjectRegistro = array2;
-			Array pParametrosFormasPago = array3;
-			Array valoresOrdenCompra = array4;
+			Array forValidacion = partidasNota;
+			Array pObjectRegistro = partidasTicket;
+			Array pParametrosFormasPago = parametrosTicket;
+			Array valoresOrdenCompra = seriesNota;
 			Array importesporFormaVtaEmp = new string[2, 0];
-			string sCentro = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_SUCU FROM tblCatAlmacenes WHERE COD_ALM='" + EscapaTexto(text) + "'");
+			string sCentro = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_SUCU FROM tblCatAlmacenes WHERE COD_ALM='" + EscapaTexto(almacen) + "'");
 			short ArticulosBorrados = 0;
-			if (clsDocumentos.GeneraNotaVenta(Apartado.sCadenaConexion, 1, 1, Apartado.bFacEmp, Apartado.sCodCliente, global::System.Convert.ToDateTime(format), TotalParaNV, ref forValidacion, global::System.Convert.ToInt16(Apartado.iNumCaja), SubTotalNV, 0m, cImpIntNV, Apartado.sCodUsuario, "", sCentro, 0m, 0m, true, "", "", ref valoresOrdenCompra, "", ref ArticulosBorrados))
+			if (clsDocumentos.GeneraNotaVenta(Apartado.sCadenaConexion, 1, 1, Apartado.bFacEmp, Apartado.sCodCliente, global::System.Convert.ToDateTime(fecha), TotalParaNV, ref forValidacion, global::System.Convert.ToInt16(Apartado.iNumCaja), SubTotalNV, 0m, cImpIntNV, Apartado.sCodUsuario, "", sCentro, 0m, 0m, true, "", "", ref valoresOrdenCompra, "", ref ArticulosBorrados))
 			{
 				PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblApartadosEnc SET FOLIO_NVEN='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "', STS_DOC=10 WHERE REF_DOC='" + EscapaTexto(FolioANV) + "';");
-				System.Data.DataTable dataTable = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT FOL_DOC FROM tblRenCargosAbonos WHERE FOL_REF='" + EscapaTexto(FolioANV) + "';");
-				foreach (System.Data.DataRow dataRow in dataTable.Rows)
+				System.Data.DataTable abonos = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT FOL_DOC FROM tblRenCargosAbonos WHERE FOL_REF='" + EscapaTexto(FolioANV) + "';");
+				foreach (System.Data.DataRow abono in abonos.Rows)
 				{
-					PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblEncCargosAbonos SET SAL_DOC = 0 WHERE FOL_DOC='" + EscapaTexto(dataRow["FOL_DOC"].ToString()) + "';");
+					PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblEncCargosAbonos SET SAL_DOC = 0 WHERE FOL_DOC='" + EscapaTexto(abono["FOL_DOC"].ToString()) + "';");
 				}
 				CargoNota(clsDocumentos.FolioNotaVenta, FOL_DOCApartado);
 				PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "UPDATE tblRenCargosAbonos SET FOL_REF='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "' WHERE FOL_REF='" + EscapaTexto(FolioANV) + "';");
-				decimal num6 = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IVA_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FolioANV) + "';"));
-				PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "UPDATE tblGralVentas SET IVA_DOC=" + num6 + " WHERE REF_DOC='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "';");
+				decimal ivaApartado = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT IVA_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FolioANV) + "';"));
+				PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "UPDATE tblGralVentas SET IVA_DOC=" + ivaApartado + " WHERE REF_DOC='" + EscapaTexto(clsDocumentos.FolioNotaVenta) + "';");
 				Array pArregloTotalCapturaPagos = new string[11, 0];
 				string sImpuestos = "";
 				string sContpaq = "";
 				string sNombreImpuestoExento = "";
-				clsTicket.ImprimeTicket(Apartado.sCadenaConexion, Apartado.bytManejadorBD, Apartado.sRutaApp, clsDocumentos.FolioNotaVenta, ref importesporFormaVtaEmp, Apartado.sCodVendedor, global::System.Convert.ToInt16(Apartado.iNumCaja), 0, 0m, 0m, 0m, 1, ref pObjectRegistro, ref pParametrosFormasPago, ref flag, ref pArregloTotalCapturaPagos, ref sImpuestos, ref sContpaq, ref sNombreImpuestoExento, ref Apartado.sVersionExe);
+				clsTicket.ImprimeTicket(Apartado.sCadenaConexion, Apartado.bytManejadorBD, Apartado.sRutaApp, clsDocumentos.FolioNotaVenta, ref importesporFormaVtaEmp, Apartado.sCodVendedor, global::System.Convert.ToInt16(Apartado.iNumCaja), 0, 0m, 0m, 0m, 1, ref pObjectRegistro, ref pParametrosFormasPago, ref reimpresion, ref pArregloTotalCapturaPagos, ref sImpuestos, ref sContpaq, ref sNombreImpuestoExento, ref Apartado.sVersionExe);
 			}
 			else
 			{
@@ -906,32 +906,32 @@ namespace EllaZo
 		{
 			System.Data.Common.DbConnection dbConnection = null;
 			dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
-			System.Data.DataTable dataTable = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT * FROM tblEncCargosAbonos WHERE FOL_DOC='" + EscapaTexto(Apartado.sFolioDocNota) + "';");
-			string fOL_DOC = Folio;
-			string fOL_GRL = objFolios.RegresaFolioGrl(false, "CCLI", Apartado.sCadenaConexion);
-			string cON_GRL = "NCAR";
-			string cOD_CLI = dataTable.Rows[0]["COD_CLI"].ToString();
-			DateTime dateTime = global::System.Convert.ToDateTime(dataTable.Rows[0]["FEC_DOC"].ToString());
-			string hORA_DOC = dataTable.Rows[0]["HORA_DOC"].ToString();
-			string cOD_USU = dataTable.Rows[0]["COD_USU"].ToString();
-			short cOD_STS = global::System.Convert.ToInt16(dataTable.Rows[0]["COD_STS"].ToString());
-			decimal iVA_DOC = global::System.Convert.ToDecimal(dataTable.Rows[0]["IVA_DOC"].ToString());
-			string cON_CEP = "NVEN";
-			string cON_GRL2 = "CCLI";
-			string nOTA = dataTable.Rows[0]["NOTA"].ToString();
-			decimal iMP_DOC = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TOT_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FOL_DOCApartado) + "';"));
-			DateTime dateTime2 = global::System.Convert.ToDateTime(dataTable.Rows[0]["FEC_REG"].ToString());
-			decimal value = new decimal(0);
-			decimal pOR_IMP = global::System.Convert.ToDecimal(dataTable.Rows[0]["POR_IMP"].ToString());
-			long pLA_PAG = global::System.Convert.ToInt64(dataTable.Rows[0]["PLA_PAG"].ToString());
-			short cOD_CAJ = global::System.Convert.ToInt16(dataTable.Rows[0]["COD_CAJ"].ToString());
-			string cOD_SUCU = dataTable.Rows[0]["COD_SUCU"].ToString();
-			short cONTAB = global::System.Convert.ToInt16(dataTable.Rows[0]["CONTAB"].ToString());
-			string fOL_LIQ = dataTable.Rows[0]["FOL_LIQ"].ToString();
-			short eNVIADO = global::System.Convert.ToInt16(dataTable.Rows[0]["ENVIADO"].ToString());
+			System.Data.DataTable encAbono = PS_Conexiones.Conexiones.DevuelveDataTable(dbConnection, "SELECT * FROM tblEncCargosAbonos WHERE FOL_DOC='" + EscapaTexto(Apartado.sFolioDocNota) + "';");
+			string folioDoc = Folio;
+			string folioGral = objFolios.RegresaFolioGrl(false, "CCLI", Apartado.sCadenaConexion);
+			string concepto = "NCAR";
+			string codCliente = encAbono.Rows[0]["COD_CLI"].ToString();
+			DateTime fechaDoc = global::System.Convert.ToDateTime(encAbono.Rows[0]["FEC_DOC"].ToString());
+			string horaDoc = encAbono.Rows[0]["HORA_DOC"].ToString();
+			string codUsuario = encAbono.Rows[0]["COD_USU"].ToString();
+			short codStatus = global::System.Convert.ToInt16(encAbono.Rows[0]["COD_STS"].ToString());
+			decimal importeImpuesto = global::System.Convert.ToDecimal(encAbono.Rows[0]["IVA_DOC"].ToString());
+			string conceptoCep = "NVEN";
+			string conceptoGral = "CCLI";
+			string nota = encAbono.Rows[0]["NOTA"].ToString();
+			decimal totalApartado = global::System.Convert.ToDecimal(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TOT_DOC FROM tblApartadosEnc WHERE REF_DOC='" + EscapaTexto(FOL_DOCApartado) + "';"));
+			DateTime fechaReg = global::System.Convert.ToDateTime(encAbono.Rows[0]["FEC_REG"].ToString());
+			decimal saldoDoc = new decimal(0);
+			decimal porcentajeImpuesto = global::System.Convert.ToDecimal(encAbono.Rows[0]["POR_IMP"].ToString());
+			long plazoPago = global::System.Convert.ToInt64(encAbono.Rows[0]["PLA_PAG"].ToString());
+			short caja = global::System.Convert.ToInt16(encAbono.Rows[0]["COD_CAJ"].ToString());
+			string sucursal = encAbono.Rows[0]["COD_SUCU"].ToString();
+			short contabilizado = global::System.Convert.ToInt16(encAbono.Rows[0]["CONTAB"].ToString());
+			string folioLiquidacion = encAbono.Rows[0]["FOL_LIQ"].ToString();
+			short enviado = global::System.Convert.ToInt16(encAbono.Rows[0]["ENVIADO"].ToString());
 			// Dates go in as literal yyyy-MM-dd strings here, unlike the other inserts, which
 			// format them through GenerarFecha.
-			PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, COD_CON, COD_CLI, FEC_DOC, HORA_DOC, COD_USU, COD_STS, IVA_DOC, CON_CEP, CON_GRL, NOTA, IMP_DOC, FEC_REG, SAL_DOC, POR_IMP, PLA_PAG, COD_CAJ, COD_SUCU, CONTAB, FOL_LIQ, ENVIADO, CONF_CFDI,FOL_FACT) VALUES ('" + EscapaTexto(fOL_DOC) + "', '" + EscapaTexto(fOL_GRL) + "', '" + cON_GRL + "', '" + EscapaTexto(cOD_CLI) + "', '" + dateTime.ToString("yyyy-MM-dd") + "', '" + EscapaTexto(hORA_DOC) + "', '" + EscapaTexto(cOD_USU) + "', " + cOD_STS + ", " + iVA_DOC + ", '" + cON_CEP + "', '" + cON_GRL2 + "', '" + EscapaTexto(nOTA) + "', " + iMP_DOC + ", '" + dateTime2.ToString("yyyy-MM-dd") + "', " + value + ", " + pOR_IMP + ", " + pLA_PAG + ", " + cOD_CAJ + ", '" + EscapaTexto(cOD_SUCU) + "', " + cONTAB + ", '" + EscapaTexto(fOL_LIQ) + "', " + eNVIADO + ", '', '');");
+			PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, COD_CON, COD_CLI, FEC_DOC, HORA_DOC, COD_USU, COD_STS, IVA_DOC, CON_CEP, CON_GRL, NOTA, IMP_DOC, FEC_REG, SAL_DOC, POR_IMP, PLA_PAG, COD_CAJ, COD_SUCU, CONTAB, FOL_LIQ, ENVIADO, CONF_CFDI,FOL_FACT) VALUES ('" + EscapaTexto(folioDoc) + "', '" + EscapaTexto(folioGral) + "', '" + concepto + "', '" + EscapaTexto(codCliente) + "', '" + fechaDoc.ToString("yyyy-MM-dd") + "', '" + EscapaTexto(horaDoc) + "', '" + EscapaTexto(codUsuario) + "', " + codStatus + ", " + importeImpuesto + ", '" + conceptoCep + "', '" + conceptoGral + "', '" + EscapaTexto(nota) + "', " + totalApartado + ", '" + fechaReg.ToString("yyyy-MM-dd") + "', " + saldoDoc + ", " + porcentajeImpuesto + ", " + plazoPago + ", " + caja + ", '" + EscapaTexto(sucursal) + "', " + contabilizado + ", '" + EscapaTexto(folioLiquidacion) + "', " + enviado + ", '', '');");
 			objFolios.RegresaFolioGrl(true, "CCLI", Apartado.sCadenaConexion);
 		}
 
@@ -946,9 +946,9 @@ namespace EllaZo
 			bool result = false;
 			string pTCCuenta = "";
 			string pTCPassword = "";
-			string text = "";
-			string text2 = "";
-			string text3 = "";
+			string sitioTC = "";
+			string llaveTC = "";
+			string empresaTC = "";
 			bool pNoMultiplesPagos = false;
 			short pTiempoDeEspera = 0;
 			System.Data.Common.DbConnection dbConnection = null;
@@ -959,15 +959,15 @@ namespace EllaZo
 			{
 				if (global::System.Convert.ToInt16(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales")) != 0)
 				{
-					text = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_IDSITIO FROM tblParametrosGenerales");
-					text2 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_KEY FROM tblParametrosGenerales");
-					text3 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_EMPRESA FROM tblParametrosGenerales");
+					sitioTC = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_IDSITIO FROM tblParametrosGenerales");
+					llaveTC = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_KEY FROM tblParametrosGenerales");
+					empresaTC = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_EMPRESA FROM tblParametrosGenerales");
 				}
 			}
-			string text4 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PSE_USUARIO FROM tblServiciosElec");
-			if (global::System.Convert.ToString(text4) != "")
+			string usuarioPSE = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PSE_USUARIO FROM tblServiciosElec");
+			if (global::System.Convert.ToString(usuarioPSE) != "")
 			{
-				pTCCuenta = text4;
+				pTCCuenta = usuarioPSE;
 				string pPassWord = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PSE_PASSWORD FROM tblServiciosElec");
 				PSRegistros.clsRegistros clsRegistros = new PSRegistros.clsRegistros();
 				pTCPassword = clsRegistros.Desencriptar(pPassWord);
@@ -1041,7 +1041,7 @@ namespace EllaZo
 				// The connection closes here, and dbConnection.Close near the end of PagoFinal is
 				// not reached on this path.
 				dbConnection.Close();
-				clsFrmPVCapturaPago.Show(Apartado.sCadenaConexion, Apartado.bEsDependencia, Apartado.sRutaApp, Apartado.sRutaApp + "\\Temp\\PS_PVManual.pdf", PS_CapturaPagos.PSTipoDeTransaccionCaja.ABONO_APARTADO, global::System.Convert.ToInt16(Apartado.iNumCaja), Apartado.bTarjetaEnLineaActiva, pUtilizaTarjeta, text, text2, text3, Apartado.sCodCliente, TotalImporteAbono, Apartado.sCodVendedor, Apartado.sCodVendedor, PS_CapturaPagos.PSEdicionCaja.CajaCobranza, ref arregloTotalCapturaPagos, pTCCuenta, pTCPassword, pTiempoDeEspera, pNoMultiplesPagos, "", "");
+				clsFrmPVCapturaPago.Show(Apartado.sCadenaConexion, Apartado.bEsDependencia, Apartado.sRutaApp, Apartado.sRutaApp + "\\Temp\\PS_PVManual.pdf", PS_CapturaPagos.PSTipoDeTransaccionCaja.ABONO_APARTADO, global::System.Convert.ToInt16(Apartado.iNumCaja), Apartado.bTarjetaEnLineaActiva, pUtilizaTarjeta, sitioTC, llaveTC, empresaTC, Apartado.sCodCliente, TotalImporteAbono, Apartado.sCodVendedor, Apartado.sCodVendedor, PS_CapturaPagos.PSEdicionCaja.CajaCobranza, ref arregloTotalCapturaPagos, pTCCuenta, pTCPassword, pTiempoDeEspera, pNoMultiplesPagos, "", "");
 				if (clsFrmPVCapturaPago.Modifica)
 				{
 					ADODB.Recordset rstArregloPago = clsFrmPVCapturaPago.rstArregloPago;
@@ -1086,9 +1086,9 @@ namespace EllaZo
 			bool result = false;
 			string pTCCuenta = "";
 			string pTCPassword = "";
-			string text = "";
-			string text2 = "";
-			string text3 = "";
+			string sitioTC = "";
+			string llaveTC = "";
+			string empresaTC = "";
 			bool pNoMultiplesPagos = false;
 			short pTiempoDeEspera = 0;
 			System.Data.Common.DbConnection dbConnection = null;
@@ -1097,15 +1097,15 @@ namespace EllaZo
 			{
 				if (global::System.Convert.ToInt16(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales")) != 0)
 				{
-					text = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_IDSITIO FROM tblParametrosGenerales");
-					text2 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_KEY FROM tblParametrosGenerales");
-					text3 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_EMPRESA FROM tblParametrosGenerales");
+					sitioTC = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_IDSITIO FROM tblParametrosGenerales");
+					llaveTC = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_KEY FROM tblParametrosGenerales");
+					empresaTC = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_EMPRESA FROM tblParametrosGenerales");
 				}
 			}
-			string text4 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PSE_USUARIO FROM tblServiciosElec");
-			if (global::System.Convert.ToString(text4) != "")
+			string usuarioPSE = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PSE_USUARIO FROM tblServiciosElec");
+			if (global::System.Convert.ToString(usuarioPSE) != "")
 			{
-				pTCCuenta = text4;
+				pTCCuenta = usuarioPSE;
 				string pPassWord = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT PSE_PASSWORD FROM tblServiciosElec");
 				PSRegistros.clsRegistros clsRegistros = new PSRegistros.clsRegistros();
 				pTCPassword = clsRegistros.Desencriptar(pPassWord);
@@ -1174,7 +1174,7 @@ namespace EllaZo
 				Array arregloTotalCapturaPagos = new string[0, 0];
 				PS_CapturaPagos.clsFrmPVCapturaPago clsFrmPVCapturaPago = new PS_CapturaPagos.clsFrmPVCapturaPago();
 				byte pUtilizaTarjeta = (PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales") == "0") ? global::System.Convert.ToByte(0) : global::System.Convert.ToByte(PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT TC_SERVICIO FROM tblParametrosGenerales"));
-				clsFrmPVCapturaPago.Show(Apartado.sCadenaConexion, Apartado.bEsDependencia, Apartado.sRutaApp, Apartado.sRutaApp + "\\Temp\\PS_PVManual.pdf", PS_CapturaPagos.PSTipoDeTransaccionCaja.ABONO_APARTADO, global::System.Convert.ToInt16(Apartado.iNumCaja), Apartado.bTarjetaEnLineaActiva, pUtilizaTarjeta, text, text2, text3, Apartado.sCodCliente, TotalImporteAbono, Apartado.sCodVendedor, Apartado.sCodVendedor, PS_CapturaPagos.PSEdicionCaja.CajaCobranza, ref arregloTotalCapturaPagos, pTCCuenta, pTCPassword, pTiempoDeEspera, pNoMultiplesPagos, "", "");
+				clsFrmPVCapturaPago.Show(Apartado.sCadenaConexion, Apartado.bEsDependencia, Apartado.sRutaApp, Apartado.sRutaApp + "\\Temp\\PS_PVManual.pdf", PS_CapturaPagos.PSTipoDeTransaccionCaja.ABONO_APARTADO, global::System.Convert.ToInt16(Apartado.iNumCaja), Apartado.bTarjetaEnLineaActiva, pUtilizaTarjeta, sitioTC, llaveTC, empresaTC, Apartado.sCodCliente, TotalImporteAbono, Apartado.sCodVendedor, Apartado.sCodVendedor, PS_CapturaPagos.PSEdicionCaja.CajaCobranza, ref arregloTotalCapturaPagos, pTCCuenta, pTCPassword, pTiempoDeEspera, pNoMultiplesPagos, "", "");
 				if (clsFrmPVCapturaPago.Modifica)
 				{
 					ADODB.Recordset rstArregloPago = clsFrmPVCapturaPago.rstArregloPago;
@@ -1212,95 +1212,95 @@ namespace EllaZo
 		/// <summary>
 		/// Records an advance as a receivable header with concept ANTI and status 3. It returns the
 		/// saved folio, or an empty string when it gives up after 3 rounds of folio advances.
-		/// CodigoImpuesto is used as the tax code, through pNumCaja.
+		/// CodigoImpuesto is used as the tax code, through codImpuesto.
 		/// </summary>
 		public string GrabaAnticipo(global::System.Int32 iTipo, global::System.Decimal AbonoRealizado, global::System.Int32 CodigoImpuesto, global::System.String fechadelAbono, global::System.String NombreCliente)
 		{
 			int numReg = 0;
-			int num = 0;
-			int num2 = 0;
-			string text = "";
-			string text2 = "";
-			string pCampo = "";
-			string pBuscar = "";
-			string text3 = "";
+			int reintentos = 0;
+			int intentos = 0;
+			string hora = "";
+			string fecha = "";
+			string conceptoGral = "";
+			string sucursal = "";
+			string concepto = "";
 			string folioAnticipo = "";
 			string folioDoc = "";
 			string folioGral = "";
-			int pNumCaja = 0;
-			decimal pCargoPorc = 0m;
-			decimal num3 = 0m;
+			int codImpuesto = 0;
+			decimal importeImpuesto = 0m;
+			decimal saldoDoc = 0m;
 			PS_Mensajes.clsMensajes clsMensajes = new PS_Mensajes.clsMensajes();
-			decimal valorGenerado = AbonoRealizado;
-			pNumCaja = CodigoImpuesto;
+			decimal importeAbono = AbonoRealizado;
+			codImpuesto = CodigoImpuesto;
 			decimal porcentajeImpuesto = 0m;
-			string text4 = "";
-			text2 = DateTime.Now.ToString("yyyy-MM-dd");
-			text = DateTime.Now.ToString("HH:mm:ss");
+			string valor = "";
+			fecha = DateTime.Now.ToString("yyyy-MM-dd");
+			hora = DateTime.Now.ToString("HH:mm:ss");
 			System.Data.Common.DbConnection dbConnection = PS_Conexiones.Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
-			text4 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP=" + pNumCaja + ";");
-			if (text4 != null && text4 != "")
+			valor = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT POR_IMP FROM tblImpuestos WHERE COD_IMP=" + codImpuesto + ";");
+			if (valor != null && valor != "")
 			{
-				porcentajeImpuesto = global::System.Convert.ToDecimal(text4);
+				porcentajeImpuesto = global::System.Convert.ToDecimal(valor);
 			}
-			num = 0;
-			num2 = 0;
-			pCargoPorc = 0m;
+			reintentos = 0;
+			intentos = 0;
+			importeImpuesto = 0m;
 			if (porcentajeImpuesto > 0m)
 			{
-				pCargoPorc = AbonoRealizado * (porcentajeImpuesto / 100m);
+				importeImpuesto = AbonoRealizado * (porcentajeImpuesto / 100m);
 			}
-			text3 = "ANTI";
-			pBuscar = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_SUCU FROM tblSucursales WHERE (ES_PRINCIPAL IN(1,-1));");
+			concepto = "ANTI";
+			sucursal = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT COD_SUCU FROM tblSucursales WHERE (ES_PRINCIPAL IN(1,-1));");
 			if (iTipo == 1)
 			{
-				num3 = 0m;
+				saldoDoc = 0m;
 			}
 			else
 			{
-				num3 = valorGenerado;
+				saldoDoc = importeAbono;
 			}
-			int pCOD_STS = 3;
+			int codStatus = 3;
 			// Unlike the other retry loops, both branches consume the folios with true, so each
 			// attempt uses a new pair.
 			do
 			{
-				folioDoc = objFolios.GeneraFolio(false, text3, Apartado.sCadenaConexion, 1, false);
+				folioDoc = objFolios.GeneraFolio(false, concepto, Apartado.sCadenaConexion, 1, false);
 				folioGral = objFolios.RegresaFolioGrl(false, "ACLI", Apartado.sCadenaConexion);
-				text3 = "ANTI";
-				pCampo = "ACLI";
-				text4 = "";
-				text4 = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT FOL_GRL FROM tblEncCargosAbonos WHERE FOL_GRL='" + folioGral + "' OR FOL_DOC='" + folioDoc + "';");
-				if (text4 == null || text4 == "")
+				concepto = "ANTI";
+				conceptoGral = "ACLI";
+				valor = "";
+				valor = PS_Conexiones.Conexiones.DevuelveValorConSentencia(dbConnection, "SELECT FOL_GRL FROM tblEncCargosAbonos WHERE FOL_GRL='" + folioGral + "' OR FOL_DOC='" + folioDoc + "';");
+				if (valor == null || valor == "")
 				{
 					try
 					{
-						PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblEncCargosAbonos (FOL_DOC, FEC_DOC, FEC_REG, HORA_DOC, SAL_DOC, IMP_DOC, IVA_DOC, POR_IMP, COD_CLI, COD_CON, CON_CEP, CON_GRL, FOL_GRL, PLA_PAG, COD_STS, COD_USU, COD_CAJ, NOTA, COD_SUCU, ENVIADO, CONTAB, FOL_LIQ, CONF_CFDI, FOL_FACT) VALUES ('" + folioDoc + "', " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(text2), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(text2), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + MiteVo.Formatos.GenerarHora(global::System.Convert.ToDateTime(text), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + num3 + ", " + AbonoRealizado + ", " + pCargoPorc + ", " + porcentajeImpuesto + ", '" + EscapaTexto(Apartado.sCodCliente) + "', '" + text3 + "', '" + text3 + "', '" + pCampo + "', '" + folioGral + "', 0, " + pCOD_STS + ", '" + EscapaTexto(Apartado.sCodUsuario) + "', " + Apartado.iNumCaja + ", '', '" + EscapaTexto(pBuscar) + "', 0, 0, '','','');", ref numReg);
+						PS_Conexiones.Conexiones.EjecutaSentencia(dbConnection, "INSERT INTO tblEncCargosAbonos (FOL_DOC, FEC_DOC, FEC_REG, HORA_DOC, SAL_DOC, IMP_DOC, IVA_DOC, POR_IMP, COD_CLI, COD_CON, CON_CEP, CON_GRL, FOL_GRL, PLA_PAG, COD_STS, COD_USU, COD_CAJ, NOTA, COD_SUCU, ENVIADO, CONTAB, FOL_LIQ, CONF_CFDI, FOL_FACT) VALUES ('" + folioDoc + "', " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + MiteVo.Formatos.GenerarFecha(global::System.Convert.ToDateTime(fecha), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + MiteVo.Formatos.GenerarHora(global::System.Convert.ToDateTime(hora), global::System.Convert.ToByte(Apartado.bytManejadorBD)) + ", " + saldoDoc + ", " + AbonoRealizado + ", " + importeImpuesto + ", " + porcentajeImpuesto + ", '" + EscapaTexto(Apartado.sCodCliente) + "', '" + concepto + "', '" + concepto + "', '" + conceptoGral + "', '" + folioGral + "', 0, " + codStatus + ", '" + EscapaTexto(Apartado.sCodUsuario) + "', " + Apartado.iNumCaja + ", '', '" + EscapaTexto(sucursal) + "', 0, 0, '','','');", ref numReg);
 						folioAnticipo = folioDoc;
 					}
 					catch
 					{
 					}
 				}
-				if (num2 >= 40 || numReg == 0)
+				if (intentos >= 40 || numReg == 0)
 				{
-					if (num == 3)
+					if (reintentos == 3)
 					{
 						global::System.Windows.Forms.MessageBox.Show(clsMensajes.RecursosDeMensajes(146, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish) + Environment.NewLine + clsMensajes.RecursosDeMensajes(817, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish), clsMensajes.RecursosDeMensajes(100, PS_Mensajes.TipoIdiomaPacific.Idioma_Spanish), global::System.Windows.Forms.MessageBoxButtons.OK, global::System.Windows.Forms.MessageBoxIcon.Asterisk);
 						// Returns without closing dbConnection.
 						return folioAnticipo;
 					}
-					folioDoc = objFolios.GeneraFolio(true, text3, Apartado.sCadenaConexion, 1, false);
+					folioDoc = objFolios.GeneraFolio(true, concepto, Apartado.sCadenaConexion, 1, false);
 					folioGral = objFolios.RegresaFolioGrl(true, "ACLI", Apartado.sCadenaConexion);
-					num++;
-					num2 = 0;
+					reintentos++;
+					intentos = 0;
 				}
 				else
 				{
-					folioDoc = objFolios.GeneraFolio(true, text3, Apartado.sCadenaConexion, 1, false);
+					folioDoc = objFolios.GeneraFolio(true, concepto, Apartado.sCadenaConexion, 1, false);
 					folioGral = objFolios.RegresaFolioGrl(true, "ACLI", Apartado.sCadenaConexion);
 				}
-				num2++;
+				intentos++;
 			}
 			while (numReg == 0);
 			dbConnection.Close();
