@@ -19,26 +19,26 @@ namespace EllaZo
             int rowCount = this.dgvArticulos.RowCount;
             // The table is filled in row order, so column i of the table always matches grid row
             // i, even when a row is skipped.
-            Array array = new string[3, rowCount];
+            Array partidas = new string[3, rowCount];
             if (rowCount > 0)
             {
-                array.SetValue("", 0, 0);
-                array.SetValue("", 1, 0);
-                array.SetValue("", 2, 0);
+                partidas.SetValue("", 0, 0);
+                partidas.SetValue("", 1, 0);
+                partidas.SetValue("", 2, 0);
                 for (int i = 0; i < rowCount; i++)
                 {
                     if (this.dgvArticulos.Rows[i].Cells["c6"].Value != null)
                     {
-                        string value = this.dgvArticulos.Rows[i].Cells["c6"].Value.ToString();
-                        string str2 = this.dgvArticulos.Rows[i].Cells["c2"].Value.ToString();
-                        string str3 = this.dgvArticulos.Rows[i].Cells["c4"].Value.ToString();
-                        array.SetValue(value, 0, i);
-                        array.SetValue(str2, 1, i);
-                        array.SetValue(str3, 2, i);
+                        string codigo = this.dgvArticulos.Rows[i].Cells["c6"].Value.ToString();
+                        string cantidad = this.dgvArticulos.Rows[i].Cells["c2"].Value.ToString();
+                        string unidad = this.dgvArticulos.Rows[i].Cells["c4"].Value.ToString();
+                        partidas.SetValue(codigo, 0, i);
+                        partidas.SetValue(cantidad, 1, i);
+                        partidas.SetValue(unidad, 2, i);
                     }
                 }
             }
-            return array;
+            return partidas;
         }
 
         private void ValidaDataGrid()
@@ -99,14 +99,14 @@ namespace EllaZo
                 this.CantidadArts = 0M;
                 for (int i = 0; i < this.dgvArticulos.Rows.Count; i++)
                 {
-                    string str2 = "";
-                    str2 = this.dgvArticulos.Rows[i].Cells["c8"].Value.ToString();
+                    string impuestoIntegrado = "";
+                    impuestoIntegrado = this.dgvArticulos.Rows[i].Cells["c8"].Value.ToString();
                     this.CantidadArts += Convert.ToDecimal(this.dgvArticulos.Rows[i].Cells["c2"].Value);
                     // Line base amount is quantity (c2) times unit price (PCIO_VEN). Example: 2 x
                     // 150.00 = 300.00. Adding c8 to it gives the subtotal contribution for the
                     // row.
-                    decimal num3 = Convert.ToDecimal(this.dgvArticulos.Rows[i].Cells["c2"].Value.ToString()) * Convert.ToDecimal(this.dgvArticulos.Rows[i].Cells["PCIO_VEN"].Value.ToString());
-                    this.Subtotal = (this.Subtotal + Convert.ToDecimal(str2)) + num3;
+                    decimal importeBase = Convert.ToDecimal(this.dgvArticulos.Rows[i].Cells["c2"].Value.ToString()) * Convert.ToDecimal(this.dgvArticulos.Rows[i].Cells["PCIO_VEN"].Value.ToString());
+                    this.Subtotal = (this.Subtotal + Convert.ToDecimal(impuestoIntegrado)) + importeBase;
                     // TOTAL is taken from each row's own c5 amount, not rebuilt from price and
                     // tax, so any rounding already in the rows carries through.
                     this.TOTAL += Convert.ToDecimal(this.dgvArticulos.Rows[i].Cells["c5"].Value.ToString());
@@ -187,11 +187,11 @@ namespace EllaZo
         /// </summary>
         private void Verifica()
         {
-            string str = "";
+            string valorConsulta = "";
             DbConnection conecta = null;
             conecta = Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
-            str = Conexiones.DevuelveValorConSentencia(conecta, "SELECT COD_ALM FROM tblCatalmacenes WHERE AP_ALM <> 0;");
-            if (str.Length > 0)
+            valorConsulta = Conexiones.DevuelveValorConSentencia(conecta, "SELECT COD_ALM FROM tblCatalmacenes WHERE AP_ALM <> 0;");
+            if (valorConsulta.Length > 0)
             {
                 this.Almacen = true;
             }
@@ -199,10 +199,10 @@ namespace EllaZo
             {
                 this.Almacen = false;
             }
-            str = "";
-            str = Conexiones.DevuelveValorConSentencia(conecta, "SELECT SAL_DOC FROM tblApartadosEnc WHERE REF_DOC='" + this.txtFolio.Text.Replace("'", "''") + "';");
+            valorConsulta = "";
+            valorConsulta = Conexiones.DevuelveValorConSentencia(conecta, "SELECT SAL_DOC FROM tblApartadosEnc WHERE REF_DOC='" + this.txtFolio.Text.Replace("'", "''") + "';");
             conecta.Close();
-            if (str == "0.0000")
+            if (valorConsulta == "0.0000")
             {
                 this.Saldado = true;
             }
@@ -225,76 +225,76 @@ namespace EllaZo
                 // already exists, so this path is rejected.
                 if ((frmBusquedaAbono.FolioNota == "") || (frmBusquedaAbono.FolioNota == null))
                 {
-                    bool bboleano = false;
+                    bool conEnganche = false;
                     DialogResult result = MessageBox.Show("¿Deseas capturar enganche?", "Apartado", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-                    decimal num3 = 0M;
+                    decimal enganche = 0M;
                     clsOperaciones operaciones = new clsOperaciones();
                     if (result == DialogResult.Yes)
                     {
                         MessageBox.Show("Favor de capturar el monto del abono", "Abonos", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         this.ventana1 = new frmCaptura(3);
                         this.ventana1.ShowDialog();
-                        num3 = this.ventana1.ImporteTotal;
+                        enganche = this.ventana1.ImporteTotal;
                         int numOpcion = this.ventana1.NumOpcion;
                         // A NumOpcion of 0 means the capture dialog was dismissed. Without an
                         // option chosen, the flow falls through to the save without a down
                         // payment.
                         if (numOpcion == 0)
                         {
-                            bboleano = false;
+                            conEnganche = false;
                         }
                         else
                         {
-                            bboleano = true;
+                            conEnganche = true;
                         }
                     }
                     else
                     {
-                        num3 = 0M;
+                        enganche = 0M;
                     }
-                    if (bboleano)
+                    if (conEnganche)
                     {
                         // A down payment must be strictly less than the total. A payment equal to
                         // or above the total would be a full sale, not a layaway.
-                        if (num3 < Convert.ToDecimal(this.txtTotal.Text))
+                        if (enganche < Convert.ToDecimal(this.txtTotal.Text))
                         {
-                            decimal num4;
-                            decimal num5;
-                            decimal num6;
-                            decimal num7;
-                            int num = 0;
-                            string str2 = DateTime.Now.ToString("yyyy-MM-dd");
+                            decimal impuestoTotal;
+                            decimal impuestoRenglon;
+                            decimal impuestoIntegrado;
+                            decimal totalPagar;
+                            int renglon = 0;
+                            string fechaHoy = DateTime.Now.ToString("yyyy-MM-dd");
                             // The due date is today plus txtPlazo days. Example: a plazo of 30 on
                             // 2024-01-10 gives 2024-02-09. txtPlazo must parse as a number, both
                             // here and for the Int16 passed to the header.
-                            DateTime time = DateTime.Now.AddDays(Convert.ToDouble(this.txtPlazo.Text));
-                            string str = time.ToString("yyyy-MM-dd");
-                            num7 = Convert.ToDecimal(this.txtTotal.Text);
-                            num4 = 0M;
-                            num5 = 0M;
-                            num6 = 0M;
+                            DateTime vencimiento = DateTime.Now.AddDays(Convert.ToDouble(this.txtPlazo.Text));
+                            string fechaVencimiento = vencimiento.ToString("yyyy-MM-dd");
+                            totalPagar = Convert.ToDecimal(this.txtTotal.Text);
+                            impuestoTotal = 0M;
+                            impuestoRenglon = 0M;
+                            impuestoIntegrado = 0M;
                             // c7 and c8 are summed across all rows and passed to the header as its
                             // last two amounts.
-                            for (num = 0; num < this.dgvArticulos.Rows.Count; num++)
+                            for (renglon = 0; renglon < this.dgvArticulos.Rows.Count; renglon++)
                             {
-                                num5 = Convert.ToDecimal(this.dgvArticulos.Rows[num].Cells["c7"].Value.ToString());
-                                num4 += num5;
-                                num5 = Convert.ToDecimal(this.dgvArticulos.Rows[num].Cells["c8"].Value.ToString());
-                                num6 += num5;
+                                impuestoRenglon = Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["c7"].Value.ToString());
+                                impuestoTotal += impuestoRenglon;
+                                impuestoRenglon = Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["c8"].Value.ToString());
+                                impuestoIntegrado += impuestoRenglon;
                             }
-                            if (operaciones.GuardaEncAbono(this.txtFolio.Text, str2, Apartado.sCodCliente, Convert.ToDecimal(this.txtSubT.Text), Convert.ToDecimal(this.txtImp.Text), Convert.ToDecimal(this.txtTotal.Text), num7, 9, Convert.ToInt16(this.txtPlazo.Text), this.objFolios.RegresaFolioGrl(false, "APAR", Apartado.sCadenaConexion), this.txtNotas.Text, Apartado.sCodUsuario, str, str2, num4, num6))
+                            if (operaciones.GuardaEncAbono(this.txtFolio.Text, fechaHoy, Apartado.sCodCliente, Convert.ToDecimal(this.txtSubT.Text), Convert.ToDecimal(this.txtImp.Text), Convert.ToDecimal(this.txtTotal.Text), totalPagar, 9, Convert.ToInt16(this.txtPlazo.Text), this.objFolios.RegresaFolioGrl(false, "APAR", Apartado.sCadenaConexion), this.txtNotas.Text, Apartado.sCodUsuario, fechaVencimiento, fechaHoy, impuestoTotal, impuestoIntegrado))
                             {
                                 // GuardaEncAbono returns the final document folio in the static
                                 // sFolioDoc. The lines must be saved after it, because they are
                                 // keyed by that folio.
                                 this.txtFolio.Text = clsOperaciones.sFolioDoc;
-                                for (num = 0; num < this.dgvArticulos.Rows.Count; num++)
+                                for (renglon = 0; renglon < this.dgvArticulos.Rows.Count; renglon++)
                                 {
-                                    operaciones.GuardaRenAbono(clsOperaciones.sFolioDoc, this.dgvArticulos.Rows[num].Cells["c6"].Value.ToString(), Convert.ToDecimal(this.dgvArticulos.Rows[num].Cells["c2"].Value.ToString()), this.dgvArticulos.Rows[num].Cells["c4"].Value.ToString(), Convert.ToDecimal(this.dgvArticulos.Rows[num].Cells["PCIO_VEN"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num].Cells["IMP1_ART"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num].Cells["IMP2_ART"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num].Cells["EQV_UND"].Value.ToString()), clsOperaciones.sFolioGral, Convert.ToInt16(this.dgvArticulos.Rows[num].Cells["COD_MON"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num].Cells["IMP1_REG"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num].Cells["IMP2_REG"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num].Cells["TIP_CAM"].Value.ToString()), Convert.ToInt16(this.dgvArticulos.Rows[num].Cells["COD1_IMP"].Value.ToString()), Convert.ToInt16(this.dgvArticulos.Rows[num].Cells["COD2_IMP"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num].Cells["IMPTO_IMP"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num].Cells["cTotFactura"].Value.ToString()), 0, 0M, 0M);
+                                    operaciones.GuardaRenAbono(clsOperaciones.sFolioDoc, this.dgvArticulos.Rows[renglon].Cells["c6"].Value.ToString(), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["c2"].Value.ToString()), this.dgvArticulos.Rows[renglon].Cells["c4"].Value.ToString(), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["PCIO_VEN"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["IMP1_ART"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["IMP2_ART"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["EQV_UND"].Value.ToString()), clsOperaciones.sFolioGral, Convert.ToInt16(this.dgvArticulos.Rows[renglon].Cells["COD_MON"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["IMP1_REG"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["IMP2_REG"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["TIP_CAM"].Value.ToString()), Convert.ToInt16(this.dgvArticulos.Rows[renglon].Cells["COD1_IMP"].Value.ToString()), Convert.ToInt16(this.dgvArticulos.Rows[renglon].Cells["COD2_IMP"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["IMPTO_IMP"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["cTotFactura"].Value.ToString()), 0, 0M, 0M);
                                 }
                                 // The down payment is recorded against the new folio. The layaway
                                 // header and lines stay saved even when this payment fails.
-                                if (operaciones.Pago(0, str2, this.txtNombreC.Text, clsOperaciones.sFolioDoc, clsOperaciones.sFolioDoc, num3, Convert.ToDecimal(this.txtTotal.Text)))
+                                if (operaciones.Pago(0, fechaHoy, this.txtNombreC.Text, clsOperaciones.sFolioDoc, clsOperaciones.sFolioDoc, enganche, Convert.ToDecimal(this.txtTotal.Text)))
                                 {
                                     // Verifica must run after the header is saved, because it
                                     // reads SAL_DOC for the new folio in txtFolio.
@@ -317,7 +317,7 @@ namespace EllaZo
                                         // NoTicket instead.
                                         if (Conexiones.DevuelveValorConSentencia(conecta, "SELECT IMP_APTICKET FROM tblCajas WHERE COD_CAJ =" + Apartado.iNumCaja) != "0")
                                         {
-                                            print.TicketApartado(Apartado.sRutaApp, clsOperaciones.sFolioDoc, this.txtNombreV.Text, this.txtNombreC.Text, this.dgvArticulos, this.txtTotal.Text, num3.ToString());
+                                            print.TicketApartado(Apartado.sRutaApp, clsOperaciones.sFolioDoc, this.txtNombreV.Text, this.txtNombreC.Text, this.dgvArticulos, this.txtTotal.Text, enganche.ToString());
                                         }
                                         else
                                         {
@@ -345,48 +345,48 @@ namespace EllaZo
                     }
                     else
                     {
-                        decimal num13;
-                        decimal num14;
-                        decimal num15;
-                        decimal num16;
-                        int num12 = 0;
-                        string str3 = DateTime.Now.ToString("yyyy-MM-dd");
-                        DateTime time2 = DateTime.Now.AddDays(Convert.ToDouble(this.txtPlazo.Text));
-                        string str4 = time2.ToString("yyyy-MM-dd");
-                        num16 = Convert.ToDecimal(this.txtTotal.Text);
-                        num13 = 0M;
-                        num14 = 0M;
-                        num15 = 0M;
-                        for (num12 = 0; num12 < this.dgvArticulos.Rows.Count; num12++)
+                        decimal impuestoTotal;
+                        decimal impuestoRenglon;
+                        decimal impuestoIntegrado;
+                        decimal totalPagar;
+                        int renglon = 0;
+                        string fechaHoy = DateTime.Now.ToString("yyyy-MM-dd");
+                        DateTime vencimiento = DateTime.Now.AddDays(Convert.ToDouble(this.txtPlazo.Text));
+                        string fechaVencimiento = vencimiento.ToString("yyyy-MM-dd");
+                        totalPagar = Convert.ToDecimal(this.txtTotal.Text);
+                        impuestoTotal = 0M;
+                        impuestoRenglon = 0M;
+                        impuestoIntegrado = 0M;
+                        for (renglon = 0; renglon < this.dgvArticulos.Rows.Count; renglon++)
                         {
-                            num14 = Convert.ToDecimal(this.dgvArticulos.Rows[num12].Cells["c7"].Value.ToString());
-                            num13 += num14;
-                            num14 = Convert.ToDecimal(this.dgvArticulos.Rows[num12].Cells["c8"].Value.ToString());
-                            num15 += num14;
+                            impuestoRenglon = Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["c7"].Value.ToString());
+                            impuestoTotal += impuestoRenglon;
+                            impuestoRenglon = Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["c8"].Value.ToString());
+                            impuestoIntegrado += impuestoRenglon;
                         }
-                        if (operaciones.GuardaEncAbono(this.txtFolio.Text, str3, Apartado.sCodCliente, Convert.ToDecimal(this.txtSubT.Text), Convert.ToDecimal(this.txtImp.Text), Convert.ToDecimal(this.txtTotal.Text), num16, 9, Convert.ToInt16(this.txtPlazo.Text), this.objFolios.RegresaFolioGrl(false, "APAR", Apartado.sCadenaConexion), this.txtNotas.Text, Apartado.sCodUsuario, str4, str3, num13, num15))
+                        if (operaciones.GuardaEncAbono(this.txtFolio.Text, fechaHoy, Apartado.sCodCliente, Convert.ToDecimal(this.txtSubT.Text), Convert.ToDecimal(this.txtImp.Text), Convert.ToDecimal(this.txtTotal.Text), totalPagar, 9, Convert.ToInt16(this.txtPlazo.Text), this.objFolios.RegresaFolioGrl(false, "APAR", Apartado.sCadenaConexion), this.txtNotas.Text, Apartado.sCodUsuario, fechaVencimiento, fechaHoy, impuestoTotal, impuestoIntegrado))
                         {
                             this.txtFolio.Text = clsOperaciones.sFolioDoc;
-                            for (num12 = 0; num12 < this.dgvArticulos.Rows.Count; num12++)
+                            for (renglon = 0; renglon < this.dgvArticulos.Rows.Count; renglon++)
                             {
-                                operaciones.GuardaRenAbono(clsOperaciones.sFolioDoc, this.dgvArticulos.Rows[num12].Cells["c6"].Value.ToString(), Convert.ToDecimal(this.dgvArticulos.Rows[num12].Cells["c2"].Value.ToString()), this.dgvArticulos.Rows[num12].Cells["c4"].Value.ToString(), Convert.ToDecimal(this.dgvArticulos.Rows[num12].Cells["PCIO_VEN"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num12].Cells["IMP1_ART"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num12].Cells["IMP2_ART"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num12].Cells["EQV_UND"].Value.ToString()), clsOperaciones.sFolioGral, Convert.ToInt16(this.dgvArticulos.Rows[num12].Cells["COD_MON"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num12].Cells["IMP1_REG"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num12].Cells["IMP2_REG"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num12].Cells["TIP_CAM"].Value.ToString()), Convert.ToInt16(this.dgvArticulos.Rows[num12].Cells["COD1_IMP"].Value.ToString()), Convert.ToInt16(this.dgvArticulos.Rows[num12].Cells["COD2_IMP"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num12].Cells["IMPTO_IMP"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[num12].Cells["cTotFactura"].Value.ToString()), 0, 0M, 0M);
+                                operaciones.GuardaRenAbono(clsOperaciones.sFolioDoc, this.dgvArticulos.Rows[renglon].Cells["c6"].Value.ToString(), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["c2"].Value.ToString()), this.dgvArticulos.Rows[renglon].Cells["c4"].Value.ToString(), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["PCIO_VEN"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["IMP1_ART"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["IMP2_ART"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["EQV_UND"].Value.ToString()), clsOperaciones.sFolioGral, Convert.ToInt16(this.dgvArticulos.Rows[renglon].Cells["COD_MON"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["IMP1_REG"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["IMP2_REG"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["TIP_CAM"].Value.ToString()), Convert.ToInt16(this.dgvArticulos.Rows[renglon].Cells["COD1_IMP"].Value.ToString()), Convert.ToInt16(this.dgvArticulos.Rows[renglon].Cells["COD2_IMP"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["IMPTO_IMP"].Value.ToString()), Convert.ToDecimal(this.dgvArticulos.Rows[renglon].Cells["cTotFactura"].Value.ToString()), 0, 0M, 0M);
                             }
                             this.Verifica();
-                            DbConnection cnn2 = null;
-                            using (cnn2 = Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD))
+                            DbConnection conecta = null;
+                            using (conecta = Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD))
                             {
                                 if (this.Almacen)
                                 {
-                                    this.traspaso(cnn2, cnn2);
+                                    this.traspaso(conecta, conecta);
                                     this.Almacen = false;
                                     this.Saldado = false;
                                 }
-                                clsImprime print2 = new clsImprime();
-                                if (Conexiones.DevuelveValorConSentencia(cnn2, "SELECT IMP_APTICKET FROM tblCajas WHERE COD_CAJ =" + Apartado.iNumCaja) != "0")
+                                clsImprime print = new clsImprime();
+                                if (Conexiones.DevuelveValorConSentencia(conecta, "SELECT IMP_APTICKET FROM tblCajas WHERE COD_CAJ =" + Apartado.iNumCaja) != "0")
                                 {
-                                    // num3 is always 0 on this path, so the ticket shows no down
+                                    // enganche is always 0 on this path, so the ticket shows no down
                                     // payment.
-                                    print2.TicketApartado(Apartado.sRutaApp, clsOperaciones.sFolioDoc, this.txtNombreV.Text, this.txtNombreC.Text, this.dgvArticulos, this.txtTotal.Text, num3.ToString());
+                                    print.TicketApartado(Apartado.sRutaApp, clsOperaciones.sFolioDoc, this.txtNombreV.Text, this.txtNombreC.Text, this.dgvArticulos, this.txtTotal.Text, enganche.ToString());
                                 }
                                 else
                                 {
@@ -435,50 +435,50 @@ namespace EllaZo
                 decimal decEfectivo = this.ventana1.ImporteTotal;
                 // lblS shows the balance with a leading symbol. That first character is dropped
                 // before the text is parsed.
-                string str2 = this.lblS.Text.Substring(1).ToString();
-                bool flag = false;
+                string saldoTexto = this.lblS.Text.Substring(1).ToString();
+                bool abonoRealizado = false;
                 // The amount is checked against the balance shown on screen. The decision to
                 // settle uses the balance read from the database.
-                if (decEfectivo <= Convert.ToDecimal(str2))
+                if (decEfectivo <= Convert.ToDecimal(saldoTexto))
                 {
                     this.Verifica();
-                    decimal num = 0M;
+                    decimal saldoDoc = 0M;
                     DbConnection cnn = null;
                     cnn = Conexiones.Conexion(Apartado.sCadenaConexion);
-                    num = Convert.ToDecimal(Conexiones.DevuelveValorConSentencia(cnn, "SELECT SAL_DOC FROM tblApartadosEnc WHERE REF_DOC='" + this.txtFolio.Text.Replace("'", "''") + "';"));
+                    saldoDoc = Convert.ToDecimal(Conexiones.DevuelveValorConSentencia(cnn, "SELECT SAL_DOC FROM tblApartadosEnc WHERE REF_DOC='" + this.txtFolio.Text.Replace("'", "''") + "';"));
                     // Settlement is chosen only on an exact match, so an amount slightly below the
                     // balance leaves a remaining balance.
-                    if ((num - decEfectivo) == 0M)
+                    if ((saldoDoc - decEfectivo) == 0M)
                     {
                         // bCancelar set to false marks an ordinary customer payment, as opposed to
                         // a cancellation payment.
                         operaciones.bCancelar = false;
-                        if (operaciones.PagoFinal(0, sToday, this.txtNombreC.Text, this.txtFolio.Text, this.txtFolio.Text, decEfectivo, Convert.ToDecimal(str2), this.dgvArticulos, this.Almacen, Convert.ToDecimal(this.txtTotal.Text), Convert.ToDecimal(this.txtSubT.Text), Convert.ToDecimal(this.txtImp.Text), this.txtFolio.Text, this.cImpInt))
+                        if (operaciones.PagoFinal(0, sToday, this.txtNombreC.Text, this.txtFolio.Text, this.txtFolio.Text, decEfectivo, Convert.ToDecimal(saldoTexto), this.dgvArticulos, this.Almacen, Convert.ToDecimal(this.txtTotal.Text), Convert.ToDecimal(this.txtSubT.Text), Convert.ToDecimal(this.txtImp.Text), this.txtFolio.Text, this.cImpInt))
                         {
                             MessageBox.Show("Cuenta saldada", "Abonos", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                            flag = true;
+                            abonoRealizado = true;
                         }
                         else
                         {
                             MessageBox.Show("No se realizó el abono", "Abonos", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            flag = false;
+                            abonoRealizado = false;
                         }
                     }
                     else
                     {
                         operaciones.bCancelar = false;
-                        if (operaciones.Pago(0, sToday, this.txtNombreC.Text, this.txtFolio.Text, this.txtFolio.Text, decEfectivo, Convert.ToDecimal(str2)))
+                        if (operaciones.Pago(0, sToday, this.txtNombreC.Text, this.txtFolio.Text, this.txtFolio.Text, decEfectivo, Convert.ToDecimal(saldoTexto)))
                         {
                             MessageBox.Show("Abono realizado", "Abonos", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                            flag = true;
+                            abonoRealizado = true;
                         }
                         else
                         {
                             MessageBox.Show("No se realizó el abono", "Abonos", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            flag = false;
+                            abonoRealizado = false;
                         }
                     }
-                    if (flag)
+                    if (abonoRealizado)
                     {
                         // Uses the IMP_GRAFICA setting here, not IMP_APTICKET, to decide whether
                         // to print the installment ticket.
@@ -507,21 +507,21 @@ namespace EllaZo
             string sToday = DateTime.Now.ToString("yyyy-MM-dd");
             clsOperaciones operaciones = new clsOperaciones();
             decimal decEfectivo = saldo;
-            string str4 = saldo.ToString();
+            string saldoTexto = saldo.ToString();
             // The amount is compared with its own string form, so this check always passes.
-            if (decEfectivo <= Convert.ToDecimal(str4))
+            if (decEfectivo <= Convert.ToDecimal(saldoTexto))
             {
                 this.VerificaCancelar(folio);
-                decimal num = 0M;
+                decimal saldoDoc = 0M;
                 DbConnection cnn = null;
                 cnn = Conexiones.Conexion(Apartado.sCadenaConexion);
-                num = Convert.ToDecimal(Conexiones.DevuelveValorConSentencia(cnn, "SELECT SAL_DOC FROM tblApartadosEnc WHERE REF_DOC='" + (folio ?? "").Replace("'", "''") + "';"));
-                if ((num - decEfectivo) == 0M)
+                saldoDoc = Convert.ToDecimal(Conexiones.DevuelveValorConSentencia(cnn, "SELECT SAL_DOC FROM tblApartadosEnc WHERE REF_DOC='" + (folio ?? "").Replace("'", "''") + "';"));
+                if ((saldoDoc - decEfectivo) == 0M)
                 {
                     // bCancelar set to true tells the operations class this payment comes from a
                     // cancellation.
                     operaciones.bCancelar = true;
-                    if (operaciones.PagoFinal(0, sToday, this.txtNombreC.Text, folio, folio, decEfectivo, Convert.ToDecimal(str4), this.dgvAbonoCancelar, this.Almacen, Convert.ToDecimal(this.ctxtTotal), Convert.ToDecimal(this.ctxtSubT), Convert.ToDecimal(this.ctxtImp), folio, this.cImpInt))
+                    if (operaciones.PagoFinal(0, sToday, this.txtNombreC.Text, folio, folio, decEfectivo, Convert.ToDecimal(saldoTexto), this.dgvAbonoCancelar, this.Almacen, Convert.ToDecimal(this.ctxtTotal), Convert.ToDecimal(this.ctxtSubT), Convert.ToDecimal(this.ctxtImp), folio, this.cImpInt))
                     {
                         MessageBox.Show("Cuenta saldada", "Abonos", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
@@ -533,7 +533,7 @@ namespace EllaZo
                 else
                 {
                     operaciones.bCancelar = true;
-                    if (operaciones.Pago(0, sToday, this.txtNombreC.Text, folio, folio, decEfectivo, Convert.ToDecimal(str4)))
+                    if (operaciones.Pago(0, sToday, this.txtNombreC.Text, folio, folio, decEfectivo, Convert.ToDecimal(saldoTexto)))
                     {
                         MessageBox.Show("Abono realizado", "Abonos", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
@@ -555,11 +555,11 @@ namespace EllaZo
         /// </summary>
         private void VerificaCancelar(string Folio)
         {
-            string str = "";
+            string valorConsulta = "";
             DbConnection conecta = null;
             conecta = Conexiones.Conexion(Apartado.sCadenaConexion, Apartado.bytManejadorBD);
-            str = Conexiones.DevuelveValorConSentencia(conecta, "SELECT COD_ALM FROM tblCatalmacenes WHERE AP_ALM <> 0;");
-            if (str.Length > 0)
+            valorConsulta = Conexiones.DevuelveValorConSentencia(conecta, "SELECT COD_ALM FROM tblCatalmacenes WHERE AP_ALM <> 0;");
+            if (valorConsulta.Length > 0)
             {
                 this.Almacen = true;
             }
@@ -567,10 +567,10 @@ namespace EllaZo
             {
                 this.Almacen = false;
             }
-            str = "";
-            str = Conexiones.DevuelveValorConSentencia(conecta, "SELECT SAL_DOC FROM tblApartadosEnc WHERE REF_DOC='" + (Folio ?? "").Replace("'", "''") + "';");
+            valorConsulta = "";
+            valorConsulta = Conexiones.DevuelveValorConSentencia(conecta, "SELECT SAL_DOC FROM tblApartadosEnc WHERE REF_DOC='" + (Folio ?? "").Replace("'", "''") + "';");
             conecta.Close();
-            if (str == "0.0000")
+            if (valorConsulta == "0.0000")
             {
                 this.Saldado = true;
             }
