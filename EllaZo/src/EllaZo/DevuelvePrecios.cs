@@ -669,7 +669,7 @@ namespace EllaZo
         ref decimal cPrecioConImpuesto, ref decimal cDescuentoDelCliente)
         {
             decimal cPrecioSI = 0, cPrecioCI = 0;
-            double f = 0;
+            double fecha = 0;
             DataTable TablaDatos = new DataTable();
 
             if (sCodigoDelCliente.Trim().Length == 0 || sCodigoDelCliente == "PUBLIC") return;
@@ -748,43 +748,43 @@ namespace EllaZo
                 if (TablaDatos.Rows[0]["FEC_ING"] != DBNull.Value && TablaDatos.Rows[0]["FEC_ING"].ToString() != "")
                 {
                     DateTime FAC = Convert.ToDateTime(TablaDatos.Rows[0]["FEC_ING"]);
-                    f = FAC.ToOADate();
+                    fecha = FAC.ToOADate();
                 }
                 else
                 {
-                    f = 0;
+                    fecha = 0;
                 }
 
                 string FAC1 = "FAC";
-                string FAC2 = f.ToString();
+                string FAC2 = fecha.ToString();
                 DelfinDll.EvalModificarSimbolo(ref FAC1, ref FAC2);
 
                 if (TablaDatos.Rows[0]["FEC_UVEN"] != DBNull.Value && TablaDatos.Rows[0]["FEC_UVEN"].ToString() != "")
                 {
                     DateTime FUCC = Convert.ToDateTime(TablaDatos.Rows[0]["FEC_UVEN"]);
-                    f = FUCC.ToOADate();
+                    fecha = FUCC.ToOADate();
                 }
                 else
                 {
-                    f = 0;
+                    fecha = 0;
                 }
 
                 string FUCC1 = "FUCC";
-                string FUCC2 = f.ToString();
+                string FUCC2 = fecha.ToString();
                 DelfinDll.EvalModificarSimbolo(ref FUCC1, ref FUCC2);
 
                 if (TablaDatos.Rows[0]["FEC_UPAG"] != DBNull.Value && TablaDatos.Rows[0]["FEC_UPAG"].ToString() != "")
                 {
                     DateTime FUPC = Convert.ToDateTime(TablaDatos.Rows[0]["FEC_UPAG"]);
-                    f = FUPC.ToOADate();
+                    fecha = FUPC.ToOADate();
                 }
                 else
                 {
-                    f = 0;
+                    fecha = 0;
                 }
 
                 string FUPC1 = "FUPC";
-                string FUPC2 = f.ToString();
+                string FUPC2 = fecha.ToString();
                 DelfinDll.EvalModificarSimbolo(ref FUPC1, ref FUPC2);
 
                 
@@ -1125,7 +1125,7 @@ namespace EllaZo
         static private string ConvFecha(string sFormu, LansaNixDLL.LansaNix DelfinDll)
         {
             string sRegreso = "";
-            DateTime f = new DateTime();
+            DateTime dFecha = new DateTime();
             double fecha = 0;
 
             DelfinDll.EvalInitLex(ref sFormu);
@@ -1139,13 +1139,13 @@ namespace EllaZo
                     {
                         try
                         {
-                            f = Convert.ToDateTime(DelfinDll.EvalContenido);
+                            dFecha = Convert.ToDateTime(DelfinDll.EvalContenido);
                         }
                         catch (Exception)
                         {
                             return "";
                         }
-                        fecha = f.ToOADate();
+                        fecha = dFecha.ToOADate();
                         sRegreso = sRegreso + " " + fecha.ToString();
                     }
                     else
