@@ -593,18 +593,18 @@ namespace Pacific
         public static string ReadIni(string sEnca, string sStrBus, string Path)
         {
             string buffer = "                                                                                                                                                                                                                                                                ";
-            int num = 0;
+            int longitud = 0;
             string filePath = "";
             buffer = Environment.GetFolderPath(Environment.SpecialFolder.System);
             StringBuilder builder = new StringBuilder(buffer);
             // The buffer holds 255 characters, so longer values come back cut to fit.
             builder.EnsureCapacity(0xff);
             filePath = Path + @"\DELFIN.INI";
-            num = GetPrivateProfileString(sEnca, sStrBus, "(error)", builder, 0xff, filePath);
+            longitud = GetPrivateProfileString(sEnca, sStrBus, "(error)", builder, 0xff, filePath);
             buffer = builder.ToString();
             // The API returns the number of characters copied, so the result is trimmed to exactly
             // the value.
-            return buffer.Substring(0, num);
+            return buffer.Substring(0, longitud);
         }
 
         /// <summary>
@@ -626,47 +626,47 @@ namespace Pacific
         /// </summary>
         public static string RegresaFolioGrl(bool bIncrementa, string CodConcepto, string appPath, short companyId, string conexionBDEmpresas)
         {
-            string str = "";
+            string folio = "";
             // The incoming connection text is always replaced with an empty string, so the
             // caller's value never reaches DataBase.
             conexionBDEmpresas = "";
-            DataBase base2 = new DataBase(appPath, companyId, conexionBDEmpresas);
-            DbConnection connection = base2.CreateDBConnection();
+            DataBase baseDatos = new DataBase(appPath, companyId, conexionBDEmpresas);
+            DbConnection connection = baseDatos.CreateDBConnection();
             connection.Open();
-            string str2 = "";
+            string sucursal = "";
             // Only the first row of tblParametrosGenerales is read. With no rows, the branch
             // prefix is empty.
-            DbDataReader reader = base2.ExecuteReader("SELECT COD_SUCU FROM tblParametrosGenerales;", connection);
+            DbDataReader reader = baseDatos.ExecuteReader("SELECT COD_SUCU FROM tblParametrosGenerales;", connection);
             if (reader.HasRows)
             {
                 reader.Read();
-                str2 = reader.GetString(0);
+                sucursal = reader.GetString(0);
             }
             reader.Close();
             reader = null;
             // When the concept type is missing or its folio is empty, the result is just the
             // branch code plus CodConcepto.
-            DbDataReader reader2 = base2.ExecuteReader("SELECT FOL_TIP FROM tblTipoConcepto WHERE COD_TIP='" + EscapaSql(CodConcepto) + "';", connection);
-            if (reader2.HasRows)
+            DbDataReader readerFolio = baseDatos.ExecuteReader("SELECT FOL_TIP FROM tblTipoConcepto WHERE COD_TIP='" + EscapaSql(CodConcepto) + "';", connection);
+            if (readerFolio.HasRows)
             {
-                reader2.Read();
-                if (reader2.GetString(0).Length > 0)
+                readerFolio.Read();
+                if (readerFolio.GetString(0).Length > 0)
                 {
-                    str = reader2.GetString(0);
+                    folio = readerFolio.GetString(0);
                     if (bIncrementa)
                     {
-                        str = SumaFolio(str, 1);
-                        base2.ExecuteCommand("UPDATE tblTipoConcepto SET FOL_TIP='" + EscapaSql(str) + "' WHERE COD_TIP='" + EscapaSql(CodConcepto) + "';");
+                        folio = SumaFolio(folio, 1);
+                        baseDatos.ExecuteCommand("UPDATE tblTipoConcepto SET FOL_TIP='" + EscapaSql(folio) + "' WHERE COD_TIP='" + EscapaSql(CodConcepto) + "';");
                     }
                 }
             }
-            reader2.Close();
+            readerFolio.Close();
             if (connection.State == ConnectionState.Open)
             {
                 connection.Close();
             }
-            reader2 = null;
-            return (str2 + CodConcepto + str);
+            readerFolio = null;
+            return (sucursal + CodConcepto + folio);
         }
 
         /// <summary>
@@ -675,41 +675,41 @@ namespace Pacific
         /// </summary>
         public static string GeneraFolio(bool bIncrementa, string CodConcepto, string appPath, short companyId, string conexionBDEmpresas)
         {
-            string str = "";
+            string folio = "";
             conexionBDEmpresas = "";
-            DataBase base2 = new DataBase(appPath, companyId, conexionBDEmpresas);
-            DbConnection connection = base2.CreateDBConnection();
+            DataBase baseDatos = new DataBase(appPath, companyId, conexionBDEmpresas);
+            DbConnection connection = baseDatos.CreateDBConnection();
             connection.Open();
-            string str2 = "";
-            DbDataReader reader = base2.ExecuteReader("SELECT COD_SUCU FROM tblParametrosGenerales;", connection);
+            string sucursal = "";
+            DbDataReader reader = baseDatos.ExecuteReader("SELECT COD_SUCU FROM tblParametrosGenerales;", connection);
             if (reader.HasRows)
             {
                 reader.Read();
-                str2 = reader.GetString(0);
+                sucursal = reader.GetString(0);
             }
             reader.Close();
             reader = null;
-            DbDataReader reader2 = base2.ExecuteReader("SELECT FOL_CON FROM tblConceptos WHERE COD_CON='" + EscapaSql(CodConcepto) + "';", connection);
-            if (reader2.HasRows)
+            DbDataReader readerFolio = baseDatos.ExecuteReader("SELECT FOL_CON FROM tblConceptos WHERE COD_CON='" + EscapaSql(CodConcepto) + "';", connection);
+            if (readerFolio.HasRows)
             {
-                reader2.Read();
-                if ((reader2.GetString(0) != "") || (reader2.GetString(0) != DBNull.Value.ToString()))
+                readerFolio.Read();
+                if ((readerFolio.GetString(0) != "") || (readerFolio.GetString(0) != DBNull.Value.ToString()))
                 {
-                    str = reader2.GetString(0) ?? "";
+                    folio = readerFolio.GetString(0) ?? "";
                     if (bIncrementa)
                     {
-                        str = SumaFolio(str, 1);
-                        base2.ExecuteCommand("UPDATE tblConceptos SET FOL_CON='" + EscapaSql(str) + "' WHERE COD_CON='" + EscapaSql(CodConcepto) + "';");
+                        folio = SumaFolio(folio, 1);
+                        baseDatos.ExecuteCommand("UPDATE tblConceptos SET FOL_CON='" + EscapaSql(folio) + "' WHERE COD_CON='" + EscapaSql(CodConcepto) + "';");
                     }
                 }
             }
-            reader2.Close();
+            readerFolio.Close();
             if (connection.State == ConnectionState.Open)
             {
                 connection.Close();
             }
-            reader2 = null;
-            return (str2 + CodConcepto + str);
+            readerFolio = null;
+            return (sucursal + CodConcepto + folio);
         }
 
         /// <summary>
@@ -719,38 +719,38 @@ namespace Pacific
         /// </summary>
         public static string FolioRuta(bool bIncrementa, string CodRuta, TypeFolio typeFolio, string appPath, short companyId, string conexionBDEmpresas)
         {
-            string str = "";
+            string columnaFolio = "";
             // Values 0 to 4 select the sale, order, payment, return and change folio columns. Only
             // these fixed names are put into the SQL as a column name.
-            short num = Convert.ToInt16(typeFolio);
-            switch (num)
+            short tipo = Convert.ToInt16(typeFolio);
+            switch (tipo)
             {
                 case 0:
-                    str = "FOL_VTA";
+                    columnaFolio = "FOL_VTA";
                     break;
 
                 case 1:
-                    str = "FOL_PED";
+                    columnaFolio = "FOL_PED";
                     break;
 
                 case 2:
-                    str = "FOL_PAG";
+                    columnaFolio = "FOL_PAG";
                     break;
 
                 case 3:
-                    str = "FOL_DEV";
+                    columnaFolio = "FOL_DEV";
                     break;
 
                 case 4:
-                    str = "FOL_CAM";
+                    columnaFolio = "FOL_CAM";
                     break;
             }
-            string str2 = "";
+            string folio = "";
             conexionBDEmpresas = "";
-            DataBase base2 = new DataBase(appPath, companyId, conexionBDEmpresas);
-            DbConnection connection = base2.CreateDBConnection();
+            DataBase baseDatos = new DataBase(appPath, companyId, conexionBDEmpresas);
+            DbConnection connection = baseDatos.CreateDBConnection();
             connection.Open();
-            DbDataReader reader = base2.ExecuteReader("SELECT " + str + " FROM tblRutas WHERE COD_RUTA='" + EscapaSql(CodRuta) + "';", connection);
+            DbDataReader reader = baseDatos.ExecuteReader("SELECT " + columnaFolio + " FROM tblRutas WHERE COD_RUTA='" + EscapaSql(CodRuta) + "';", connection);
             if (reader.HasRows)
             {
                 reader.Read();
@@ -758,13 +758,13 @@ namespace Pacific
                 {
                     if (!bIncrementa)
                     {
-                        str2 = reader.GetString(0) ?? "";
+                        folio = reader.GetString(0) ?? "";
                     }
                     else
                     {
-                        str2 = reader.GetString(0) ?? "";
-                        str2 = SumaFolio(str2, 1);
-                        base2.ExecuteCommand("UPDATE tblRutas SET " + str + "='" + EscapaSql(str2) + "' WHERE COD_RUTA='" + EscapaSql(CodRuta) + "';");
+                        folio = reader.GetString(0) ?? "";
+                        folio = SumaFolio(folio, 1);
+                        baseDatos.ExecuteCommand("UPDATE tblRutas SET " + columnaFolio + "='" + EscapaSql(folio) + "' WHERE COD_RUTA='" + EscapaSql(CodRuta) + "';");
                     }
                 }
             }
@@ -774,7 +774,7 @@ namespace Pacific
                 connection.Close();
             }
             reader = null;
-            return str2;
+            return folio;
         }
 
         /// <summary>
@@ -784,8 +784,8 @@ namespace Pacific
         /// </summary>
         public static bool Numeric(char c, TextBox control)
         {
-            char[] anyOf = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', '\b', '.' };
-            if (Array.IndexOf<char>(anyOf, c) == -1)
+            char[] teclasPermitidas = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', '\b', '.' };
+            if (Array.IndexOf<char>(teclasPermitidas, c) == -1)
             {
                 return false;
             }
@@ -798,8 +798,8 @@ namespace Pacific
 
         public static bool Numeric(char c, DataGridViewCell control)
         {
-            char[] anyOf = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', '\b', '.' };
-            if (Array.IndexOf<char>(anyOf, c) == -1)
+            char[] teclasPermitidas = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', '\b', '.' };
+            if (Array.IndexOf<char>(teclasPermitidas, c) == -1)
             {
                 return true;
             }
@@ -815,8 +815,8 @@ namespace Pacific
         /// </summary>
         public static bool NumericInt(char c)
         {
-            char[] anyOf = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', '\b' };
-            return (Array.IndexOf<char>(anyOf, c) != -1);
+            char[] teclasPermitidas = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', '\b' };
+            return (Array.IndexOf<char>(teclasPermitidas, c) != -1);
         }
 
         /// <summary>
@@ -825,13 +825,13 @@ namespace Pacific
         /// </summary>
         public static bool OnlyText(char c)
         {
-            string s = Convert.ToString(c);
-            c = Convert.ToChar(s.ToUpper());
-            char[] anyOf = new char[] { 
+            string teclaTexto = Convert.ToString(c);
+            c = Convert.ToChar(teclaTexto.ToUpper());
+            char[] teclasPermitidas = new char[] { 
                 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'I', 'J', 'K', 'L', 'M', 'N', 'Ñ', 'O', 'P', 'Q', 'R', 'S', 'T', 'U', 
                 'V', 'W', 'X', 'Y', 'Z', '\b'
              };
-            return (Array.IndexOf<char>(anyOf, c) != -1);
+            return (Array.IndexOf<char>(teclasPermitidas, c) != -1);
         }
 
         /// <summary>
@@ -859,80 +859,80 @@ namespace Pacific
         private static string SumaFolio(string Folio, int AddValue)
         {
             int index = 0;
-            string str = new string('0', Folio.Length);
+            string prefijoCeros = new string('0', Folio.Length);
             index = Folio.Length;
             while (index > 1)
             {
-                int num4 = Convert.ToChar(Folio.Substring(index - 1, 1)) - '0';
-                if ((num4 < 0) || (num4 > 9))
+                int digito = Convert.ToChar(Folio.Substring(index - 1, 1)) - '0';
+                if ((digito < 0) || (digito > 9))
                 {
                     break;
                 }
-                str = str.Substring(0, str.Length - 1);
+                prefijoCeros = prefijoCeros.Substring(0, prefijoCeros.Length - 1);
                 index--;
             }
             if (index == 0)
             {
-                str = "0";
+                prefijoCeros = "0";
             }
-            int length = Folio.Length - str.Length;
-            string str2 = Folio.Substring(0, str.Length);
-            string s = Folio.Substring(str.Length);
-            int num2 = int.Parse(s);
-            num2 += AddValue;
-            string str3 = "";
+            int length = Folio.Length - prefijoCeros.Length;
+            string prefijo = Folio.Substring(0, prefijoCeros.Length);
+            string consecutivo = Folio.Substring(prefijoCeros.Length);
+            int numero = int.Parse(consecutivo);
+            numero += AddValue;
+            string formato = "";
             for (int i = 0; i < length; i++)
             {
-                str3 = str3 + "0";
+                formato = formato + "0";
             }
-            s = num2.ToString(str3);
-            return str2 + s;
+            consecutivo = numero.ToString(formato);
+            return prefijo + consecutivo;
         }
 
         private static string SumaFolio(string Folio, int AddValue, short LongFolio)
         {
             int index = 0;
-            string str = new string('0', Folio.Length);
+            string prefijoCeros = new string('0', Folio.Length);
             index = Folio.Length;
             while (index > 1)
             {
-                int num4 = Convert.ToChar(Folio.Substring(index - 1, 1)) - '0';
-                if ((num4 < 0) || (num4 > 9))
+                int digito = Convert.ToChar(Folio.Substring(index - 1, 1)) - '0';
+                if ((digito < 0) || (digito > 9))
                 {
                     break;
                 }
-                str = str.Substring(0, str.Length - 1);
+                prefijoCeros = prefijoCeros.Substring(0, prefijoCeros.Length - 1);
                 index--;
             }
             if (index == 0)
             {
-                str = "0";
+                prefijoCeros = "0";
             }
-            int length = Folio.Length - str.Length;
-            string str2 = Folio.Substring(0, str.Length);
-            string s = Folio.Substring(str.Length);
-            int num2 = int.Parse(s);
-            num2 += AddValue;
-            string str3 = "";
+            int length = Folio.Length - prefijoCeros.Length;
+            string prefijo = Folio.Substring(0, prefijoCeros.Length);
+            string consecutivo = Folio.Substring(prefijoCeros.Length);
+            int numero = int.Parse(consecutivo);
+            numero += AddValue;
+            string formato = "";
             for (int i = 0; i < length; i++)
             {
-                str3 = str3 + "0";
+                formato = formato + "0";
             }
-            s = num2.ToString(str3);
-            return str2 + s;
+            consecutivo = numero.ToString(formato);
+            return prefijo + consecutivo;
         }
 
         public static int SeekElementArray(string[,] array, string Element, short Column)
         {
-            int num3 = 0;
-            for (num3 = 0; num3 <= (array.GetLength(1) - 1); num3++)
+            int posicion = 0;
+            for (posicion = 0; posicion <= (array.GetLength(1) - 1); posicion++)
             {
-                if (array[Column, num3] == Element)
+                if (array[Column, posicion] == Element)
                 {
                     break;
                 }
             }
-            return num3;
+            return posicion;
         }
 
         /// <summary>
@@ -941,15 +941,15 @@ namespace Pacific
         /// </summary>
         public static int SeekElementArray(string[] array, string Element)
         {
-            int num2 = 0;
-            for (num2 = 0; num2 <= (array.Length - 1); num2++)
+            int posicion = 0;
+            for (posicion = 0; posicion <= (array.Length - 1); posicion++)
             {
-                if (array[num2] == Element)
+                if (array[posicion] == Element)
                 {
                     break;
                 }
             }
-            return num2;
+            return posicion;
         }
     }
 
@@ -962,13 +962,13 @@ namespace Pacific
 
         public override string ToString()
         {
-            string str = "";
-            string str2 = "\n";
+            string texto = "";
+            string separador = "\n";
             for (short i = 0; i < this.Count; i = (short) (i + 1))
             {
-                str = str + this[i].ToString() + str2;
+                texto = texto + this[i].ToString() + separador;
             }
-            return str;
+            return texto;
         }
 
         public int Count
@@ -1030,13 +1030,13 @@ namespace Pacific
 
         public override string ToString()
         {
-            string str = "";
-            string str2 = "\n";
+            string texto = "";
+            string separador = "\n";
             for (short i = 0; i < this.Count; i = (short) (i + 1))
             {
-                str = str + this[i].ToString() + str2;
+                texto = texto + this[i].ToString() + separador;
             }
-            return str;
+            return texto;
         }
 
         public int Count
@@ -1135,17 +1135,17 @@ namespace Pacific
         public override void Show()
         {
             base.conexionDelfinEmpresas = "";
-            DataBase base2 = new DataBase(base.AppPath, base.companyId, base.conexionDelfinEmpresas);
-            DateTime time = base.FechaIni.Value;
-            DateTime time2 = base.FechaFin.Value;
+            DataBase baseDatos = new DataBase(base.AppPath, base.companyId, base.conexionDelfinEmpresas);
+            DateTime fechaInicial = base.FechaIni.Value;
+            DateTime fechaFinal = base.FechaFin.Value;
             // The provider number chooses the date literal syntax in GenerarFecha. It must match
             // the engine, or the BETWEEN clause will not parse.
-            byte num = Convert.ToByte(base2.ProviderNumber);
+            byte manejador = Convert.ToByte(baseDatos.ProviderNumber);
             base.Sql = "SELECT REF_MOV,FOL_GRL,FEC_MOV,COD_ALM,ALM_REF,COD_CON,DES_STS FROM tblGralAlmacen INNER JOIN tblStatMovim ON tblGralAlmacen.COD_STS=tblStatMovim.COD_STS WHERE CON_GRL ='EALM' AND FEC_MOV BETWEEN ";
             // Sql ends with "BETWEEN " so that SqlFecha and SqlOrder can be appended after it.
             // Both bounds are date-only, so the end day is included only for rows stored at
             // midnight.
-            base.SqlFecha = MiteVo.Formatos.GenerarFecha(time, num) + " AND " + MiteVo.Formatos.GenerarFecha(time2, num);
+            base.SqlFecha = MiteVo.Formatos.GenerarFecha(fechaInicial, manejador) + " AND " + MiteVo.Formatos.GenerarFecha(fechaFinal, manejador);
             base.SqlOrder = " ORDER BY FEC_MOV,FOL_GRL;";
             base.ExecuteSearch();
             base.form.ShowDialog();
@@ -1157,12 +1157,12 @@ namespace Pacific
         public void Show(string codigoConcepto)
         {
             base.conexionDelfinEmpresas = "";
-            DataBase base2 = new DataBase(base.AppPath, base.companyId, base.conexionDelfinEmpresas);
-            DateTime time = base.FechaIni.Value;
-            DateTime time2 = base.FechaFin.Value;
-            byte num = Convert.ToByte(base2.ProviderNumber);
+            DataBase baseDatos = new DataBase(base.AppPath, base.companyId, base.conexionDelfinEmpresas);
+            DateTime fechaInicial = base.FechaIni.Value;
+            DateTime fechaFinal = base.FechaFin.Value;
+            byte manejador = Convert.ToByte(baseDatos.ProviderNumber);
             base.Sql = "SELECT REF_MOV,FOL_GRL,FEC_MOV,COD_ALM,ALM_REF,COD_CON,DES_STS FROM tblGralAlmacen INNER JOIN tblStatMovim ON tblGralAlmacen.COD_STS=tblStatMovim.COD_STS WHERE (CON_GRL ='EALM' AND COD_CON='" + FunctionStatic.EscapaSql(codigoConcepto) + "') AND FEC_MOV BETWEEN ";
-            base.SqlFecha = MiteVo.Formatos.GenerarFecha(time, num) + " AND " + MiteVo.Formatos.GenerarFecha(time2, num);
+            base.SqlFecha = MiteVo.Formatos.GenerarFecha(fechaInicial, manejador) + " AND " + MiteVo.Formatos.GenerarFecha(fechaFinal, manejador);
             base.SqlOrder = " ORDER BY FEC_MOV,FOL_GRL;";
             base.ExecuteSearch();
             base.form.ShowDialog();
@@ -1181,12 +1181,12 @@ namespace Pacific
         public override void Show()
         {
             base.conexionDelfinEmpresas = "";
-            DataBase base2 = new DataBase(base.AppPath, base.companyId, base.conexionDelfinEmpresas);
-            DateTime time = base.FechaIni.Value;
-            DateTime time2 = base.FechaFin.Value;
-            byte num = Convert.ToByte(base2.ProviderNumber);
+            DataBase baseDatos = new DataBase(base.AppPath, base.companyId, base.conexionDelfinEmpresas);
+            DateTime fechaInicial = base.FechaIni.Value;
+            DateTime fechaFinal = base.FechaFin.Value;
+            byte manejador = Convert.ToByte(baseDatos.ProviderNumber);
             base.Sql = "SELECT FEC_FAC,FOLIO_FAC,COD_USU,COD_CLI,TOT_DOC,DES_STS FROM tblFacturasEnc INNER JOIN tblStatusDoc ON tblFacturasEnc.STS_DOC=tblStatusDoc.COD_STS WHERE FEC_FAC BETWEEN ";
-            base.SqlFecha = MiteVo.Formatos.GenerarFecha(time, num) + " AND " + MiteVo.Formatos.GenerarFecha(time2, num);
+            base.SqlFecha = MiteVo.Formatos.GenerarFecha(fechaInicial, manejador) + " AND " + MiteVo.Formatos.GenerarFecha(fechaFinal, manejador);
             base.SqlOrder = " ORDER BY FEC_FAC,FOLIO_FAC;";
             base.ExecuteSearch();
             base.form.ShowDialog();
