@@ -12,36 +12,36 @@ namespace MiteVo {
         /// is; for example, March 5 2024 under 4 gives '2024-03-05'.
         /// </summary>
         public static string GenerarFecha(DateTime dtFecha, byte bytManejador) {
-            string str = "";
+            string fecha = "";
             switch (bytManejador) {
                 case 2:
-                    str = "#" + dtFecha.Year.ToString("0#") + "/" + dtFecha.Month.ToString("0#") + "/" + dtFecha.Day.ToString("0#") + "#";
-                    return str;
+                    fecha = "#" + dtFecha.Year.ToString("0#") + "/" + dtFecha.Month.ToString("0#") + "/" + dtFecha.Day.ToString("0#") + "#";
+                    return fecha;
 
                 case 3:
-                    str = "'" + dtFecha.Year.ToString("0#") + dtFecha.Month.ToString("0#") + dtFecha.Day.ToString("0#") + "'";
-                    return str;
+                    fecha = "'" + dtFecha.Year.ToString("0#") + dtFecha.Month.ToString("0#") + dtFecha.Day.ToString("0#") + "'";
+                    return fecha;
 
                 case 4:
-                    str = "'" + dtFecha.Year.ToString("0#") + "-" + dtFecha.Month.ToString("0#") + "-" + dtFecha.Day.ToString("0#") + "'";
-                    return str;
+                    fecha = "'" + dtFecha.Year.ToString("0#") + "-" + dtFecha.Month.ToString("0#") + "-" + dtFecha.Day.ToString("0#") + "'";
+                    return fecha;
             }
-            str = string.Concat(new object[] { "'", dtFecha.Year.ToString("0#"), dtFecha.Month.ToString("0#"), dtFecha.Day.ToString("0#"), "'" });
-            return str;
+            fecha = string.Concat(new object[] { "'", dtFecha.Year.ToString("0#"), dtFecha.Month.ToString("0#"), dtFecha.Day.ToString("0#"), "'" });
+            return fecha;
         }
 
         /// <summary>
         /// 2 gives #HH:mm:ss#; every other value gives 'HH:mm:ss' in 24-hour time.
         /// </summary>
         public static string GenerarHora(DateTime dtHora, byte bytManejador) {
-            string s = "";
+            string hora = "";
             if (2 == bytManejador) {
-                s = string.Concat(new object[] { "#", dtHora.Hour.ToString("0#"), ":", dtHora.Minute.ToString("0#"), ":", dtHora.Second.ToString("0#"), "#" });
-                return s;
+                hora = string.Concat(new object[] { "#", dtHora.Hour.ToString("0#"), ":", dtHora.Minute.ToString("0#"), ":", dtHora.Second.ToString("0#"), "#" });
+                return hora;
             }
-            string str2 = "";
-            s = string.Concat(new object[] { str2, "'", dtHora.Hour.ToString("0#"), ":", dtHora.Minute.ToString("0#"), ":", dtHora.Second.ToString("0#"), "'" });
-            return s;
+            string prefijo = "";
+            hora = string.Concat(new object[] { prefijo, "'", dtHora.Hour.ToString("0#"), ":", dtHora.Minute.ToString("0#"), ":", dtHora.Second.ToString("0#"), "'" });
+            return hora;
         }
 
         /// <summary>
@@ -60,13 +60,13 @@ namespace MiteVo {
         }
 
         public static string InvertirCadena(string sCadenaOriginal) {
-            char[] array = sCadenaOriginal.ToCharArray();
-            Array.Reverse(array);
-            return new string(array);
+            char[] caracteres = sCadenaOriginal.ToCharArray();
+            Array.Reverse(caracteres);
+            return new string(caracteres);
         }
         public static string ReemplazarCadena(string sCadenaOriginal, string sCadenaBuscada, string sCadenaNueva) {
-            string str = sCadenaOriginal;
-            return str.Replace(sCadenaBuscada, sCadenaNueva);
+            string cadena = sCadenaOriginal;
+            return cadena.Replace(sCadenaBuscada, sCadenaNueva);
         }
     }
 }
