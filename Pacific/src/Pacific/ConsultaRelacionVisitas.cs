@@ -96,74 +96,74 @@ namespace Pacific
             DrawSubHeader();
             string sqlOrder = " ORDER BY tblVisitasRuta.FOL_LIQ, tblVisitasRuta.FECHA ";
             /* Construimos el Criterio de Busqueda */
-            string str5 = "";
+            string criterio = "";
             // Builds a quoted, comma-separated route list; the trailing comma is removed before it
             // is wrapped in IN (...).
             if (rutas.Count > 0)
             {
                 foreach (string r in rutas)
                 {
-                    str5 = str5 + "'" + Escapar(r) + "',";
+                    criterio = criterio + "'" + Escapar(r) + "',";
                 }
             }
-            if (str5.Length > 0)
+            if (criterio.Length > 0)
             {
-                str5 = str5.Substring(0, str5.Length - 1);
-                str5 = " tblRutas.COD_RUTA IN (" + str5 + ")";
+                criterio = criterio.Substring(0, criterio.Length - 1);
+                criterio = " tblRutas.COD_RUTA IN (" + criterio + ")";
             }
             // Each filter is joined with AND only when some condition already exists, so the
             // clause never starts with AND.
             if (folioLiquidacion.Length > 0)
             {
-                if (str5.Length > 0)
+                if (criterio.Length > 0)
                 {
-                    str5 = str5 + " AND tblVisitasRuta.FOL_LIQ='" + Escapar(folioLiquidacion) + "'";
+                    criterio = criterio + " AND tblVisitasRuta.FOL_LIQ='" + Escapar(folioLiquidacion) + "'";
                 }
                 else
                 {
-                    str5 = str5 + " tblVisitasRuta.FOL_LIQ='" + Escapar(folioLiquidacion) + "'";
+                    criterio = criterio + " tblVisitasRuta.FOL_LIQ='" + Escapar(folioLiquidacion) + "'";
                 }
             }
 
             if (vendedor.Length > 0)
             {
-                if (str5.Length > 0)
+                if (criterio.Length > 0)
                 {
-                    str5 = str5 + " AND tblVendedores.COD_VEN='" + Escapar(vendedor) + "'";
+                    criterio = criterio + " AND tblVendedores.COD_VEN='" + Escapar(vendedor) + "'";
                 }
                 else
                 {
-                    str5 = str5 + " tblVendedores.COD_VEN='" + Escapar(vendedor) + "'";
+                    criterio = criterio + " tblVendedores.COD_VEN='" + Escapar(vendedor) + "'";
                 }
             }
 
             if (vehiculo.Length > 0)
             {
-                if (str5.Length > 0)
+                if (criterio.Length > 0)
                 {
-                    str5 = str5 + " AND tblCamiones.NUM_CAM='" + Escapar(vehiculo) + "'";
+                    criterio = criterio + " AND tblCamiones.NUM_CAM='" + Escapar(vehiculo) + "'";
                 }
                 else
                 {
-                    str5 = str5 + " tblCamiones.NUM_CAM='" + Escapar(vehiculo) + "'";
+                    criterio = criterio + " tblCamiones.NUM_CAM='" + Escapar(vehiculo) + "'";
                 }
             }
 
             byte providerNumber = DB.ProviderNumber;
 
             // The date range is always applied; any other criteria are appended after it with AND.
-            if (str5.Length > 0)
+            if (criterio.Length > 0)
             {
-                str5 = " WHERE " + " " + " tblVisitasRuta.FECHA" + " BETWEEN " +
+                criterio = " WHERE " + " " + " tblVisitasRuta.FECHA" + " BETWEEN " +
                     Formatos.GenerarFecha(fechaInicial, providerNumber)
                     + " AND "
                     +
                     Formatos.GenerarFecha(fechaFinal, providerNumber) +
-                    " AND " + str5;
+                    " AND " + criterio;
             }
             else
             {
-                str5 = " WHERE " + " " + " tblVisitasRuta.FECHA" + " BETWEEN " +
+                criterio = " WHERE " + " " + " tblVisitasRuta.FECHA" + " BETWEEN " +
                     Formatos.GenerarFecha(fechaInicial, providerNumber) +
                     " AND " +
                     Formatos.GenerarFecha(fechaFinal, providerNumber);
@@ -187,17 +187,17 @@ namespace Pacific
                 " tblCatClientes ON tblVisitasRuta.CLIENTE=tblCatClientes.COD_CLI) " +
                 "LEFT JOIN tblRepVisitas ON tblVisitasRuta.COD_REP=tblRepVisitas.COD_REP ";
             objPreview.Preview.FontSize = 7;
-            string strProv = string.Empty;
+            string folioAnterior = string.Empty;
 
             DbConnection conexion = DB.CreateDBConnection();
             conexion.Open();
-            IDataReader reader = DB.ExecuteReader(sql + str5 + sqlOrder, conexion);
+            IDataReader reader = DB.ExecuteReader(sql + criterio + sqlOrder, conexion);
             while (reader.Read())
             {
                 objPreview.Preview.FontSize = 7;
                 // A settlement header line is drawn only when FOL_LIQ differs from the previous
                 // row; this relies on ORDER BY FOL_LIQ to keep each settlement's visits together.
-                if (string.IsNullOrEmpty(strProv) || strProv != reader["FOL_LIQ"].ToString())
+                if (string.IsNullOrEmpty(folioAnterior) || folioAnterior != reader["FOL_LIQ"].ToString())
                 {
                     objPreview.Preview.ForeColor = Color.Blue;
                     objPreview.Preview.FontName = VIEWPR32Lib.enumFontName.pscCourierNew;
@@ -234,7 +234,7 @@ namespace Pacific
                 objPreview.Preview.DrawText(0x18de, iRen, FunctionStatic.Formatea(reader["DES_REP"].ToString(), 0x18, 1));
                 objPreview.Preview.DrawText(0x1450, iRen, Convert.ToDateTime(reader["HR_SAL"].ToString()).ToShortTimeString());
 
-                strProv = reader["FOL_LIQ"].ToString();
+                folioAnterior = reader["FOL_LIQ"].ToString();
                 iRen += 250;
                 // Each row advances 250 units, and once iRen passes LengthPage the current page is
                 // flushed to a file before the next row.
