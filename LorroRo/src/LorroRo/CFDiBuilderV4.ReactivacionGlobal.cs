@@ -71,13 +71,13 @@ namespace LorroRo
                 // this credit note.
                 var response = ConsultaRequestUUIDReactivarTicketGlobal(dtUuid.Rows[0]["TIMBRE_UUID"].ToString());
                 var responseUUID = ((ConsultaReactivacionUUIDResponse)response).Results;
-                var c = new CFDiRequestV4();
+                var requestOriginal = new CFDiRequestV4();
                 using (TextReader reader = new StringReader(responseUUID.Request))
                 {
                     var deserializer = new XmlSerializer(typeof(CFDiRequestV4));
-                    c = (CFDiRequestV4)deserializer.Deserialize(reader);
+                    requestOriginal = (CFDiRequestV4)deserializer.Deserialize(reader);
                 }
-                request.InformacionGlobal = c.InformacionGlobal;
+                request.InformacionGlobal = requestOriginal.InformacionGlobal;
 
 
 
@@ -387,110 +387,110 @@ namespace LorroRo
                         // is routed to local taxes in the summary.
                         if (dtImpuesto.Rows[0]["TIPO_IMP"].ToString() != "3")
                         {
-                            var iMPUESTO = new ImpuestoConcepto();
+                            var impuesto = new ImpuestoConcepto();
                             // Base when discounts are broken out is the pre-discount amount minus
                             // the discount and minus the tax built into the price. Otherwise it is
                             // the line amount minus that built-in tax.
                             if (bDescuentoDesglosado)
-                                iMPUESTO.Base = ((Convert.ToDecimal(row["IMP_SINDESC"]) - concepto.Descuento) - Convert.ToDecimal(
+                                impuesto.Base = ((Convert.ToDecimal(row["IMP_SINDESC"]) - concepto.Descuento) - Convert.ToDecimal(
                                    row["IMPINT_REN"]));//impuesto integrado en precio (ieps)
 
                             else
-                                iMPUESTO.Base = ((concepto.Importe) - Convert.ToDecimal(row["IMPINT_REN"]));
+                                impuesto.Base = ((concepto.Importe) - Convert.ToDecimal(row["IMPINT_REN"]));
 
 
                             // A zero-amount line uses its unit value as base so the tax entry is
                             // not zero-based.
                             if (Math.Round(concepto.Importe, 2).Equals(0))
-                                iMPUESTO.Base = concepto.ValorUnitario;
+                                impuesto.Base = concepto.ValorUnitario;
 
-                            iMPUESTO.Base = Math.Round(iMPUESTO.Base, 6);
+                            impuesto.Base = Math.Round(impuesto.Base, 6);
 
-                            iMPUESTO.ClaveImpuesto = dtImpuesto.Rows[0]["CLAVE_CFDI"].ToString();
-                            iMPUESTO.Tipo = TipoImpuestos.Traslado;
+                            impuesto.ClaveImpuesto = dtImpuesto.Rows[0]["CLAVE_CFDI"].ToString();
+                            impuesto.Tipo = TipoImpuestos.Traslado;
 
                             // EN_IMPORTE 0 is a rate and 1 a fixed quota. Any other code leaves
                             // TipoFactor unset.
                             switch (dtImpuesto.Rows[0]["EN_IMPORTE"].ToString())
                             {
-                                case "0": { iMPUESTO.TipoFactor = "Tasa"; break; }
-                                case "1": { iMPUESTO.TipoFactor = "Cuota"; break; }
-                                case "9": { iMPUESTO.TipoFactor = string.Empty; break; }
+                                case "0": { impuesto.TipoFactor = "Tasa"; break; }
+                                case "1": { impuesto.TipoFactor = "Cuota"; break; }
+                                case "9": { impuesto.TipoFactor = string.Empty; break; }
                             }
 
-                            iMPUESTO.Tasa = Convert.ToDecimal(row["IMP1_ART"]) / 100;
+                            impuesto.Tasa = Convert.ToDecimal(row["IMP1_ART"]) / 100;
 
-                            iMPUESTO.Importe = Math.Round(Convert.ToDecimal(row["IMP1_REG"]), 2);
+                            impuesto.Importe = Math.Round(Convert.ToDecimal(row["IMP1_REG"]), 2);
 
                             // Integrated taxes are not listed on the concept. They are still
                             // counted in the per-code totals above.
                             if (!(repositoryAdmon.EsImpuestoIntegrado(cod1Imp) > 0))
-                                impuestosConcepto.Add(iMPUESTO);
+                                impuestosConcepto.Add(impuesto);
                         }
 
-                        var flag =
+                        var aplicaImpuesto2 =
                             false;
 
-                        var ola = Convert.ToInt32(row["COD2_IMP"].ToString());
-                        if (!dicImpuestosGlobales.ContainsKey(ola))
+                        var cod2Imp = Convert.ToInt32(row["COD2_IMP"].ToString());
+                        if (!dicImpuestosGlobales.ContainsKey(cod2Imp))
                         {
-                            // The second tax is only counted when its rate is above zero. flag
+                            // The second tax is only counted when its rate is above zero. aplicaImpuesto2
                             // records this for the detail block below.
                             if (Convert.ToDecimal(row["IMP2_ART"]) > 0)
                             {
-                                flag = true;
-                                dicImpuestosGlobales.Add(ola, Math.Round(Convert.ToDecimal(row["IMP2_REG"]), 2));
+                                aplicaImpuesto2 = true;
+                                dicImpuestosGlobales.Add(cod2Imp, Math.Round(Convert.ToDecimal(row["IMP2_REG"]), 2));
                             }
                         }
                         else
                         {
                             if (Convert.ToDecimal(row["IMP2_ART"]) > 0)
                             {
-                                flag = true;
+                                aplicaImpuesto2 = true;
                                 dicImpuestosGlobales[Convert.ToInt32(row["COD2_IMP"].ToString())] +=
                                     Math.Round(Convert.ToDecimal(row["IMP2_REG"]), 2);
                             }
                         }
-                        if (flag)
+                        if (aplicaImpuesto2)
                         {
                             dtImpuesto.Clear();
                             dtImpuesto = Repository.FillRecordSet("SELECT CLAVE_CFDI, EN_IMPORTE, TIPO_IMP FROM tblImpuestos WHERE COD_IMP = " + row["COD2_IMP"].ToString());
 
                             if (dtImpuesto.Rows[0]["TIPO_IMP"].ToString() != "3")
                             {
-                                var iMPUESTO = new ImpuestoConcepto();
+                                var impuesto = new ImpuestoConcepto();
 
                                 // The second tax base only takes off the discount, not the
                                 // built-in tax amount.
-                                iMPUESTO.Base = Convert.ToDecimal(row["IMP_SINDESC"]) - concepto.Descuento;
+                                impuesto.Base = Convert.ToDecimal(row["IMP_SINDESC"]) - concepto.Descuento;
 
                                 if (Math.Round(concepto.Importe, 2).Equals(0))
-                                    iMPUESTO.Base = concepto.ValorUnitario;
+                                    impuesto.Base = concepto.ValorUnitario;
 
-                                iMPUESTO.Base = Math.Round(iMPUESTO.Base, 6);
+                                impuesto.Base = Math.Round(impuesto.Base, 6);
 
-                                iMPUESTO.ClaveImpuesto = dtImpuesto.Rows[0]["CLAVE_CFDI"].ToString();
-                                iMPUESTO.Tipo = TipoImpuestos.Traslado;
+                                impuesto.ClaveImpuesto = dtImpuesto.Rows[0]["CLAVE_CFDI"].ToString();
+                                impuesto.Tipo = TipoImpuestos.Traslado;
 
                                 switch (dtImpuesto.Rows[0]["EN_IMPORTE"].ToString())
                                 {
-                                    case "0": { iMPUESTO.TipoFactor = "Tasa"; break; }
-                                    case "1": { iMPUESTO.TipoFactor = "Cuota"; break; }
-                                    case "9": { iMPUESTO.TipoFactor = string.Empty; break; }
+                                    case "0": { impuesto.TipoFactor = "Tasa"; break; }
+                                    case "1": { impuesto.TipoFactor = "Cuota"; break; }
+                                    case "9": { impuesto.TipoFactor = string.Empty; break; }
                                 }
 
-                                iMPUESTO.Tasa = Convert.ToDecimal(row["IMP2_ART"]) / 100;
+                                impuesto.Tasa = Convert.ToDecimal(row["IMP2_ART"]) / 100;
 
-                                iMPUESTO.Importe = Math.Round(Convert.ToDecimal(row["IMP2_REG"]), 2);
+                                impuesto.Importe = Math.Round(Convert.ToDecimal(row["IMP2_REG"]), 2);
 
                                 // An integrated second tax is not listed; its amount is added to
                                 // the subtotal instead.
                                 if (!(repositoryAdmon.EsImpuestoIntegrado(
-                                      ola)
+                                      cod2Imp)
                                       > 0))
-                                    impuestosConcepto.Add(iMPUESTO);
+                                    impuestosConcepto.Add(impuesto);
                                 else
-                                    decSumaImportes = decSumaImportes + iMPUESTO.Importe;
+                                    decSumaImportes = decSumaImportes + impuesto.Importe;
                             }
                         }
 
@@ -579,7 +579,7 @@ namespace LorroRo
                     // bases and amounts. An unmatched entry with a negative amount is dropped.
                     foreach (var traslado in traslados)
                     {
-                        var flag = false;
+                        var agrupado = false;
 
                         foreach (var theTraslado in traslados2)
                         {
@@ -587,12 +587,12 @@ namespace LorroRo
                             {
                                 theTraslado.Base += traslado.Base;
                                 theTraslado.Importe += traslado.Importe;
-                                flag = true;
+                                agrupado = true;
                                 break;
                             }
                         }
 
-                        if (!flag)
+                        if (!agrupado)
                         {
                             if (traslado.Importe >= 0)
                             {
