@@ -26,7 +26,7 @@ namespace LorroRo
         /// </summary>
         private CFDiRequestV4 GeneraNomina_PACIFIC(string strPersona, string strPeriodo, string strEmails, string strFacturaFolio)
         {
-            string s = string.Empty;
+            string sql = string.Empty;
             DataTable dtRecibo;
             DataTable dtIncidencia;
             DataTable dtRegistroPatronal;
@@ -70,15 +70,15 @@ namespace LorroRo
             oCfdiRequest.InformacionDeDescuento.MotivoDescuento = "Deducciones nómina";
 
             //==>Moneda
-            s = "SELECT DES_MON,TIP_CAM, ABREVIA FROM tblMonedas WHERE COD_MON = 1";
-            DataTable dt = base.Repository.FillRecordSet(s);
+            sql = "SELECT DES_MON,TIP_CAM, ABREVIA FROM tblMonedas WHERE COD_MON = 1";
+            DataTable dtMoneda = base.Repository.FillRecordSet(sql);
 
             oCfdiRequest.Moneda = "MXN";
             oCfdiRequest.TipoMonedaAbrev = "MXN";
 
             //==> Lugar de Expedición
-            s = "SELECT tblLugarExpedicion.CP_EXP FROM tblEmpresa JOIN tblLugarExpedicion ON tblEmpresa.EXPEDICION = tblLugarExpedicion.COD_EMPRESA WHERE tblEmpresa.COD_EMPRESA = 1;";
-            dtLugarExpedicion = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionGlobal);
+            sql = "SELECT tblLugarExpedicion.CP_EXP FROM tblEmpresa JOIN tblLugarExpedicion ON tblEmpresa.EXPEDICION = tblLugarExpedicion.COD_EMPRESA WHERE tblEmpresa.COD_EMPRESA = 1;";
+            dtLugarExpedicion = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionGlobal);
             // Only an empty string counts as missing in the first column. A DBNull value is taken
             // as is and becomes an empty postal code. When there is no row or the value is empty,
             // the company's own CP_EMP is used.
@@ -87,8 +87,8 @@ namespace LorroRo
             else
             {
                 dtLugarExpedicion.Clear();
-                s = "SELECT tblEmpresa.CP_EMP FROM tblEmpresa WHERE tblEmpresa.COD_EMPRESA = 1;";
-                dtLugarExpedicion = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionGlobal);
+                sql = "SELECT tblEmpresa.CP_EMP FROM tblEmpresa WHERE tblEmpresa.COD_EMPRESA = 1;";
+                dtLugarExpedicion = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionGlobal);
                 oCfdiRequest.LugarDeExpedicion = dtLugarExpedicion.Rows[0]["CP_EMP"].ToString();
             }
             // Both issuing-place properties carry the same postal code.
@@ -101,36 +101,36 @@ namespace LorroRo
             // creates: OleDb for an OleDbConnection, otherwise Odbc.
             oCfdiRequest.Emisor = CacheFacturacion.ObtenerEmisor(this.Repository.ConnectionString, this.Repository.Provider.CreateConnection() is OleDbConnection ? "System.Data.OleDb" : "System.Data.Odbc", "1");
             ReceptorV4 oReceptor = new ReceptorV4();
-            s = @"SELECT NOMBRE_PERSONA AS NOM_CLI, RFC AS RFC_CLI, D.CALLE AS CALL_NUM, D.CODIGOPOSTAL AS COP_CLI, D.COLONIA AS COL_CLI, D.LOCALIDAD AS DES_CID, D.MUNICIPIO AS MUN_CID, D.ESTADO AS DES_EST, D.PAIS AS DES_PAIS, D.NUMERO_EXT AS NUM_EXT, D.NUMERO_INT AS NUM_INT FROM tblrhPersonas AS P
+            sql = @"SELECT NOMBRE_PERSONA AS NOM_CLI, RFC AS RFC_CLI, D.CALLE AS CALL_NUM, D.CODIGOPOSTAL AS COP_CLI, D.COLONIA AS COL_CLI, D.LOCALIDAD AS DES_CID, D.MUNICIPIO AS MUN_CID, D.ESTADO AS DES_EST, D.PAIS AS DES_PAIS, D.NUMERO_EXT AS NUM_EXT, D.NUMERO_INT AS NUM_INT FROM tblrhPersonas AS P
                         INNER JOIN tblrhEmpleados AS E ON P.ID_PERSONA = E.ID_PERSONA
                         INNER JOIN tblrhDomicilios AS D ON P.DOMICILIO_PERSONA = D.ID_DOMICILIO
                         WHERE P.ID_PERSONA = '" + strPersonaSql + "'";
 
             // The inner joins require an employee row and an address row for the person. Without
             // both, the query returns no rows and Rows[0] throws.
-            DataTable dt2 = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+            DataTable dtReceptor = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
 
-            oReceptor.RazonSocial = dt2.Rows[0]["NOM_CLI"].ToString();
+            oReceptor.RazonSocial = dtReceptor.Rows[0]["NOM_CLI"].ToString();
             // Spaces, hyphens and underscores are removed. For example, "ABC-010203 XY_1" becomes
             // "ABC010203XY1".
-            oReceptor.RFC = dt2.Rows[0]["RFC_CLI"].ToString().Replace(" ", "").Replace("-", "").Replace("_", "");
+            oReceptor.RFC = dtReceptor.Rows[0]["RFC_CLI"].ToString().Replace(" ", "").Replace("-", "").Replace("_", "");
             oReceptor.Email = strEmails;
             oReceptor.UsoCFDi = "P01";
 
             DomicilioFiscal oDomicilioFiscal = new DomicilioFiscal();
-            oDomicilioFiscal.Calle = dt2.Rows[0]["CALL_NUM"].ToString();
+            oDomicilioFiscal.Calle = dtReceptor.Rows[0]["CALL_NUM"].ToString();
             // An empty postal code is stored as null rather than "". The same applies to the
             // interior number below.
-            oDomicilioFiscal.CodigoPostal = string.IsNullOrEmpty(dt2.Rows[0]["COP_CLI"].ToString()) ? null : dt2.Rows[0]["COP_CLI"].ToString();
-            oDomicilioFiscal.Colonia = dt2.Rows[0]["COL_CLI"].ToString();
-            oDomicilioFiscal.Ciudad = dt2.Rows[0]["DES_CID"].ToString();
+            oDomicilioFiscal.CodigoPostal = string.IsNullOrEmpty(dtReceptor.Rows[0]["COP_CLI"].ToString()) ? null : dtReceptor.Rows[0]["COP_CLI"].ToString();
+            oDomicilioFiscal.Colonia = dtReceptor.Rows[0]["COL_CLI"].ToString();
+            oDomicilioFiscal.Ciudad = dtReceptor.Rows[0]["DES_CID"].ToString();
             // Localidad takes the municipality and falls back to the city when the municipality is
             // empty.
-            oDomicilioFiscal.Localidad = string.IsNullOrEmpty(dt2.Rows[0]["MUN_CID"].ToString()) ? dt2.Rows[0]["DES_CID"].ToString() : dt2.Rows[0]["MUN_CID"].ToString();
-            oDomicilioFiscal.EntidadFederativa = dt2.Rows[0]["DES_EST"].ToString();
-            oDomicilioFiscal.Pais = dt2.Rows[0]["DES_PAIS"].ToString();
-            oDomicilioFiscal.NumeroExterior = dt2.Rows[0]["NUM_EXT"].ToString();
-            oDomicilioFiscal.NumeroInterior = string.IsNullOrEmpty(dt2.Rows[0]["NUM_INT"].ToString()) ? null : dt2.Rows[0]["NUM_INT"].ToString();
+            oDomicilioFiscal.Localidad = string.IsNullOrEmpty(dtReceptor.Rows[0]["MUN_CID"].ToString()) ? dtReceptor.Rows[0]["DES_CID"].ToString() : dtReceptor.Rows[0]["MUN_CID"].ToString();
+            oDomicilioFiscal.EntidadFederativa = dtReceptor.Rows[0]["DES_EST"].ToString();
+            oDomicilioFiscal.Pais = dtReceptor.Rows[0]["DES_PAIS"].ToString();
+            oDomicilioFiscal.NumeroExterior = dtReceptor.Rows[0]["NUM_EXT"].ToString();
+            oDomicilioFiscal.NumeroInterior = string.IsNullOrEmpty(dtReceptor.Rows[0]["NUM_INT"].ToString()) ? null : dtReceptor.Rows[0]["NUM_INT"].ToString();
             oReceptor.Domicilio = oDomicilioFiscal;
 
             oCfdiRequest.Receptor = oReceptor;
@@ -138,8 +138,8 @@ namespace LorroRo
             NominaV2 oNomina = new NominaV2();
 
             //==>Periodo Nómina
-            s = "SELECT FECHA_PAGO AS FechaPago, FECHA_INICIAL AS FechaInicialPago, FECHA_FINAL AS FechaFinalPago, NUMERO_DIAS AS NumDiasPagados, TIPO_NOMINA AS TipoNomina FROM tblPeriodos WHERE ID_PERIODO = " + strPeriodoSql + ";";
-            dtPeriodoPagoInfo = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+            sql = "SELECT FECHA_PAGO AS FechaPago, FECHA_INICIAL AS FechaInicialPago, FECHA_FINAL AS FechaFinalPago, NUMERO_DIAS AS NumDiasPagados, TIPO_NOMINA AS TipoNomina FROM tblPeriodos WHERE ID_PERIODO = " + strPeriodoSql + ";";
+            dtPeriodoPagoInfo = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
             // This assumes the period row exists. A DBNull date or day count throws
             // InvalidCastException.
             oNomina.TipoNomina = dtPeriodoPagoInfo.Rows[0]["TipoNomina"].ToString();
@@ -152,8 +152,8 @@ namespace LorroRo
 
             NominaEmisor oEmisor = new NominaEmisor();
             // The table is read without a filter, so whichever row comes first is used.
-            s = "SELECT Registro_Patronal, CURP FROM tblEmpresa;";
-            dtRegistroPatronal = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+            sql = "SELECT Registro_Patronal, CURP FROM tblEmpresa;";
+            dtRegistroPatronal = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
             oEmisor.RegistroPatronal = dtRegistroPatronal.Rows[0]["Registro_Patronal"].ToString();
             // CURP is set only when it is not empty. Otherwise it is left unset.
             if (!string.IsNullOrEmpty(dtRegistroPatronal.Rows[0]["CURP"].ToString()))
@@ -172,8 +172,8 @@ namespace LorroRo
             // The left joins keep the employee row even when the department, bank, address or
             // position is missing. Missing joined columns come back as DBNull, and ToString turns
             // them into "".
-            s = "SELECT E.ID_PERSONA AS NumEmpleado, E.CURP, E.TIPO_REGIMEN AS TipoRegimen, E.NUM_IMSS AS NumSeguridadSocial, D.NOMBRE AS Departamento, E.CLABE, B.ID AS Banco, E.FECHA_INICIO_LABORAL AS FechaInicioRelLaboral, E.SEMANAS AS Antiguedad, E.SUELDO_DIARIO AS SalarioBaseCotApor, E.SDI AS SalarioDiarioIntegrado , C.CODIGOPOSTAL AS Estado , P.NOMBRE_PUESTO AS Puesto, E.TIPO_CONTRATO AS TipoContrato, E.TIPO_JORNADA AS TipoJornada, E.PERIODICIDAD AS PeriodicidadPago, P.CLAVE_RIESGO AS RiesgoPuesto FROM tblRHEmpleados AS E LEFT JOIN tblRHDepartamentos AS D ON E.ID_DEPARTAMENTO = D.ID LEFT JOIN tblBancos AS B ON E.BANCO = B.ID LEFT JOIN tblRHPersonas AS RHP ON RHP.ID_PERSONA = E.ID_PERSONA LEFT JOIN tblRHDomicilios AS C ON C.ID_DOMICILIO = RHP.DOMICILIO_PERSONA LEFT JOIN tblRHPuestos AS P ON E.ID_PUESTO = P.ID_PUESTO LEFT JOIN tblTipoContrato AS TC ON E.TIPO_CONTRATO = TC.ID LEFT JOIN tblTipoJornada AS TJ ON E.TIPO_CONTRATO = TJ.ID LEFT JOIN tblPeriodicidadPago AS TP ON E.PERIODICIDAD = TP.ID WHERE E.ID_PERSONA = '" + strPersonaSql + "';";
-            dtPersonalInfo = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+            sql = "SELECT E.ID_PERSONA AS NumEmpleado, E.CURP, E.TIPO_REGIMEN AS TipoRegimen, E.NUM_IMSS AS NumSeguridadSocial, D.NOMBRE AS Departamento, E.CLABE, B.ID AS Banco, E.FECHA_INICIO_LABORAL AS FechaInicioRelLaboral, E.SEMANAS AS Antiguedad, E.SUELDO_DIARIO AS SalarioBaseCotApor, E.SDI AS SalarioDiarioIntegrado , C.CODIGOPOSTAL AS Estado , P.NOMBRE_PUESTO AS Puesto, E.TIPO_CONTRATO AS TipoContrato, E.TIPO_JORNADA AS TipoJornada, E.PERIODICIDAD AS PeriodicidadPago, P.CLAVE_RIESGO AS RiesgoPuesto FROM tblRHEmpleados AS E LEFT JOIN tblRHDepartamentos AS D ON E.ID_DEPARTAMENTO = D.ID LEFT JOIN tblBancos AS B ON E.BANCO = B.ID LEFT JOIN tblRHPersonas AS RHP ON RHP.ID_PERSONA = E.ID_PERSONA LEFT JOIN tblRHDomicilios AS C ON C.ID_DOMICILIO = RHP.DOMICILIO_PERSONA LEFT JOIN tblRHPuestos AS P ON E.ID_PUESTO = P.ID_PUESTO LEFT JOIN tblTipoContrato AS TC ON E.TIPO_CONTRATO = TC.ID LEFT JOIN tblTipoJornada AS TJ ON E.TIPO_CONTRATO = TJ.ID LEFT JOIN tblPeriodicidadPago AS TP ON E.PERIODICIDAD = TP.ID WHERE E.ID_PERSONA = '" + strPersonaSql + "';";
+            dtPersonalInfo = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
 
             //-->DATOS GENERALES DEL RECEPTOR
             ReceptorPersonal.Curp = dtPersonalInfo.Rows[0]["CURP"].ToString();
@@ -283,8 +283,8 @@ namespace LorroRo
             NominaPercepciones_v33 oPercepciones = new NominaPercepciones_v33();
             List<NominaPercepcionesPercepcion_v33> ListaPercepcion = new List<NominaPercepcionesPercepcion_v33>();
 
-            s = "SELECT RH.Tipo AS ClaveAgrupadora, I.Id AS ClavePercepcion, RH.Nombre_Incidencia AS Concepto, I.Importe AS ImporteGravado, I.Importe_Exento AS ImporteExento, Adicional1 FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'P';";
-            dtIncidencia = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+            sql = "SELECT RH.Tipo AS ClaveAgrupadora, I.Id AS ClavePercepcion, RH.Nombre_Incidencia AS Concepto, I.Importe AS ImporteGravado, I.Importe_Exento AS ImporteExento, Adicional1 FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'P';";
+            dtIncidencia = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
 
             if (dtIncidencia.Rows.Count > 0)
             {
@@ -423,8 +423,8 @@ namespace LorroRo
                         case "019":
                             if (varTotPagHE)
                             {
-                                s = "SELECT COUNT(*) AS Dias, Adicional1 AS TipoHoras, SUM(Hora) AS HorasExtras, I.Importe+I.Importe_Exento AS ImportePagado FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'P' AND Id = 2 AND Adicional1 = '" + drFila["Adicional1"].ToString().Replace("'", "''") + "' GROUP BY Adicional1, I.Importe+I.Importe_Exento HAVING Dias > 0 ";
-                                dtOtrasDeducciones = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+                                sql = "SELECT COUNT(*) AS Dias, Adicional1 AS TipoHoras, SUM(Hora) AS HorasExtras, I.Importe+I.Importe_Exento AS ImportePagado FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'P' AND Id = 2 AND Adicional1 = '" + drFila["Adicional1"].ToString().Replace("'", "''") + "' GROUP BY Adicional1, I.Importe+I.Importe_Exento HAVING Dias > 0 ";
+                                dtOtrasDeducciones = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
 
                                 if (dtOtrasDeducciones.Rows.Count > 0)
                                 {
@@ -472,9 +472,9 @@ namespace LorroRo
             // The totals come from their own aggregate query, not from the list built above.
             // IFNULL turns an empty result into 0, so Rows[0] exists even with no earnings.
             // TotalSueldos is taxed plus exempt, for example 1000 + 200 = 1200.
-            s = "SELECT IFNULL(SUM(I.Importe),0) AS TotalGravado, IFNULL(SUM(I.Importe_Exento),0) AS TotalExento FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'P';";
+            sql = "SELECT IFNULL(SUM(I.Importe),0) AS TotalGravado, IFNULL(SUM(I.Importe_Exento),0) AS TotalExento FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'P';";
             dtIncidencia.Clear();
-            dtIncidencia = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+            dtIncidencia = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
             oPercepciones.TotalGravado = Convert.ToDecimal(dtIncidencia.Rows[0]["TotalGravado"]);
             oPercepciones.TotalExento = Convert.ToDecimal(dtIncidencia.Rows[0]["TotalExento"]);
             oPercepciones.TotalSueldos = oPercepciones.TotalGravado + oPercepciones.TotalExento;
@@ -492,8 +492,8 @@ namespace LorroRo
             NominaDeducciones_v33 oDeducciones = new NominaDeducciones_v33();
             List<NominaDeduccionesDeduccion_v33> ListaDeducciones = new List<NominaDeduccionesDeduccion_v33>();
 
-            s = "SELECT RH.Tipo AS ClaveAgrupadora, I.Id AS ClaveDeduccion, RH.Nombre_Incidencia AS Concepto, I.Importe AS ImporteGravado, I.Importe_Exento AS ImporteExento FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'D';";
-            dtDeducciones = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+            sql = "SELECT RH.Tipo AS ClaveAgrupadora, I.Id AS ClaveDeduccion, RH.Nombre_Incidencia AS Concepto, I.Importe AS ImporteGravado, I.Importe_Exento AS ImporteExento FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'D';";
+            dtDeducciones = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
 
             if (dtDeducciones.Rows.Count > 0)
             {
@@ -519,9 +519,9 @@ namespace LorroRo
 
             // Deductions whose RH.Tipo is 2 count as retained taxes. The total is set only when it
             // is positive, so a zero total stays unspecified.
-            s = "SELECT IFNULL(SUM(I.Importe),0) AS TotalGravado, IFNULL(SUM(I.Importe_Exento),0) AS TotalExento FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'D' AND RH.Tipo = 2;";
+            sql = "SELECT IFNULL(SUM(I.Importe),0) AS TotalGravado, IFNULL(SUM(I.Importe_Exento),0) AS TotalExento FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'D' AND RH.Tipo = 2;";
             dtDeducciones.Clear();
-            dtDeducciones = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+            dtDeducciones = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
             decimal totalISR = Convert.ToDecimal(dtDeducciones.Rows[0]["TotalGravado"]) + Convert.ToDecimal(dtDeducciones.Rows[0]["TotalExento"]);
             if (totalISR > 0)
             {
@@ -531,9 +531,9 @@ namespace LorroRo
 
             // All other deduction types go here. This total is always marked as specified, even
             // when it is 0.
-            s = "SELECT IFNULL(SUM(I.Importe),0) AS TotalGravado, IFNULL(SUM(I.Importe_Exento),0) AS TotalExento FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'D' AND RH.Tipo <> 2;";
+            sql = "SELECT IFNULL(SUM(I.Importe),0) AS TotalGravado, IFNULL(SUM(I.Importe_Exento),0) AS TotalExento FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'D' AND RH.Tipo <> 2;";
             dtDeducciones.Clear();
-            dtDeducciones = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+            dtDeducciones = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
             oDeducciones.TotalOtrasDeducciones = Convert.ToDecimal(dtDeducciones.Rows[0]["TotalGravado"]) + Convert.ToDecimal(dtDeducciones.Rows[0]["TotalExento"]);
             oDeducciones.TotalOtrasDeduccionesSpecified = true;
 
@@ -544,8 +544,8 @@ namespace LorroRo
 
             //-->PAGOS
             List<NominaOtroPago> ListaOtrosPagos = new List<NominaOtroPago>();
-            s = "SELECT RH.Tipo AS ClaveAgrupadora, I.Id AS ClaveDeduccion, RH.Nombre_Incidencia AS Concepto, I.Importe AS ImporteGravado, I.Importe_Exento AS ImporteExento FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'O';";
-            dtOtrosPagos = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+            sql = "SELECT RH.Tipo AS ClaveAgrupadora, I.Id AS ClaveDeduccion, RH.Nombre_Incidencia AS Concepto, I.Importe AS ImporteGravado, I.Importe_Exento AS ImporteExento FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'O';";
+            dtOtrosPagos = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
 
             if (dtOtrosPagos.Rows.Count > 0)
             {
@@ -593,8 +593,8 @@ namespace LorroRo
             //-->INCAPACIDADES
             List<NominaIncapacidad_v33> ListaIncapacidades = new List<NominaIncapacidad_v33>();
 
-            s = "SELECT I.Dias AS DiasIncapacidad, I.Adicional1 AS TipoIncapacidad, (I.Importe + I.Importe_Exento) AS Importe, RH.Tipo FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'I';";
-            dtIncapacidades = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+            sql = "SELECT I.Dias AS DiasIncapacidad, I.Adicional1 AS TipoIncapacidad, (I.Importe + I.Importe_Exento) AS Importe, RH.Tipo FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'I';";
+            dtIncapacidades = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
             foreach (DataRow drFila in dtIncapacidades.Rows)
             {
                 NominaIncapacidad_v33 Incapacidad = new NominaIncapacidad_v33();
@@ -712,8 +712,8 @@ namespace LorroRo
             // This is the last step, and it is reached only when the whole build succeeded. Every
             // early null return leaves activeDir unchanged. The path is read from the first row of
             // tblEmpresa.
-            s = "SELECT RUTA_RECIBOS FROM tblEmpresa;";
-            dtRutaRecibos = _databaseHelper.GetRecordSet(s, PSDataSources.ConexionAsistencia);
+            sql = "SELECT RUTA_RECIBOS FROM tblEmpresa;";
+            dtRutaRecibos = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
             activeDir = dtRutaRecibos.Rows[0]["RUTA_RECIBOS"].ToString();
 
             return oCfdiRequest;
