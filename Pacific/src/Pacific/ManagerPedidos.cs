@@ -357,7 +357,7 @@ namespace Pacific
                                 // average cost. The other rows stay null. There is one column per
                                 // order line, so an order with three lines gives an 11 x 3 array.
                                 string[,] listaArticulos = new string[11, pedido.Detalles.Count];
-                                Int16 z = 0;
+                                Int16 columna = 0;
                                 ManagerProducts managerProducts = new ManagerProducts(this.appPath, this.companyId, this.conexionDelfinEmpresas);
                                 foreach (DetallePedido detalle in pedido.Detalles)
                                 {
@@ -372,11 +372,11 @@ namespace Pacific
                                         codigoArticulo = objValidarArticulo.SegmentableDelArticulo(cadenaConexion, codigoArticulo, false);
                                     }
                                     decimal costoPromedioArticulo = managerProducts.GetCostoPromedio(codigoArticulo, detalle.Unidad);
-                                    listaArticulos.SetValue(detalle.CantidadCargada.ToString(), 1, z);
-                                    listaArticulos.SetValue(codigoArticulo, 2, z);
-                                    listaArticulos.SetValue(detalle.Unidad, 4, z);
-                                    listaArticulos.SetValue(costoPromedioArticulo.ToString(), 10, z);
-                                    z++;
+                                    listaArticulos.SetValue(detalle.CantidadCargada.ToString(), 1, columna);
+                                    listaArticulos.SetValue(codigoArticulo, 2, columna);
+                                    listaArticulos.SetValue(detalle.Unidad, 4, columna);
+                                    listaArticulos.SetValue(costoPromedioArticulo.ToString(), 10, columna);
+                                    columna++;
                                 }
 
                                 string almacenMerma = Convert.ToString(FunctionStatic.ReadIni("ENTREGA DOMICILIO", "ALMACEN_VIRTUAL", this.appPath));
@@ -721,18 +721,18 @@ namespace Pacific
                                 db.ExecuteCommand("UPDATE tblEncPedidos SET STS_PED=" + Convert.ToByte(EstatusPedido.Cancelado) + " WHERE FOL_PED='" + EscaparTexto(folioPedido) + "'");
 
                                 string[,] listaArticulos = new string[11, pedido.Detalles.Count];
-                                Int16 z = 0;
+                                Int16 columna = 0;
                                 ManagerProducts managerProducts = new ManagerProducts(this.appPath, this.companyId, this.conexionDelfinEmpresas);
                                 foreach (DetallePedido detalle in pedido.Detalles)
                                 {
                                     // The cost is taken at the moment of cancellation, so it can
                                     // differ from the cost used when the goods were moved out.
                                     decimal costoPromedioArticulo = managerProducts.GetCostoPromedio(detalle.Codigo1Articulo, detalle.Unidad);
-                                    listaArticulos.SetValue(detalle.CantidadCargada.ToString(), 1, z);
-                                    listaArticulos.SetValue(detalle.Codigo1Articulo, 2, z);
-                                    listaArticulos.SetValue(detalle.Unidad, 4, z);
-                                    listaArticulos.SetValue(costoPromedioArticulo.ToString(), 10, z);
-                                    z++;
+                                    listaArticulos.SetValue(detalle.CantidadCargada.ToString(), 1, columna);
+                                    listaArticulos.SetValue(detalle.Codigo1Articulo, 2, columna);
+                                    listaArticulos.SetValue(detalle.Unidad, 4, columna);
+                                    listaArticulos.SetValue(costoPromedioArticulo.ToString(), 10, columna);
+                                    columna++;
                                 }
 
                                 string mercanciaComida = Convert.ToString(FunctionStatic.ReadIni("FAST FOOD", "MERCANCIA", this.appPath));
