@@ -96,20 +96,20 @@ namespace Pacific
         public Array FillArray(DataGridView dataGrid)
         {
             Array arrayArticulos = new string[dataGrid.ColumnCount, dataGrid.RowCount];
-            foreach (DataGridViewRow c in dataGrid.Rows)
+            foreach (DataGridViewRow renglon in dataGrid.Rows)
             {
-                foreach (DataGridViewColumn c1 in dataGrid.Columns)
+                foreach (DataGridViewColumn columna in dataGrid.Columns)
                 {
                     // An empty cell in column 1 is written back to the grid as "0.00" before it is
                     // copied, so the caller sees a numeric default.
-                    if (c1.Index == 1)
+                    if (columna.Index == 1)
                     {
-                        if (c.Cells[c1.Index].Value == null)
+                        if (renglon.Cells[columna.Index].Value == null)
                         {
-                            c.Cells[c1.Index].Value = "0.00";
+                            renglon.Cells[columna.Index].Value = "0.00";
                         }
                     }
-                    arrayArticulos.SetValue(Convert.ToString(c.Cells[c1.Index].Value), c1.Index, c.Index);
+                    arrayArticulos.SetValue(Convert.ToString(renglon.Cells[columna.Index].Value), columna.Index, renglon.Index);
                 }
             }
             return arrayArticulos;
