@@ -616,8 +616,8 @@ namespace Pacific
 					// This reads from Delfin.ini under AppPath, while the other keys are read by
 					// passing AppPath alone. An empty value, "(error)" or "0" means points are
 					// off.
-					string pct = FunctionStatic.ReadIni("PUNTOS", "ACTIVO", AppPath + @"\Delfin.ini");
-					if (pct.Length == 0 || pct == "(error)" || pct == "0")
+					string puntosActivo = FunctionStatic.ReadIni("PUNTOS", "ACTIVO", AppPath + @"\Delfin.ini");
+					if (puntosActivo.Length == 0 || puntosActivo == "(error)" || puntosActivo == "0")
 					{
 						activo = false;
 					}
@@ -756,7 +756,7 @@ namespace Pacific
 			DbConnection connection = dataBase.CreateDBConnection();
 			connection.Open();
 			Array intercambios = null;
-			Array mat = null;
+			Array intercambiosMovimiento = null;
 			int cont=0;
 			XPathNavigator nav = xmlLiquidacion.CreateNavigator();
 			XPathNodeIterator xmlIterator = nav.Select("StructTransation/Movements");
@@ -780,7 +780,7 @@ namespace Pacific
 							cont++;
 						}
 					}
-					mat = new string[3,cont]; // [columnas,renglones]
+					intercambiosMovimiento = new string[3,cont]; // [columnas,renglones]
 					int renglon = 0;
                     string idArticulo = "";
                     short codigoArticulo = Convert.ToInt16(FunctionStatic.ReadIni("VTA EN RUTA", "CODARTIC", AppPath));
@@ -792,19 +792,19 @@ namespace Pacific
 						XPathNodeIterator xmlIteratorHijo = xmlIteratorPadre.Current.SelectChildren(XPathNodeType.Text);
 						if(xmlIteratorPadre.Current.SelectSingleNode("IdMovement").Value.ToString()==folioMovimiento)
 						{
-							mat.SetValue(xmlIteratorHijo.Current.SelectSingleNode("Amount").Value, 0, renglon);
-							mat.SetValue(xmlIteratorHijo.Current.SelectSingleNode("Unit").Value, 2, renglon);
+							intercambiosMovimiento.SetValue(xmlIteratorHijo.Current.SelectSingleNode("Amount").Value, 0, renglon);
+							intercambiosMovimiento.SetValue(xmlIteratorHijo.Current.SelectSingleNode("Unit").Value, 2, renglon);
                             idArticulo = xmlIteratorHijo.Current.SelectSingleNode("IdArticle").Value;
                             string principal = managerProducts3.CodigoPrincipalDeArticulo(idArticulo);
                             idArticulo = principal;
                             if (codigoArticulo == 1)
                             {
-                                mat.SetValue(idArticulo, 1, renglon);
+                                intercambiosMovimiento.SetValue(idArticulo, 1, renglon);
                             }
                             else
                             {
                                 string secundario = managerProducts3.CodigoAlternoDeArticulo(idArticulo, codigoArticulo);
-                                mat.SetValue(secundario, 1, renglon);
+                                intercambiosMovimiento.SetValue(secundario, 1, renglon);
                             }
                             renglon++;
 							if(renglon==cont)
@@ -815,23 +815,23 @@ namespace Pacific
 					// both matrices into a new one whose width is the sum of their widths.
 					if (intercambios == null)
 					{
-						intercambios = mat;
+						intercambios = intercambiosMovimiento;
 					}
 					else
 					{
-						Type currentType = mat.GetType().GetElementType();
-						Array novo = intercambios;
-						intercambios = Array.CreateInstance(currentType, 3, intercambios.GetLength(1) + mat.GetLength(1));
+						Type currentType = intercambiosMovimiento.GetType().GetElementType();
+						Array intercambiosPrevios = intercambios;
+						intercambios = Array.CreateInstance(currentType, 3, intercambios.GetLength(1) + intercambiosMovimiento.GetLength(1));
 						// The short indexes cap the combined row count at 32767.
 						short indiceX = 0;
 						for (short i = 0; i < intercambios.GetLength(0); i++)
 						{
 							short indiceY;
-							for (indiceY = 0; indiceY < novo.GetLength(1); indiceY++)
-								intercambios.SetValue(novo.GetValue(i, indiceY), (int)i, (int)indiceY);
+							for (indiceY = 0; indiceY < intercambiosPrevios.GetLength(1); indiceY++)
+								intercambios.SetValue(intercambiosPrevios.GetValue(i, indiceY), (int)i, (int)indiceY);
 
-							for (indiceX = indiceY; indiceX < mat.GetLength(1) + indiceY; indiceX++)
-								intercambios.SetValue(mat.GetValue(i, indiceX - indiceY), (int)i, (int)indiceX);
+							for (indiceX = indiceY; indiceX < intercambiosMovimiento.GetLength(1) + indiceY; indiceX++)
+								intercambios.SetValue(intercambiosMovimiento.GetValue(i, indiceX - indiceY), (int)i, (int)indiceX);
 						}
                     }
 				}
