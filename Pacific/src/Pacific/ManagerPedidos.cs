@@ -618,11 +618,11 @@ namespace Pacific
                                             Int32 nothingRest = 0;
                                             Int32 nimpuestoServicios = 0;
                                             Int32 cotizacionRest = 0;
-                                            decimal comInt32egracoBruto = 0;
+                                            decimal comisionGraciaBruto = 0;
                                             listaArticulos.SetValue(nothingRest.ToString(), 37, i);//LNOTHING
                                             listaArticulos.SetValue(nimpuestoServicios.ToString(), 38, i);//LNIMPUESTOSERVICIOS
                                             listaArticulos.SetValue(cotizacionRest.ToString(), 39, i);//LND_COTIZACION
-                                            listaArticulos.SetValue(comInt32egracoBruto.ToString(), 40, i);//LND_COMISIONGRACIABRUTO
+                                            listaArticulos.SetValue(comisionGraciaBruto.ToString(), 40, i);//LND_COMISIONGRACIABRUTO
 
                                             Int32 lImprimir = 1;
                                             Int16 nIdPreciosConImpuesto = 0;
