@@ -174,8 +174,7 @@ namespace Dortavex
 			ManagerProducts managerProducts = new ManagerProducts(AppPath, companyId, connectionString);
 			// The code is resolved to its principal code before lookup, so Codigo1Articulo can
 			// differ from the code passed in.
-			string text = managerProducts.CodigoPrincipalDeArticulo(codigo1Articulo);
-			this.codigo1Articulo = text;
+			this.codigo1Articulo = managerProducts.CodigoPrincipalDeArticulo(codigo1Articulo);
 			this.arrayPartidas = arrayPartidas;
 			this.AppPath = AppPath;
 			this.connectionString = connectionString;
@@ -187,8 +186,7 @@ namespace Dortavex
 			this.codigoCliente = codigoCliente;
 			this.cantidadArticulo = cantidadArticulo;
 			ManagerProducts managerProducts = new ManagerProducts(AppPath, companyId, connectionString);
-			string text = managerProducts.CodigoPrincipalDeArticulo(codigo1Articulo);
-			this.codigo1Articulo = text;
+			this.codigo1Articulo = managerProducts.CodigoPrincipalDeArticulo(codigo1Articulo);
 			this.codigoUnidad = codigoUnidad;
 			this.arrayPartidas = arrayPartidas;
 			this.AppPath = AppPath;

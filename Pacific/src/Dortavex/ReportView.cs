@@ -129,10 +129,10 @@ namespace Dortavex
 		{
 			// An empty name cancels the export; the name is put into the path as typed, so the
 			// TEMP folder under the startup path must already exist.
-			string text = InputBox.ShowInputBox("Nombre de la Página:" + Environment.NewLine + "Se grabará en el directorio TEMP de Dortavex Soft", "Grabar Página", "", 100, 100, "HOLA");
-			if (text.Length > 0)
+			string nombrePagina = InputBox.ShowInputBox("Nombre de la Página:" + Environment.NewLine + "Se grabará en el directorio TEMP de Dortavex Soft", "Grabar Página", "", 100, 100, "HOLA");
+			if (nombrePagina.Length > 0)
 			{
-				this.Preview.ExportPage(Application.StartupPath + "\\TEMP\\" + text + ".emf", this.Preview.CurrentPage);
+				this.Preview.ExportPage(Application.StartupPath + "\\TEMP\\" + nombrePagina + ".emf", this.Preview.CurrentPage);
 				MessageBox.Show(string.Concat(new object[]
 				{
 					"Se grabó la página: ",
@@ -141,7 +141,7 @@ namespace Dortavex
 					"En ",
 					Application.StartupPath,
 					"\\TEMP\\",
-					text,
+					nombrePagina,
 					".emf"
 				}), "Información", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			}
