@@ -39,7 +39,7 @@ namespace Dortavex
             {
                 if (index > devoluciones.Count || index < 0 || (value == null && index == devoluciones.Count))
                 {
-                    System.Windows.Forms.MessageBox.Show("No existe", "Información".ToString(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+                    System.Windows.Forms.MessageBox.Show("No existe", "Información", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
                     return;
                 }
                 if (value == null)

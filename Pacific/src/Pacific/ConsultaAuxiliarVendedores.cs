@@ -93,14 +93,14 @@ namespace Pacific
 			objPreview.Preview.FontSize = 8;
 
 			iRen = 0;
-			objPreview.Preview.DrawText(0, iRen, "Empresa   :".ToString() + empresa);
-			objPreview.Preview.DrawText(0, iRen + 240, "Dirección :".ToString() + direccion);
-			objPreview.Preview.DrawText(0, iRen + 480, "R.F.C.    :".ToString() + RFC);
-			objPreview.Preview.DrawText(0, iRen + 720, "Teléfonos :".ToString() + telefonos);
+			objPreview.Preview.DrawText(0, iRen, "Empresa   :" + empresa);
+			objPreview.Preview.DrawText(0, iRen + 240, "Dirección :" + direccion);
+			objPreview.Preview.DrawText(0, iRen + 480, "R.F.C.    :" + RFC);
+			objPreview.Preview.DrawText(0, iRen + 720, "Teléfonos :" + telefonos);
 
 			objPreview.Preview.EraseArea(6900, iRen + 240, 2500, 200);
-			objPreview.Preview.DrawText(7000, iRen, "Reporte :".ToString() + Titulo);
-			objPreview.Preview.DrawText(7000, iRen + 480, "Fecha   :".ToString() + DateTime.Now.Date.ToShortDateString());
+			objPreview.Preview.DrawText(7000, iRen, "Reporte :" + Titulo);
+			objPreview.Preview.DrawText(7000, iRen + 480, "Fecha   :" + DateTime.Now.Date.ToShortDateString());
 			objPreview.Preview.DrawLine2(0, iRen + 960, 10500, iRen + 960);
 			objPreview.Preview.DrawLine2(0, iRen + 1000, 10500, iRen + 1000);
 
@@ -348,7 +348,7 @@ namespace Pacific
 
 			for (iLoop = 1; iLoop <= iNumPags; iLoop++) {
 				objPreview.Preview.ImportPage(AppPath + "\\TEMP\\" + sPrefijoVP + "_" + iLoop + ".emf");
-				objPreview.Preview.DrawText(7000, 720, "Página  : ".ToString() + iLoop + " / " + iNumPags);
+				objPreview.Preview.DrawText(7000, 720, "Página  : " + iLoop + " / " + iNumPags);
 				System.IO.File.Delete(AppPath + "\\TEMP\\" + sPrefijoVP + "_" + iLoop + ".emf");
 
 				// NewPage is called only between pages, so no blank page trails the document.
@@ -362,7 +362,7 @@ namespace Pacific
 
 			objPreview.Preview.CurrentPage = 1;
 			objPreview.Preview.Preview();
-            	objPreview.NumberPage.Text = "Página: 1/".ToString() + iNumPags;
+            	objPreview.NumberPage.Text = "Página: 1/" + iNumPags;
         }
 
         internal void DrawSubHeader()
@@ -374,16 +374,16 @@ namespace Pacific
 			objPreview.Preview.FontBold = false;
 			objPreview.Preview.FontSize = 8;
 
-			objPreview.Preview.DrawText(0, iRen, "Vendedor".ToString());
-			objPreview.Preview.DrawText(9250, iRen, "Saldo Inicial".ToString());
+			objPreview.Preview.DrawText(0, iRen, "Vendedor");
+			objPreview.Preview.DrawText(9250, iRen, "Saldo Inicial");
             
 			iRen += 250;
-			objPreview.Preview.DrawText(0, iRen, "Folio".ToString());
-			objPreview.Preview.DrawText(1100, iRen, "Fecha".ToString());
-            objPreview.Preview.DrawText(2100, iRen, "Concepto".ToString());
-            objPreview.Preview.DrawText(5300, iRen, "Cargo".ToString());
-            objPreview.Preview.DrawText(7000, iRen, "Abono".ToString());
-            objPreview.Preview.DrawText(10000, iRen, "Saldo".ToString());
+			objPreview.Preview.DrawText(0, iRen, "Folio");
+			objPreview.Preview.DrawText(1100, iRen, "Fecha");
+            objPreview.Preview.DrawText(2100, iRen, "Concepto");
+            objPreview.Preview.DrawText(5300, iRen, "Cargo");
+            objPreview.Preview.DrawText(7000, iRen, "Abono");
+            objPreview.Preview.DrawText(10000, iRen, "Saldo");
             
             objPreview.Preview.DrawLine2(0, iRen + 200, 10500, iRen + 200);
 			

@@ -205,7 +205,7 @@ namespace Pacific
             for( iPagActual = 1; iPagActual <= iNumPags; iPagActual++ )
             {
                 objPreview.Preview.ImportPage(AppPath + "\\TEMP\\" + sPrefijoVP + "_" + iPagActual + ".emf" );
-                objPreview.Preview.DrawText( 7000, 720, "Página  : ".ToString() + iPagActual + " / " + iNumPags );
+                objPreview.Preview.DrawText( 7000, 720, "Página  : " + iPagActual + " / " + iNumPags );
                 File.Delete(AppPath + "\\TEMP\\" + sPrefijoVP + "_" + iPagActual + ".emf");
               
                 // NewPage runs only between pages, so nothing is appended after the last one.
@@ -259,21 +259,21 @@ namespace Pacific
             objPreview.Preview.FontBold = false;
             objPreview.Preview.FontSize = 8;
 
-            objPreview.Preview.DrawText(0, iRen, "Folio".ToString());
-            objPreview.Preview.DrawText(1800, iRen, "Vendedor".ToString());
-            objPreview.Preview.DrawText( 4100, iRen, "Ruta".ToString());
-            objPreview.Preview.DrawText(5550, iRen, "Fecha".ToString());
-            objPreview.Preview.DrawText(6550, iRen, "Vehiculo".ToString());
+            objPreview.Preview.DrawText(0, iRen, "Folio");
+            objPreview.Preview.DrawText(1800, iRen, "Vendedor");
+            objPreview.Preview.DrawText( 4100, iRen, "Ruta");
+            objPreview.Preview.DrawText(5550, iRen, "Fecha");
+            objPreview.Preview.DrawText(6550, iRen, "Vehiculo");
 
             iRen = (short)(iRen + 250);
 
-            objPreview.Preview.DrawText( 0, iRen, "Articulo".ToString());
-            objPreview.Preview.DrawText(1800, iRen, "Descripcion".ToString());
-            objPreview.Preview.DrawText(4100, iRen, "Unidad".ToString());
-            objPreview.Preview.DrawText(5550, iRen, "Carga".ToString());
-            objPreview.Preview.DrawText(6550, iRen, "Ventas".ToString());
-            objPreview.Preview.DrawText(7800, iRen, "Intercambios".ToString());
-            objPreview.Preview.DrawText(9250, iRen, "Cant Devuelta".ToString());
+            objPreview.Preview.DrawText( 0, iRen, "Articulo");
+            objPreview.Preview.DrawText(1800, iRen, "Descripcion");
+            objPreview.Preview.DrawText(4100, iRen, "Unidad");
+            objPreview.Preview.DrawText(5550, iRen, "Carga");
+            objPreview.Preview.DrawText(6550, iRen, "Ventas");
+            objPreview.Preview.DrawText(7800, iRen, "Intercambios");
+            objPreview.Preview.DrawText(9250, iRen, "Cant Devuelta");
             objPreview.Preview.DrawLine2(0, iRen + 200, 10500, iRen + 200);
             objPreview.Preview.RestoreAttributes();
             iRen = (short)(iRen + 250);

@@ -599,7 +599,7 @@ namespace Pacific
 								reader.Read();
 								// nivel is not reset per row. A row whose article is missing from
 								// tblCatArticulos keeps the previous row's value.
-								nivel = Convert.ToByte(Convert.ToByte(reader["REST_PTOS"]));
+								nivel = Convert.ToByte(reader["REST_PTOS"]);
 							}
 							reader.Close();
 							if (nivel == 0)

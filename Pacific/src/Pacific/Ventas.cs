@@ -55,11 +55,11 @@ namespace Pacific
                 // index equals Count.
                 if (index == ventas.Count)
                 {
-                    ventas.Add((object)value);
+                    ventas.Add(value);
                 }
                 else
                 {
-                    ventas[index] = (object)value;
+                    ventas[index] = value;
                 }
             }
         }
