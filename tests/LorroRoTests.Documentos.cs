@@ -174,7 +174,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AGlobalInvoiceIn33AndTheReactivationOfOneTicket()
+        public void AGlobalInvoiceIn33AndTheReactivationOfTwoTickets()
         {
             // Tickets NV-50, NV-51 and NV-52 (copies of NV-1) of the general public, invoiced together as G-3 by the point of sale.
             string[] datos =
