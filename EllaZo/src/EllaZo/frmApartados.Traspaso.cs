@@ -14,7 +14,6 @@ namespace EllaZo
             // Nothing is posted unless at least one grid row is a non-service item. If every row
             // is a service, neither the exit nor the entry is written.
             if (VerificaArtServ(conexionOrigen)==true) {
-                DataTable Renglones;
                 string RefMov;
                 string CodAlm;
                 string CodUsuAplica;
@@ -124,7 +123,6 @@ namespace EllaZo
                 string CodMonTxt;
                 string TipCamTxt;
                 string ArtDes;
-                int No;
                 int I;
                 decimal PreVta;
                 decimal EquEnt;
@@ -203,11 +201,6 @@ namespace EllaZo
                     }
                 }
 
-                // The exit lines just written are read back. The entry pass takes article,
-                // quantity, unit and equivalence for its cost layers from this table by position.
-                Renglones = PS_Conexiones.Conexiones.DevuelveDataTable(conexionOrigen, "SELECT * FROM tblRenAlmacen WHERE REF_MOV ='" + TextoSql(RefMov) + "';");
-                Renglones = OrdenaRenglones(conexionOrigen, Renglones);
-
                 MovRef = "RMER";
                 Proce = "EALM";
                 // The entry gets its own folio. Its movement code and process differ from the
@@ -231,7 +224,6 @@ namespace EllaZo
                 SucRef = Factura;
 
                 // Bucle for para actualizar la Base de Datos
-                No = 0;
                 // Entry pass. It writes the last purchase date and cost, a line, a cost layer, a
                 // stock increase and an average cost recalculation in the destination.
                 for (I = 0; I < dgvArticulos.Rows.Count; I++)
@@ -277,46 +269,19 @@ namespace EllaZo
                         PS_Conexiones.Conexiones.EjecutaSentencia(ConexionProcesarDestino, CadenaInsercion);
 
                         // Llamada a la función para grabar la capa de costos
+                        // The layer takes article, quantity, unit and equivalence from the grid row its
+                        // exit line was written from.
                         DateTime fechaMovimiento = Convert.ToDateTime(FecMov);
-                        ((PS_FuncionesVB._clsCostos)Costos).GrabarCapaDeCostos(ref ConSal, RefMovDes, GenerarFecha(System.DateTime.Now, mem1), Proce, Renglones.Rows[No]["COD1_ART"].ToString(), Convert.ToDecimal(Renglones.Rows[No]["CAN_REN"].ToString()), Renglones.Rows[No]["COD_UND"].ToString(), Convert.ToDecimal(Renglones.Rows[No]["EQV_UND"].ToString()), PreVta, Convert.ToInt16(CodMonPrv), TipCamPrv, AlmRef, 0, CosGpo, "", "'18000101'", "", MiteVo.Formatos.GenerarFecha(System.DateTime.Now, mem1));
+                        ((PS_FuncionesVB._clsCostos)Costos).GrabarCapaDeCostos(ref ConSal, RefMovDes, GenerarFecha(System.DateTime.Now, mem1), Proce, dgvArticulos.Rows[I].Cells["c6"].Value.ToString(), Convert.ToDecimal(dgvArticulos.Rows[I].Cells["c2"].Value.ToString()), dgvArticulos.Rows[I].Cells["c4"].Value.ToString(), Convert.ToDecimal(dgvArticulos.Rows[I].Cells["EQV_UND"].Value.ToString()), PreVta, Convert.ToInt16(CodMonPrv), TipCamPrv, AlmRef, 0, CosGpo, "", "'18000101'", "", MiteVo.Formatos.GenerarFecha(System.DateTime.Now, mem1));
 
                         // Llamada a una función para actualizar la existencia
-                        PS_Almacen.Almacenes.ActualizarExistencia(ConexionProcesarDestino, CosGpo, Renglones.Rows[No]["COD1_ART"].ToString(), AlmRef, true);
+                        PS_Almacen.Almacenes.ActualizarExistencia(ConexionProcesarDestino, CosGpo, dgvArticulos.Rows[I].Cells["c6"].Value.ToString(), AlmRef, true);
 
                         // Llamada a la función para calcular el costo promedio
-                        ((PS_FuncionesVB._clsCostos)Costos).CalCostoPromedioNET(Renglones.Rows[No]["COD1_ART"].ToString(), ConSal, GenerarFecha(System.DateTime.Now, mem1));
-
-                        // Incrementa el contador de renglones
-                        No++;
+                        ((PS_FuncionesVB._clsCostos)Costos).CalCostoPromedioNET(dgvArticulos.Rows[I].Cells["c6"].Value.ToString(), ConSal, GenerarFecha(System.DateTime.Now, mem1));
                     }
                 }
             }
-        }
-        /// <summary>
-        /// Returns the exit lines arranged in the same order as the non-service grid rows.
-        /// </summary>
-        private DataTable OrdenaRenglones(System.Data.Common.DbConnection conexionOrigen, DataTable renglones)
-        {
-            DataTable ordenados = renglones.Clone();
-            foreach (DataGridViewRow row in dgvArticulos.Rows)
-            {
-                string art = row.Cells["c6"].Value.ToString();
-                if (VaArtServ(conexionOrigen, art) == true)
-                {
-                    string und = row.Cells["c4"].Value.ToString().Trim();
-                    decimal can = Convert.ToDecimal(row.Cells["c2"].Value.ToString());
-                    foreach (DataRow ren in renglones.Rows)
-                    {
-                        if (ren.RowState != DataRowState.Deleted && ren["COD1_ART"].ToString().Trim() == art.Trim() && ren["COD_UND"].ToString().Trim() == und && Convert.ToDecimal(ren["CAN_REN"].ToString()) == can)
-                        {
-                            ordenados.ImportRow(ren);
-                            ren.Delete();
-                            break;
-                        }
-                    }
-                }
-            }
-            return ordenados;
         }
         /// <summary>
         /// Returns true as soon as one row passes VaArtServ, so the grid is scanned only until the
