@@ -67,7 +67,7 @@ namespace Tests
                     Ejecutar("INSERT INTO tblRenVentas (REF_DOC, NUM_REN, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, IMP1_ART, IMP1_REG, IMP_SINDESC) SELECT ?, NUM_REN, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, IMP1_ART, IMP1_REG, IMP_SINDESC FROM tblRenVentas WHERE REF_DOC = 'NV-1'", nota);
                 }
                 Ejecutar("UPDATE tblMonedas SET ABREVIA = 'MXN' WHERE COD_MON = 1");
-                foreach (string folio in new[] { "F-1", "F-2", "F-4", "F-5", "F-6", "F-7", "F-8", "T-1" })
+                foreach (string folio in new[] { "F-1", "F-2", "F'4", "F-5", "F-6", "F-7", "F-8", "T-1" })
                 {
                     string nv = folio == "F-6" || folio == "F-7" ? "NV-" + folio.Substring(2) : "NV-1";
                     // What the point of sale writes when it invoices the sale note.
@@ -201,7 +201,8 @@ namespace Tests
             {
                 broker.AgregarFolios(1);
                 var pdv = PuntoDeVenta(db);
-                Assert.True(FacturarV4(pdv, "F-4"), pdv.strErrorMessage);
+                // a folio with an apostrophe, taken as a value
+                Assert.True(FacturarV4(pdv, "F'4"), pdv.strErrorMessage);
 
                 var xml = new XmlDocument();
                 xml.LoadXml(pdv.strRespuestaXML);
@@ -222,7 +223,7 @@ namespace Tests
                 Assert.Equal("G01", receptor.GetAttribute("UsoCFDI"));
                 var concepto = (XmlElement)xml.SelectSingleNode("//cfdi:Concepto", ns);
                 Assert.Equal(new[] { "50202306", "H87" }, new[] { concepto.GetAttribute("ClaveProdServ"), concepto.GetAttribute("ClaveUnidad") });
-                Assert.NotEqual("", db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'F-4' AND TIPO_COMPROBANTE = 1"));
+                Assert.NotEqual("", db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = ? AND TIPO_COMPROBANTE = 1", "F'4"));
             }
         }
 

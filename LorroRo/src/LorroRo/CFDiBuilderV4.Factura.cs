@@ -51,10 +51,10 @@ namespace LorroRo
                                                                "ON FR.Cod1_Imp = I1.Cod_Imp " +
                                                                "LEFT JOIN tblImpuestos AS I2 " +
                                                                "ON FR.Cod2_Imp = I2.Cod_Imp " +
-                                                               "WHERE Folio_Fac = '" + strFacturaFolio + "' AND FR.ImpInt_Ren > 0 " +
+                                                               "WHERE Folio_Fac = ? AND FR.ImpInt_Ren > 0 " +
                                                                "AND (I1.Integra_Imp IS NOT NULL " +
                                                                "AND I2.Integra_Imp IS NOT NULL " +
-                                                               "AND I1.Integra_Imp > 0 AND I2.Integra_Imp > 0);");
+                                                               "AND I1.Integra_Imp > 0 AND I2.Integra_Imp > 0);", PSDataSources.ConexionGlobal, strFacturaFolio);
 
                 if (Convert.ToInt32(dtImpESpecial.Rows[0]["CambiarSiMayorACero"]) > 0)
                     bDescuentoDesglosado = false;
@@ -66,19 +66,19 @@ namespace LorroRo
                 case "01":
                     dtFactura =
                         Repository.FillRecordSet(
-                            "SELECT COD_CLI, TOT_DOC, SUB_DOC, DES_CLI, IMPORTE_CRED, FEC_VENC, FEC_FAC, HORA_FAC, COD_EMPRESA, CREDITO, NOTA, IMPTO_INT, USO_CFDI, CONF_CFDI, SUSTIT_FACT,FE_INTEIMP,PORC_RETIVA,PORC_RETISR,CVE_ENT FROM tblFacturasEnc WHERE FOLIO_FAC = '" +
-                            strFacturaFolio + "'");
+                            "SELECT COD_CLI, TOT_DOC, SUB_DOC, DES_CLI, IMPORTE_CRED, FEC_VENC, FEC_FAC, HORA_FAC, COD_EMPRESA, CREDITO, NOTA, IMPTO_INT, USO_CFDI, CONF_CFDI, SUSTIT_FACT,FE_INTEIMP,PORC_RETIVA,PORC_RETISR,CVE_ENT FROM tblFacturasEnc WHERE FOLIO_FAC = ?", PSDataSources.ConexionGlobal,
+                            strFacturaFolio);
                     break;
                 case "04":
                     dtFactura =
                         Repository.FillRecordSet(
-                            "SELECT COD_CLI, TOT_DEV AS TOT_DOC, SUB_DEV + IMPTO_INT AS SUB_DOC, 0.00 AS DES_CLI, 0.00 AS IMPORTE_CRED, '' AS FEC_VENC, FEC_REG AS FEC_FAC, HORA_REG AS HORA_FAC, 1 AS COD_EMPRESA, IVA_DEV AS IVA_DOC, 0 AS CREDITO, NOTA, 0 AS IMPTO_INT, '' AS USO_CFDI, CONF_CFDI, '' AS SUSTIT_FACT, 0 AS CVE_ENT FROM tblEncDevolucion WHERE FOL_DEV = '" + strFacturaFolio + "'");
+                            "SELECT COD_CLI, TOT_DEV AS TOT_DOC, SUB_DEV + IMPTO_INT AS SUB_DOC, 0.00 AS DES_CLI, 0.00 AS IMPORTE_CRED, '' AS FEC_VENC, FEC_REG AS FEC_FAC, HORA_REG AS HORA_FAC, 1 AS COD_EMPRESA, IVA_DEV AS IVA_DOC, 0 AS CREDITO, NOTA, 0 AS IMPTO_INT, '' AS USO_CFDI, CONF_CFDI, '' AS SUSTIT_FACT, 0 AS CVE_ENT FROM tblEncDevolucion WHERE FOL_DEV = ?", PSDataSources.ConexionGlobal, strFacturaFolio);
                     break;
                 case "07":
-                    dtFactura = Repository.FillRecordSet("SELECT COD_CLI, IMP_DOC AS TOT_DOC, IMP_DOC - IVA_DOC AS SUB_DOC, 0.00 AS DES_CLI, 0.00 AS IMPORTE_CRED, '' AS FEC_VENC, FEC_DOC AS FEC_FAC, HORA_DOC AS HORA_FAC, 1 AS COD_EMPRESA, IVA_DOC, 0 AS CREDITO, NOTA, 0 AS IMPTO_INT, '' AS USO_CFDI, CONF_CFDI, '' AS SUSTIT_FACT, 0 AS CVE_ENT FROM tblEncCargosAbonos WHERE FOL_DOC = '" + strFacturaFolio.Trim() + "'");
+                    dtFactura = Repository.FillRecordSet("SELECT COD_CLI, IMP_DOC AS TOT_DOC, IMP_DOC - IVA_DOC AS SUB_DOC, 0.00 AS DES_CLI, 0.00 AS IMPORTE_CRED, '' AS FEC_VENC, FEC_DOC AS FEC_FAC, HORA_DOC AS HORA_FAC, 1 AS COD_EMPRESA, IVA_DOC, 0 AS CREDITO, NOTA, 0 AS IMPTO_INT, '' AS USO_CFDI, CONF_CFDI, '' AS SUSTIT_FACT, 0 AS CVE_ENT FROM tblEncCargosAbonos WHERE FOL_DOC = ?", PSDataSources.ConexionGlobal, strFacturaFolio.Trim());
                     break;
                 default:
-                    dtFactura = Repository.FillRecordSet("SELECT COD_CLI, IMP_DOC AS TOT_DOC, IMP_DOC - IVA_DOC AS SUB_DOC, 0.00 AS DES_CLI, 0.00 AS IMPORTE_CRED, '' AS FEC_VENC, FEC_DOC AS FEC_FAC, HORA_DOC AS HORA_FAC, 1 AS COD_EMPRESA, IVA_DOC, 0 AS CREDITO, NOTA, 0 AS IMPTO_INT, '' AS USO_CFDI, CONF_CFDI, '' AS SUSTIT_FACT, 0 AS CVE_ENT FROM tblEncCargosAbonos WHERE FOL_DOC = '" + strFacturaFolio.Trim() + "'");
+                    dtFactura = Repository.FillRecordSet("SELECT COD_CLI, IMP_DOC AS TOT_DOC, IMP_DOC - IVA_DOC AS SUB_DOC, 0.00 AS DES_CLI, 0.00 AS IMPORTE_CRED, '' AS FEC_VENC, FEC_DOC AS FEC_FAC, HORA_DOC AS HORA_FAC, 1 AS COD_EMPRESA, IVA_DOC, 0 AS CREDITO, NOTA, 0 AS IMPTO_INT, '' AS USO_CFDI, CONF_CFDI, '' AS SUSTIT_FACT, 0 AS CVE_ENT FROM tblEncCargosAbonos WHERE FOL_DOC = ?", PSDataSources.ConexionGlobal, strFacturaFolio.Trim());
                     break;
             }
             if (strTipoDocto.Length > 1) strTipoDocto = strTipoDocto.Remove(0, 1);
@@ -123,7 +123,7 @@ namespace LorroRo
 
             #endregion Datos Folio
             Cursor.Current = Cursors.WaitCursor;
-            int iTieneServicio = Repository.ExecuteScalar<int>("SELECT COUNT(*) AS EXISTE FROM tblFacturasServ WHERE FOLIO_FAC = '" + strFacturaFolio + "'");
+            int iTieneServicio = Repository.ExecuteScalar<int>("SELECT COUNT(*) AS EXISTE FROM tblFacturasServ WHERE FOLIO_FAC = ?", strFacturaFolio);
             bool bTieneServ = Convert.ToBoolean(iTieneServicio);
             var Random = new Random();
             int porVencer = -1;
@@ -171,8 +171,8 @@ namespace LorroRo
                 }
                 else
                 {
-                    var strSQLBuscar = @"SELECT CLAVE_SAT, NUM_CTA FROM tblFacturasServ JOIN tblFormasPago ON tblFacturasServ.MET_PAGO = tblFormasPago.COD_FRP WHERE FOLIO_FAC = '" + strFacturaFolio + "';";
-                    var FFP = Repository.FillRecordSet(strSQLBuscar);
+                    var strSQLBuscar = @"SELECT CLAVE_SAT, NUM_CTA FROM tblFacturasServ JOIN tblFormasPago ON tblFacturasServ.MET_PAGO = tblFormasPago.COD_FRP WHERE FOLIO_FAC = ?;";
+                    var FFP = Repository.FillRecordSet(strSQLBuscar, PSDataSources.ConexionGlobal, strFacturaFolio);
                     oCFDi.FormaPago = FFP.Rows[0]["CLAVE_SAT"].ToString();
                     if (oCFDi.FormaPago.Trim().Equals(string.Empty)) oCFDi.FormaPago = "99";
                 }
@@ -192,30 +192,30 @@ namespace LorroRo
                     {
                         case "1": //BUSCAR EN VENTA
                             oCFDi.TipoDeComprobantePS = TipoComprobante.I;
-                            strSQL = "SELECT STS_DOC FROM tblFacturasEnc WHERE FOLIO_FAC = '" + strFacturaFolio + "'";
-                            var dtStainsD = Repository.FillRecordSet(strSQL);
+                            strSQL = "SELECT STS_DOC FROM tblFacturasEnc WHERE FOLIO_FAC = ?";
+                            var dtStainsD = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
                             if (dtStainsD.Rows[0]["STS_DOC"].ToString() == "8")
                             {
                                 strSQL = "SELECT 99 AS CLAVE_SAT";
                             }
                             else
                             {
-                                strSQL = "(SELECT DISTINCT tblFormasPago.CLAVE_SAT, SUM(IMP_MBA) AS SUMATORIA\r\n                                 FROM (tblNotasporFactura JOIN tblAuxCaja ON tblNotasporFactura.FOLIO_NV = tblAuxCaja.REF_DOC)\r\n                                             JOIN tblFormasPago ON tblFormasPago.COD_FRP = tblAuxCaja.COD_FRP\r\n                                 WHERE FOLIO_FACT = '" + strFacturaFolio + "' GROUP BY tblFormasPago.CLAVE_SAT ORDER BY SUMATORIA DESC) ";
+                                strSQL = "(SELECT DISTINCT tblFormasPago.CLAVE_SAT, SUM(IMP_MBA) AS SUMATORIA\r\n                                 FROM (tblNotasporFactura JOIN tblAuxCaja ON tblNotasporFactura.FOLIO_NV = tblAuxCaja.REF_DOC)\r\n                                             JOIN tblFormasPago ON tblFormasPago.COD_FRP = tblAuxCaja.COD_FRP\r\n                                 WHERE FOLIO_FACT = ? GROUP BY tblFormasPago.CLAVE_SAT ORDER BY SUMATORIA DESC) ";
                             }
                             break;
                         case "2":
                         case "3":
                         case "7":
-                            strSQL = "(SELECT DISTINCT tblFormasPago.CLAVE_SAT, SUM(IMP_MBA) AS SUMATORIA\r\n                                 FROM (tblEncCargosAbonos JOIN tblAuxCaja ON tblEncCargosAbonos.FOL_DOC = tblAuxCaja.REF_DOC)\r\n                                             JOIN tblFormasPago ON tblFormasPago.COD_FRP = tblAuxCaja.COD_FRP\r\n                                 WHERE tblEncCargosAbonos.FOL_DOC = '" + strFacturaFolio + "' GROUP BY tblFormasPago.CLAVE_SAT ORDER BY SUMATORIA DESC) ";
-                            var dtCount = Repository.FillRecordSet(strSQL);
+                            strSQL = "(SELECT DISTINCT tblFormasPago.CLAVE_SAT, SUM(IMP_MBA) AS SUMATORIA\r\n                                 FROM (tblEncCargosAbonos JOIN tblAuxCaja ON tblEncCargosAbonos.FOL_DOC = tblAuxCaja.REF_DOC)\r\n                                             JOIN tblFormasPago ON tblFormasPago.COD_FRP = tblAuxCaja.COD_FRP\r\n                                 WHERE tblEncCargosAbonos.FOL_DOC = ? GROUP BY tblFormasPago.CLAVE_SAT ORDER BY SUMATORIA DESC) ";
+                            var dtCount = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
                             if (dtCount.Rows.Count == 0)
                             {
                                 strSQL = "SELECT 99 AS CLAVE_SAT";
                             }
                             break;
                         case "4": //Buscar en devolucion no en venta
-                            strSQL = "SELECT TIP_DEV FROM tblEncDevolucion WHERE FOL_DEV = '" + strFacturaFolio + "'";
-                            var dtTipoDev = Repository.FillRecordSet(strSQL);
+                            strSQL = "SELECT TIP_DEV FROM tblEncDevolucion WHERE FOL_DEV = ?";
+                            var dtTipoDev = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
                             string tipDev = dtTipoDev.Rows[0][0].ToString();
                             if (tipDev.Equals("0"))
                             {
@@ -223,14 +223,14 @@ namespace LorroRo
                             }
                             else
                             {
-                                strSQL = "SELECT CVEPAGO_SAT AS CLAVE_SAT FROM tblFacturaElectronica INNER JOIN tblEncDevolucion ON tblFacturaElectronica.Folio_interno = tblEncDevolucion.FOLIO_FACT WHERE tblEncDevolucion.FOL_DEV = '" + strFacturaFolio + "';";
-                                var dtClaveSAT = Repository.FillRecordSet(strSQL);
+                                strSQL = "SELECT CVEPAGO_SAT AS CLAVE_SAT FROM tblFacturaElectronica INNER JOIN tblEncDevolucion ON tblFacturaElectronica.Folio_interno = tblEncDevolucion.FOLIO_FACT WHERE tblEncDevolucion.FOL_DEV = ?;";
+                                var dtClaveSAT = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
                                 if (dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "01" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "02" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "03" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "04" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "05" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "06" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "08" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "12" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "13" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "14" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "15" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "17" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "23" || dtClaveSAT.Rows[0]["CLAVE_SAT"].ToString() == "24")
                                 {
                                 }
                                 else
                                 {
-                                    strSQL = "(SELECT DISTINCT tblFormasPago.CLAVE_SAT, SUM(IMP_MBA) AS SUMATORIA\r\n                                         FROM (tblEncDevolucion JOIN tblAuxCaja ON tblEncDevolucion.FOL_DEV = tblAuxCaja.REF_DOC)\r\n                                             JOIN tblFormasPago ON tblFormasPago.COD_FRP = tblAuxCaja.COD_FRP\r\n                                         WHERE FOL_DEV = '" + strFacturaFolio + "' GROUP BY tblFormasPago.CLAVE_SAT ORDER BY SUMATORIA DESC) ";
+                                    strSQL = "(SELECT DISTINCT tblFormasPago.CLAVE_SAT, SUM(IMP_MBA) AS SUMATORIA\r\n                                         FROM (tblEncDevolucion JOIN tblAuxCaja ON tblEncDevolucion.FOL_DEV = tblAuxCaja.REF_DOC)\r\n                                             JOIN tblFormasPago ON tblFormasPago.COD_FRP = tblAuxCaja.COD_FRP\r\n                                         WHERE FOL_DEV = ? GROUP BY tblFormasPago.CLAVE_SAT ORDER BY SUMATORIA DESC) ";
                                 }
                             }
                             break;
@@ -238,7 +238,8 @@ namespace LorroRo
                             break;
 
                     }
-                    dtFormasPago = Repository.FillRecordSet(strSQL);
+                    // Only the queries of the folio take it as their value; the fixed ones ("SELECT 99 ...") take none.
+                    dtFormasPago = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strSQL.Contains("?") ? new object[] { strFacturaFolio } : new object[0]);
                     oCFDi.FormaPago = String.Empty;
                     if (strTipoDocto.Equals("1") && dtFormasPago.Rows.Count.Equals(0))
                     {
@@ -287,10 +288,10 @@ namespace LorroRo
                 strRFC = dtClientes.Rows[0]["RFC_CLI"].ToString().Replace(" ", "").Replace("-", "").Replace("_", "");
                 strCliente = dtClientes.Rows[0]["NOM_CLI"].ToString();
                 //Si todas las partidas son venta del dia se trata como factura global
-                strSQL = "SELECT COUNT(*) AS Contador FROM tblFacturasRen WHERE FOLIO_FAC='" + strFacturaFolio + "' AND COD1_ART = 'VTADIA'";
-                var count1 = Repository.ExecuteScalar<int>(strSQL);
-                strSQL = "SELECT COUNT(*) AS Contador FROM tblFacturasRen WHERE FOLIO_FAC='" + strFacturaFolio + "'";
-                var count2 = Repository.ExecuteScalar<int>(strSQL);
+                strSQL = "SELECT COUNT(*) AS Contador FROM tblFacturasRen WHERE FOLIO_FAC=? AND COD1_ART = 'VTADIA'";
+                var count1 = Repository.ExecuteScalar<int>(strSQL, strFacturaFolio);
+                strSQL = "SELECT COUNT(*) AS Contador FROM tblFacturasRen WHERE FOLIO_FAC=?";
+                var count2 = Repository.ExecuteScalar<int>(strSQL, strFacturaFolio);
                 if ("PUBLICO EN GENERAL" == strCliente && count1 == count2)
                 {
                     CambiarFacturaGlobal = true;
@@ -311,17 +312,17 @@ namespace LorroRo
                         "tblFacturasRen.IMPINT_REN, tblFacturasRen.IMP_RETIVA, tblFacturasRen.IMP_RETISR " +
                         "FROM (tblFacturasRen " +
                         "INNER JOIN tblCatArticulos ON tblFacturasRen.COD1_ART = tblCatArticulos.COD1_ART) " +
-                        "WHERE FOLIO_FAC='" + strFacturaFolio + "' " + StrgroupBy;
+                        "WHERE FOLIO_FAC=? " + StrgroupBy;
 
                     #endregion
 
                 }
                 else
-                    strSQL = " SELECT tblFacturasRen.* ,tblCatArticulos.DES1_ART AS DES1_ART, tblCatArticulos.UND_CFDI, tblCatUnidades.DES_UND FROM (tblFacturasRen INNER JOIN tblCatArticulos ON tblFacturasRen.COD1_ART = tblCatArticulos.COD1_ART) INNER JOIN tblCatUnidades ON tblFacturasRen.COD_UND = tblCatUnidades.COD_UND WHERE FOLIO_FAC='" + strFacturaFolio + "'";
-                dtFacturasRen = Repository.FillRecordSet(strSQL);
+                    strSQL = " SELECT tblFacturasRen.* ,tblCatArticulos.DES1_ART AS DES1_ART, tblCatArticulos.UND_CFDI, tblCatUnidades.DES_UND FROM (tblFacturasRen INNER JOIN tblCatArticulos ON tblFacturasRen.COD1_ART = tblCatArticulos.COD1_ART) INNER JOIN tblCatUnidades ON tblFacturasRen.COD_UND = tblCatUnidades.COD_UND WHERE FOLIO_FAC=?";
+                dtFacturasRen = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
 
-                var strSQLRet = "SELECT * FROM tblPedimentosVtas WHERE folio = '" + strFacturaFolio + "' AND TIPO = 'FACT'";
-                var dtPedimentos = Repository.FillRecordSet(strSQLRet);
+                var strSQLRet = "SELECT * FROM tblPedimentosVtas WHERE folio = ? AND TIPO = 'FACT'";
+                var dtPedimentos = Repository.FillRecordSet(strSQLRet, PSDataSources.ConexionGlobal, strFacturaFolio);
 
                 List<ConceptoV4> Conceptos = new List<ConceptoV4>();
                 foreach (DataRow rengfac in dtFacturasRen.Rows)
@@ -416,8 +417,8 @@ namespace LorroRo
                     }
 
                     #region Descripciones
-                    strSQL = "SELECT DESC_ART FROM tblFEDescripciones WHERE FOLIO = '" + strFacturaFolio + "' AND COD_ART = '" + rengfac["COD1_ART"].ToString() + "' AND NUM_MOV = " + rengfac["NUM_MOV"].ToString();
-                    DataTable dtDescripcion = Repository.FillRecordSet(strSQL);
+                    strSQL = "SELECT DESC_ART FROM tblFEDescripciones WHERE FOLIO = ? AND COD_ART = '" + rengfac["COD1_ART"].ToString() + "' AND NUM_MOV = " + rengfac["NUM_MOV"].ToString();
+                    DataTable dtDescripcion = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
 
                     if (dtDescripcion.Rows.Count.Equals(1))
                         objConcepto.Descripcion = dtDescripcion.Rows[0]["DESC_ART"].ToString();
@@ -575,7 +576,7 @@ namespace LorroRo
 
                     if (bTieneServ)
                     {
-                        var dtServ = Repository.FillRecordSet("SELECT PORC_RETIVA, IMP_RETIVA, PORC_RETISR, IMP_RETISR FROM tblFacturasServ WHERE FOLIO_FAC = '" + strFacturaFolio + "'");
+                        var dtServ = Repository.FillRecordSet("SELECT PORC_RETIVA, IMP_RETIVA, PORC_RETISR, IMP_RETISR FROM tblFacturasServ WHERE FOLIO_FAC = ?", PSDataSources.ConexionGlobal, strFacturaFolio);
                         var impto = imptoConceptos.Where(x => x.ClaveImpuesto == "002").Where(x => x.Tipo == TipoImpuestos.Traslado).FirstOrDefault();
                         ImpuestoConcepto oRetIVA = new ImpuestoConcepto();
                         if (impto != null)
@@ -597,7 +598,7 @@ namespace LorroRo
                         oRetISR.Importe = Convert.ToDecimal(dtServ.Rows[0]["IMP_RETISR"]);
                         if (oRetISR.Importe > 0) imptoConceptos.Add(oRetISR);
 
-                        var referencia = Repository.FillRecordSet("SELECT REFER_DOC FROM tblReferencias WHERE FOLIO_DOC = '" + strFacturaFolio + "' AND TIPO_REF = 1 AND NUM_MOV = " + rengfac["NUM_MOV"].ToString());
+                        var referencia = Repository.FillRecordSet("SELECT REFER_DOC FROM tblReferencias WHERE FOLIO_DOC = ? AND TIPO_REF = 1 AND NUM_MOV = " + rengfac["NUM_MOV"].ToString(), PSDataSources.ConexionGlobal, strFacturaFolio);
                         if (referencia.Rows.Count > 0)
                         {
                             var cuentaConceto = new ComprobanteConceptoCuentaPredial();
@@ -610,7 +611,7 @@ namespace LorroRo
                         if (Convert.ToDecimal(rengfac["IMP_RETIVA"].ToString()) > 0)
                         {
                             var impto = imptoConceptos.Where(x => x.ClaveImpuesto == "002").Where(x => x.Tipo == TipoImpuestos.Traslado).FirstOrDefault();
-                            var dtEnc = Repository.FillRecordSet("SELECT * FROM tblFacturasEnc WHERE FOLIO_FAC = '" + strFacturaFolio + "'");
+                            var dtEnc = Repository.FillRecordSet("SELECT * FROM tblFacturasEnc WHERE FOLIO_FAC = ?", PSDataSources.ConexionGlobal, strFacturaFolio);
                             ImpuestoConcepto oRetIVA = new ImpuestoConcepto();
                             oRetIVA.Base = Math.Round(impto != null ? impto.Base : (bDescuentoDesglosado ? objConcepto.Importe - objConcepto.Descuento : objConcepto.Importe) - Convert.ToDecimal(rengfac["IMPINT_REN"]), 6);
                             oRetIVA.ClaveImpuesto = "002";
@@ -622,7 +623,7 @@ namespace LorroRo
                         }
                         if (Convert.ToDecimal(rengfac["IMP_RETISR"].ToString()) > 0)
                         {
-                            var dtEnc = Repository.FillRecordSet("SELECT * FROM tblFacturasEnc WHERE FOLIO_FAC = '" + strFacturaFolio + "'");
+                            var dtEnc = Repository.FillRecordSet("SELECT * FROM tblFacturasEnc WHERE FOLIO_FAC = ?", PSDataSources.ConexionGlobal, strFacturaFolio);
                             ImpuestoConcepto oRetISR = new ImpuestoConcepto();
                             if (bDescuentoDesglosado)
                                 oRetISR.Base = objConcepto.Importe - objConcepto.Descuento - Convert.ToDecimal(rengfac["IMPINT_REN"]);
@@ -670,8 +671,8 @@ namespace LorroRo
                       ",tblCatArticulos.DES1_ART, tblCatArticulos.CVE_CFDI, tblCatArticulos.UND_CFDI, tblCatUnidades.DES_UND, tblCatUnidades.CVE_CFDI AS CVEUND_CFDI " +
                       "FROM (tblRenDevolucion INNER JOIN tblCatArticulos ON tblRenDevolucion.COD1_ART = tblCatArticulos.COD1_ART) " +
                       "INNER JOIN tblCatUnidades ON tblRenDevolucion.COD_UND = tblCatUnidades.COD_UND " +
-                      "WHERE FOL_DEV='" + strFacturaFolio + "'";
-                    dtFacturasRen = Repository.FillRecordSet(strSQL);
+                      "WHERE FOL_DEV=?";
+                    dtFacturasRen = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
                     foreach (DataRow rengfac in dtFacturasRen.Rows)
                     {
                         strUnidad = rengfac["UND_CFDI"].ToString();
@@ -682,8 +683,8 @@ namespace LorroRo
                         decTotalFactura += decCantidadXPrecio * Convert.ToDecimal(rengfac["CAN_DEV"]);
                         objConcepto.Importe = Math.Round(decCantidadXPrecio * Convert.ToDecimal(rengfac["CAN_DEV"]), 2);
 
-                        var StrSQLD = "SELECT DESC_ART FROM tblFEDescripciones WHERE FOLIO = '" + strFacturaFolio + "' AND COD_ART = '" + rengfac["COD1_ART"].ToString() + "' AND NUM_MOV = " + rengfac["NUM_MOV"].ToString();
-                        var oDescConcepto = Repository.ExecuteScalar<string>(StrSQLD);
+                        var StrSQLD = "SELECT DESC_ART FROM tblFEDescripciones WHERE FOLIO = ? AND COD_ART = '" + rengfac["COD1_ART"].ToString() + "' AND NUM_MOV = " + rengfac["NUM_MOV"].ToString();
+                        var oDescConcepto = Repository.ExecuteScalar<string>(StrSQLD, strFacturaFolio);
 
                         if (!String.IsNullOrEmpty(oDescConcepto))
                             objConcepto.Descripcion = oDescConcepto;
@@ -813,7 +814,7 @@ namespace LorroRo
                         if (Convert.ToDecimal(rengfac["IMP_RETIVA"].ToString()) > 0)
                         {
                             var impto = imptoConceptos.Where(x => x.ClaveImpuesto == "002").Where(x => x.Tipo == TipoImpuestos.Traslado).FirstOrDefault();
-                            var dtEnc = Repository.FillRecordSet("SELECT * FROM tblEncDevolucion WHERE FOL_DEV = '" + strFacturaFolio + "'");
+                            var dtEnc = Repository.FillRecordSet("SELECT * FROM tblEncDevolucion WHERE FOL_DEV = ?", PSDataSources.ConexionGlobal, strFacturaFolio);
                             ImpuestoConcepto oRetIVA = new ImpuestoConcepto();
                             oRetIVA.Base = Math.Round(impto != null ? impto.Base : (bDescuentoDesglosado ? objConcepto.Importe - objConcepto.Descuento : objConcepto.Importe), 6);
                             oRetIVA.ClaveImpuesto = "002";
@@ -825,7 +826,7 @@ namespace LorroRo
                         }
                         if (Convert.ToDecimal(rengfac["IMP_RETISR"].ToString()) > 0)
                         {
-                            var dtEnc = Repository.FillRecordSet("SELECT * FROM tblEncDevolucion WHERE FOL_DEV = '" + strFacturaFolio + "'");
+                            var dtEnc = Repository.FillRecordSet("SELECT * FROM tblEncDevolucion WHERE FOL_DEV = ?", PSDataSources.ConexionGlobal, strFacturaFolio);
                             ImpuestoConcepto oRetISR = new ImpuestoConcepto();
                             if (bDescuentoDesglosado)
                                 oRetISR.Base = objConcepto.Importe - objConcepto.Descuento;
@@ -847,12 +848,12 @@ namespace LorroRo
                 }
                 else
                 {
-                    dtFacturasRen = Repository.FillRecordSet("SELECT * FROM tblRenCargosAbonos WHERE FOL_DOC = '" + strFacturaFolio + "'");
+                    dtFacturasRen = Repository.FillRecordSet("SELECT * FROM tblRenCargosAbonos WHERE FOL_DOC = ?", PSDataSources.ConexionGlobal, strFacturaFolio);
                     ConceptoV4 objConcepto = new ConceptoV4();
                     decCantidadXPrecio = Convert.ToDecimal(dtFactura.Rows[0]["SUB_DOC"].ToString());
                     objConcepto.ValorUnitario = Math.Round(decCantidadXPrecio, 4);
                     objConcepto.Importe = decCantidadXPrecio;
-                    objConcepto.Descripcion = Repository.ExecuteScalar<string>("SELECT DES_CON FROM tblConceptos INNER JOIN tblEncCargosAbonos on tblConceptos.COD_CON = tblEncCargosAbonos.COD_CON WHERE tblEncCargosAbonos.FOL_DOC='" + strFacturaFolio + "'");
+                    objConcepto.Descripcion = Repository.ExecuteScalar<string>("SELECT DES_CON FROM tblConceptos INNER JOIN tblEncCargosAbonos on tblConceptos.COD_CON = tblEncCargosAbonos.COD_CON WHERE tblEncCargosAbonos.FOL_DOC=?", strFacturaFolio);
                     objConcepto.Unidad = "PZA";
                     objConcepto.Cantidad = 1;
                     objConcepto.Clave = "0";
@@ -862,7 +863,7 @@ namespace LorroRo
                     objConcepto.ClaveDeUnidad = "ACT";
                     if (strTipoDocto == "7")
                         objConcepto.Descripcion = "Anticipo del bien o servicio";
-                    var dtImpuestos = Repository.FillRecordSet("SELECT POR_IMP, IVA_DOC, IMP_DOC-IVA_DOC AS IMP_SINIMP FROM tblEncCargosAbonos WHERE FOL_DOC = '" + strFacturaFolio + "'");
+                    var dtImpuestos = Repository.FillRecordSet("SELECT POR_IMP, IVA_DOC, IMP_DOC-IVA_DOC AS IMP_SINIMP FROM tblEncCargosAbonos WHERE FOL_DOC = ?", PSDataSources.ConexionGlobal, strFacturaFolio);
                     List<ImpuestoConcepto> ConceptoImptoV3 = new List<ImpuestoConcepto>();
                     if (Convert.ToDecimal(dtImpuestos.Rows[0]["IVA_DOC"].ToString()) > 0)
                         objConcepto.ObjetoImp = "02";
@@ -971,8 +972,8 @@ namespace LorroRo
             if (strTipoDocto == "4")
             {
                 strSQL = "SELECT tblFacturasEnc.USO_CFDI FROM tblFacturasEnc INNER JOIN tblEncDevolucion ON tblFacturasEnc.FOLIO_FAC = tblEncDevolucion.FOLIO_FACT " +
-                    "WHERE tblEncDevolucion.FOL_DEV = '" + strFacturaFolio + "'";
-                var drrelac = Repository.FillRecordSet(strSQL);
+                    "WHERE tblEncDevolucion.FOL_DEV = ?";
+                var drrelac = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
                 receptor.UsoCFDi = drrelac.Rows[0]["USO_CFDI"].ToString();
 
                 if (strTipoDocto == "4")
@@ -987,8 +988,8 @@ namespace LorroRo
             {
                 strSQL = "SELECT NF.FOLIO_FACT, FE.USO_CFDI FROM tblRenCargosAbonos AS CA " +
                 " INNER JOIN tblNotasporFactura AS NF ON CA.FOL_REF = NF.FOLIO_NV INNER JOIN tblFacturasEnc AS FE ON FE.FOLIO_FAC = NF.FOLIO_FACT " +
-                "WHERE CA.FOL_DOC = '" + strFacturaFolio + "'";
-                var drrelac = Repository.FillRecordSet(strSQL);
+                "WHERE CA.FOL_DOC = ?";
+                var drrelac = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
                 receptor.UsoCFDi = drrelac.Rows[0]["USO_CFDI"].ToString();
 
                 if (strTipoDocto == "2" || (receptor.RFC == "XEXX010101000"))
@@ -1112,7 +1113,7 @@ namespace LorroRo
 
             if (strTipoDocto == "2")
             {
-                DataTable dtRES = Repository.FillRecordSet("SELECT IMP_DOC, IVA_DOC, POR_IMP, (SELECT EN_IMPORTE FROM tblImpuestos WHERE tblImpuestos.POR_IMP = tblEncCargosAbonos.POR_IMP ORDER BY COD_IMP LIMIT 1) AS EN_IMPORTE FROM tblEncCargosAbonos WHERE FOL_GRL = '" + strFacturaFolio.Trim() + "'");
+                DataTable dtRES = Repository.FillRecordSet("SELECT IMP_DOC, IVA_DOC, POR_IMP, (SELECT EN_IMPORTE FROM tblImpuestos WHERE tblImpuestos.POR_IMP = tblEncCargosAbonos.POR_IMP ORDER BY COD_IMP LIMIT 1) AS EN_IMPORTE FROM tblEncCargosAbonos WHERE FOL_GRL = ?", PSDataSources.ConexionGlobal, strFacturaFolio.Trim());
                 if (dtRES.Rows.Count > 0)
                 {
                     ImpuestosTrasladosUnique.Clear();
@@ -1212,8 +1213,8 @@ namespace LorroRo
                 {
 
                     oCFDi.MetodoDePago = c_MetodoPago.PUE.ToString();
-                    strSQL = "SELECT COD_PAG FROM tblFacturasServ AS FS INNER JOIN tblFormasPago AS FP ON FS.FOLIO_FAC = '" + strFacturaFolio + "' AND FS.MET_PAGO = FP.COD_FRP";
-                    var dtCodPag = Repository.FillRecordSet(strSQL);
+                    strSQL = "SELECT COD_PAG FROM tblFacturasServ AS FS INNER JOIN tblFormasPago AS FP ON FS.FOLIO_FAC = ? AND FS.MET_PAGO = FP.COD_FRP";
+                    var dtCodPag = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
                     var intCodPag = Convert.ToInt32(dtCodPag.Rows[0]["COD_PAG"].ToString());
                     if (intCodPag.Equals(0) || intCodPag.Equals(3)) oCFDi.MetodoDePago = c_MetodoPago.PPD.ToString();
                 }
@@ -1230,7 +1231,7 @@ namespace LorroRo
                     switch (strTipoDocto)
                     {
                         case "1":
-                            var dtPPD = Repository.FillRecordSet("SELECT SAT_MPAGO FROM tblFacturasEnc WHERE FOLIO_FAC = '" + strFacturaFolio + "'");
+                            var dtPPD = Repository.FillRecordSet("SELECT SAT_MPAGO FROM tblFacturasEnc WHERE FOLIO_FAC = ?", PSDataSources.ConexionGlobal, strFacturaFolio);
                             oCFDi.MetodoDePago = dtPPD.Rows[0]["SAT_MPAGO"].ToString();
                             break;
                         case "3":
@@ -1241,8 +1242,8 @@ namespace LorroRo
                             oCFDi.MetodoDePago = c_MetodoPago.PUE.ToString();
                             break;
                         case "4":
-                            strSQL = "SELECT METODO_PAGO FROM tblFacturaElectronica INNER JOIN tblEncDevolucion ON tblFacturaElectronica.Folio_interno = tblEncDevolucion.FOLIO_FACT WHERE tblEncDevolucion.FOL_DEV = '" + strFacturaFolio + "';";
-                            var dtStainsNC = Repository.FillRecordSet(strSQL);
+                            strSQL = "SELECT METODO_PAGO FROM tblFacturaElectronica INNER JOIN tblEncDevolucion ON tblFacturaElectronica.Folio_interno = tblEncDevolucion.FOLIO_FACT WHERE tblEncDevolucion.FOL_DEV = ?;";
+                            var dtStainsNC = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
 
                             if (dtStainsNC.Rows[0]["METODO_PAGO"].ToString() == "PUE" || dtStainsNC.Rows[0]["METODO_PAGO"].ToString() == "PPD")
                             {
@@ -1251,8 +1252,8 @@ namespace LorroRo
                             else
                             {
                                 dtStainsNC.Clear();
-                                strSQL = "SELECT FE.METODO_PAGO, FE.CVEPAGO_SAT\r\n                                                FROM tblEncDevolucion AS DEV\r\n                                                INNER JOIN tblFacturaElectronica AS FE ON FE.FOLIO_INTERNO = DEV.FOLIO_FACT\r\n                                        WHERE DEV.FOL_DEV = '" + strFacturaFolio + "'";
-                                dtStainsNC = Repository.FillRecordSet(strSQL);
+                                strSQL = "SELECT FE.METODO_PAGO, FE.CVEPAGO_SAT\r\n                                                FROM tblEncDevolucion AS DEV\r\n                                                INNER JOIN tblFacturaElectronica AS FE ON FE.FOLIO_INTERNO = DEV.FOLIO_FACT\r\n                                        WHERE DEV.FOL_DEV = ?";
+                                dtStainsNC = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
 
                                 oCFDi.MetodoDePago = dtStainsNC.Rows[0]["METODO_PAGO"].ToString() == "PPD" ? c_MetodoPago.PPD.ToString() : c_MetodoPago.PUE.ToString();
                             }
@@ -1360,8 +1361,8 @@ namespace LorroRo
                     break;
                 case "2":
                 case "3":
-                    strSQL = "SELECT NF.FOLIO_FACT AS FOLIO_REL, IMP_DOC\r\n                                    FROM tblRenCargosAbonos AS CA  INNER JOIN tblNotasporFactura AS NF ON CA.FOL_REF = NF.FOLIO_NV\r\n                                    WHERE CA.FOL_DOC = '" + strFacturaFolio + "'";
-                    var dtRelaciones = Repository.FillRecordSet(strSQL);
+                    strSQL = "SELECT NF.FOLIO_FACT AS FOLIO_REL, IMP_DOC\r\n                                    FROM tblRenCargosAbonos AS CA  INNER JOIN tblNotasporFactura AS NF ON CA.FOL_REF = NF.FOLIO_NV\r\n                                    WHERE CA.FOL_DOC = ?";
+                    var dtRelaciones = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
                     foreach (DataRow itRelac in dtRelaciones.Rows)
                     {
                         string strSQLD = "SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = '" + itRelac["FOLIO_REL"].ToString() + "';";
@@ -1381,8 +1382,8 @@ namespace LorroRo
                     break;
                 case "4":
                     CfdiRelacionados = new ComprobanteCfdiRelacionados();
-                    var StrSQLDev = "SELECT FOLIO_FACT AS FOLIO_REL, TOT_DEV FROM tblEncDevolucion WHERE tblEncDevolucion.FOL_DEV = '" + strFacturaFolio + "';";
-                    var dtRelDev = Repository.FillRecordSet(StrSQLDev);
+                    var StrSQLDev = "SELECT FOLIO_FACT AS FOLIO_REL, TOT_DEV FROM tblEncDevolucion WHERE tblEncDevolucion.FOL_DEV = ?;";
+                    var dtRelDev = Repository.FillRecordSet(StrSQLDev, PSDataSources.ConexionGlobal, strFacturaFolio);
                     if (dtRelDev.Rows.Count.Equals(1))
                     {
 
@@ -1411,8 +1412,8 @@ namespace LorroRo
             #region Tipo de Moneda Abreviada
             if (strTipoDocto == "4")
             {
-                strSQL = "SELECT TIPO_MONEDA AS ABREVIA FROM tblFacturaElectronica INNER JOIN tblEncDevolucion ON tblFacturaElectronica.Folio_interno = tblEncDevolucion.FOLIO_FACT WHERE tblEncDevolucion.FOL_DEV = '" + strFacturaFolio + "';";
-                var dtMonDev = Repository.FillRecordSet(strSQL);
+                strSQL = "SELECT TIPO_MONEDA AS ABREVIA FROM tblFacturaElectronica INNER JOIN tblEncDevolucion ON tblFacturaElectronica.Folio_interno = tblEncDevolucion.FOLIO_FACT WHERE tblEncDevolucion.FOL_DEV = ?;";
+                var dtMonDev = Repository.FillRecordSet(strSQL, PSDataSources.ConexionGlobal, strFacturaFolio);
                 oCFDi.TipoMonedaAbrev = dtMonDev.Rows[0]["ABREVIA"].ToString().Trim();
                 if (oCFDi.TipoMonedaAbrev.Equals("MN"))
                 {
@@ -1437,8 +1438,8 @@ namespace LorroRo
                         {
                             break;
                         }
-                        strNotasVenta = "SELECT FOL_GRL AS FOLIO_NV, ROUND(TOT_DOC,2) AS TOT_DOC, ROUND(SUB_DOC+IMPTO_INT,2) AS SUB_DOC, ROUND(IVA_DOC,2) AS IVA_DOC FROM tblGralVentas INNER JOIN tblNotasPorFactura ON tblGralVentas.REF_DOC = tblNotasPorFactura.FOLIO_NV WHERE tblNotasPorFactura.FOLIO_FACT = '" + strFacturaFolio + "';";
-                        DataTable dtGrlVentas = Repository.FillRecordSet(strNotasVenta);
+                        strNotasVenta = "SELECT FOL_GRL AS FOLIO_NV, ROUND(TOT_DOC,2) AS TOT_DOC, ROUND(SUB_DOC+IMPTO_INT,2) AS SUB_DOC, ROUND(IVA_DOC,2) AS IVA_DOC FROM tblGralVentas INNER JOIN tblNotasPorFactura ON tblGralVentas.REF_DOC = tblNotasPorFactura.FOLIO_NV WHERE tblNotasPorFactura.FOLIO_FACT = ?;";
+                        DataTable dtGrlVentas = Repository.FillRecordSet(strNotasVenta, PSDataSources.ConexionGlobal, strFacturaFolio);
                         foreach (DataRow notaVta in dtGrlVentas.Rows)
                         {
                             strListaNotasdeVenta.Add((notaVta["FOLIO_NV"].ToString() + "($" + notaVta["TOT_DOC"].ToString() + " $" + notaVta["SUB_DOC"].ToString() + " $" + notaVta["IVA_DOC"].ToString() + ")"));
@@ -1447,8 +1448,8 @@ namespace LorroRo
                     default:
                         strNotasVenta = "SELECT DISTINCT tblRenCargosAbonos.FOL_REF AS FOLIO_NV\r\n" +
                             "                                FROM tblEncCargosAbonos JOIN tblRenCargosAbonos ON tblEncCargosAbonos.FOL_DOC = tblRenCargosAbonos.FOL_DOC \r\n" +
-                            "                                WHERE tblEncCargosAbonos.FOL_GRL = '" + strFacturaFolio + "'";
-                        DataTable dtSinGrlVentas = Repository.FillRecordSet(strNotasVenta);
+                            "                                WHERE tblEncCargosAbonos.FOL_GRL = ?";
+                        DataTable dtSinGrlVentas = Repository.FillRecordSet(strNotasVenta, PSDataSources.ConexionGlobal, strFacturaFolio);
                         foreach (DataRow notaVta in dtSinGrlVentas.Rows)
                         {
                             strListaNotasdeVenta.Add(notaVta["FOLIO_NV"].ToString());

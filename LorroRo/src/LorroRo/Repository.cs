@@ -23,6 +23,7 @@ namespace LorroRo
         string ConnectionString { get; }
         DbProviderFactory Provider { get; }
         DataTable FillRecordSet(string sql);
+        DataTable FillRecordSet(string sql, PSDataSources origen, params object[] valores);
         T ExecuteScalar<T>(string sql, params object[] valores);
         int ExecuteNonQery(string sql, PSDataSources origen, params object[] valores);
         ParametrosGenerales GetEmpresaParametrosGenerales();
@@ -80,7 +81,7 @@ namespace LorroRo
             return comando;
         }
 
-        internal DataTable FillRecordSet(string sql, PSDataSources origen, params object[] valores)
+        public DataTable FillRecordSet(string sql, PSDataSources origen, params object[] valores)
         {
             var tabla = new DataTable();
             using (var conexion = Abrir(origen))
