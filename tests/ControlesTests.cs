@@ -214,9 +214,11 @@ INSERT INTO tblMonedas (COD_MON, DES_MON, TIP_CAM) VALUES (2, 'DOLARES', 17.5), 
             const string folio = "LIQ0000008";
             Sql("INSERT INTO tblLiquidaciones (FOL_LIQ, FEC_LIQ, RUTA, COD_VEN, COD_VEH, ALM_ENT, IMPORTE, SALDO, EN_RUTA) VALUES ('" + folio + "', '2024-03-05', 'R01', 'V01', 'C02', 'PRIN', 500, 500, 1)");
             Sql("INSERT INTO tblCargas (FOL_LIQ, COD1_ART, COD_UND, COD_CTE, CAN_REC, CAN_VTA) VALUES ('" + folio + "', 'ART001', 'PZA', '', 10, 10)");
-            // no route file was ever processed here
+            // no route file was ever processed here, only one of a longer folio that starts with this one
             if (Directory.Exists(Path.Combine(app, "XML", "Archivos procesados")))
                 Directory.Delete(Path.Combine(app, "XML", "Archivos procesados"), true);
+            Directory.CreateDirectory(Path.Combine(app, "XML", "Archivos procesados"));
+            File.WriteAllText(Path.Combine(app, "XML", "Archivos procesados", folio + "1_05-03-2024 101010.Xml"), Ruta);
             PantallaRecepcion recepcion = new PantallaRecepcion(app, 1, "ADMIN");
             List<string> avisos = Con(recepcion, delegate
             {

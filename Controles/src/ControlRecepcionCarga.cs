@@ -232,8 +232,9 @@ namespace Controles
 
 				string strProcesados = strPathXml + "\\Archivos procesados\\";
 				// Files already imported for this folio are kept as "<folio>_dd-MM-yyyy
-				// HHmmss.Xml", which the pattern folio*.Xml matches. A missing folder means none.
-				string[] mFileArray = System.IO.Directory.Exists(strProcesados) ? System.IO.Directory.GetFiles(strProcesados, this.Folio.Text + "*.Xml") : new string[0];
+				// HHmmss.Xml", which the pattern folio_*.Xml matches; a longer folio that starts
+				// with this one does not. A missing folder means none.
+				string[] mFileArray = System.IO.Directory.Exists(strProcesados) ? System.IO.Directory.GetFiles(strProcesados, this.Folio.Text + "_*.Xml") : new string[0];
 
 				// These checks only inform the user; reception continues even when no movements
 				// were downloaded.
@@ -649,7 +650,7 @@ namespace Controles
 
 				// This also finds the timestamped files moved after import. If processed files
 				// exist, they take precedence over the pending file.
-				string[] mFileArray = System.IO.Directory.Exists(PathXml + "\\Archivos procesados\\") ? System.IO.Directory.GetFiles(PathXml + "\\Archivos procesados\\", this.Folio.Text + "*.Xml") : new string[0];
+				string[] mFileArray = System.IO.Directory.Exists(PathXml + "\\Archivos procesados\\") ? System.IO.Directory.GetFiles(PathXml + "\\Archivos procesados\\", this.Folio.Text + "_*.Xml") : new string[0];
 
 				if(System.IO.File.Exists(PathXml + "\\" + this.Folio.Text + ".Xml") || mFileArray.GetLength(0) > 0)
 				{
