@@ -42,6 +42,9 @@ namespace Tests
             new DataBase(DataAccessPath.Value, 1, "").ExecuteCommand("INSERT INTO tblConceptos (COD_CON, DES_CON, FOL_CON) VALUES ('NVR', 'NOTA DE VENTA RUTA', '0000000041')");
             Assert.Equal("01NVR0000000042", FunctionStatic.GeneraFolio(true, "NVR", DataAccessPath.Value, 1, ""));
             Assert.Equal("01NVR0000000042", FunctionStatic.GeneraFolio(false, "NVR", DataAccessPath.Value, 1, ""));
+            // an all-digit folio carries into its first digit
+            new DataBase(DataAccessPath.Value, 1, "").ExecuteCommand("INSERT INTO tblConceptos (COD_CON, DES_CON, FOL_CON) VALUES ('NVC', 'NOTA DE VENTA CREDITO', '199')");
+            Assert.Equal("01NVC200", FunctionStatic.GeneraFolio(true, "NVC", DataAccessPath.Value, 1, ""));
         }
 
         [Fact]

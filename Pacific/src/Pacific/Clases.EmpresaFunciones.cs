@@ -861,7 +861,7 @@ namespace Pacific
             int index = 0;
             string prefijoCeros = new string('0', Folio.Length);
             index = Folio.Length;
-            while (index > 1)
+            while (index > 0)
             {
                 int digito = Convert.ToChar(Folio.Substring(index - 1, 1)) - '0';
                 if ((digito < 0) || (digito > 9))
@@ -871,9 +871,10 @@ namespace Pacific
                 prefijoCeros = prefijoCeros.Substring(0, prefijoCeros.Length - 1);
                 index--;
             }
+            // An all-digit folio has no prefix: its whole text is the number.
             if (index == 0)
             {
-                prefijoCeros = "0";
+                prefijoCeros = "";
             }
             int length = Folio.Length - prefijoCeros.Length;
             string prefijo = Folio.Substring(0, prefijoCeros.Length);
@@ -894,7 +895,7 @@ namespace Pacific
             int index = 0;
             string prefijoCeros = new string('0', Folio.Length);
             index = Folio.Length;
-            while (index > 1)
+            while (index > 0)
             {
                 int digito = Convert.ToChar(Folio.Substring(index - 1, 1)) - '0';
                 if ((digito < 0) || (digito > 9))
@@ -904,9 +905,10 @@ namespace Pacific
                 prefijoCeros = prefijoCeros.Substring(0, prefijoCeros.Length - 1);
                 index--;
             }
+            // An all-digit folio has no prefix: its whole text is the number.
             if (index == 0)
             {
-                prefijoCeros = "0";
+                prefijoCeros = "";
             }
             int length = Folio.Length - prefijoCeros.Length;
             string prefijo = Folio.Substring(0, prefijoCeros.Length);
