@@ -52,7 +52,13 @@ namespace Tests
         {
             var pedidos = new ManagerPedidos(PedidosPath.Value, 1, "");
             decimal cocina = ExistenciaPedido("HAMB", "A01");
-            string folio = TomaPedido(pedidos);
+            // The counter's folio is already a restaurant order's: the order takes the next one.
+            string ocupado = FunctionStatic.RegresaFolioGrl(false, "PEDI", PedidosPath.Value, 1, "");
+            new DataBase(PedidosPath.Value, 1, "").ExecuteCommand("INSERT INTO tblEncPedidosRest (FOL_PED) VALUES ('" + ocupado + "')");
+            var tomado = System.Threading.Tasks.Task.Run(() => TomaPedido(pedidos));
+            Assert.True(tomado.Wait(TimeSpan.FromMinutes(1)), "AddPedido no terminó");
+            string folio = tomado.Result;
+            Assert.NotEqual(ocupado, folio);
 
             Assert.True(pedidos.UpdateEstatusPedido(folio, EstatusPedido.En_Preparacion, "CAJERO", 2, "R01"));
             Assert.Equal(cocina - 2, ExistenciaPedido("HAMB", "A01"));

@@ -261,7 +261,7 @@ namespace Pacific
 
                     // A folio that already exists in tblEncPedidosRest is not accepted. The header
                     // that was just inserted is deleted, add goes back to false, and the loop runs
-                    // again.
+                    // again with the next folio of the PEDI counter.
                     System.Data.Common.DbDataReader dr = db.ExecuteReader("SELECT FOL_PED FROM tblEncPedidosRest WHERE FOL_PED='" + EscaparTexto(pedido.Folio) + "';", connection);
                     while (dr.Read())
                     {
@@ -272,6 +272,8 @@ namespace Pacific
                         }
                     }
                     connection.Close();
+                    if (!add)
+                        pedido.Folio = FunctionStatic.RegresaFolioGrl(true, "PEDI", this.appPath, this.companyId, this.conexionDelfinEmpresas);
                     // Lines are written only when the header was kept. The true call to
                     // RegresaFolioGrl runs once per saved order, after its lines are inserted.
                     if (add)
@@ -286,8 +288,14 @@ namespace Pacific
                 }
                 catch
                 {
-                    // A failure during the line inserts also lands here. The header already
-                    // written keeps the old folio while the retry uses a new one.
+                    // A failure after the header was kept, during the line inserts, removes that
+                    // header and the lines already written, and the loop runs again.
+                    if (add)
+                    {
+                        db.ExecuteCommand("DELETE FROM tblRenPedidos WHERE FOL_PED='" + EscaparTexto(pedido.Folio) + "';");
+                        db.ExecuteCommand("DELETE FROM tblEncPedidos WHERE FOL_PED='" + EscaparTexto(pedido.Folio) + "'");
+                        add = false;
+                    }
                     intentos++;
                     if (intentos >= 40)
                     {
