@@ -102,7 +102,9 @@ namespace Tests
         /// The company's CSD, made at test time: a self-signed certificate of the RFC and its encrypted PKCS#8 key in
         /// Base64, and the key's password (clave123) as the suite keeps it (Base64 of PS_Factura_Common.Crypto.Utils.Encrypt).
         /// </summary>
-        public static readonly Lazy<string[]> Csd = new Lazy<string[]>(() =>
+        public static readonly Lazy<string[]> Csd = new Lazy<string[]>(NuevoCsd);
+
+        public static string[] NuevoCsd()
         {
             var generador = new RsaKeyPairGenerator();
             generador.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
@@ -118,6 +120,6 @@ namespace Tests
             byte[] key = PrivateKeyFactory.EncryptKey(PkcsObjectIdentifiers.PbeWithShaAnd3KeyTripleDesCbc, "clave123".ToCharArray(), new byte[8], 1024, llaves.Private);
             string clave = Convert.ToBase64String(new PS_Factura_Common.Crypto.Utils().Encrypt(Encoding.UTF8.GetBytes("clave123")));
             return new[] { Convert.ToBase64String(cer), Convert.ToBase64String(key), clave };
-        });
+        }
     }
 }

@@ -46,6 +46,11 @@ namespace Tests
                 var factura = ((CFDiTimbradoResponse)timbrado).Factura;
                 var rsa = (RSA)new X509Certificate2(Convert.FromBase64String(Csd.Value[0])).PublicKey.Key;
                 Assert.True(rsa.VerifyData(Encoding.UTF8.GetBytes(cadena), Convert.FromBase64String(factura.GetAttribute("Sello")), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+                // another issuer's CSD seals with its own key
+                string[] otro = NuevoCsd();
+                var selloOtro = engine.GenerarSello(cadena, otro[0], otro[1], otro[2]);
+                var rsaOtro = (RSA)new X509Certificate2(Convert.FromBase64String(otro[0])).PublicKey.Key;
+                Assert.True(rsaOtro.VerifyData(Encoding.UTF8.GetBytes(cadena), Convert.FromBase64String(selloOtro), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
 
                 var ns = new XmlNamespaceManager(factura.OwnerDocument.NameTable);
                 ns.AddNamespace("tfd", "http://www.sat.gob.mx/TimbreFiscalDigital");

@@ -216,10 +216,9 @@ namespace LansaNix.Framework.CFDi.Engine
             String sello = String.Empty;
             try
             {
-                // The shared signer is built from the first call's certificate and key and reused
-                // by later calls, whatever certificate arguments those calls pass. Only when it is
-                // still null do these arguments initialize it.
-                if (PKISigner.InstanceSigner == null)
+                // The shared signer is built from the call's certificate and key and reused by
+                // later calls with the same certificate; another certificate builds it anew.
+                if (PKISigner.InstanceSigner == null || PKISigner.InstanceCertificate != certificateB64)
                     PKISigner.GenerateInstance(certificateB64, privateKeyB64, passwordPrivateKeyB64, true);
 
                 sello = PKISigner.InstanceSigner.GenerateSeal(cadenaOriginal);
@@ -424,8 +423,7 @@ namespace LansaNix.Framework.CFDi.Engine
         {
             var client = new ServiciosElectronicClient();
             // Same request shape as GenerarVersionImpresa, but with Action
-            // GeneraVersionImpresaAcuse. The header UserName is built from comprobanteId, and user
-            // is not sent.
+            // GeneraVersionImpresaAcuse.
             var request = new OperationRequest
             {
                 DataOperation = new OperationHeader
@@ -433,7 +431,7 @@ namespace LansaNix.Framework.CFDi.Engine
                     Action = Operacion.GeneraVersionImpresaAcuse,
                     DateOperation = DateTime.Now,
                     PasswordEncoded = passwordEncoded,
-                    UserName = new Guid(comprobanteId).ToString(),
+                    UserName = user,
                     Version = 1
                 },
                 RequestData = new CFDiExtraRequest

@@ -13,6 +13,9 @@ namespace PS_Factura_Common.Crypto
     {
         public static PKISigner InstanceSigner { get; private set; }
 
+        /// <summary>The certificate (Base64) InstanceSigner was built from.</summary>
+        public static string InstanceCertificate { get; private set; }
+
         private readonly RSA _llave;
 
         public PKISigner(string certificateB64, string privateKeyB64, string passwordB64, bool passwordEncrypted)
@@ -28,6 +31,7 @@ namespace PS_Factura_Common.Crypto
         public static void GenerateInstance(string certificateB64, string privateKeyB64, string passwordB64, bool passwordEncrypted)
         {
             InstanceSigner = new PKISigner(certificateB64, privateKeyB64, passwordB64, passwordEncrypted);
+            InstanceCertificate = certificateB64;
         }
 
         public string GenerateSeal(string cadenaOriginal)
