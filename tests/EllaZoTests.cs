@@ -39,6 +39,12 @@ namespace Tests
                     "INSERT INTO tblOfertas (CVE_OFR, FOR_OFR, FEC_INI, FEC_FIN) VALUES ('O1', 'PL * 0.8', DATE_SUB('" + hoy + "', INTERVAL 1 DAY), DATE_ADD('" + hoy + "', INTERVAL 1 DAY))",
                     "INSERT INTO tblListaDeOfertas (COD1_ART, CVE_OFR) VALUES ('A2', 'O1')",
                     "INSERT INTO tblOfertasUni (CVE_OFR, COD_UND, CANTIDAD, CANT_LIM) VALUES ('O1', 'PZA', 0, 0)",
+                    // A5 carries a fixed tax of 2.00 a piece; its offer O2 only states a condition.
+                    "INSERT INTO tblCatArticulos (COD1_ART, DES1_ART, COD_IMP, IMP2_ART, COD_MON) VALUES ('A5', 'REFRESCO', 1, 0, 1)",
+                    "INSERT INTO tblUndCosPreArt (COD1_ART, COD_UND, EQV_UND, PRE_UND, PRE_IVA, IMPTO_IMP, COS_PRO) VALUES ('A5', 'PZA', 1, 22, 25.20, 2, 10)",
+                    "INSERT INTO tblOfertas (CVE_OFR, FOR_OFR, FEC_INI, FEC_FIN) VALUES ('O2', 'PL > 10', DATE_SUB('" + hoy + "', INTERVAL 1 DAY), DATE_ADD('" + hoy + "', INTERVAL 1 DAY))",
+                    "INSERT INTO tblListaDeOfertas (COD1_ART, CVE_OFR) VALUES ('A5', 'O2')",
+                    "INSERT INTO tblOfertasUni (CVE_OFR, COD_UND, CANTIDAD, CANT_LIM) VALUES ('O2', 'PZA', 0, 0)",
                     // The layaway screen: A1 in stock, A3 with expiry, A2 short; warehouse AP takes the layaways.
                     "INSERT INTO tblCatArticulos (COD1_ART, DES1_ART, COD_IMP, ART_CAD) VALUES ('A3', 'LAMPARA', 1, 1)",
                     "INSERT INTO tblUndCosPreArt (COD1_ART, COD_UND, EQV_UND, PRE_UND, PRE_IVA, COS_PRO) VALUES ('A3', 'PZA', 1, 50, 58, 30)",
@@ -96,6 +102,11 @@ namespace Tests
             Assert.Equal(92.80m, DevuelvePrecios.PrecioConImpuestos());
             Assert.Equal(80.00m, DevuelvePrecios.PrecioSinImpuestos());
             Assert.Equal("O1", DevuelvePrecios.OfertaAplicada());
+
+            // An offer that only states a condition keeps the list price: (22.00 - 2.00) * 1.16 + 2.00 = 25.20.
+            Assert.Equal(0, Precio("C1", "A5", 1));
+            Assert.Equal(25.20m, DevuelvePrecios.PrecioConImpuestos());
+            Assert.Equal("O2", DevuelvePrecios.OfertaAplicada());
         }
     
         // ---- The layaway screen, driven through its own handlers; its dialogs are answered as they open. ----

@@ -216,6 +216,7 @@ namespace EllaZo
                 MessageBox.Show("El Artículo no pertenece al almacén", "Artículos",
                     MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 iCodigoDeRegreso = 2;
+                ConexionDB.Close();
                 return iCodigoDeRegreso;
             }
 
@@ -272,6 +273,7 @@ namespace EllaZo
                     {
                         iCodigoDeRegreso = 3;
                         TablaDatos1.Clear();
+                        ConexionDB.Close();
                         return iCodigoDeRegreso;
                     }
 
@@ -287,6 +289,7 @@ namespace EllaZo
                     MessageBox.Show("Unidad inventariable no definida", "UNIDADES", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     iCodigoDeRegreso = 4;
                     TablaDatos1.Clear();
+                    ConexionDB.Close();
                     return iCodigoDeRegreso;
                 }
             }
@@ -487,6 +490,7 @@ namespace EllaZo
                 if (!bEsTiempoAire)
                 {
                     iCodigoDeRegreso = 5;
+                    ConexionDB.Close();
                     return iCodigoDeRegreso;
                 }
 
@@ -566,6 +570,7 @@ namespace EllaZo
 
             TablaDatos = null;
             TablaDatos1 = null;
+            ConexionDB.Close();
 
             return iCodigoDeRegreso;
         }
@@ -1012,10 +1017,10 @@ namespace EllaZo
 
                                 // A formula with a value gives the offer price (with taxes when the
                                 // unit has a fixed tax, as PL is then); one that only states a
-                                // condition keeps the list price.
+                                // condition keeps the list price, which is without taxes.
                                 decimal cPrecioFormula = supTk == DelfinDll.C_NUMERO ? Convert.ToDecimal(sFormulaTMP) : cPrecionRegreso1;
 
-                                if (cImpuestoTMP > 0)
+                                if (cImpuestoTMP > 0 && supTk == DelfinDll.C_NUMERO)
                                 {
                                     MiClase.RecalcularPorParametros(1, false, bImpuestoGravable, 4, cPorcentajeImpuesto1,
                                         cPorcentajeImpuesto2, cPrecioFormula, cPrecioFormula,
