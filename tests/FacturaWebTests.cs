@@ -41,10 +41,16 @@ namespace Tests
                 broker.AgregarFolios(1);
                 Directory.CreateDirectory(System.Configuration.ConfigurationManager.AppSettings["CarpetaLogFacturaWeb"]);
 
+                // A timer that is not a number fails its tick, and the next tick still runs.
+                var servicio = new PSFTWService();
+                db.Ejecutar("UPDATE tblServiciosElec SET FACTWEB_TIMER = 'x'");
+                Assert.Throws<FormatException>(() => servicio.ThrowTimerEvent());
+                db.Ejecutar("UPDATE tblServiciosElec SET FACTWEB_TIMER = '1'");
+
                 // FACTWEB_TIMER 1: a moment each minute; a tick fires it within half a minute after it.
                 while (DateTime.Now.Second >= 25)
                     Thread.Sleep(1000);
-                new PSFTWService().ThrowTimerEvent();
+                servicio.ThrowTimerEvent();
                 Assert.Equal("NV-1,NV-6", db.Leer("SELECT GROUP_CONCAT(REF_DOC ORDER BY REF_DOC) FROM tblGralVentas WHERE FACTWEB_STS = 1"));
 
                 // The log's issuer-data row sends the CSD to the web and is deleted.

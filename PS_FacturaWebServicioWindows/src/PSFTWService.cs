@@ -123,7 +123,19 @@ namespace PS_FacturaWebServicioWindows
 
         private void IntervalTimer_Elapsed(Object state)
         {
-            tmrServicioWindows_Tick(null, null);
+            // An error of a tick is logged, as the upload's are: on this pool thread it would end the service.
+            try
+            {
+                tmrServicioWindows_Tick(null, null);
+            }
+            catch (Exception ex)
+            {
+                fileNameLog = strPath + "\\Events_" + DateTime.Now.ToString("yyyyMMdd") + ".TXT";
+                File.AppendAllText(fileNameLog, "  Error no controlado: " + DateTime.Now.ToString("HH:mm:ss") + Environment.NewLine
+                    + ex.Message + Environment.NewLine
+                    + "-------" + Environment.NewLine
+                    + ex.StackTrace + Environment.NewLine);
+            }
         }
 
         /// <summary>
@@ -151,19 +163,26 @@ namespace PS_FacturaWebServicioWindows
                 return;
 
             boolRunning = true;
-            // Find changes in table tblServiciosElec
-            if (FindChangeInServiceConfigurationAndTrigger())
+            // The busy flags are cleared even when a step throws, so later ticks still run.
+            try
             {
-                TriggerServiceEvent();
+                // Find changes in table tblServiciosElec
+                if (FindChangeInServiceConfigurationAndTrigger())
+                {
+                    TriggerServiceEvent();
+                }
+                else
+                {
+                    // When the service is switched off or the timer is "0", the schedule falls back to
+                    // a 180-minute interval, so uploads still run.
+                    strFACTWEB_TIMER = "180"; 
+                    TriggerServiceEvent();
+                }
             }
-            else
+            finally
             {
-                // When the service is switched off or the timer is "0", the schedule falls back to
-                // a 180-minute interval, so uploads still run.
-                strFACTWEB_TIMER = "180"; 
-                TriggerServiceEvent();
+                boolRunning = false;
             }
-            boolRunning = false;
 
             // This counts ticks, not seconds. With a one-second timer and a limit of 60, the
             // records go out roughly once a minute, plus the time the ticks take.
@@ -173,17 +192,21 @@ namespace PS_FacturaWebServicioWindows
                 {
                     boolRunningBitacora = true;
                     iLocal_TIMER_SECONDS = 0;
+                    try
+                    {
+                        if(psFac == null)
+                            Stablish_ObjFact();
 
-                    if(psFac == null)
-                        Stablish_ObjFact();
+                        // Bitacora pendiente por enviar
+                        boolReturn = psFac.EnviarBitacora_FacturaWeb(strVersionCFDi);
 
-                    // Bitacora pendiente por enviar
-                    boolReturn = psFac.EnviarBitacora_FacturaWeb(strVersionCFDi);
-
-                    // Services
-                    psFac.WindowsService_TriggerDownload(); 
-
-                    boolRunningBitacora = false;
+                        // Services
+                        psFac.WindowsService_TriggerDownload(); 
+                    }
+                    finally
+                    {
+                        boolRunningBitacora = false;
+                    }
 
                 }
                     
