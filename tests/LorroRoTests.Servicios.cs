@@ -40,6 +40,17 @@ namespace Tests
                     xml.DocumentElement.GetAttribute("SubTotal"), xml.DocumentElement.GetAttribute("Total") });
                 Assert.Equal("CCE010101AB1", ((XmlElement)xml.SelectSingleNode("//cfdi:Receptor", Espacios(xml))).GetAttribute("Rfc"));
                 Assert.Equal("0", db.Leer("SELECT COUNT(*) FROM tblFEPendientes WHERE FOLIO = 'FS-6'"));
+
+                // A charge of two rows, 116.00 and 58.00 with 24.00 of IVA: each concept bears its share of the tax.
+                db.Ejecutar("INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, CON_GRL, FEC_DOC, HORA_DOC, COD_CLI, IMP_DOC, IVA_DOC, POR_IMP) VALUES ('CA-2', 'CA-2', 'CCLI', CURDATE(), CURTIME(), 'C1', 174, 24, 16)");
+                db.Ejecutar("INSERT INTO tblRenCargosAbonos (NUM_MOV, FOL_DOC, FOL_GRL, IMP_DOC, TOT_DOC, CON_GRL, CON_CEP, COD_STS) VALUES (1, 'CA-2', 'CA-2', 116, 116, 'CCLI', 'FLETE', 1), (2, 'CA-2', 'CA-2', 58, 58, 'CCLI', 'MANIOBRA', 1)");
+                broker.AgregarFolios(1);
+                Assert.True(pdv.GeneraFactura("v2", "CA-2", 3, "", false, false, 0, false), pdv.strErrorMessage);
+                xml.LoadXml(db.Leer("SELECT XML_CFDI FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'CA-2'"));
+                var importes = new System.Collections.Generic.List<string>();
+                foreach (XmlElement concepto in xml.SelectNodes("//cfdi:Concepto", Espacios(xml)))
+                    importes.Add(concepto.GetAttribute("Importe"));
+                Assert.Equal(new[] { "100.00", "50.00" }, importes);
             }
         }
 

@@ -735,10 +735,10 @@ namespace LorroRo
                         foreach (DataRow detalle in rstDet.Rows)
                         {
                             Concepto concepto = new Concepto();
-                            // Each detail row is given its IMP_DOC minus the header's whole
-                            // IVA_DOC, with quantity 1 and unit price equal to the amount.
+                            // Each detail row is given its IMP_DOC minus its share of the
+                            // header's IVA_DOC, with quantity 1 and unit price equal to the amount.
                             concepto.Importe = Convert.ToDecimal(detalle["IMP_DOC"].ToString()) -
-                                               Convert.ToDecimal(rstFacturas.Rows[0]["IVA_DOC"]);
+                                               Convert.ToDecimal(rstFacturas.Rows[0]["IVA_DOC"]) * Convert.ToDecimal(detalle["IMP_DOC"].ToString()) / Convert.ToDecimal(rstFacturas.Rows[0]["TOT_DOC"]);
                             concepto.ValorUnitario = concepto.Importe;
                             concepto.Descripcion = detalle["CON_CEP"].ToString() + " - " + detalle["CON_GRL"].ToString();
                             concepto.Unidad = "PZA";
