@@ -41,9 +41,9 @@ namespace Tests
                 "INSERT INTO tblRHPuestos VALUES (1, 'VENDEDOR', '1')",
                 "INSERT INTO tblrhEmpleados VALUES ('E1', 'PELJ800101HDFRRN09', 2, '12345678901', 1, '002010077777777771', 2, '2020-01-06', 150, 300, 315, 1, 1, 1, '4')",
                 "INSERT INTO tblPeriodos VALUES (1, '2026-12-15', '2026-12-01', '2026-12-15', 15, 'O'), (2, '2026-12-31', '2026-12-16', '2026-12-31', 16, 'O')",
-                "INSERT INTO tblrhTipoIncidencias VALUES (1, 1, 'SUELDO'), (2, 2, 'ISR'), (3, 1, 'SEGURIDAD SOCIAL'), (4, 2, 'SUBSIDIO PARA EL EMPLEO')",
-                // Each period: wages 4,000 taxed + 500 exempt; ISR 350 and IMSS 100 withheld; employment subsidy 50.
-                "INSERT INTO tblIncidencias (Id, Persona, Periodo, Tipo, Importe, Importe_Exento) VALUES (1, 'E1', 1, 'P', 4000, 500), (2, 'E1', 1, 'D', 350, 0), (3, 'E1', 1, 'D', 100, 0), (4, 'E1', 1, 'O', 0, 50)",
+                "INSERT INTO tblrhTipoIncidencias VALUES (1, 1, 'SUELDO'), (2, 2, 'ISR'), (3, 1, 'SEGURIDAD SOCIAL'), (4, 2, 'SUBSIDIO PARA EL EMPLEO'), (5, 39, 'PENSION'), (6, 39, 'PENSION')",
+                // Each period: wages 4,000 taxed + 500 exempt; a pension paid in two rows, 1,000 and 500; ISR 350 and IMSS 100 withheld; employment subsidy 50.
+                "INSERT INTO tblIncidencias (Id, Persona, Periodo, Tipo, Importe, Importe_Exento) VALUES (1, 'E1', 1, 'P', 4000, 500), (5, 'E1', 1, 'P', 1000, 0), (6, 'E1', 1, 'P', 500, 0), (2, 'E1', 1, 'D', 350, 0), (3, 'E1', 1, 'D', 100, 0), (4, 'E1', 1, 'O', 0, 50)",
                 "INSERT INTO tblIncidencias (Id, Persona, Periodo, Tipo, Importe, Importe_Exento) SELECT Id, Persona, 2, Tipo, Importe, Importe_Exento FROM tblIncidencias WHERE Periodo = 1",
                 "INSERT INTO tblRecibosEnc (ID_PERSONA, ID_PERIODO, FOLIO_RECIBO) VALUES ('E1', 1, 'R-1'), ('E1', 2, 'R-2')",
             };
@@ -65,9 +65,10 @@ namespace Tests
                     var ns = Espacios(xml);
                     Assert.Equal(version == "v3" ? "3.3" : "4.0", xml.DocumentElement.GetAttribute("Version"));
                     Assert.Equal("N", xml.DocumentElement.GetAttribute("TipoDeComprobante"));
-                    Assert.Equal("4100.00", xml.DocumentElement.GetAttribute("Total"));
+                    Assert.Equal("5600.00", xml.DocumentElement.GetAttribute("Total"));
                     var nomina = (XmlElement)xml.SelectSingleNode("//nomina12:Nomina", ns);
-                    Assert.Equal(new[] { "4500.00", "450.00", "50.00" }, new[] { nomina.GetAttribute("TotalPercepciones"), nomina.GetAttribute("TotalDeducciones"), nomina.GetAttribute("TotalOtrosPagos") });
+                    Assert.Equal(new[] { "6000.00", "450.00", "50.00" }, new[] { nomina.GetAttribute("TotalPercepciones"), nomina.GetAttribute("TotalDeducciones"), nomina.GetAttribute("TotalOtrosPagos") });
+                    Assert.Equal("1500.00", ((XmlElement)nomina.SelectSingleNode("nomina12:Percepciones", ns)).GetAttribute("TotalJubilacionPensionRetiro"));
                     var sueldo = (XmlElement)nomina.SelectSingleNode("nomina12:Percepciones/nomina12:Percepcion", ns);
                     Assert.Equal(new[] { "001", "SUELDO", "4000.00", "500.00" }, new[] { sueldo.GetAttribute("TipoPercepcion"), sueldo.GetAttribute("Concepto"), sueldo.GetAttribute("ImporteGravado"), sueldo.GetAttribute("ImporteExento") });
                     var deducciones = (XmlElement)nomina.SelectSingleNode("nomina12:Deducciones", ns);
@@ -75,6 +76,7 @@ namespace Tests
                     Assert.Equal(2, deducciones.SelectNodes("nomina12:Deduccion", ns).Count);
                     Assert.Equal("50.00", ((XmlElement)nomina.SelectSingleNode("nomina12:OtrosPagos/nomina12:OtroPago/nomina12:SubsidioAlEmpleo", ns)).GetAttribute("SubsidioCausado"));
                     Assert.Equal("PELJ800101HDFRRN09", ((XmlElement)nomina.SelectSingleNode("nomina12:Receptor", ns)).GetAttribute("Curp"));
+                    Assert.Equal("AGS", ((XmlElement)nomina.SelectSingleNode("nomina12:Receptor", ns)).GetAttribute("ClaveEntFed"));
                 }
             }
         }

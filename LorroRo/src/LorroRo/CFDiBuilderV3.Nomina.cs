@@ -147,7 +147,7 @@ namespace LorroRo
             // The LEFT JOINs keep the employee when a department, bank, address, position or
             // catalog row is missing; those columns then read as empty. An unknown person still
             // yields no rows, and Rows[0] throws.
-            strSQL = @"SELECT E.ID_PERSONA AS NumEmpleado, E.CURP, E.TIPO_REGIMEN AS TipoRegimen, E.NUM_IMSS AS NumSeguridadSocial, D.NOMBRE AS Departamento, E.CLABE, B.ID AS Banco, E.FECHA_INICIO_LABORAL AS FechaInicioRelLaboral, E.SEMANAS AS Antiguedad, E.SUELDO_DIARIO AS SalarioBaseCotApor, E.SDI AS SalarioDiarioIntegrado , C.CODIGOPOSTAL AS Estado , P.NOMBRE_PUESTO AS Puesto, E.TIPO_CONTRATO AS TipoContrato, E.TIPO_JORNADA AS TipoJornada, E.PERIODICIDAD AS PeriodicidadPago, P.CLAVE_RIESGO AS RiesgoPuesto FROM tblRHEmpleados AS E LEFT JOIN tblRHDepartamentos AS D ON E.ID_DEPARTAMENTO = D.ID LEFT JOIN tblBancos AS B ON E.BANCO = B.ID LEFT JOIN tblRHPersonas AS RHP ON RHP.ID_PERSONA = E.ID_PERSONA LEFT JOIN tblRHDomicilios AS C ON C.ID_DOMICILIO = RHP.DOMICILIO_PERSONA LEFT JOIN tblRHPuestos AS P ON E.ID_PUESTO = P.ID_PUESTO LEFT JOIN tblTipoContrato AS TC ON E.TIPO_CONTRATO = TC.ID LEFT JOIN tblTipoJornada AS TJ ON E.TIPO_CONTRATO = TJ.ID LEFT JOIN tblPeriodicidadPago AS TP ON E.PERIODICIDAD = TP.ID WHERE E.ID_PERSONA = '" + TextoSeguroSql(strPersona) + "';";
+            strSQL = @"SELECT E.ID_PERSONA AS NumEmpleado, E.CURP, E.TIPO_REGIMEN AS TipoRegimen, E.NUM_IMSS AS NumSeguridadSocial, D.NOMBRE AS Departamento, E.CLABE, B.ID AS Banco, E.FECHA_INICIO_LABORAL AS FechaInicioRelLaboral, E.SEMANAS AS Antiguedad, E.SUELDO_DIARIO AS SalarioBaseCotApor, E.SDI AS SalarioDiarioIntegrado , C.ESTADO AS Estado , P.NOMBRE_PUESTO AS Puesto, E.TIPO_CONTRATO AS TipoContrato, E.TIPO_JORNADA AS TipoJornada, E.PERIODICIDAD AS PeriodicidadPago, P.CLAVE_RIESGO AS RiesgoPuesto FROM tblRHEmpleados AS E LEFT JOIN tblRHDepartamentos AS D ON E.ID_DEPARTAMENTO = D.ID LEFT JOIN tblBancos AS B ON E.BANCO = B.ID LEFT JOIN tblRHPersonas AS RHP ON RHP.ID_PERSONA = E.ID_PERSONA LEFT JOIN tblRHDomicilios AS C ON C.ID_DOMICILIO = RHP.DOMICILIO_PERSONA LEFT JOIN tblRHPuestos AS P ON E.ID_PUESTO = P.ID_PUESTO LEFT JOIN tblTipoContrato AS TC ON E.TIPO_CONTRATO = TC.ID LEFT JOIN tblTipoJornada AS TJ ON E.TIPO_CONTRATO = TJ.ID LEFT JOIN tblPeriodicidadPago AS TP ON E.PERIODICIDAD = TP.ID WHERE E.ID_PERSONA = '" + TextoSeguroSql(strPersona) + "';";
             tNomEmpPrestaciones = _databaseHelper.GetRecordSet(strSQL, PSDataSources.ConexionAsistencia);
             request_compl_nomina_rece.Curp = tNomEmpPrestaciones.Rows[0]["CURP"].ToString();
             request_compl_nomina_rece.NumSeguridadSocial = tNomEmpPrestaciones.Rows[0]["NumSeguridadSocial"].ToString();
@@ -320,7 +320,8 @@ namespace LorroRo
                 bool bAcumulable = false;
                 bool bagregarSubsidioCausado = false;
                 if (bTieneTipoIndemnizacion | bTieneTipoIndemnizacion | bTieneTipoIndemnizacion) bIndemnizacion = true;
-                if (bTieneTipoTotalJubilacion | bTieneTotalPensionRetiro) bJubilacion = true;
+                // Both kinds together (039 and 044) take the combined form below.
+                if (bTieneTipoTotalJubilacion & bTieneTotalPensionRetiro) bJubilacion = true;
                 if (bTieneTipoHorasExtras) bHorasExtras = true;
                 if (bTieneIngresoAcumulable) bAcumulable = true;
                 if (bTieneTipoSubsidioal) bagregarSubsidioCausado = true;
@@ -391,11 +392,10 @@ namespace LorroRo
                                 request_compl_nomina_rece_prec_percep_jubpenret.TotalParcialidadSpecified = false;
                                 request_compl_nomina_rece_prec_percep_jubpenret.MontoDiarioSpecified = false;
                                 request_compl_nomina_rece_perc.JubilacionPensionRetiro = request_compl_nomina_rece_prec_percep_jubpenret;
-                                // This is an assignment, not a running sum, so with several 039
-                                // rows the last row wins. For example, rows of 1000 and 500 leave
-                                // TotalJubilacionPensionRetiro at 500. Every row still goes into
+                                // A running sum: rows of 1000 and 500 leave
+                                // TotalJubilacionPensionRetiro at 1500. Every row also goes into
                                 // the Percepcion list at full amount.
-                                request_compl_nomina_rece_perc.TotalJubilacionPensionRetiro = Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
+                                request_compl_nomina_rece_perc.TotalJubilacionPensionRetiro += Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
                                 request_compl_nomina_rece_perc.TotalJubilacionPensionRetiroSpecified = true;
                                 impJubilacion = Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
                             }
@@ -409,14 +409,12 @@ namespace LorroRo
                                 request_compl_nomina_rece_prec_percep_jubpenret.MontoDiario = request_compl_nomina_rece.SalarioDiarioIntegrado;
                                 request_compl_nomina_rece_prec_percep_jubpenret.MontoDiarioSpecified = true;
                                 request_compl_nomina_rece_perc.JubilacionPensionRetiro = request_compl_nomina_rece_prec_percep_jubpenret;
-                                request_compl_nomina_rece_perc.TotalJubilacionPensionRetiro = Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
+                                request_compl_nomina_rece_perc.TotalJubilacionPensionRetiro += Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
                                 request_compl_nomina_rece_perc.TotalJubilacionPensionRetiroSpecified = true;
                                 impJubilacion = Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
                             }
-                            // bJubilacion is true whenever this case runs, because reaching code
-                            // 039 means bTieneTotalPensionRetiro was set in the first pass. This
-                            // block therefore always runs last and replaces the object built
-                            // above. The one kept has both TotalUnaExhibicion and TotalParcialidad
+                            // bJubilacion is true only when the receipt has both 039 and 044 rows;
+                            // this object then has both TotalUnaExhibicion and TotalParcialidad
                             // set, with zero accumulable and non-accumulable income.
                             if (bJubilacion)
                             {
@@ -430,7 +428,7 @@ namespace LorroRo
                                 request_compl_nomina_rece_prec_percep_jubpenret.MontoDiario = request_compl_nomina_rece.SalarioDiarioIntegrado;
                                 request_compl_nomina_rece_prec_percep_jubpenret.MontoDiarioSpecified = true;
                                 request_compl_nomina_rece_perc.JubilacionPensionRetiro = request_compl_nomina_rece_prec_percep_jubpenret;
-                                request_compl_nomina_rece_perc.TotalJubilacionPensionRetiro = Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
+                                request_compl_nomina_rece_perc.TotalJubilacionPensionRetiro += Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
                                 request_compl_nomina_rece_perc.TotalJubilacionPensionRetiroSpecified = true;
                                 impJubilacion = Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
                             }
@@ -445,14 +443,11 @@ namespace LorroRo
                                 request_compl_nomina_rece_prec_percep_jubpenret.MontoDiario = request_compl_nomina_rece.SalarioDiarioIntegrado;
                                 request_compl_nomina_rece_prec_percep_jubpenret.MontoDiarioSpecified = true;
                                 request_compl_nomina_rece_perc.JubilacionPensionRetiro = request_compl_nomina_rece_prec_percep_jubpenret;
-                                request_compl_nomina_rece_perc.TotalJubilacionPensionRetiro = Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
+                                request_compl_nomina_rece_perc.TotalJubilacionPensionRetiro += Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
                                 request_compl_nomina_rece_perc.TotalJubilacionPensionRetiroSpecified = true;
                                 impJubilacion = Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
                             }
-                            // As with 039, bJubilacion is always true here (044 sets
-                            // bTieneTipoTotalJubilacion), so this block overwrites the
-                            // partial-payment object built just above. With several 044 rows, only
-                            // the last amount survives.
+                            // As with 039, only a receipt with both kinds takes this block.
                             if (bJubilacion)
                             {
                                 NominaPercepcionesJubilacionPensionRetiro request_compl_nomina_rece_prec_percep_jubpenret = new NominaPercepcionesJubilacionPensionRetiro();
@@ -465,7 +460,7 @@ namespace LorroRo
                                 request_compl_nomina_rece_prec_percep_jubpenret.MontoDiario = request_compl_nomina_rece.SalarioDiarioIntegrado;
                                 request_compl_nomina_rece_prec_percep_jubpenret.MontoDiarioSpecified = true;
                                 request_compl_nomina_rece_perc.JubilacionPensionRetiro = request_compl_nomina_rece_prec_percep_jubpenret;
-                                request_compl_nomina_rece_perc.TotalJubilacionPensionRetiro = Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
+                                request_compl_nomina_rece_perc.TotalJubilacionPensionRetiro += Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
                                 request_compl_nomina_rece_perc.TotalJubilacionPensionRetiroSpecified = true;
                                 impJubilacion = Convert.ToDecimal(rowIncidencias["ImporteGravado"].ToString()) + Convert.ToDecimal(rowIncidencias["ImporteExento"].ToString());
                             }

@@ -172,7 +172,7 @@ namespace LorroRo
             // The left joins keep the employee row even when the department, bank, address or
             // position is missing. Missing joined columns come back as DBNull, and ToString turns
             // them into "".
-            sql = "SELECT E.ID_PERSONA AS NumEmpleado, E.CURP, E.TIPO_REGIMEN AS TipoRegimen, E.NUM_IMSS AS NumSeguridadSocial, D.NOMBRE AS Departamento, E.CLABE, B.ID AS Banco, E.FECHA_INICIO_LABORAL AS FechaInicioRelLaboral, E.SEMANAS AS Antiguedad, E.SUELDO_DIARIO AS SalarioBaseCotApor, E.SDI AS SalarioDiarioIntegrado , C.CODIGOPOSTAL AS Estado , P.NOMBRE_PUESTO AS Puesto, E.TIPO_CONTRATO AS TipoContrato, E.TIPO_JORNADA AS TipoJornada, E.PERIODICIDAD AS PeriodicidadPago, P.CLAVE_RIESGO AS RiesgoPuesto FROM tblRHEmpleados AS E LEFT JOIN tblRHDepartamentos AS D ON E.ID_DEPARTAMENTO = D.ID LEFT JOIN tblBancos AS B ON E.BANCO = B.ID LEFT JOIN tblRHPersonas AS RHP ON RHP.ID_PERSONA = E.ID_PERSONA LEFT JOIN tblRHDomicilios AS C ON C.ID_DOMICILIO = RHP.DOMICILIO_PERSONA LEFT JOIN tblRHPuestos AS P ON E.ID_PUESTO = P.ID_PUESTO LEFT JOIN tblTipoContrato AS TC ON E.TIPO_CONTRATO = TC.ID LEFT JOIN tblTipoJornada AS TJ ON E.TIPO_CONTRATO = TJ.ID LEFT JOIN tblPeriodicidadPago AS TP ON E.PERIODICIDAD = TP.ID WHERE E.ID_PERSONA = '" + strPersonaSql + "';";
+            sql = "SELECT E.ID_PERSONA AS NumEmpleado, E.CURP, E.TIPO_REGIMEN AS TipoRegimen, E.NUM_IMSS AS NumSeguridadSocial, D.NOMBRE AS Departamento, E.CLABE, B.ID AS Banco, E.FECHA_INICIO_LABORAL AS FechaInicioRelLaboral, E.SEMANAS AS Antiguedad, E.SUELDO_DIARIO AS SalarioBaseCotApor, E.SDI AS SalarioDiarioIntegrado , C.ESTADO AS Estado , P.NOMBRE_PUESTO AS Puesto, E.TIPO_CONTRATO AS TipoContrato, E.TIPO_JORNADA AS TipoJornada, E.PERIODICIDAD AS PeriodicidadPago, P.CLAVE_RIESGO AS RiesgoPuesto FROM tblRHEmpleados AS E LEFT JOIN tblRHDepartamentos AS D ON E.ID_DEPARTAMENTO = D.ID LEFT JOIN tblBancos AS B ON E.BANCO = B.ID LEFT JOIN tblRHPersonas AS RHP ON RHP.ID_PERSONA = E.ID_PERSONA LEFT JOIN tblRHDomicilios AS C ON C.ID_DOMICILIO = RHP.DOMICILIO_PERSONA LEFT JOIN tblRHPuestos AS P ON E.ID_PUESTO = P.ID_PUESTO LEFT JOIN tblTipoContrato AS TC ON E.TIPO_CONTRATO = TC.ID LEFT JOIN tblTipoJornada AS TJ ON E.TIPO_CONTRATO = TJ.ID LEFT JOIN tblPeriodicidadPago AS TP ON E.PERIODICIDAD = TP.ID WHERE E.ID_PERSONA = '" + strPersonaSql + "';";
             dtPersonalInfo = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
 
             //-->DATOS GENERALES DEL RECEPTOR
@@ -265,8 +265,7 @@ namespace LorroRo
 
             //-->DATOS LUGAR DE LA EXPEDICIÓN
             try {
-                // ClaveEntFed takes the column aliased Estado, which the query fills from the
-                // address postal code.
+                // ClaveEntFed takes the column aliased Estado, the state of the address.
                 ReceptorPersonal.ClaveEntFed = dtPersonalInfo.Rows[0]["Estado"].ToString();
             }catch
             {
@@ -319,7 +318,7 @@ namespace LorroRo
 
                 if (SeparacionIndemnizacion || InsJubPen ||InsRetiro)
                     varSepInd = true;
-                if (JubPen || Retiro)
+                if (JubPen && Retiro)
                     varJubPenRet = true;
 
                 if (AccTit)
@@ -364,8 +363,8 @@ namespace LorroRo
                                 return null;
                             }
                             break;
-                        // Each matching row replaces JubilacionPensionRetiro and its total instead
-                        // of adding to them. With several such rows, only the last one is kept.
+                        // Each matching row replaces JubilacionPensionRetiro and adds to its total.
+                        // Both kinds together (039 and 044) take the combined form.
                         case "039":
                         case "044":
                             if (JubPen && !Retiro)
@@ -376,7 +375,7 @@ namespace LorroRo
                                 JubPenRet.TotalParcialidadSpecified = false;
                                 JubPenRet.MontoDiarioSpecified = false;
                                 oPercepciones.JubilacionPensionRetiro = JubPenRet;
-                                oPercepciones.TotalJubilacionPensionRetiro = (Convert.ToDecimal(drFila["ImporteGravado"].ToString()) + Convert.ToDecimal(drFila["ImporteExento"].ToString())); ;
+                                oPercepciones.TotalJubilacionPensionRetiro += (Convert.ToDecimal(drFila["ImporteGravado"].ToString()) + Convert.ToDecimal(drFila["ImporteExento"].ToString())); ;
                                 oPercepciones.TotalJubilacionPensionRetiroSpecified = true;
                             }
                             if (Retiro && !JubPen)
@@ -388,7 +387,7 @@ namespace LorroRo
                                 jubPenRet.MontoDiario = ReceptorPersonal.SalarioDiarioIntegrado;
                                 jubPenRet.MontoDiarioSpecified = true;
                                 oPercepciones.JubilacionPensionRetiro = jubPenRet;
-                                oPercepciones.TotalJubilacionPensionRetiro = (Convert.ToDecimal(drFila["ImporteGravado"].ToString()) + Convert.ToDecimal(drFila["ImporteExento"].ToString())); ;
+                                oPercepciones.TotalJubilacionPensionRetiro += (Convert.ToDecimal(drFila["ImporteGravado"].ToString()) + Convert.ToDecimal(drFila["ImporteExento"].ToString())); ;
                                 oPercepciones.TotalJubilacionPensionRetiroSpecified = true;
                             }
                             if (varJubPenRet)
@@ -403,7 +402,7 @@ namespace LorroRo
                                 jubPenRet.MontoDiario = ReceptorPersonal.SalarioDiarioIntegrado;
                                 jubPenRet.MontoDiarioSpecified = true;
                                 oPercepciones.JubilacionPensionRetiro = jubPenRet;
-                                oPercepciones.TotalJubilacionPensionRetiro = (Convert.ToDecimal(drFila["ImporteGravado"].ToString()) + Convert.ToDecimal(drFila["ImporteExento"].ToString()));
+                                oPercepciones.TotalJubilacionPensionRetiro += (Convert.ToDecimal(drFila["ImporteGravado"].ToString()) + Convert.ToDecimal(drFila["ImporteExento"].ToString()));
                                 oPercepciones.TotalJubilacionPensionRetiroSpecified = true;
                             }
                             break;
