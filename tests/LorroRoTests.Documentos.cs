@@ -57,6 +57,14 @@ namespace Tests
             db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES (?, 1, 166)", folio);
         }
 
+        /// <summary>The line of <paramref name="nota"/> in global invoice <paramref name="global"/> also bears a local tax of 3% (lodging, type 3).</summary>
+        private void ImpuestoLocal(string global, string nota)
+        {
+            db.Ejecutar("INSERT IGNORE INTO tblTipoImpuesto VALUES (3, 'LOCAL')");
+            db.Ejecutar("INSERT IGNORE INTO tblImpuestos (COD_IMP, DES_IMP, POR_IMP, TIPO_IMP) VALUES (3, 'ISH', 3, 3)");
+            db.Ejecutar("UPDATE tblFacturasRen SET COD2_IMP = 3, IMP2_ART = 3, IMP2_REG = 3 WHERE FOLIO_FAC = ? AND FOLIO_NV = ?", global, nota);
+        }
+
         private XmlDocument Cfdi(string folio, int tipo)
         {
             var xml = new XmlDocument();
@@ -185,6 +193,7 @@ namespace Tests
             };
             Ejecutar(db.Conexion, datos);
             TicketsEnGlobal("G-3", "PG3", "PS_CFDI33_GLOBAL_SAT", "PZA", "NV-50", "NV-51", "NV-52");
+            ImpuestoLocal("G-3", "NV-52");
             using (var broker = AbrirBroker())
             using (CerrarMensajes())
             {
@@ -193,15 +202,15 @@ namespace Tests
                 Assert.True(pdv.GeneraFactura("v3", "G-3", 1, "", false, false, 0, false), pdv.strErrorMessage);
                 var xml = Cfdi("G-3", 1);
                 var ns = Espacios(xml);
-                Assert.Equal("348.00", xml.DocumentElement.GetAttribute("Total"));
+                Assert.Equal("351.00", xml.DocumentElement.GetAttribute("Total"));
                 Assert.Equal("XAXX010101000", ((XmlElement)xml.SelectSingleNode("//cfdi:Receptor", ns)).GetAttribute("Rfc"));
                 Assert.Equal(3, xml.SelectNodes("//cfdi:Concepto", ns).Count);
                 string uuid = db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'G-3'");
 
-                // NV-51 and NV-52 are taken out of G-3: a credit note (E) for their 232.00, related (01) to the global invoice.
+                // NV-51 and NV-52 are taken out of G-3: a credit note (E) for their 232.00 and NV-52's 3.00 of local tax, related (01) to the global invoice.
                 Assert.True(pdv.ReactivarTicketEnGlobal("v3", "NV-51;NV-52", "G-3", 1, ""), pdv.strErrorMessage);
                 xml.LoadXml(pdv.strRespuestaXML);
-                Assert.Equal(new[] { "3.3", "E", "232.00" }, new[] { xml.DocumentElement.GetAttribute("Version"), xml.DocumentElement.GetAttribute("TipoDeComprobante"), xml.DocumentElement.GetAttribute("Total") });
+                Assert.Equal(new[] { "3.3", "E", "235.00" }, new[] { xml.DocumentElement.GetAttribute("Version"), xml.DocumentElement.GetAttribute("TipoDeComprobante"), xml.DocumentElement.GetAttribute("Total") });
                 Assert.Equal(new[] { "01", uuid }, Relacion(xml));
             }
         }

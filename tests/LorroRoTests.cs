@@ -331,24 +331,25 @@ namespace Tests
                 };
                 Ejecutar(db.Conexion, datos);
                 TicketsEnGlobal("G-1", "PG", "PS_CFDI_PUBLICOG_SAT", "ACT", "NV-8", "NV-9", "NV-19");
+                ImpuestoLocal("G-1", "NV-19");
                 var pdv = PuntoDeVenta(db);
                 Assert.True(pdv.GeneraFactura("v4", "G-1", 0, "", false, false, 0, null, null, false, false, false, "01", "Diario", "12", "Diciembre", "2026", ""), pdv.strErrorMessage);
                 var xml = new XmlDocument();
                 xml.LoadXml(pdv.strRespuestaXML);
                 var ns = new XmlNamespaceManager(xml.NameTable);
                 ns.AddNamespace("cfdi", "http://www.sat.gob.mx/cfd/4");
-                Assert.Equal("348.00", xml.DocumentElement.GetAttribute("Total"));
+                Assert.Equal("351.00", xml.DocumentElement.GetAttribute("Total"));
                 var global = (XmlElement)xml.SelectSingleNode("//cfdi:InformacionGlobal", ns);
                 Assert.Equal(new[] { "01", "12", "2026" }, new[] { global.GetAttribute("Periodicidad"), global.GetAttribute("Meses"), global.GetAttribute("Año") });
                 Assert.Equal("XAXX010101000", ((XmlElement)xml.SelectSingleNode("//cfdi:Receptor", ns)).GetAttribute("Rfc"));
                 Assert.Equal(3, xml.SelectNodes("//cfdi:Concepto", ns).Count);
                 string uuid = db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'G-1'");
 
-                // NV-9 and NV-19 are taken out of G-1: a credit note (E) for their 232.00, related (01) to the global invoice.
+                // NV-9 and NV-19 are taken out of G-1: a credit note (E) for their 232.00 and NV-19's 3.00 of local tax, related (01) to the global invoice.
                 Assert.True(pdv.ReactivarTicketEnGlobal("v4", "NV-9;NV-19", "G-1", 1, ""), pdv.strErrorMessage);
                 xml.LoadXml(pdv.strRespuestaXML);
                 Assert.Equal("E", xml.DocumentElement.GetAttribute("TipoDeComprobante"));
-                Assert.Equal("232.00", xml.DocumentElement.GetAttribute("Total"));
+                Assert.Equal("235.00", xml.DocumentElement.GetAttribute("Total"));
                 Assert.Equal("01", ((XmlElement)xml.SelectSingleNode("//cfdi:CfdiRelacionados", ns)).GetAttribute("TipoRelacion"));
                 Assert.Equal(uuid, ((XmlElement)xml.SelectSingleNode("//cfdi:CfdiRelacionado", ns)).GetAttribute("UUID"));
                 Assert.Equal("01", ((XmlElement)xml.SelectSingleNode("//cfdi:InformacionGlobal", ns)).GetAttribute("Periodicidad"));

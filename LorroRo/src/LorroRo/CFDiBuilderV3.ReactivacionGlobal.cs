@@ -531,6 +531,17 @@ namespace LorroRo
                 if (impuestosComprobante.Traslados.Count() == 0) impuestosComprobante.Traslados = null;
                 oCFDiRequest.Impuestos = impuestosComprobante;
 
+                // The local taxes go to the document in their complement, as the ticket builder does.
+                if (impuestosLocales != null)
+                {
+                    impuestosLocales.TotaldeTraslados = imp_trasPorcentaje.Sum(P => P.Importe);
+                    impuestosLocales.TotaldeRetenciones = imp_retPorcentaje.Sum(P => P.Importe);
+                    impuestosLocales.TrasladosLocales = imp_trasPorcentaje;
+                    impuestosLocales.RetencionesLocales = imp_retPorcentaje;
+                    oCFDiRequest.Complemento = new Complemento();
+                    oCFDiRequest.Complemento.Complementos.Add(impuestosLocales);
+                }
+
                 #region Total a facturar
                 // Subtotal minus the broken-down discount plus transferred taxes minus withheld
                 // ones. For example, 1000 - 50 + 152 - 0 = 1102.00.

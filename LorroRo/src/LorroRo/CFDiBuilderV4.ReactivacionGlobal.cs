@@ -628,6 +628,17 @@ namespace LorroRo
 
                     request.Impuestos = impuestos;
 
+                    // The local taxes go to the document in their complement, as the ticket builder does.
+                    if (objImpuestosLocales != null)
+                    {
+                        objImpuestosLocales.TotaldeTraslados = traslados3.Sum(P => P.Importe);
+                        objImpuestosLocales.TotaldeRetenciones = retenciones3.Sum(P => P.Importe);
+                        objImpuestosLocales.TrasladosLocales = traslados3;
+                        objImpuestosLocales.RetencionesLocales = retenciones3;
+                        request.Complemento = new Complemento();
+                        request.Complemento.Complementos.Add(objImpuestosLocales);
+                    }
+
                     // Total is subtotal minus discount plus transferred minus withheld, rounded.
                     // For example, 100 - 10 + 14.40 - 0 gives 104.40.
                     request.TotalFacturar = Math.Round(
