@@ -399,9 +399,11 @@ namespace DaldaDor
                     if (!string.IsNullOrEmpty(imagenBase64))
                     {
                         byte[] imageBytes = Convert.FromBase64String(imagenBase64);
+                        // A copy: an image read from a stream needs the stream while it lives.
                         using (MemoryStream ms = new MemoryStream(imageBytes))
+                        using (Image imagenLeida = Image.FromStream(ms))
                         {
-                            logoImage = Image.FromStream(ms);
+                            logoImage = new Bitmap(imagenLeida);
                         }
                     }
                 }
