@@ -34,6 +34,13 @@ namespace Tests
             Assert.Equal("01", LeeUno(porNumero, "SELECT COD_SUCU FROM tblParametrosGenerales"));
             DataBase porCadena = new DataBase(DataAccessPath.Value, porNumero.ConnectionString, "");
             Assert.Equal("01", LeeUno(porCadena, "SELECT COD_SUCU FROM tblParametrosGenerales"));
+            // A company Delfin.mdb does not hold: once its message is closed, the error reaches the caller.
+            using (var cierra = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                cierra.Tick += (s, e) => { foreach (System.Windows.Forms.Form f in System.Windows.Forms.Application.OpenForms) { f.Close(); break; } };
+                cierra.Start();
+                Assert.ThrowsAny<Exception>(() => new DataBase(DataAccessPath.Value, 99, "").CreateDBConnection());
+            }
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace Tests
         }
 
         /// <summary>An order of two HAMB at 58.00 (50.00 + 16% IVA) for C0001, stored En_Preparacion.</summary>
-        static string TomaPedido(ManagerPedidos pedidos)
+        static string TomaPedido(ManagerPedidos pedidos, string articulo = "HAMB")
         {
             PedidoED pedido = new PedidoED();
             pedido.Folio = FunctionStatic.RegresaFolioGrl(false, "PEDI", PedidosPath.Value, 1, "");
@@ -39,7 +39,7 @@ namespace Tests
             pedido.Cliente = "C0001";
             pedido.Sucursal = "01";
             pedido.Tipo = (byte)TypePedido.EntregaDomicilio;
-            pedido.Detalles.Add(new DetallePedido { Codigo1Articulo = "HAMB", Unidad = "PZA", PrecioUnitario = 58, PreciosinImpuesto = 50, Impuesto1 = 16, CantidadCargada = 2 });
+            pedido.Detalles.Add(new DetallePedido { Codigo1Articulo = articulo, Unidad = "PZA", PrecioUnitario = 58, PreciosinImpuesto = 50, Impuesto1 = 16, CantidadCargada = 2 });
             pedido.Totales.SubTotal = 100;
             pedido.Totales.Iva = 16;
             pedido.Totales.Total = 116;
@@ -76,6 +76,8 @@ namespace Tests
             Assert.Equal(116m, Convert.ToDecimal(ValorPedido("SELECT TOT_DOC FROM tblGralVentas WHERE REF_DOC='" + nota + "'")));
             Assert.Equal(2m, Convert.ToDecimal(ValorPedido("SELECT SUM(CAN_ART) FROM tblRenVentas WHERE REF_DOC='" + nota + "' AND COD_ALM='ED'")));
             Assert.Equal(116m, Convert.ToDecimal(ValorPedido("SELECT IMP_DOC FROM tblEncCargosAbonos WHERE FOL_DOC='" + nota + "' AND CON_GRL='CCLI'")));
+            Assert.Equal(0m, pedidos.GetSumaCambiosPedidos(new System.Collections.ArrayList()));
+            Assert.Equal(0m, pedidos.GetSumaCambiosPedidos(new System.Collections.ArrayList { "NO-EXISTE" }));
             Assert.Contains("NOTA DE VENTA " + nota, File.ReadAllText(Path.Combine(PedidosPath.Value, "TICKET.prn"), System.Text.Encoding.GetEncoding(850)));
         }
 
@@ -84,13 +86,19 @@ namespace Tests
         {
             var pedidos = new ManagerPedidos(PedidosPath.Value, 1, "");
             decimal cocina = ExistenciaPedido("HAMB", "A01");
-            string preparado = TomaPedido(pedidos);
+            // HAMBM, half a hamburger, is a segment: its stock is HAMB's.
+            new DataBase(PedidosPath.Value, 1, "").ExecuteCommand("INSERT INTO tblCatArticulos (COD1_ART, DES1_ART, COD_MON, COD_IMP, COD_TIPO, COD_SEGMENTABLE) VALUES ('HAMBM', 'MEDIA HAMBURGUESA', 1, 1, 3, 'HAMB')");
+            new DataBase(PedidosPath.Value, 1, "").ExecuteCommand("INSERT INTO tblUndCosPreArt (COD1_ART, COD_UND, EQV_UND, COS_PRO) VALUES ('HAMBM', 'PZA', 1, 11)");
+            string preparado = TomaPedido(pedidos, "HAMBM");
             // Settling or delivering an order still in preparation matches no inner case: nothing changes.
             Assert.False(pedidos.UpdateEstatusPedido(preparado, EstatusPedido.Liquidado, "CAJERO", 2, "R01"));
             Assert.False(pedidos.UpdateEstatusPedido(preparado, EstatusPedido.Entregado, "CAJERO", 2, "R01"));
             Assert.Equal((byte)EstatusPedido.En_Preparacion, pedidos.GetPedido(preparado, TypePedido.EntregaDomicilio).Estatus);
 
-            // Cancelling an order ready for delivery brings the goods back to the kitchen.
+            // Cancelling an order ready for delivery brings the goods back to the kitchen. The transfer's next
+            // folio is already a movement's: it takes the one after.
+            string tomado = FunctionStatic.GeneraFolio(false, "TALM", PedidosPath.Value, 1, "");
+            new DataBase(PedidosPath.Value, 1, "").ExecuteCommand("INSERT INTO tblGralAlmacen (REF_MOV, COD_CON, FOL_GRL) VALUES ('" + tomado + "', 'TALM', 'OTRO')");
             Assert.True(pedidos.UpdateEstatusPedido(preparado, EstatusPedido.En_Preparacion, "CAJERO", 2, "R01"));
             Assert.True(pedidos.UpdateEstatusPedido(preparado, EstatusPedido.Cancelado, "CAJERO", 2, "R01"));
             Assert.Equal(cocina, ExistenciaPedido("HAMB", "A01"));
@@ -104,6 +112,43 @@ namespace Tests
             Assert.True(pedidos.UpdateEstatusPedido(enRuta, EstatusPedido.Cancelado, "CAJERO", 2, "R01"));
             Assert.Null(ValorPedido("SELECT FOL_CON FROM tblMovRepartidor WHERE FOL_PED='" + enRuta + "'"));
             Assert.NotNull(ValorPedido("SELECT REF_DOC FROM tblGralVentas WHERE REF_DOC='" + nota + "'"));
+        }
+
+        [Fact]
+        public void ProductsOfOrderLinesLeaveNoConnectionOpen()
+        {
+            Func<int> conexiones = () => Convert.ToInt32(ValorPedido("SELECT VARIABLE_VALUE FROM information_schema.GLOBAL_STATUS WHERE VARIABLE_NAME = 'THREADS_CONNECTED'"));
+            int antes = conexiones();
+            // As ReadXmlVentaRuta prices the lines of an order in a route file.
+            var productos = new System.Collections.Generic.List<Product>();
+            for (int i = 0; i < 20; i++)
+            {
+                productos.Add(new Product("HAMB", PedidosPath.Value, 1, ""));
+                productos[i].CalculaImporteExento("PZA");
+            }
+            Assert.True(conexiones() < antes + 10, "conexiones abiertas: " + (conexiones() - antes));
+        }
+
+        [Fact]
+        public void AddPedidoWritesDecimalsInAnyCultureAndHandsBackAnOrderItCannotWrite()
+        {
+            var pedidos = new ManagerPedidos(PedidosPath.Value, 1, "");
+            var pedido = new PedidoED { Folio = FunctionStatic.RegresaFolioGrl(false, "PEDI", PedidosPath.Value, 1, ""), Fecha = DateTime.Today, Cliente = "C0001", Tipo = (byte)TypePedido.EntregaDomicilio };
+            pedido.Detalles.Add(new DetallePedido { Codigo1Articulo = "HAMB", Unidad = "PZA", PrecioUnitario = 58, CantidadCargada = 2.5m });
+            var tarea = System.Threading.Tasks.Task.Run(() =>
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("es-ES");
+                pedidos.AddPedido(pedido);
+            });
+            Assert.True(tarea.Wait(TimeSpan.FromMinutes(1)), "AddPedido no terminó");
+            Assert.Equal(2.5m, Convert.ToDecimal(ValorPedido("SELECT CAN_CAR FROM tblRenPedidos WHERE FOL_PED='" + pedido.Folio + "'")));
+
+            // A unit longer than its column fails on every round: the order is taken out and the error is thrown.
+            pedido.Folio = FunctionStatic.RegresaFolioGrl(false, "PEDI", PedidosPath.Value, 1, "");
+            pedido.Detalles[0].Unidad = "PAQUETE GRANDE";
+            tarea = System.Threading.Tasks.Task.Run(() => pedidos.AddPedido(pedido));
+            Assert.Throws<AggregateException>(() => tarea.Wait(TimeSpan.FromMinutes(1)));
+            Assert.Null(ValorPedido("SELECT FOL_PED FROM tblEncPedidos WHERE FOL_PED='" + pedido.Folio + "'"));
         }
     }
 }

@@ -176,6 +176,10 @@ namespace Tests
         public void RightsSavedInMenusAreReadBack()
         {
             string bin = Pantallas();
+            // An option under the first menu, and a template option the user's tree lacks.
+            Comun.Ejecutar(Comun.Conexion("enterprise_test_screens"),
+                "INSERT INTO tblMenusVentaRuta (COD_USUARIO, NUM_EMPRESA, COD_MENU, TIPO_MENU, NAME_MENU, CAPTION_MENU, ENABLE_MENU) VALUES ('SUPERVISOR', 1, 1, 1, 'mnuHijo', 'HIJO', 1)",
+                "INSERT INTO tblPlantillaMenus (COD_PERFIL, MODULO_EDICION, NOMBRE_OPCION, ORDEN_MENU, DES_OPCION) VALUES (1, 1, 'mnuNueva', '99', 'NUEVA')");
             Menus editor = new Menus(bin, 1, "", "", "SUPERVISOR", "tblMenusVentaRuta", (short)Permisos.PSProyectos.VentaEnRuta, "");
             TreeView arbol = (TreeView)editor.Controls["Menues"];
             ComboBox usuarios = (ComboBox)editor.Controls["Usuarios"];

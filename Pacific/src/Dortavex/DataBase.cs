@@ -68,7 +68,8 @@ namespace Dortavex
                 try
                 {
                     // ProviderDB stays "" when no company row was found or MOTORDEDATOS is not 2,
-                    // 3 or 4. GetFactory then throws, the message is shown, and null is returned.
+                    // 3 or 4. GetFactory then throws, the message is shown, and the error goes on
+                    // to the caller.
                     this.providerName = System.Data.Common.DbProviderFactories.GetFactory(this.ProviderDB);
                     cnx = providerName.CreateConnection();
                     cnx.ConnectionString = this.connectionString;
@@ -80,6 +81,7 @@ namespace Dortavex
                         cnx = null;
                     }
                     MessageBox.Show("Error de conexión");
+                    throw;
                 }
             }
             return cnx;

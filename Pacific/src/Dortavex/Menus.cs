@@ -412,7 +412,7 @@ namespace Dortavex
             while (drOptions.Read())
             {
                 option = drOptions.GetString(0);
-                for (j = 0; j < Menues.GetNodeCount(true); j++)
+                for (j = 0; j < Menues.GetNodeCount(false); j++)
                 {
                     caption = Menues.Nodes[j].Name;
                     if (option == caption)

@@ -32,6 +32,13 @@ namespace Pacific
             conexionDelfinEmpresas = "";
         }
 
+        // True when a movement header already has this folio
+        private static bool FolioOcupado(DataBase dataBase, string sRefMov)
+        {
+            using (System.Data.Common.DbConnection cnn = Conexion.Abrir(dataBase.ConnectionString))
+                return Conexion.Valor(cnn, "SELECT REF_MOV FROM tblGralAlmacen WHERE REF_MOV=?", sRefMov) != null;
+        }
+
         // Duplica las comillas simples para insertar el valor como texto en SQL
         private static string SqlTexto(object valor)
         {
@@ -153,9 +160,18 @@ namespace Pacific
                             GenerarTemporal = true;
                         } catch {
                             GenerarTemporal = false;
+                            // Only a folio that is taken is tried again, with the next one; any
+                            // other failure would come back on every round.
+                            if (!FolioOcupado(dataBase, sRefMov))
+                                throw;
                         }
                     }
                     rstGAlm.Close();
+                    // A folio that is taken moves the counters on before the next round.
+                    if (!GenerarTemporal) {
+                        FunctionStatic.GeneraFolio(true, CodCon, AppPath, companyId, conexionDelfinEmpresas);
+                        FunctionStatic.RegresaFolioGrl(true, sTipMov, AppPath, companyId, conexionDelfinEmpresas);
+                    }
                 }
 
                 ActualizarFolio = true;
@@ -271,9 +287,9 @@ namespace Pacific
                     }
                     dataBase.ExecuteCommand("UPDATE tblGralAlmacen SET NUM_REN=" + sRenglon + " WHERE REF_MOV='" + sRefMov + "' AND FOL_GRL='" + RefAlmacen + "';");
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    System.Windows.Forms.MessageBox.Show(ex.Message);
                 }
             }
             System.Windows.Forms.Cursor.Current = Cursors.Default;
@@ -394,9 +410,15 @@ namespace Pacific
                             GenerarTemporal = true;
                             } catch {
                                 GenerarTemporal = false;
+                                if (!FolioOcupado(dataBase, sRefMov))
+                                    throw;
                             }
                         }
                         rstGAlm.Close();
+                        if (!GenerarTemporal) {
+                            FunctionStatic.GeneraFolio(true, sCodCon, AppPath, companyId, conexionDelfinEmpresas);
+                            FunctionStatic.RegresaFolioGrl(true, sTipMov, AppPath, companyId, conexionDelfinEmpresas);
+                        }
                 }
 
                 ActualizarFolio = true;
@@ -627,6 +649,10 @@ namespace Pacific
                             GenerarTemporal = true;
                         } catch {
                             GenerarTemporal = false;
+                            // Only a folio that is taken is tried again, with the next one; any
+                            // other failure would come back on every round.
+                            if (!FolioOcupado(dataBase, sRefMov))
+                                throw;
                         }
                     }
                     rstGAlm.Close();
@@ -637,6 +663,10 @@ namespace Pacific
                         if (sRefTmp == "RMER" && i2 == 2) {
                             dataBase.ExecuteCommand("UPDATE tblGralAlmacen SET REF_TRA='" + sRefMov + "' WHERE REF_MOV='" + sTransRef + "' AND COD_CON='TALM';");
                         }
+                    }
+                    if (!GenerarTemporal) {
+                        FunctionStatic.GeneraFolio(true, sRefTmp, AppPath, companyId, conexionDelfinEmpresas);
+                        FunctionStatic.RegresaFolioGrl(true, sTipMov, AppPath, companyId, conexionDelfinEmpresas);
                     }
                 }
 
@@ -760,9 +790,9 @@ namespace Pacific
                     }
                     dataBase.ExecuteCommand("UPDATE tblGralAlmacen SET NUM_REN=" + sRenglon + " WHERE REF_MOV='" + sRefMov + "' AND FOL_GRL='" + RefAlmacen + "';");
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    System.Windows.Forms.MessageBox.Show(ex.Message);
                 }
             }
             System.Windows.Forms.Cursor.Current = Cursors.Default;

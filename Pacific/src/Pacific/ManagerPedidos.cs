@@ -39,6 +39,14 @@ namespace Pacific
         }
 
         /// <summary>
+        /// A decimal as SQL reads it, with a point whatever the culture.
+        /// </summary>
+        private static string Numero(decimal valor)
+        {
+            return valor.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
         /// Returns null when no header matches both the folio and the type. Line rows are matched
         /// by folio only, without the type.
         /// </summary>
@@ -234,9 +242,9 @@ namespace Pacific
 
         /// <summary>
         /// Inserts the order header and then its lines, always with status En_Preparacion and the
-        /// current clock time. Any insert failure, such as a duplicate folio, is retried with a new
-        /// folio taken from the PEDI counter. Every 40 failures the counter is called with true and
-        /// the count starts again. The loop only ends once the header and the lines are written.
+        /// current clock time. A duplicate folio is retried with a new folio taken from the PEDI
+        /// counter. Every 40 failures the counter is called with true and the count starts again.
+        /// Any other failure removes what was written of the order and is thrown to the caller.
         /// </summary>
         public void AddPedido(PedidoED pedido)
         {
@@ -250,10 +258,8 @@ namespace Pacific
             {
                 try
                 {
-                    // Totals and quantities are joined into the SQL using the current culture's
-                    // ToString. A culture with a comma decimal separator would change the column
-                    // count.
-                    db.ExecuteCommand("INSERT INTO tblEncPedidos (FOL_PED, FEC_PED, COD_RUTA, COD_CLI, COD_VEN, HORA_DOC, STS_PED, NUM_CAM, COD_ALM, SUB_PED, IVA_PED, TOT_PED, NOTA, REF_PED, COD_SUCU, IMPTO_IMPTOT, IMPTO_INT, TIPO_PED, CAM_PED, ENVIADO, FOL_REF, VEN_ENT, FOL_FACTURA, CARGO_PED, CVE_ENT) VALUES ('" + EscaparTexto(pedido.Folio) + "', " + Formatos.GenerarFecha(fecha,proveedor) + ",'" + EscaparTexto(pedido.Ruta) + "','" + EscaparTexto(pedido.Cliente) + "','" + EscaparTexto(pedido.Vendedor) + "', " + Formatos.GenerarHora(hora,proveedor) + "," + Convert.ToByte(EstatusPedido.En_Preparacion) + ",'" + EscaparTexto(pedido.Vehiculo) + "', '" + EscaparTexto(pedido.Almacen) + "', " + pedido.Totales.SubTotal + ", " + pedido.Totales.Iva + ", " + pedido.Totales.Total + ",'" + EscaparTexto(pedido.Nota) + "', '" + EscaparTexto(pedido.Referencia) + "', '" + EscaparTexto(pedido.Sucursal) + "', " + pedido.ImpuestoTotalenImporte + "," + pedido.ImpuestoIntegrado + "," + pedido.Tipo + "," + pedido.Cambio + ",0,'','','',0,0)");
+                    // Totals and quantities are joined into the SQL with a decimal point.
+                    db.ExecuteCommand("INSERT INTO tblEncPedidos (FOL_PED, FEC_PED, COD_RUTA, COD_CLI, COD_VEN, HORA_DOC, STS_PED, NUM_CAM, COD_ALM, SUB_PED, IVA_PED, TOT_PED, NOTA, REF_PED, COD_SUCU, IMPTO_IMPTOT, IMPTO_INT, TIPO_PED, CAM_PED, ENVIADO, FOL_REF, VEN_ENT, FOL_FACTURA, CARGO_PED, CVE_ENT) VALUES ('" + EscaparTexto(pedido.Folio) + "', " + Formatos.GenerarFecha(fecha,proveedor) + ",'" + EscaparTexto(pedido.Ruta) + "','" + EscaparTexto(pedido.Cliente) + "','" + EscaparTexto(pedido.Vendedor) + "', " + Formatos.GenerarHora(hora,proveedor) + "," + Convert.ToByte(EstatusPedido.En_Preparacion) + ",'" + EscaparTexto(pedido.Vehiculo) + "', '" + EscaparTexto(pedido.Almacen) + "', " + Numero(pedido.Totales.SubTotal) + ", " + Numero(pedido.Totales.Iva) + ", " + Numero(pedido.Totales.Total) + ",'" + EscaparTexto(pedido.Nota) + "', '" + EscaparTexto(pedido.Referencia) + "', '" + EscaparTexto(pedido.Sucursal) + "', " + Numero(pedido.ImpuestoTotalenImporte) + "," + Numero(pedido.ImpuestoIntegrado) + "," + pedido.Tipo + "," + Numero(pedido.Cambio) + ",0,'','','',0,0)");
                     add = true;
 
                     DbConnection connection = db.CreateDBConnection();
@@ -280,7 +286,7 @@ namespace Pacific
                     {
                         foreach (DetallePedido detalle in pedido.Detalles)
                         {
-                            db.ExecuteCommand("INSERT INTO tblRenPedidos (FOL_PED, COD1_ART, COD_UND, PCIO_UNI, CAN_HNH, CAN_PRE, CAN_CAR, CAN_ENT, IMP1_ART, IMP2_ART, PRE_ART, POR_DES, IMPTO_IMP, COD_RUTA,STS_PED,CAN_BACK,IMP0_ART) VALUES ('" + EscaparTexto(pedido.Folio) + "', '" + EscaparTexto(detalle.Codigo1Articulo) + "','" + EscaparTexto(detalle.Unidad) + "'," + detalle.PrecioUnitario + "," + detalle.CantidadHandHeld + "," + detalle.CantidadPreventa + "," + detalle.CantidadCargada + "," + detalle.CantidadEntregada + "," + detalle.Impuesto1 + "," + detalle.Impuesto2 + "," + detalle.PreciosinImpuesto + "," + detalle.PorcentajeDescuento + "," + detalle.ImpuestoExento + ",'" + EscaparTexto(pedido.Ruta) + "'," + Convert.ToByte(EstatusPedido.En_Preparacion) + ",0,0);");
+                            db.ExecuteCommand("INSERT INTO tblRenPedidos (FOL_PED, COD1_ART, COD_UND, PCIO_UNI, CAN_HNH, CAN_PRE, CAN_CAR, CAN_ENT, IMP1_ART, IMP2_ART, PRE_ART, POR_DES, IMPTO_IMP, COD_RUTA,STS_PED,CAN_BACK,IMP0_ART) VALUES ('" + EscaparTexto(pedido.Folio) + "', '" + EscaparTexto(detalle.Codigo1Articulo) + "','" + EscaparTexto(detalle.Unidad) + "'," + Numero(detalle.PrecioUnitario) + "," + Numero(detalle.CantidadHandHeld) + "," + Numero(detalle.CantidadPreventa) + "," + Numero(detalle.CantidadCargada) + "," + Numero(detalle.CantidadEntregada) + "," + Numero(detalle.Impuesto1) + "," + Numero(detalle.Impuesto2) + "," + Numero(detalle.PreciosinImpuesto) + "," + Numero(detalle.PorcentajeDescuento) + "," + Numero(detalle.ImpuestoExento) + ",'" + EscaparTexto(pedido.Ruta) + "'," + Convert.ToByte(EstatusPedido.En_Preparacion) + ",0,0);");
                         }
                         FunctionStatic.RegresaFolioGrl(true, "PEDI", this.appPath, this.companyId, this.conexionDelfinEmpresas);
                         add = true;
@@ -296,6 +302,11 @@ namespace Pacific
                         db.ExecuteCommand("DELETE FROM tblEncPedidos WHERE FOL_PED='" + EscaparTexto(pedido.Folio) + "'");
                         add = false;
                     }
+                    // Only a folio already taken is tried again; any other failure would come
+                    // back on every round.
+                    using (DbConnection cnn = Conexion.Abrir(db.ConnectionString))
+                        if (Conexion.Valor(cnn, "SELECT FOL_PED FROM tblEncPedidos WHERE FOL_PED=?", pedido.Folio) == null)
+                            throw;
                     intentos++;
                     if (intentos >= 40)
                     {
@@ -318,14 +329,14 @@ namespace Pacific
             DateTime fecha = pedido.Fecha;
             DateTime horaTs = new DateTime(pedido.Hora.Ticks);            
             Byte proveedor = db.ProviderNumber;
-            db.ExecuteCommand("UPDATE tblEncPedidos SET FOL_PED='" + EscaparTexto(pedido.Folio) + "', FEC_PED=" + Formatos.GenerarFecha(fecha,proveedor) + ", COD_RUTA='" + EscaparTexto(pedido.Ruta) + "', COD_CLI='" + EscaparTexto(pedido.Cliente) + "', COD_VEN='" + EscaparTexto(pedido.Vendedor) + "', HORA_DOC=" + Formatos.GenerarHora(horaTs,proveedor) + ", STS_PED=" + Convert.ToByte(EstatusPedido.En_Preparacion) + ", NUM_CAM='" + EscaparTexto(pedido.Vehiculo) + "', COD_ALM='" + EscaparTexto(pedido.Almacen) + "', SUB_PED=" + pedido.Totales.SubTotal + ", IVA_PED=" + pedido.Totales.Iva + ", TOT_PED=" + pedido.Totales.Total + ", NOTA='" + EscaparTexto(pedido.Nota) + "', REF_PED='" + EscaparTexto(pedido.Referencia) + "', COD_SUCU='" + EscaparTexto(pedido.Sucursal) + "', IMPTO_IMPTOT=" + pedido.ImpuestoTotalenImporte + ", IMPTO_INT=" + pedido.ImpuestoIntegrado + ", TIPO_PED=" + pedido.Tipo + ", CAM_PED=" + pedido.Cambio + " WHERE FOL_PED='" + EscaparTexto(pedido.Folio) + "'");
+            db.ExecuteCommand("UPDATE tblEncPedidos SET FOL_PED='" + EscaparTexto(pedido.Folio) + "', FEC_PED=" + Formatos.GenerarFecha(fecha,proveedor) + ", COD_RUTA='" + EscaparTexto(pedido.Ruta) + "', COD_CLI='" + EscaparTexto(pedido.Cliente) + "', COD_VEN='" + EscaparTexto(pedido.Vendedor) + "', HORA_DOC=" + Formatos.GenerarHora(horaTs,proveedor) + ", STS_PED=" + Convert.ToByte(EstatusPedido.En_Preparacion) + ", NUM_CAM='" + EscaparTexto(pedido.Vehiculo) + "', COD_ALM='" + EscaparTexto(pedido.Almacen) + "', SUB_PED=" + Numero(pedido.Totales.SubTotal) + ", IVA_PED=" + Numero(pedido.Totales.Iva) + ", TOT_PED=" + Numero(pedido.Totales.Total) + ", NOTA='" + EscaparTexto(pedido.Nota) + "', REF_PED='" + EscaparTexto(pedido.Referencia) + "', COD_SUCU='" + EscaparTexto(pedido.Sucursal) + "', IMPTO_IMPTOT=" + Numero(pedido.ImpuestoTotalenImporte) + ", IMPTO_INT=" + Numero(pedido.ImpuestoIntegrado) + ", TIPO_PED=" + pedido.Tipo + ", CAM_PED=" + Numero(pedido.Cambio) + " WHERE FOL_PED='" + EscaparTexto(pedido.Folio) + "'");
             // The lines are deleted and inserted again rather than updated, so lines removed from
             // pedido.Detalles disappear. CAN_BACK and IMP0_ART reset to 0.
             db.ExecuteCommand("DELETE FROM tblRenPedidos WHERE FOL_PED='" + EscaparTexto(pedido.Folio) + "';");
 
             foreach (DetallePedido detalle in pedido.Detalles)
             {
-                db.ExecuteCommand("INSERT INTO tblRenPedidos (FOL_PED, COD1_ART, COD_UND, PCIO_UNI, CAN_HNH, CAN_PRE, CAN_CAR, CAN_ENT, IMP1_ART, IMP2_ART, PRE_ART, POR_DES, IMPTO_IMP, COD_RUTA,STS_PED,CAN_BACK,IMP0_ART) VALUES ('" + EscaparTexto(pedido.Folio) + "', '" + EscaparTexto(detalle.Codigo1Articulo) + "','" + EscaparTexto(detalle.Unidad) + "'," + detalle.PrecioUnitario + "," + detalle.CantidadHandHeld + "," + detalle.CantidadPreventa + "," + detalle.CantidadCargada + "," + detalle.CantidadEntregada + "," + detalle.Impuesto1 + "," + detalle.Impuesto2 + "," + detalle.PreciosinImpuesto + "," + detalle.PorcentajeDescuento + "," + detalle.ImpuestoExento + ",'" + EscaparTexto(pedido.Ruta) + "'," + Convert.ToByte(EstatusPedido.En_Preparacion) + ",0,0);");
+                db.ExecuteCommand("INSERT INTO tblRenPedidos (FOL_PED, COD1_ART, COD_UND, PCIO_UNI, CAN_HNH, CAN_PRE, CAN_CAR, CAN_ENT, IMP1_ART, IMP2_ART, PRE_ART, POR_DES, IMPTO_IMP, COD_RUTA,STS_PED,CAN_BACK,IMP0_ART) VALUES ('" + EscaparTexto(pedido.Folio) + "', '" + EscaparTexto(detalle.Codigo1Articulo) + "','" + EscaparTexto(detalle.Unidad) + "'," + Numero(detalle.PrecioUnitario) + "," + Numero(detalle.CantidadHandHeld) + "," + Numero(detalle.CantidadPreventa) + "," + Numero(detalle.CantidadCargada) + "," + Numero(detalle.CantidadEntregada) + "," + Numero(detalle.Impuesto1) + "," + Numero(detalle.Impuesto2) + "," + Numero(detalle.PreciosinImpuesto) + "," + Numero(detalle.PorcentajeDescuento) + "," + Numero(detalle.ImpuestoExento) + ",'" + EscaparTexto(pedido.Ruta) + "'," + Convert.ToByte(EstatusPedido.En_Preparacion) + ",0,0);");
             }
         }//UpdatePedido
 
@@ -723,9 +734,8 @@ namespace Pacific
                             case EstatusPedido.Para_Entrega:
                                 // Cancelling an order that was ready for delivery undoes the
                                 // preparation transfer. The goods go back from ALMACEN_VIRTUAL to
-                                // MERCANCIA at the current average cost. Unlike the
-                                // preparation step, the line code is used as stored, with no
-                                // segment lookup.
+                                // MERCANCIA at the current average cost, under the code they
+                                // were moved out under: a segment's segmentable article.
                                 db.ExecuteCommand("UPDATE tblEncPedidos SET STS_PED=" + Convert.ToByte(EstatusPedido.Cancelado) + " WHERE FOL_PED='" + EscaparTexto(folioPedido) + "'");
 
                                 string[,] listaArticulos = new string[11, pedido.Detalles.Count];
@@ -733,11 +743,17 @@ namespace Pacific
                                 ManagerProducts managerProducts = new ManagerProducts(this.appPath, this.companyId, this.conexionDelfinEmpresas);
                                 foreach (DetallePedido detalle in pedido.Detalles)
                                 {
+                                    string codigoArticulo = detalle.Codigo1Articulo;
+                                    clsArticulos objValidarArticulo = new clsArticulos();
+                                    if (objValidarArticulo.ValidarArticulo(db.ConnectionString, codigoArticulo, PSValidacionDeArticulo.EsSegmento, false, false))
+                                    {
+                                        codigoArticulo = objValidarArticulo.SegmentableDelArticulo(db.ConnectionString, codigoArticulo, false);
+                                    }
                                     // The cost is taken at the moment of cancellation, so it can
                                     // differ from the cost used when the goods were moved out.
-                                    decimal costoPromedioArticulo = managerProducts.GetCostoPromedio(detalle.Codigo1Articulo, detalle.Unidad);
+                                    decimal costoPromedioArticulo = managerProducts.GetCostoPromedio(codigoArticulo, detalle.Unidad);
                                     listaArticulos.SetValue(detalle.CantidadCargada.ToString(), 1, columna);
-                                    listaArticulos.SetValue(detalle.Codigo1Articulo, 2, columna);
+                                    listaArticulos.SetValue(codigoArticulo, 2, columna);
                                     listaArticulos.SetValue(detalle.Unidad, 4, columna);
                                     listaArticulos.SetValue(costoPromedioArticulo.ToString(), 10, columna);
                                     columna++;
@@ -811,8 +827,8 @@ namespace Pacific
         }//UpdateEstatusPedido
 
         /// <summary>
-        /// Sums CAM_PED over the given folios. Each element must be a string, or the foreach
-        /// throws.
+        /// Sums CAM_PED over the given folios; no folio, or none stored, gives 0. Each element must
+        /// be a string, or the foreach throws.
         /// </summary>
         public decimal GetSumaCambiosPedidos(ArrayList foliosPedidos)
         {
@@ -827,16 +843,20 @@ namespace Pacific
             {
                 listaFolios = listaFolios.Substring(0, listaFolios.Length - 1);
             }
+            else
+            {
+                return suma;
+            }
 
             DataBase db = new DataBase(this.appPath, this.companyId, this.conexionDelfinEmpresas);
             DbConnection connection = db.CreateDBConnection();
             connection.Open();
-            // With an empty list the query becomes IN (). With folios but no matching rows, SUM
-            // returns NULL and Convert.ToDecimal of DBNull throws.
+            // With folios but no matching rows, SUM returns NULL and the sum stays 0.
             System.Data.Common.DbDataReader dr = db.ExecuteReader("SELECT SUM(CAM_PED) AS SUMACAMBIOS FROM  tblEncPedidos WHERE FOL_PED IN (" + listaFolios + ");", connection);
             while (dr.Read())
             {
-                suma = Convert.ToDecimal(dr["SUMACAMBIOS"]);
+                if (dr["SUMACAMBIOS"] != DBNull.Value)
+                    suma = Convert.ToDecimal(dr["SUMACAMBIOS"]);
             }
             dr.Close();
             connection.Close();

@@ -5,7 +5,7 @@ namespace Pacific
 {
     /// <summary>
     /// Price and tax helper for one article. The code is resolved to its principal code on
-    /// construction, and one connection stays open for the object's lifetime.
+    /// construction. Its connection is open only while a lookup runs.
     /// </summary>
     public class Product
     {
@@ -34,6 +34,7 @@ namespace Pacific
             // tipoCambio stays 0 when the article has no currency row, which makes every exempt
             // amount 0.
             GetTipoCambio();
+            Cnx.Close();
         }
 
         public decimal TipoCambio
@@ -51,6 +52,7 @@ namespace Pacific
         public decimal CalculaImporteExento( string unidad )
         {
             decimal importeExento = 0;
+            Cnx.Open();
             using (DbDataReader Reader = DB.ExecuteReader("SELECT IMPTO_IMP FROM tblUndCosPreArt WHERE COD1_ART='"+EscapaComillas(CodigoArticulo)+"' AND COD_UND='"+EscapaComillas(unidad)+"';",Cnx ))
             {
                 if (Reader.HasRows)
@@ -59,6 +61,7 @@ namespace Pacific
                     importeExento = (Reader.GetDecimal(0) * tipoCambio );
                 }
             }
+            Cnx.Close();
             return importeExento;
         }
 

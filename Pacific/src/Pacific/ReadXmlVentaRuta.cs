@@ -604,10 +604,9 @@ namespace Pacific
 							reader.Close();
 							if (nivel == 0)
 							{
-								// cierre adds the running total importIntegrado, not the row
-								// amount. Example: with amounts 10 and 20 and nivel 0 on both,
-								// cierre becomes 10 + 30 = 40.
-								cierre = cierre + importIntegrado;
+								// cierre adds the row amount. Example: with amounts 10 and 20 and
+								// nivel 0 on both, cierre becomes 30.
+								cierre = cierre + precioImpuesto * precioUnitario;
 							}
 						}
 					}
