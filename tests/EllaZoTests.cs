@@ -34,7 +34,8 @@ namespace Tests
                     "INSERT INTO tblImpuestos (COD_IMP, DES_IMP, POR_IMP, INTEGRA_IMP) VALUES (0, 'EXENTO', 0, 0), (1, 'IVA', 16, 0)",
                     "INSERT INTO tblCatArticulos (COD1_ART, DES1_ART, COD_IMP, IMP2_ART, COD_MON) VALUES ('A1', 'SILLA', 1, 0, 1), ('A2', 'MESA', 1, 0, 1)",
                     "INSERT INTO tblUndCosPreArt (COD1_ART, COD_UND, EQV_UND, PRE_UND, PRE_IVA, COS_PRO) VALUES ('A1', 'PZA', 1, 100, 116, 60), ('A1', 'CAJA', 6, 550, 638, 360), ('A2', 'PZA', 1, 100, 116, 60)",
-                    "INSERT INTO tblPrecVolum (COD1_ART, COD_UND, CAN_VOL, PRE_ART, PRE_IVA) VALUES ('A1', 'PZA', 10, 90, 104.40)",
+                    "INSERT INTO tblPrecVolum (COD1_ART, COD_UND, CAN_VOL, PRE_ART, PRE_IVA) VALUES ('A1', 'PZA', 10, 90, 104.40), ('A1', 'PZA', 100, 80, 92.80)",
+                    "UPDATE tblUndCosPreArt SET COD_BARRAS = '7501000000017' WHERE COD1_ART = 'A1' AND COD_UND = 'PZA'",
                     "INSERT INTO tblCatClientes (COD_CLI, NOM_CLI, COD_LISTA, POR_DES) VALUES ('C1', 'ANA', 1, 0), ('C2', 'LUIS', 1, 10)",
                     "INSERT INTO tblOfertas (CVE_OFR, FOR_OFR, FEC_INI, FEC_FIN) VALUES ('O1', 'PL * 0.8', DATE_SUB('" + hoy + "', INTERVAL 1 DAY), DATE_ADD('" + hoy + "', INTERVAL 1 DAY))",
                     "INSERT INTO tblListaDeOfertas (COD1_ART, CVE_OFR) VALUES ('A2', 'O1')",
@@ -92,10 +93,16 @@ namespace Tests
             Assert.Equal(104.40m, DevuelvePrecios.PrecioConImpuestos());
             Assert.Equal(90.00m, DevuelvePrecios.PrecioSinImpuestos());
 
-            // 12 pieces reach the 10-piece volume price.
+            // Scanned by its barcode, in its unit PZA.
+            Assert.Equal(0, Precio("C1", "7501000000017", 1));
+            Assert.Equal(116.00m, DevuelvePrecios.PrecioConImpuestos());
+
+            // 12 pieces reach the 10-piece volume price, 100 pieces the 100-piece one.
             Assert.Equal(0, Precio("C1", "A1", 12));
             Assert.Equal(104.40m, DevuelvePrecios.PrecioConImpuestos());
             Assert.Equal(10.00m, DevuelvePrecios.DescuentoAplicadoAlPrecio());
+            Assert.Equal(0, Precio("C1", "A1", 100));
+            Assert.Equal(92.80m, DevuelvePrecios.PrecioConImpuestos());
 
             // The offer's formula gives the price: PL (100.00) * 0.8 = 80.00 + 16% = 92.80.
             Assert.Equal(0, Precio("C1", "A2", 1));

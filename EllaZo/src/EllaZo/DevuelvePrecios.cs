@@ -187,7 +187,7 @@ namespace EllaZo
             //---- Sí no está definido en que almacén (línea), por omisión está activado.
 
             TablaDatos = Conexiones.DevuelveDataTable(ConexionDB,
-                "SELECT COD_TIP FROM tblArtTiposAlmacen WHERE COD1_ART= '" + TextoSql(sCodigoDelArticuloActual) + "'");
+                "SELECT COD_TIP FROM tblArtTiposAlmacen WHERE COD1_ART= '" + TextoSql(sArticuloEnTurno) + "'");
 
             //--- 0 es una municion
             //--- 1 es red
@@ -283,7 +283,7 @@ namespace EllaZo
             {
                 TablaDatos1 = Conexiones.DevuelveDataTable(ConexionDB,
                     "SELECT PRE_UND,PRE_IVA,COD_UND,EQV_UND,COS_PRO,COS_UCO,COS_REP,IMPTO_IMP,PRE_MAX,POR_DES,POR_COM FROM tblUndCosPreArt WHERE ((COD1_ART='"
-                    + TextoSql(sCodigoDelArticuloActual) + "') AND COD_UND='" + TextoSql(sUnidadSalida) + "');");
+                    + TextoSql(sArticuloEnTurno) + "') AND COD_UND='" + TextoSql(sUnidadSalida) + "');");
                 if (TablaDatos1.Rows.Count == 0)
                 {
                     MessageBox.Show("Unidad inventariable no definida", "UNIDADES", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -433,10 +433,8 @@ namespace EllaZo
                 decimal cPrecioListaConImpuestoDeMayoreo = 0;
 
                 // Volume prices are considered only for more than one unit. The tiers are sorted
-                // from largest to smallest CAN_VOL, and the largest tier must be reached before
-                // any tier is used. The loop keeps comparing the tax-inclusive price against each
-                // tier's tax-exclusive price and always tests the quantity against row 0, so the
-                // tier chosen depends on that comparison and not on the quantity.
+                // from largest to smallest CAN_VOL; of the tiers the quantity reaches, the one with
+                // the lowest price without taxes is used.
                 if (cCantidadDelArticulo > 1)
                 {
                     TablaDatos = Conexiones.DevuelveDataTable(ConexionDB,
@@ -457,9 +455,9 @@ namespace EllaZo
                         for (int i = 0; i < TablaDatos.Rows.Count; i++)
                         {
                             if (cCantidadDelArticulo >=
-                                    Convert.ToDecimal(TablaDatos.Rows[0]["CAN_VOL"].ToString()) &&
-                                cPrecioListaConImpuestoDeMayoreo >
-                                Convert.ToDecimal(TablaDatos.Rows[i]["PRE_ART"].ToString()) * cTipoDeCambioArticulo)
+                                    Convert.ToDecimal(TablaDatos.Rows[i]["CAN_VOL"].ToString()) &&
+                                (cPrecioListaDeMayoreo == 0 || cPrecioListaDeMayoreo >
+                                Convert.ToDecimal(TablaDatos.Rows[i]["PRE_ART"].ToString()) * cTipoDeCambioArticulo))
                             {
                                 cPrecioListaDeMayoreo = Convert.ToDecimal(TablaDatos.Rows[i]["PRE_ART"].ToString()) *
                                     cTipoDeCambioArticulo;
