@@ -68,7 +68,8 @@ namespace Tests
                     Assert.Equal("5600.00", xml.DocumentElement.GetAttribute("Total"));
                     var nomina = (XmlElement)xml.SelectSingleNode("//nomina12:Nomina", ns);
                     Assert.Equal(new[] { "6000.00", "450.00", "50.00" }, new[] { nomina.GetAttribute("TotalPercepciones"), nomina.GetAttribute("TotalDeducciones"), nomina.GetAttribute("TotalOtrosPagos") });
-                    Assert.Equal("1500.00", ((XmlElement)nomina.SelectSingleNode("nomina12:Percepciones", ns)).GetAttribute("TotalJubilacionPensionRetiro"));
+                    var percepciones = (XmlElement)nomina.SelectSingleNode("nomina12:Percepciones", ns);
+                    Assert.Equal(new[] { "4500.00", "1500.00" }, new[] { percepciones.GetAttribute("TotalSueldos"), percepciones.GetAttribute("TotalJubilacionPensionRetiro") });
                     var sueldo = (XmlElement)nomina.SelectSingleNode("nomina12:Percepciones/nomina12:Percepcion", ns);
                     Assert.Equal(new[] { "001", "SUELDO", "4000.00", "500.00" }, new[] { sueldo.GetAttribute("TipoPercepcion"), sueldo.GetAttribute("Concepto"), sueldo.GetAttribute("ImporteGravado"), sueldo.GetAttribute("ImporteExento") });
                     var deducciones = (XmlElement)nomina.SelectSingleNode("nomina12:Deducciones", ns);

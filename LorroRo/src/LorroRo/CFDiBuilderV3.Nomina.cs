@@ -494,10 +494,7 @@ namespace LorroRo
                                         var tInfoExtras = new NominaPercepcionesPercepcionHorasExtra();
                                         tInfoExtras.Dias = Convert.ToInt32(dataSetRow["Dias"]);
                                         tInfoExtras.HorasExtra = Convert.ToInt32(dataSetRow["HorasExtras"]);
-                                        // Convert.ToInt32 on a decimal rounds to the nearest whole
-                                        // number, with halves going to the even neighbour. So
-                                        // 512.50 becomes 512 and 513.50 becomes 514.
-                                        tInfoExtras.ImportePagado = Convert.ToInt32(dataSetRow["ImportePagado"]);
+                                        tInfoExtras.ImportePagado = Convert.ToDecimal(dataSetRow["ImportePagado"]);
                                         try
                                         {
                                             tInfoExtras.TipoHoras = Convert.ToInt32(dataSetRow["TipoHoras"].ToString()).ToString("00");
@@ -535,9 +532,9 @@ namespace LorroRo
             request_compl_nomina_rece_perc.TotalGravado = Convert.ToDecimal(CmdIncidencias.Rows[0]["TotalGravado"]);
             request_compl_nomina_rece_perc.TotalExento = Convert.ToDecimal(CmdIncidencias.Rows[0]["TotalExento"]);
 
-            // TotalSueldos covers every 'P' row, including the pension and retirement types that
-            // also fill TotalJubilacionPensionRetiro.
-            request_compl_nomina_rece_perc.TotalSueldos = request_compl_nomina_rece_perc.TotalGravado + request_compl_nomina_rece_perc.TotalExento;
+            // TotalSueldos covers the 'P' rows other than the severance and pension types, which
+            // have their own totals.
+            request_compl_nomina_rece_perc.TotalSueldos = request_compl_nomina_rece_perc.TotalGravado + request_compl_nomina_rece_perc.TotalExento - request_compl_nomina_rece_perc.TotalSeparacionIndemnizacion - request_compl_nomina_rece_perc.TotalJubilacionPensionRetiro;
             request_compl_nomina_rece_perc.TotalSueldosSpecified = true;
 
             // With no perception rows, Percepcion stays unset, but the Percepciones node is still

@@ -470,13 +470,14 @@ namespace LorroRo
             }
             // The totals come from their own aggregate query, not from the list built above.
             // IFNULL turns an empty result into 0, so Rows[0] exists even with no earnings.
-            // TotalSueldos is taxed plus exempt, for example 1000 + 200 = 1200.
+            // TotalSueldos is taxed plus exempt, less the severance and pension totals, for
+            // example 1000 + 200 - 0 - 0 = 1200.
             sql = "SELECT IFNULL(SUM(I.Importe),0) AS TotalGravado, IFNULL(SUM(I.Importe_Exento),0) AS TotalExento FROM tblIncidencias AS I INNER JOIN tblrhTipoIncidencias AS RH ON I.id = RH.Id_Incidencia WHERE Persona = '" + strPersonaSql + "' AND Periodo = " + strPeriodoSql + " AND I.Tipo = 'P';";
             dtIncidencia.Clear();
             dtIncidencia = _databaseHelper.GetRecordSet(sql, PSDataSources.ConexionAsistencia);
             oPercepciones.TotalGravado = Convert.ToDecimal(dtIncidencia.Rows[0]["TotalGravado"]);
             oPercepciones.TotalExento = Convert.ToDecimal(dtIncidencia.Rows[0]["TotalExento"]);
-            oPercepciones.TotalSueldos = oPercepciones.TotalGravado + oPercepciones.TotalExento;
+            oPercepciones.TotalSueldos = oPercepciones.TotalGravado + oPercepciones.TotalExento - oPercepciones.TotalSeparacionIndemnizacion - oPercepciones.TotalJubilacionPensionRetiro;
             oPercepciones.TotalSueldosSpecified = true;
             // The Percepcion array is set only when there is at least one row. Otherwise it is
             // left unset.
