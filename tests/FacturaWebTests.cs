@@ -60,12 +60,14 @@ namespace Tests
 
                 var cliente = new ReceptorV4 { RFC = "CCE010101AB1", RazonSocial = "COMERCIAL DEL CENTRO SA DE CV", DomicilioFiscalReceptor = "20010", RegimenFiscalReceptor = "601", UsoCFDi = "G03" };
                 Assert.Equal("FW1", web.Facturar(Rfc, "NV-1", cliente, "PUE"));
+                // What an earlier download that stopped halfway left of this invoice.
+                db.Ejecutar("INSERT INTO tblNotasPorFactura VALUES ('NV-1', 'FW1', 116)");
 
                 Assert.True(fe8.WindowsService_TriggerDownload(), fe8.strErrorMessage);
                 Assert.Equal("3|3", db.Leer("SELECT CONCAT(STS_DOC, '|', FACTWEB_STS) FROM tblGralVentas WHERE REF_DOC = 'NV-1'"));
                 Assert.Equal("116.0000", db.Leer("SELECT TOT_DOC FROM tblFacturasEnc WHERE FOLIO_FAC = 'FW1'"));
                 Assert.Equal("REF600", db.Leer("SELECT COD1_ART FROM tblFacturasRen WHERE FOLIO_FAC = 'FW1'"));
-                Assert.Equal("NV-1", db.Leer("SELECT FOLIO_NV FROM tblNotasPorFactura WHERE FOLIO_FACT = 'FW1'"));
+                Assert.Equal("NV-1", db.Leer("SELECT GROUP_CONCAT(FOLIO_NV) FROM tblNotasPorFactura WHERE FOLIO_FACT = 'FW1'"));
                 Assert.Equal(36, db.Leer("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'FW1'").Length);
                 Assert.Equal("1", db.Leer("SELECT FACTWEB_STS FROM tblGralVentas WHERE REF_DOC = 'NV-6'"));
             }

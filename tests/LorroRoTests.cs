@@ -362,8 +362,21 @@ namespace Tests
             // Ticket NV-60: NV-1's 2 x 50.00, and one more piece sold and returned.
             db.Ejecutar("INSERT INTO tblGralVentas (REF_DOC, FOL_GRL, FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, STS_DOC) SELECT 'NV-60', 'NV-60', FEC_DOC, HORA_DOC, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, TOT_PAG, 2 FROM tblGralVentas WHERE REF_DOC = 'NV-1'");
             db.Ejecutar("INSERT INTO tblRenVentas (REF_DOC, NUM_REN, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, IMP1_ART, IMP1_REG, IMP_SINDESC, COD1_IMP, CAN_DEV) VALUES ('NV-60', 1, 'REF600', 'PZA', 2, 50, 16, 16, 100, 1, 0), ('NV-60', 2, 'REF600', 'PZA', 1, 50, 16, 8, 50, 1, 1)");
-            var request = new CFDiBuilderV4(db.Conexion, "").GenerarTickets_PACIFIC("NV-60", false, false);
-            Assert.Equal(100m, request.SubTotal);
+            db.Ejecutar("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA) VALUES ('NV-60', 1, 116)");
+            // As in a shop that has invoiced no sale note yet.
+            db.Ejecutar("CREATE TABLE tblNotasPorFacturaAparte AS SELECT * FROM tblNotasPorFactura");
+            db.Ejecutar("DELETE FROM tblNotasPorFactura");
+            try
+            {
+                var request = new CFDiBuilderV4(db.Conexion, "").GenerarTickets_PACIFIC("NV-60", false, false);
+                Assert.Equal(100m, request.SubTotal);
+                Assert.Equal("01", request.FormaPago);
+            }
+            finally
+            {
+                db.Ejecutar("INSERT INTO tblNotasPorFactura SELECT * FROM tblNotasPorFacturaAparte");
+                db.Ejecutar("DROP TABLE tblNotasPorFacturaAparte");
+            }
         }
 
         [Fact]

@@ -62,7 +62,7 @@ namespace LorroRo
                 // Payment amounts are grouped by SAT key, largest first, so the first row is the
                 // form that carried most of the payment.
                 strQuery = "(SELECT DISTINCT tblFormasPago.CLAVE_SAT, SUM(IMP_MBA) AS SUMATORIA " +
-                    "FROM (tblNotasporFactura JOIN tblAuxCaja) " +
+                    "FROM tblAuxCaja " +
                                 "JOIN tblFormasPago ON tblFormasPago.COD_FRP = tblAuxCaja.COD_FRP " +
                     "WHERE tblAuxCaja.REF_DOC = '" + folioSql + "' GROUP BY tblFormasPago.CLAVE_SAT ORDER BY SUMATORIA DESC) ";
                 dtStringTemplate = Repository.FillRecordSet(strQuery);

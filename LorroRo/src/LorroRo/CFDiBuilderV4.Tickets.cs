@@ -74,7 +74,7 @@ namespace LorroRo
 
                 //Obtener forma de pago the efectivo
                 sentencia = "(SELECT DISTINCT tblFormasPago.CLAVE_SAT, SUM(IMP_MBA) AS SUMATORIA \r\n" +
-                "                FROM (tblNotasporFactura JOIN tblAuxCaja) \r\n" +
+                "                FROM tblAuxCaja \r\n" +
                 "                            JOIN tblFormasPago ON tblFormasPago.COD_FRP = tblAuxCaja.COD_FRP \r\n" +
                 "                WHERE tblAuxCaja.REF_DOC = '" + strFolioSql + "' GROUP BY tblFormasPago.CLAVE_SAT ORDER BY SUMATORIA DESC) ";
 

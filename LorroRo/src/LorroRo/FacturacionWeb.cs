@@ -438,6 +438,7 @@ namespace LorroRo
             #endregion
 
             #region "Guardar Folios de Facturas por Nota de Venta"
+            repository.ExecuteNonQery("DELETE FROM tblNotasPorFactura WHERE FOLIO_FACT = ?", PSDataSources.ConexionGlobal, strFolioTicket);
             strSQL = "INSERT tblNotasPorFactura SELECT '" + EscaparSQL(folioTicket) + "' AS FOLIO_NV, '" + EscaparSQL(strFolioTicket) + "' AS FOLIO_FACT, " + NumeroSQL(_total) + " AS TOTAL_NV;";
             repository.ExecuteNonQery(strSQL, PSDataSources.ConexionGlobal);
             #endregion
