@@ -158,6 +158,8 @@ INSERT INTO tblMonedas (COD_MON, DES_MON, TIP_CAM) VALUES (2, 'DOLARES', 17.5), 
             Assert.Equal("90.0000|10.0000", Sql("SELECT (SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD_ALM='PRIN'), (SELECT EXI_ALM FROM tblExiPorAlmacen WHERE COD_ALM='RUTA')"));
 
             // Reception: the route's XML (4 sold) is booked; 3 come back as surplus into the main warehouse.
+            // The exit's next folio is already a movement's: the surplus leaves the route under the one after.
+            Sql("INSERT INTO tblGralAlmacen (REF_MOV, COD_CON, FOL_GRL) VALUES ('" + Pacific.FunctionStatic.GeneraFolio(false, "SALM", app, 1, "") + "', 'SALM', 'OTRO')");
             File.WriteAllText(Path.Combine(app, "XML", folio + ".Xml"), Ruta);
             PantallaRecepcion recepcion = new PantallaRecepcion(app, 1, "ADMIN");
             List<string> avisosRecepcion = Con(recepcion, delegate
